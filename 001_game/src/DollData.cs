@@ -1,0 +1,6 @@
+using System.Collections.Generic;
+
+public class DollData : UnitData {
+	public DollData(Dictionary<string, object> data) : base(data) {
+	}
+}

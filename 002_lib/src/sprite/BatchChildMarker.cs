@@ -1,0 +1,14 @@
+using UnityEngine;
+
+namespace lib.sprite
+{
+
+/// <summary>
+/// Marker component with no behaviour; only its presence matters.
+/// </summary>
+public class BatchChildMarker : MonoBehaviour
+{
+    public BatchChildMarker(){}
+}
+
+}
