@@ -1,8 +1,6 @@
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using UnityEngine;
-using Effect;
-using game.sound;
 using game.data;
 using game.util;
 

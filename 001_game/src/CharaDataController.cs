@@ -136,15 +136,15 @@ namespace game
 
                 // Only one of position, face and emotion is applied per call, in that order; a
                 // command setting several applies only the first.
-                if (data.Position_ != CharaData.CharaPositionCategory.Undefined)
+                if (data.Position_ != CharaData.CharaPositionCategory._NONE_)
                 {
                     updateCharaPosition(data);
                 }
-                else if (data.Face_ != CharaData.CharaFaceCategory.Undefined)
+                else if (data.Face_ != CharaData.CharaFaceCategory._NONE_)
                 {
                     updateCharaFace(data);
                 }
-                else if (data.Emotion_ != CharaData.CharaEmotionCategory.Undefined)
+                else if (data.Emotion_ != CharaData.CharaEmotionCategory._NONE_)
                 {
                     updateCharaEmotion(data);
                 }
@@ -168,11 +168,11 @@ namespace game
 
                 // Move takes priority over switch. onDone fires only after the chosen coroutine
                 // has finished.
-                if (data.Move_ != CharaData.CharaMoveCategory.Undefined)
+                if (data.Move_ != CharaData.CharaMoveCategory._NONE_)
                 {
                     yield return mono.StartCoroutine(updateCharaMove(data));
                 }
-                else if (data.Switch_ != CharaData.CharaSwitchCategory.Undefined)
+                else if (data.Switch_ != CharaData.CharaSwitchCategory._NONE_)
                 {
                     yield return mono.StartCoroutine(updateCharaSwitch(data));
                 }

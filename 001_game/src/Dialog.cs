@@ -3,7 +3,6 @@ using UnityEngine;
 using game.data;
 using game.util;
 using game.save;
-using game.sound;
 using game.common.delivery;
 using Color = UnityEngine.Color;
 using TweenAlpha = UITweener;

@@ -137,7 +137,7 @@ namespace game {
 				/// <summary>
 				/// フェードイン
 				/// </summary>
-				public void beginFadeIn(Action onDone) {
+				public void beginFadeIn(Action onDone = null) {
 					gameObject.SetActive(true);
 					StartCoroutine(doFadeIn(onDone));
 				}

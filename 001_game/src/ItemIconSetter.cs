@@ -63,7 +63,7 @@ public class ItemIconSetter {
 			string prePath = "textures/chara/";
 			string nameCrystal = "icon_shinshoseki";
 			// Crystals load from a fixed resource path instead of going through createSpriteFunc.
-			item_icon = game.common.CommonSceneFunc.loadSprite(prePath + nameCrystal, nameCrystal);
+			item_icon = CommonSceneFunc.loadSprite(prePath + nameCrystal, nameCrystal);
 			break;
 		case game.data.types.ItemType.kFriendPoint:
 			name = "icon_friendpt";

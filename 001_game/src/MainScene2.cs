@@ -20,7 +20,6 @@ using game.common.signal;
 using game.common.language;
 
 using game.scene.menu;
-using game.scene.battle;
 using game.scene.gacha;
 using game.scene.map;
 using game.scene.mission;

@@ -107,15 +107,15 @@ namespace game
                 }
 
                 // Only one of position, priority or switch is applied per command, in that order.
-                if (data.Position_ != MiniCharaData.MiniCharaPositionCategory.Undefined)
+                if (data.Position_ != MiniCharaData.MiniCharaPositionCategory._NONE_)
                 {
                     updateMiniCharaPosition(data);
                 }
-                else if (data.Prio_ != MiniCharaData.MiniCharaPrioCategory.Undefined)
+                else if (data.Prio_ != MiniCharaData.MiniCharaPrioCategory._NONE_)
                 {
                     updateMiniCharaPrio(data);
                 }
-                else if (data.Switch_ != MiniCharaData.MiniCharaSwitchCategory.Undefined)
+                else if (data.Switch_ != MiniCharaData.MiniCharaSwitchCategory._NONE_)
                 {
                     updateMiniCharaSwitch(data);
                 }

@@ -217,11 +217,11 @@ namespace game
             int love = PlayerParam.instance().getMikoLove()[mikoID].level;
             if (love >= mikoLv && data.Value.isShow(progresses) && !OpenQuestIDList.Contains(data.Value.areaId)) {
               // クエスト進行状況
-              types.QuestStatus status = ISingleton<QuestProgress>.instance().getProgress(data.Value.id);
+              game.data.types.QuestStatus status = ISingleton<QuestProgress>.instance().getProgress(data.Value.id);
               
               // 進行状況取得
               bool isClear = false;
-              if(status == types.QuestStatus.kCleared) {
+              if(status == game.data.types.QuestStatus.kCleared) {
                 isClear = true;
               }
   
@@ -315,7 +315,7 @@ namespace game
                   object val;
                   // A quest with no progress entry is not treated as uncleared, so only recorded,
                   // non-cleared progress hides a world.
-                  if (progresses.TryGetValue (quest.id.ToString(), out val) && (int)val != types.QuestStatusOperator.toInt(types.QuestStatus.kCleared)) {
+                  if (progresses.TryGetValue (quest.id.ToString(), out val) && (int)val != game.data.types.QuestStatusOperator.toInt(game.data.types.QuestStatus.kCleared)) {
                     isClear = false;
                     break;
                   }

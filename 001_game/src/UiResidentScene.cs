@@ -5,7 +5,6 @@ using game.common;
 using game.save;
 using game.common.ngui;
 using game.common.delivery;
-using game.common.auth;
 using game.data;
 
 namespace game

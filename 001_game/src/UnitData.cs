@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
+namespace game.data {
 
 /// <summary>
 /// Excel解析後のユニットデータパラメータ
@@ -517,4 +518,5 @@ public class UnitData
 		get;
 		private set;
 	}
+}
 }

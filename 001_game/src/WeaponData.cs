@@ -1,5 +1,6 @@
 using UnityEngine;
 using System.Collections.Generic;
+namespace game.data {
 
 /// <summary>
 /// A weapon is read as a unit record with four extra required columns, so its record must also
@@ -48,4 +49,5 @@ public class WeaponData : UnitData
 		get;
 		private set;
 	}
+}
 }

@@ -5,6 +5,7 @@ using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Linq;
 using game.common;
+using game.data;
 using game.character.routine;
 
 namespace game.character

@@ -3,7 +3,7 @@ using UnityEngine;
 using System.Collections.Generic;
 using game.data;
 using game.common;
-using game.common.AsyncLoader;
+using static game.common.AsyncLoader;
 using System.Collections.ObjectModel;
 
 namespace game.character

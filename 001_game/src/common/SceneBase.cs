@@ -15,7 +15,6 @@ using lib.net;
 using System.IO;
 using game.save;
 using game.common.language;
-using game.character.status;
 using game.scene;
 
 namespace game.common
@@ -924,7 +923,7 @@ namespace game.common
 		 * 複数ゲームオブジェクトのフェードイン
 		 * @return
 		 */
-		protected IEnumerator fadeInObjects( List<GameObject> objs, Vector2 offset, float time, float startWaitTime, float listWaitTime )
+		protected IEnumerator fadeInObjects( List<GameObject> objs, Vector2 offset, float time = 0.2f, float startWaitTime = 0.5f, float listWaitTime = 0.05f )
 		{
 			foreach( GameObject obj in objs )
 			{

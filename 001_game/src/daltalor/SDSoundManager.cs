@@ -581,7 +581,7 @@ namespace daltalor
 		/// <param name="clip">効果音のクリップ</param>
 		/// <param name="parameter">パラメーター</param>
 		/// <returns>なし</returns>
-		public void play( AudioClipData clip, PlayingParameter parameter )
+		public void play( AudioClipData clip, PlayingParameter parameter = null )
 		{
 			if( clip == null ) return; // データがない場合は何もしない
 			
@@ -622,7 +622,7 @@ namespace daltalor
 		/// <summary>
 		/// 効果音を再生
 		/// </summary>
-		public void play(string name, PlayingParameter parameter)
+		public void play(string name, PlayingParameter parameter = null)
 		{
 			play(getClip(name), parameter);
 		}

@@ -545,7 +545,7 @@ namespace game.data{
 		bool	updated = false;
 
 		// set data.
-		foreach( int idx in game.util.Range.each( kConnectKey.Length ) )
+		foreach( int idx in game.Range.each( kConnectKey.Length ) )
 		{
 			try
 			{

@@ -1,13 +1,11 @@
 using UnityEngine;
 using System.Collections.Generic;
 using game.character;
-using game.scene.picturebook;
 using game.save;
 using game.common;
 using game.scene;
 using game.data.friend;
 using game.data.types;
-using game.network.message;
 using game.scene.main;
 
 namespace game.data

@@ -5,7 +5,6 @@ using System.Collections;
 using System.Collections.Generic;
 
 using game.common;
-using UnityEngine.SocialPlatforms;
 using UnityEngine;
 
 namespace game.save

@@ -6,7 +6,6 @@ using game.data.types;
 using System.Linq;
 using UnityEngine;
 
-using LitJson;
 
 namespace game.save
 {

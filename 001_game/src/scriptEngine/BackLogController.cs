@@ -46,7 +46,7 @@ namespace game.scriptEngine
 		}
 		
 		public void update( MessageData data){
-			GameObject backlog = Instantiate( backlogPrefab_, Vector3.zero, Quaternion.identity ) as GameObject;
+			GameObject backlog = UnityEngine.Object.Instantiate( backlogPrefab_, Vector3.zero, Quaternion.identity ) as GameObject;
 			
 			backlog.layer = backlogParent_.layer;
 			backlog.transform.parent = backlogParent_.transform;
@@ -77,7 +77,7 @@ namespace game.scriptEngine
 
 		override public void reset(){
 			foreach ( GameObject backlog in backlogList_ ){
-				Destroy( backlog );
+				UnityEngine.Object.Destroy( backlog );
 			}
 			backlogList_.Clear();
 		}

@@ -38,7 +38,7 @@ namespace game.scriptEngine
    		    // null.
    		    this.setupBalloonMenber( );
 
-			if ( data.Balloon_ != BalloonData.BalloonCategory.None){
+			if ( data.Balloon_ != BalloonData.BalloonCategory._NONE_){
 				updateBalloonView( data );
 			}
        }
@@ -46,7 +46,7 @@ namespace game.scriptEngine
   		public IEnumerator updateCoroutine(BalloonData data, MonoBehaviour mono, Action onDone){
        	    this.setupBalloonMenber( );
    
-			if ( data.BalloonMove_ != BalloonData.BalloonMoveCategory.None){
+			if ( data.BalloonMove_ != BalloonData.BalloonMoveCategory._NONE_){
 				yield return mono.StartCoroutine( updateBalloonMove( data ) );
 			}
 			if ( onDone != null){

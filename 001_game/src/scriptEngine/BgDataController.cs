@@ -62,7 +62,7 @@ namespace game.scriptEngine
             sprite2.shader = shader;
         }
 		public IEnumerator updateCoroutine(BgData data, MonoBehaviour mono, Action onDone){
-			if ( data.BgMove_ != BgData.BgMoveCategory.None){
+			if ( data.BgMove_ != BgData.BgMoveCategory._NONE_){
 				yield return mono.StartCoroutine( updateBgMove( data ) );
 			}
 			if ( onDone != null){

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using UnityEngine;
-using game.scriptEngine.ScriptCommon;
 using game.data;
 
 namespace game.scriptEngine

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using UnityEngine;
-using game.scriptEngine.ScriptCommon;
 
 namespace game.scriptEngine
 {

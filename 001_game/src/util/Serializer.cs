@@ -4,7 +4,6 @@ using System.IO;
 using System.Text;
 using System;
 using System.Security.Cryptography;
-using game.util.binary;
 using lib.message;
 
 namespace game.util
@@ -322,7 +321,7 @@ namespace game.util
         {
             string key = pk;
             var k = Encoding.UTF8.GetBytes(key);
-            var sha1 = System.Security.Cryptography.HMACSHA1.Create();
+            var sha1 = new System.Security.Cryptography.HMACSHA1();
             sha1.Key = k;
             var hash = sha1.ComputeHash(packet, 0, packet.Length);
             return hash;

@@ -13,7 +13,7 @@ using game.net;
 
 namespace game.util
 {
-    public class Utility
+    public static class Utility
     {
         public static Sprite find(IEnumerable<Sprite> list, string name)
         {
@@ -140,7 +140,7 @@ namespace game.util
             return 0;
         }
 
-        public static void setLayer(GameObject go, int layer)
+        public static void setLayer(this GameObject go, int layer)
         {
             go.layer = layer;
 
@@ -202,8 +202,8 @@ namespace game.util
                 }
             }
 
-            Weapon weapon = null;
-            Weapon weapon_sub = null;
+            game.character.Weapon weapon = null;
+            game.character.Weapon weapon_sub = null;
             Kajitama leader = PlayerParam.instance().getPartyMember(selectPartyIndex, 0);
 
             if (leader != null)

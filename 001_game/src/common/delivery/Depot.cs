@@ -56,7 +56,7 @@ namespace game.common.delivery
         /// <summary>
         /// 荷物を取り出す
         /// </summary>
-        public Parcels get(string name, bool isRemove)
+        public Parcels get(string name, bool isRemove = true)
         {
             Parcels parcel;
             // Returns null for an unknown name; with isRemove the entry is taken out so a second

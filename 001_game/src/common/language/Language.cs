@@ -106,6 +106,19 @@ namespace game.common.language
 			return string.Format( text( tag ), args );
 		}
 
+		/// <summary>
+		/// 名前から文字列を取得する (LanguageKey.kNames); an unknown name gives null.
+		/// </summary>
+		public static string text( string name )
+		{
+			int tag;
+			return LanguageKey.kNames.TryGetValue( name, out tag ) ? text( tag ) : null;
+		}
+
+		public static class Help { public const int getError = LanguageKey.kUnknownError; public const int kOk = LanguageKey.kOk; }
+		public enum Key { dialogCommonTitle = TextID.kError, dialogCommonConnectError = TextID.kConnectionError, dialogCommonOkButton = TextID.kOK }
+		public static class Param { public const int DEFAULT_ERROR = LanguageKey.kUnknownError; }
+
 		[SerializeField]
 		private LanguagePacks packs_;
 		[SerializeField]

@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using UnityEngine;
+using game.data;
 using game.character;
 using game.common.scene;
 

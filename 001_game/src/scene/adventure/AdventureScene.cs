@@ -836,7 +836,7 @@ public class AdventureScene : SceneBase<AdventureScene>
 		// The last path segment becomes the texture name, e.g. "bg/room" gives "room".
 		var split = filePath.Split ('/');
 		Texture2D texture = createSceneTexture2d (size, filePath, split [split.Length - 1]);
-		Sprite sprite = createSprite (texture, rect);
+		Sprite sprite = createSprite (texture, rect, Vector2.zero);
 
 		return sprite;
 	}

@@ -1,16 +1,11 @@
 using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
-using game.battle;
 using game.common;
 using game.common.ngui;
 using game.scene.battle2.state;
 using game.character;
-using game.ability.skill;
-using game.quest;
-using game.ability.skill.core;
 using game.util;
-using battle;
 
 namespace game.scene.battle2 {
 	/// <summary>
@@ -23,7 +18,7 @@ namespace game.scene.battle2 {
 		/// </summary>
 		/// <returns>The enemy.</returns>
 		/// <param name="enemy"> 出現する敵.</param>
-		public IEnumerator appearEnemy(Enemy enemy, Coroutine waitEraseEnemy)
+		public IEnumerator appearEnemy(Enemy enemy, Coroutine waitEraseEnemy = null)
 		{
 			// The enemy must already be in enemies_; its index selects the matching entry in
 			// enemyCharacters_, so both lists must stay in the same order.
@@ -139,7 +134,7 @@ namespace game.scene.battle2 {
 		/// Eases alpha per frame and then forces it to exactly 1. A null sprite makes this
 		/// coroutine finish at once.
 		/// </summary>
-		public IEnumerator ssFadein(SsSprite sprite, float endTime){
+		public IEnumerator ssFadein(SsSprite sprite, float endTime = 0.5f){
 			if (sprite != null) {
 				float kTime = endTime;
 				float time = kTime;

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 
 using UnityEngine;
 
-using spritestudio_utility;
 
 using game.common;
 using game.scene.battle2.state;

@@ -1,16 +1,5 @@
 using UnityEngine;
 using game.character;
-using game.character.view;
-using game.data.master.character;
-using game.data.master.skill;
-using game.user;
-using game.user.item;
-using game.view.ui.battle.skill;
-using game.view.ui.battle;
-using Library;
-using Library.xUI;
-using Library.item.effects;
-using Library.task;
 
 namespace game.scene.battle2 {
 	/// <summary>

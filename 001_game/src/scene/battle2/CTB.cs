@@ -25,7 +25,7 @@ namespace game.scene.battle2 {
 		/// by the elapsed weight and half the first head weight, then any enemies sorted ahead of
 		/// the first non-enemy are moved to just past it (+1).
 		/// </summary>
-		public void addCharacter(Character character, float additionWeight) {
+		public void addCharacter(Character character, float additionWeight = 0f) {
 			characters_.Add(character);
 			CTBItem c = new CTBItem(character);
 			ctb_.Add(c);

@@ -10,7 +10,6 @@ using game.util;
 
 using game.character;
 using game.data;
-using game.scene.battle.state;
 using game.scene.loading;
 using game.scene.battle2;
 using game.scene.battle2.state;

@@ -1,6 +1,5 @@
 using UnityEngine;
 using System.Collections.Generic;
-using game.definition;
 using game.character;
 using game.common;
 using game.data;

@@ -1,7 +1,6 @@
 using UnityEngine;
 using System.Text;
 using System.Collections.Generic;
-using MiniJSON;
 using game.common;
 using game.common.delivery;
 using game.net;

@@ -3,7 +3,6 @@ using System.Collections;
 using System.Collections.Generic;
 using game.common;
 using game.common.signal;
-using game.message;
 using game.character;
 using game.util;
 using game.data;
@@ -13,6 +12,7 @@ using game.scene.loading;
 using game.scene.studio;
 using game.save;
 using game.net.api;
+using Weapon = game.character.Weapon;
 
 namespace game.scene.doll
 {

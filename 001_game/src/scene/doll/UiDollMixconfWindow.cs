@@ -1,11 +1,7 @@
 using System;
-using dogs.layout;
 using game.common;
 using game.common.delivery;
-using game.common.guiProc;
 using UnityEngine;
-using game.common.definitions;
-using game.type.doll;
 
 namespace game.scene.doll
 {

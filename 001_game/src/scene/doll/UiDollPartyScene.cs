@@ -39,7 +39,7 @@ namespace game.scene.doll {
 
 		private System.Collections.Generic.List<UnityEngine.GameObject> partyWakuObjList_;
 		private System.Collections.Generic.List<UnityEngine.GameObject> markPointList_;
-		private game.scene.doll.MoveToCenterScroll moveToCenter;
+		private game.MoveToCenterScroll moveToCenter;
 /** 選択中のパーティー番号 */
 		private int selectPartyIndex_;
 		private bool enableWarpRight_;
@@ -163,8 +163,8 @@ namespace game.scene.doll {
 				UiDollRecoEquipWindow dialog = dialogObj.GetComponent<UiDollRecoEquipWindow>();
 				// Removing all equipment asks for confirmation first; other recommendation types
 				// start the request directly.
-				dialog.setCallbackRecommend((game.scene.doll.RecommendWeaponSetter.kRecommendType type) => {
-					if (type == game.scene.doll.RecommendWeaponSetter.kRecommendType.kTakeOff) {
+				dialog.setCallbackRecommend((RecommendWeaponSetter.kRecommendType type) => {
+					if (type == RecommendWeaponSetter.kRecommendType.kTakeOff) {
 						this.openDialog(game.dialog.TwoButtonDialog.moniker, () => {
 							string message = "所持している\nすべてのドールの装備を\n外しますか？";
 							game.dialog.TwoButtonDialog instance = game.common.SceneBase<game.dialog.TwoButtonDialog>.instance();
@@ -399,7 +399,7 @@ namespace game.scene.doll {
 		}
 
 		// [おすすめ装備通信]  おすすめ装備を設定
-		private void setupConnectEquipWeapon(game.scene.doll.RecommendWeaponSetter.kRecommendType type) {
+		private void setupConnectEquipWeapon(RecommendWeaponSetter.kRecommendType type) {
 			this.StartCoroutine(this.waitSignal(new game.common.signal.FrameSignal(1), () => {
 				game.scene.loading.Loading.showConnecting();
 				this.isConnecting_ = true;
@@ -604,7 +604,7 @@ namespace game.scene.doll {
 			UnityEngine.BoxCollider boxCollider2 = this.partyWakuObjList_[num + 1].GetComponent<UnityEngine.BoxCollider>();
 			boxCollider2.enabled = false;
 			// Scroll移動関連
-			this.moveToCenter = new game.scene.doll.MoveToCenterScroll(this.partyWakuParent_, new UIScrollView.OnDragFinished(this.onScrollDragFinished), new System.Action(this.onMoveCenterFinished));
+			this.moveToCenter = new game.MoveToCenterScroll(this.partyWakuParent_, new UIScrollView.OnDragFinished(this.onScrollDragFinished), new System.Action(this.onMoveCenterFinished));
 			// The initial centre is the frame of the current party, which is offset by one for the
 			// leading copy.
 			this.moveToCenter.init(this.partyWakuObjList_[this.selectPartyIndex_ + 1]);

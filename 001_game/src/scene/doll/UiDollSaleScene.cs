@@ -339,7 +339,7 @@ namespace game.scene.doll
 			);
 			
 			web.connect(
-				url: global::game.net.Constant.Net.kAPIURL,
+				url: global::game.Constant.Net.kAPIURL,
 				parameters: null, successFunc: ( int code , global::System.Collections.Generic.Dictionary<string, object> result, byte[] raw ) => {
 
 					if(resutlFunc != null) 

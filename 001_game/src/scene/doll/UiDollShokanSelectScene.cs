@@ -1,6 +1,5 @@
 using game.common;
 using game.common.delivery;
-using game.common.light;
 using game.common.signal;
 using game.scene.loading;
 using game.scene.loader;

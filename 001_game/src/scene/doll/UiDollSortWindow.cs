@@ -1,6 +1,5 @@
 using game.common;
 using game.common.delivery;
-using game.common.light;
 using UnityEngine;
 using System.Collections.Generic;
 using System;

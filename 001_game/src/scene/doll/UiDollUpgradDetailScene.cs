@@ -2,23 +2,17 @@ namespace game.scene.doll
 {
 	using dialog;
 	using dialog.android;
-	using game.battle;
-	using game.battle.data;
 	using game.character;
 	using game.common;
-	using game.common.@event;
 	using game.common.delivery;
-	using game.common.errorLog;
 	using game.common.language;
 	using game.common.ngui;
 	using game.common.signal;
 	using game.common.spritestudio;
 	using game.data;
-	using game.editor;
 	using game.net;
 	using game.net.api;
 	using game.save;
-	using game.scene.common;
 	using game.scene.loader;
 	using game.scene.loading;
 	using game.scene.main;
@@ -218,7 +212,7 @@ namespace game.scene.doll
 
 		public void onProductionSkipButtonPressed()
 		{
-			global::Debug.Log("skip");
+			UnityEngine.Debug.Log("skip");
 			skipFlg_ = true;
 		}
 
@@ -638,7 +632,7 @@ namespace game.scene.doll
 			// branch does not run.
 			if (infoList.Count > 0)
 			{
-				global::Debug.Log("begin preload.");
+				UnityEngine.Debug.Log("begin preload.");
 				loadAsync(infoList, textureList, createSS);
 			}
 			else
@@ -695,7 +689,7 @@ namespace game.scene.doll
 					sprite.Pause();
 					sprite.DestroyAtEnd = false;
 					ssSpriteList_.Add(sprite);
-					foreach (Material material in sprite._materials)
+					foreach (var material in sprite._materials)
 					{
 						// Only the first material that uses the "battle_effect" texture is
 						// switched to the additive shader.
@@ -787,7 +781,7 @@ namespace game.scene.doll
 			// plays.
 			if (dollLevel.calculateLevelToExperience(dollLevel.max) <= upgradExp_)
 			{
-				global::Debug.Log("レベルMAX");
+				UnityEngine.Debug.Log("レベルMAX");
 				playCount++;
 			}
 			// The sprite list order is fixed by createSS: 0 is the base character, 1 is the exp-up
@@ -879,7 +873,7 @@ namespace game.scene.doll
 		/// </summary>
 		private void setupProductionSkip(Action finishFunc)
 		{
-			global::Debug.Log("skip");
+			UnityEngine.Debug.Log("skip");
 			expGaugeAdd_.setRateInstantly(0f);
 			Rect addUv = expAddModifier_.uv;
 			addUv.width = 0f;

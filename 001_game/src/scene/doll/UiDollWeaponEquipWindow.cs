@@ -11,6 +11,7 @@ using game.data; //PlayerParam
 using game.scene.loading; //Loading
 using game.net; //WebAPI
 using game.net.api; //Unit
+using Weapon = game.character.Weapon;
 
 namespace game.scene.doll {
 	public class UiDollWeaponEquipWindow : SceneBase<UiDollWeaponEquipWindow> {

@@ -5,8 +5,6 @@ using System.Collections.Generic;
 using game.common;
 using game.common.delivery;
 using game.common.signal;
-using game.debugs;
-using game.input;
 using game.scene.main;
 using game.scene.mainmenu;
 using game.scene.loading;
@@ -14,11 +12,7 @@ using game.dialog;
 using game.character;
 using game.data;
 using game.net;
-using game.net.util;
 using game.net.api;
-using game.common.database.result;
-using game.common.database.param;
-using textureq;
 using game.common.language;
 
 

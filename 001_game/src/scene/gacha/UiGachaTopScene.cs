@@ -9,7 +9,7 @@ using game.common.signal;
 using game.common.language;
 using game.net;
 using game.net.api;
-using Constant = game.common.Constant;
+using Constant = game.Constant;
 using LoadingScene = game.scene.loading.Loading;
 using game.data;
 using DialogOneButtonWebview = game.dialog.OneButtonWebviewDialog;
@@ -18,11 +18,9 @@ using DialogOneButton = game.dialog.OneButtonDialog;
 using game.save;
 using game.scene;
 using game.scene.main;
-using game.scene.string_register;
 using game.scene.mainmenu;
 using game.scene.doll;
 using game.character;
-using game.engine;
 
 namespace game.scene.gacha
 {

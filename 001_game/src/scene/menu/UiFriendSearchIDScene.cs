@@ -7,15 +7,12 @@ using game.common.language;
 using game.common.signal;
 using game.data.friend;
 using game.dialog;
-using game.login;
-using game.load;
 using game.net.api;
 using game.save;
 using game.scene.loading;
 using game.scene.raid;
 using game.util;
 using game.data;
-using quest;
 using game.net;
 using Friend = game.data.friend.Friend;
 

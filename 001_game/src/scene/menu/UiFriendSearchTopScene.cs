@@ -6,17 +6,13 @@ using game.common.delivery;
 using game.common.language;
 using game.common.signal;
 using game.dialog;
-using game.load;
 using game.net.api;
 using game.save;
 using game.scene.menu;
 using game.scene.raid;
-using game.scene.technical;
-using game.scene.tutorial;
 using game.util;
 using game.data;
 using game.data.friend;
-using quest;
 
 namespace game.scene.menu {
 /// <summary>

@@ -6,19 +6,14 @@ using game.common.delivery;
 using game.common.signal;
 using game.common.language;
 using game.dialog;
-using Facebook.MiniJSON;
-using game.load;
 using game.net;
 using game.net.api;
 using game.save;
 using game.scene.menu;
-using game.scene.tutorial;
-using game.scene.technical;
 using game.scene.raid;
 using game.util;
 using game.data;
 using game.data.friend;
-using quest;
 using Friend = game.data.friend.Friend;
 
 namespace game.scene.menu {

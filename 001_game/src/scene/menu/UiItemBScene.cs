@@ -7,7 +7,6 @@ using game.data;
 using game.dialog;
 using game.save;
 using game.scene.raid;
-using game.scene.technical;
 
 namespace game.scene.menu {
 /// <summary>

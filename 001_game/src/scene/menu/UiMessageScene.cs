@@ -323,7 +323,7 @@ namespace game.scene.menu
                         weaponData.Add("fav", (object)false);
                         weaponData.Add("exp", (object)0L);
 
-                        var weapon = new Weapon(weaponData);
+                        var weapon = new game.character.Weapon(weaponData);
 					    PlayerParam.instance().GetWeapons().Add(weapon);
                         break;
                     case ItemType.kSummon:

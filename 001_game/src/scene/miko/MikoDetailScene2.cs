@@ -15,9 +15,7 @@ using game.net.api;
 using daltalor;
 using game.scene.loading;
 using game.dialog;
-using game.scene.trade;
 using game.util;
-using game.item;
 
 namespace game.scene.miko
 {

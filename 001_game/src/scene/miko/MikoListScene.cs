@@ -4,9 +4,7 @@ using game.common;
 using game.common.delivery;
 using game.common.signal;
 using game.scene;
-using game.scene.result;
 using game.save;
-using game.item;
 using game.data;
 using game.util;
 

@@ -11,7 +11,6 @@ using game.save;
 using game.dialog;
 using game.data;
 using game.common.language;
-using game.item;
 using game.scene.loading;
 using game.common.ngui;
 using game.util;

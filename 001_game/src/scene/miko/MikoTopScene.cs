@@ -638,7 +638,7 @@ namespace game.scene.miko {
 				UIButton button = mikoTapRectList_[i].GetComponent<UIButton>();
 				IconParam iconParam = mikoTapRectList_[i].AddComponent<IconParam>();
 				iconParam.id_ = i + 1;
-				button.setButtonCallback("onMikoTapRectButtonPressed", iconParam, 1, 0);
+				setButtonCallback(button, "onMikoTapRectButtonPressed", iconParam, 1, 0);
 			}
 			mikoPatent.SetActive(true);
 			StartCoroutine(fadeInObject(mikoImage_, new Vector2(-100f, 0f), 0.6f));

@@ -6,7 +6,6 @@ using game.common.delivery;
 using game.common.language;
 using game.data;
 using game.dialog;
-using game.scene.battle;
 using game.scene.doll;
 using game.scene.menu;
 using game.scene.miko;

@@ -24,8 +24,6 @@ using game.character;
 using game.common.delivery;
 using game.common.language;
 using game.data;
-using game.net.api_map;
-using game.save.Database;
 
 namespace game.scene.quest {
 
@@ -465,7 +463,7 @@ public class UiQuestPartyWindow2 : SceneBase<UiQuestPartyWindow2> {
       Loading.destroy();
       if(code == 200) {
         //クエストフレンド
-        Friend friend = PlayerParam.instance().activeFriend;
+        var friend = PlayerParam.instance().activeFriend;
         // The friend is marked as used for eight hours (8*60*60*1000 = 28,800,000 ms), so
         // ServerTime.current is in milliseconds here.
         long ftime = ServerTime.current + 8L * 60 * 60 * 1000; //8時間後

@@ -13,7 +13,6 @@ using game.scene.map;
 using game.data;
 using game.save;
 using game.scene.mainmenu;
-using game.scene.result;
 
 namespace game.scene.raid
 {

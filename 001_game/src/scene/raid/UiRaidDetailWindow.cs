@@ -7,7 +7,6 @@ using game.util;
 using game.data;
 using game.character;
 
-using game.scene.equipment;
 
 namespace game.scene.raid {
 	/// <summary>

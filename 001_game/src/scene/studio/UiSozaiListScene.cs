@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using game.data;
 using game.common;
 using game.common.delivery;
-using game.debug.menu;
 using game.util;
 
 namespace game.scene.studio

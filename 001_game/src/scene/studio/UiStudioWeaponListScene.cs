@@ -19,6 +19,7 @@ using game.save;
 using game.data;
 using game.character;
 using game.dialog;
+using Weapon = game.character.Weapon;
 
 namespace game.scene.studio
 {
@@ -375,7 +376,7 @@ namespace game.scene.studio
 		{
 			SortSupporter sortSupporter = new SortSupporter ();
 			UILabel label = this.sortNameParent_.GetComponent <UILabel> ();
-			int sortTYpe = SortSupporter.WeaponSortType_;
+			SortSupporter.SortType sortTYpe = SortSupporter.WeaponSortType_;
 			label.text = sortSupporter.getSortTypeName (sortTYpe);
 		}
 

@@ -87,7 +87,7 @@ namespace game.scene.studio
 		private GameObject weaponStoryTextParent_ = null;
 
 		private Gauge expGauge_ = null;
-		private Weapon selectWeapon_ = null;
+		private game.character.Weapon selectWeapon_ = null;
 
 		private int pageId_ = 0;
 		// dialog
@@ -104,7 +104,7 @@ namespace game.scene.studio
 			// パーセルを受け取る
 			if (parcels != null) {
 				Parcel parcel = parcels.get ("selectWeapon");
-				this.selectWeapon_ = parcel.obtain <Weapon> ();
+				this.selectWeapon_ = parcel.obtain <game.character.Weapon> ();
 			}
 
 			// 画面が起動中

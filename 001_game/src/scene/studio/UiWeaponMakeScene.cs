@@ -8,7 +8,6 @@ using game.common.ngui;
 using game.common.language;
 using game.net;
 using game.net.api;
-using game.net.response;
 using game.data;
 using game.character;
 using game.save;

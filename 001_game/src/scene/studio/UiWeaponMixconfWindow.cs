@@ -7,7 +7,6 @@ using game.common.ngui;
 using game.common.language;
 using game.net;
 using game.net.api;
-using game.net.response;
 using game.data;
 using game.scene.loading;
 using game.scene.main;

@@ -7,7 +7,6 @@ using game.common.ngui;
 using game.common.language;
 using game.net;
 using game.net.api;
-using game.net.response;
 using game.character;
 using game.data;
 using game.scene.loading;
@@ -48,7 +47,7 @@ namespace game.scene.studio
 		[SerializeField]
 		private GameObject yesButtonParent_ = null;
 		
-		private Weapon selectWeapon_;
+		private game.character.Weapon selectWeapon_;
 		private System.Action callbackYes_;
 		private System.Action callbackNo_;
 		
@@ -58,7 +57,7 @@ namespace game.scene.studio
 		{
 			// Requires parcels with a "selectWeapon" entry. Null parcels throw here.
 			Parcel selectWeaponParam = parcels.get("selectWeapon");
-			selectWeapon_ = selectWeaponParam.obtain<Weapon>();
+			selectWeapon_ = selectWeaponParam.obtain<game.character.Weapon>();
 			init();
 		}
 

@@ -1,7 +1,7 @@
 using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
-using Constant = game.data.Constant;
+using Constant = game.Constant;
 using game.common;
 using game.common.language;
 using game.common.ngui;
@@ -641,7 +641,7 @@ namespace game.scene.studio {
                 iconParam.isCheck_ = false;
 
                 var button = iconObj.GetComponent<UIButton>();
-                setButtonCallback(button, "onCostWeaponIconButtonPressed");
+                setButtonCallback(button, "onCostWeaponIconButtonPressed", null);
 
                 setter.setup(iconObj, iconParam);
                 setter.setupDepth(iconObj, 20);

@@ -16,6 +16,7 @@ using game.save;
 using game.net.api;
 using game.net;
 using game.util;
+using Weapon = game.character.Weapon;
 
 namespace game.scene.studio
 {

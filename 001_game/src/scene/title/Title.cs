@@ -9,7 +9,6 @@ namespace game.scene.title
     using game.character;
     using game.common;
     using game.common.delivery;
-    using game.common.file;
     using game.common.language;
     using game.common.signal;
     using game.data;
@@ -266,7 +265,7 @@ namespace game.scene.title
 
             byte[] nonce = new byte[24];
             new System.Security.Cryptography.RNGCryptoServiceProvider().GetBytes(nonce);
-            foreach (var pair in Range.array<byte>(nonce))
+            foreach (var pair in game.Range.array<byte>(nonce))
             {
                 // Each random byte is reduced modulo 128, so every nonce byte falls in 0..127.
                 nonce[pair.index] = (byte)(nonce[pair.index] % 128);
@@ -283,7 +282,7 @@ namespace game.scene.title
             data.onError =
             (UnityEngine.WWW www) =>
             {
-                SceneBase.openDialog(TwoButtonDialog.moniker, () =>
+                openDialog(TwoButtonDialog.moniker, () =>
                     {
                         Loading.hide();
                         var dlg = SceneBase<TwoButtonDialog>.instance();
@@ -315,7 +314,7 @@ namespace game.scene.title
         private void handshake2(string token)
         {
             Connector.ConnectionRequireData data = new Connector.ConnectionRequireData();
-            data.url = "https://session.example/native/session";
+            data.url = Constant.Net.kSessionURL;
 
             JsonObject json = new JsonObject();
             json.put("UUID", new StringObject(ISingleton<SaveData>.instance().fullUnique));
@@ -378,7 +377,7 @@ namespace game.scene.title
                 // callback.
                 base.StartCoroutine(this.waitSignal(new FrameSignal(1), () =>
                     {
-                        SceneBase.openDialog(OneButtonDialogS.moniker, () =>
+                        openDialog(OneButtonDialogS.moniker, () =>
                             {
                                 var dlg = SceneBase<OneButtonDialogS>.instance();
 
@@ -409,7 +408,7 @@ namespace game.scene.title
 
             byte[] nonce = new byte[24];
             new System.Security.Cryptography.RNGCryptoServiceProvider().GetBytes(nonce);
-            foreach (var pair in Range.array<byte>(nonce))
+            foreach (var pair in game.Range.array<byte>(nonce))
             {
                 nonce[pair.index] = (byte)(nonce[pair.index] % 128);
             }
@@ -428,7 +427,7 @@ namespace game.scene.title
             {
                 base.StartCoroutine(this.waitSignal(new FrameSignal(1), () =>
                     {
-                        SceneBase.openDialog(OneButtonDialogS.moniker, () =>
+                        openDialog(OneButtonDialogS.moniker, () =>
                             {
                                 var uuid = ISingleton<SaveData>.instance().unique;
                                 var dlg = SceneBase<OneButtonDialogS>.instance();
@@ -474,7 +473,7 @@ namespace game.scene.title
                 {
                     Loading.hide();
                     this.endTransition();
-                    SceneBase.openDialog(ThreeButtonDialog.moniker, () =>
+                    openDialog(ThreeButtonDialog.moniker, () =>
                         {
                             var dlg = SceneBase<ThreeButtonDialog>.instance();
 
@@ -535,7 +534,7 @@ namespace game.scene.title
             pars.add(global::game.common.delivery.Parcel.create("webviewHost", "http://terms.example/ingame/kiyaku.html"));
             this.delivery(game.dialog.OneButtonWebviewDialog.moniker, pars);
 
-            SceneBase.openDialog(game.dialog.OneButtonWebviewDialog.moniker, () =>
+            openDialog(game.dialog.OneButtonWebviewDialog.moniker, () =>
                 {
                     var dlg = SceneBase<OneButtonWebviewDialog>.instance();
                     dlg.setTitle("利用規約");
@@ -604,7 +603,7 @@ namespace game.scene.title
         {
             base.StartCoroutine(this.waitSignal(new FrameSignal(1), () =>
                 {
-                    SceneBase.openDialog(OneButtonDialogS.moniker, () =>
+                    openDialog(OneButtonDialogS.moniker, () =>
                         {
                             var dlg = SceneBase<OneButtonDialogS>.instance();
 
@@ -625,7 +624,7 @@ namespace game.scene.title
         {
             base.StartCoroutine(this.waitSignal(new FrameSignal(1), () =>
                 {
-                    SceneBase.openDialog(OneButtonDialogS.moniker, () =>
+                    openDialog(OneButtonDialogS.moniker, () =>
                         {
                             var dlg = SceneBase<OneButtonDialogS>.instance();
 
@@ -903,7 +902,7 @@ namespace game.scene.title
             if (this.isError_)
             {
                 this.isError_ = false;
-                SceneBase.openDialog(OneButtonDialogS.moniker, () =>
+                openDialog(OneButtonDialogS.moniker, () =>
                     {
                         var dlg = SceneBase<OneButtonDialogS>.instance();
 
@@ -1010,7 +1009,7 @@ namespace game.scene.title
                             if (!this.isDialogOpen)
                             {
                                 this.isDialogOpen = true;
-                                SceneBase.openDialog(TwoButtonDialog.moniker, () =>
+                                openDialog(TwoButtonDialog.moniker, () =>
                                     {
                                         var dlg = SceneBase<TwoButtonDialog>.instance();
 
@@ -1093,7 +1092,7 @@ namespace game.scene.title
                                                 var fname = (string)questCache.datas["fn"];
                                                 var l = (int)questCache.datas["r"];
 
-                                                var fr = new Friend(fid, fname, l, m);
+                                                var fr = new game.data.friend.Friend(fid, fname, l, m);
                                                 fr.isGuest = guest;
                                                 fr.isNpc = npc;
 
@@ -1182,7 +1181,7 @@ namespace game.scene.title
                         if (!this.isDialogOpen)
                         {
                             this.isDialogOpen = true;
-                            SceneBase.openDialog(OneButtonDialog.moniker, () =>
+                            openDialog(OneButtonDialog.moniker, () =>
                                 {
                                     var dlg = SceneBase<OneButtonDialog>.instance();
 
@@ -1309,7 +1308,7 @@ namespace game.scene.title
 
                         Loading.hide();
 
-                        SceneBase.openDialog(OneButtonDialog.moniker, () =>
+                        openDialog(OneButtonDialog.moniker, () =>
                             {
                                 this.endTransition();
 
@@ -1387,7 +1386,7 @@ namespace game.scene.title
 
                     Loading.hide();
 
-                    SceneBase.openDialog(OneButtonDialogS.moniker, () =>
+                    openDialog(OneButtonDialogS.moniker, () =>
                         {
                             this.endTransition();
 
@@ -1405,7 +1404,7 @@ namespace game.scene.title
 
                     Loading.hide();
 
-                    SceneBase.openDialog(OneButtonDialogS.moniker, () =>
+                    openDialog(OneButtonDialogS.moniker, () =>
                         {
                             this.endTransition();
 

@@ -1,6 +1,7 @@
 using UnityEngine;
 using game.character;
 using game.util;
+using game.data;
 
 namespace game.scene.battle2.expression {
 	public class Expression {

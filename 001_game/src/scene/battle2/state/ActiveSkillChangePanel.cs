@@ -1,17 +1,12 @@
 using UnityEngine;
 using System.Collections;
 using System.Collections.Generic;
-using Ss;
-using Ss.player;
 using game.character;
 using game.data;
 using game.scene.battle2.expression;
 using game.common;
 using game.util;
 using game.scene.quest;
-using game.layout;
-using game.effect;
-using game.network;
 using game.scene.battle2.state;
 
 namespace game.scene.battle2.state {

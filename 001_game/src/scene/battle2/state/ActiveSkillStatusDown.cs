@@ -2,7 +2,6 @@ using UnityEngine;
 using System.Collections;
 using System.Collections.Generic;
 using game.util;
-using game.source;
 using System;
 
 namespace game.scene.battle2.state

@@ -1,5 +1,4 @@
 using game.scene.battle2;
-using scene;
 using game.common;
 
 namespace game.scene.battle2.state {

@@ -1,6 +1,5 @@
 using UnityEngine;
 using game.character;
-using game.asset;
 using game.scene.battle2.expression;
 
 namespace game.scene.battle2.state

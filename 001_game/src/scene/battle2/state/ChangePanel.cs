@@ -2,7 +2,6 @@ using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
 using game.character;
-using game.asset;
 using game.scene.battle2.expression;
 
 namespace game.scene.battle2.state

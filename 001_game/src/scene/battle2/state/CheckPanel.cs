@@ -5,7 +5,6 @@ using UnityEngine;
 using game.character;
 using game.common.ngui;
 using game.util;
-using game.scene.cockpit;
 using game.scene.battle2.expression;
 
 namespace game.scene.battle2.state

@@ -1,9 +1,7 @@
 using UnityEngine;
 
 using game.common.language;
-using lib.op;
 using lib.input;
-using game.char01.phys;
 using game.character;
 using game.util;
 

@@ -1,9 +1,7 @@
 using UnityEngine;
 
 using game.common.language;
-using lib.op;
 using lib.input;
-using game.resource;
 
 using game.util;
 using game.save;

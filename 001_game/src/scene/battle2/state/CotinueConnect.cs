@@ -14,7 +14,6 @@ using game.net;
 
 using game.dialog;
 
-using lib.op;
 using lib.input;
 
 namespace game.scene.battle2.state{

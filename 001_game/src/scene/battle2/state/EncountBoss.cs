@@ -1,18 +1,15 @@
 using UnityEngine;
 
 using game.common.language;
-using lib.op;
 using lib.input;
 using lib.sound;
 
-using game.char08;
 using game.data;
 using game.character;
 
 using game.util;
 using game.common;
-using game.resource;
-using WeaponCategory = game.character.Weapon.Category;
+using WeaponCategory = game.character.WeaponCategory;
 
 namespace game.scene.battle2.state{
 	/// <summary>

@@ -3,15 +3,8 @@ using UnityEngine;
 
 using game.data;
 using lib.input;
-using game.scene.exchange;
-using game.scene.limitover;
-using game.rule;
-using game.resource;
-using game.scene.dazoku;
 using game.character;
 using game.util;
-using game.char00;
-using game.scene.battle.panel;
 using game.common.language;
 
 namespace game.scene.battle2.state{

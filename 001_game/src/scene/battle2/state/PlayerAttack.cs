@@ -498,7 +498,7 @@ namespace game.scene.battle2.state
             // The fade step runs only while other special attacks are still in progress.
             if (spwaitList_.Count > 0)
             {
-                yield return base.system.StartCoroutine(stepper.stepToSpecialFade(true));
+                yield return base.system.StartCoroutine(stepper.stepToSpecialFade(true, 800f));
             }
         }
 

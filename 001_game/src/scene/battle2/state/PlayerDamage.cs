@@ -4,7 +4,6 @@ using UnityEngine;
 using game.common;
 using game.scene;
 using game.character;
-using game.item;
 using game.util;
 
 namespace game.scene.battle2.state {

@@ -5,7 +5,6 @@ using game.common;
 using game.scene;
 using game.character;
 using game.save;
-using game.item;
 using game.util;
 
 namespace game.scene.battle2.state {

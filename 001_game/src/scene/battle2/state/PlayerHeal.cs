@@ -1,8 +1,8 @@
 using UnityEngine;
+using game.util;
 using System.Collections;
 using game.character;
 using game.common;
-using game.item;
 using game.scene;
 
 namespace game.scene.battle2.state {

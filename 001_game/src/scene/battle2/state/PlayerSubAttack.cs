@@ -3,7 +3,6 @@ using System.Collections;
 using System.Collections.Generic;
 using game;
 using game.character;
-using game.battle;
 using game.net.api;
 
 namespace game.scene.battle2.state

@@ -1,10 +1,7 @@
 using UnityEngine;
 using System.Collections;
 using System.Collections.Generic;
-using game.battle;
 using game.character;
-using game.data.card.param;
-using game.battle.util;
 using game.util;
 
 namespace game.scene.battle2.state

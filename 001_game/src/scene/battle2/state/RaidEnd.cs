@@ -5,13 +5,10 @@ using System.Collections.Generic;
 
 using game.common;
 using game.net.api;
-using game.scene.common;
 using game.scene.window;
 using game.net;
-using game.scene.util;
 using game.character;
 using game.scene.mainmenu;
-using game.scene.mainmenu.statuspanel;
 using game.scene;
 
 using game.data;
@@ -19,11 +16,6 @@ using game.data;
 using game.common.language;
 using game.scene.loading;
 
-using game.battle;
-using game.battle.net;
-using game.character.buddy;
-using game.scene.cmps.battle;
-using game.character.key;
 
 namespace game.scene.battle2.state
 {

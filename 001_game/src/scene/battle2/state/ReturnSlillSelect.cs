@@ -1,14 +1,11 @@
 using UnityEngine;
+using game.util;
 using System.Collections;
 using System.Collections.Generic;
 
 using game.data;
-using game.battle;
 
 using game.scene.mainmenu;
-using game.scene.cmps;
-using game.scene.util;
-using game.util.math;
 using game.character;
 
 namespace game.scene.battle2.state

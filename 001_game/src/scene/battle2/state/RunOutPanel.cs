@@ -1,14 +1,9 @@
 using UnityEngine;
 
 using game.data;
-using game.battle;
 using game.util;
-using game.battle2.core;
 using game.character;
 using game.scene.mainmenu;
-using game.scene.cmps;
-using game.scene.util;
-using game.util.math;
 
 namespace game.scene.battle2.state
 {

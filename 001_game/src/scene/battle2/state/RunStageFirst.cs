@@ -4,16 +4,9 @@ using System;
 using System.Collections.Generic;
 
 using game.data;
-using game.battle;
 using game.util;
-using game.battle2.core;
-using game.scene.battle2.@event;
 using game.character;
-using lib.bezier;
 using game.scene.mainmenu;
-using game.scene.cmps;
-using game.scene.util;
-using game.util.math;
 
 namespace game.scene.battle2.state
 {

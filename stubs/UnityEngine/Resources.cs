@@ -1,0 +1,332 @@
+// Stand-in for the Unity engine: Resources, TextAsset and AssetBundle.
+//
+// Settings (environment variables):
+//   UNITY_RESOURCES_PATH  folder whose files Resources.Load answers as TextAssets
+//                         (path, path.bytes, path.txt or path.json).
+// Host hooks:
+//   Resources.loader(path, type)     answers Resources.Load; a null answer falls back to the default.
+//   Resources.allLoader(path, type)  answers Resources.LoadAll; null falls back to the default.
+// Default: a TextAsset from the resources folder if the file exists, otherwise a blank placeholder
+// of the requested type (never null for art: GameObject, textures, sprites, materials, shaders,
+// audio clips, ScriptableObjects...). Loads of the same path and type answer the same object.
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Text;
+
+namespace UnityEngine
+{
+	public class TextAsset : Object
+	{
+		internal byte[] bytes_ = new byte[0];
+
+		internal TextAsset( string name, byte[] bytes )
+		{
+			name_ = name;
+			bytes_ = bytes ?? new byte[0];
+		}
+
+		public byte[] bytes
+		{
+			get { return bytes_; }
+		}
+
+		public string text
+		{
+			get
+			{
+				var b = bytes_;
+				int skip = b.Length >= 3 && b[0] == 0xEF && b[1] == 0xBB && b[2] == 0xBF ? 3 : 0;
+				return Encoding.UTF8.GetString( b, skip, b.Length - skip );
+			}
+		}
+
+		public override string ToString()
+		{
+			return text;
+		}
+	}
+
+	public static class Resources
+	{
+		/// <summary>Host hook for Resources.Load (path, requested type); null answers fall back to
+		/// the default.</summary>
+		public static Func<string, Type, Object> loader;
+
+		/// <summary>Host hook for Resources.LoadAll (path, requested type); null answers fall back to
+		/// the default.</summary>
+		public static Func<string, Type, Object[]> allLoader;
+
+		// Objects answered so far, by path (a later load of the path answers the same object).
+		private static readonly Dictionary<string, List<Object>> cache_ = new Dictionary<string, List<Object>>();
+
+		// Untyped loads of a missing file: what the top folder holds (null: data, not art).
+		private static readonly Dictionary<string, Type> folderTypes_ = new Dictionary<string, Type>( StringComparer.OrdinalIgnoreCase ) {
+			{ "textures", typeof( Texture2D ) },
+			{ "shaders", typeof( Shader ) },
+			{ "scenario", null },
+		};
+
+		public static Object Load( string path )
+		{
+			return Load( path, typeof( Object ) );
+		}
+
+		public static T Load<T>( string path ) where T : Object
+		{
+			return Load( path, typeof( T ) ) as T;
+		}
+
+		public static Object Load( string path, Type systemTypeInstance )
+		{
+			var type = systemTypeInstance ?? typeof( Object );
+			var hook = loader;
+			if( hook != null ) {
+				var o = hook( path, type );
+				if( !Object.isNull( o ) ) {
+					return o;
+				}
+			}
+			return defaultLoad( path ?? string.Empty, type );
+		}
+
+		public static Object[] LoadAll( string path )
+		{
+			return LoadAll( path, typeof( Object ) );
+		}
+
+		public static T[] LoadAll<T>( string path ) where T : Object
+		{
+			var all = LoadAll( path, typeof( T ) );
+			var list = new List<T>();
+			foreach( var o in all ) {
+				var t = o as T;
+				if( (object)t != null ) {
+					list.Add( t );
+				}
+			}
+			return list.ToArray();
+		}
+
+		public static Object[] LoadAll( string path, Type systemTypeInstance )
+		{
+			var type = systemTypeInstance ?? typeof( Object );
+			var hook = allLoader;
+			if( hook != null ) {
+				var r = hook( path, type );
+				if( r != null ) {
+					return r;
+				}
+			}
+			// Default: the files of that folder, as TextAssets, when TextAssets are asked for.
+			var list = new List<Object>();
+			string dir = resolve( path );
+			if( dir != null && Directory.Exists( dir ) && type.IsAssignableFrom( typeof( TextAsset ) ) ) {
+				var files = Directory.GetFiles( dir );
+				Array.Sort( files, StringComparer.Ordinal );
+				foreach( var f in files ) {
+					string rel = path.TrimEnd( '/' ) + "/" + Path.GetFileNameWithoutExtension( f );
+					var o = Load( rel, typeof( TextAsset ) );
+					if( !Object.isNull( o ) ) {
+						list.Add( o );
+					}
+				}
+			}
+			return list.ToArray();
+		}
+
+		public static void UnloadAsset( Object assetToUnload )
+		{
+		}
+
+		public static AsyncOperation UnloadUnusedAssets()
+		{
+			var op = new AsyncOperation();
+			op.finish();
+			return op;
+		}
+
+		internal static void clearCache()
+		{
+			cache_.Clear();
+		}
+
+		private static string resolve( string path )
+		{
+			string root = Environment.GetEnvironmentVariable( "UNITY_RESOURCES_PATH" );
+			if( string.IsNullOrEmpty( root ) ) {
+				return null;
+			}
+			return Path.Combine( root, path.Replace( '/', Path.DirectorySeparatorChar ) );
+		}
+
+		private static string findFile( string path )
+		{
+			string full = resolve( path );
+			if( full == null ) {
+				return null;
+			}
+			foreach( var ext in new string[] { "", ".bytes", ".txt", ".json" } ) {
+				if( File.Exists( full + ext ) ) {
+					return full + ext;
+				}
+			}
+			return null;
+		}
+
+		private static string lastName( string path )
+		{
+			int i = path.LastIndexOf( '/' );
+			return i < 0 ? path : path.Substring( i + 1 );
+		}
+
+		private static Object defaultLoad( string path, Type type )
+		{
+			List<Object> cached;
+			if( !cache_.TryGetValue( path, out cached ) ) {
+				cached = new List<Object>();
+				cache_[path] = cached;
+			}
+			cached.RemoveAll( c => Object.isNull( c ) );
+			foreach( var c in cached ) {
+				if( type.IsInstanceOfType( c ) ) {
+					return c;
+				}
+			}
+			Object o = null;
+			if( type.IsAssignableFrom( typeof( TextAsset ) ) ) {
+				string file = findFile( path );
+				if( file != null ) {
+					o = new TextAsset( lastName( path ), File.ReadAllBytes( file ) );
+				}
+			}
+			if( (object)o == null ) {
+				o = placeholder( path, type );
+			}
+			if( (object)o != null ) {
+				cached.Add( o );
+			}
+			return o;
+		}
+
+		private static Object placeholder( string path, Type type )
+		{
+			string name = lastName( path );
+			if( type == typeof( Object ) ) {
+				int slash = path.IndexOf( '/' );
+				string top = slash < 0 ? path : path.Substring( 0, slash );
+				Type t;
+				type = folderTypes_.TryGetValue( top, out t ) ? t : typeof( GameObject );
+				if( type == null ) {
+					return null;
+				}
+			}
+			if( type == typeof( GameObject ) ) {
+				return new GameObject( name, true );
+			}
+			if( typeof( Component ).IsAssignableFrom( type ) ) {
+				if( type.IsAbstract ) {
+					return null;
+				}
+				var go = new GameObject( name, true );
+				return go.AddComponent( type );
+			}
+			if( type == typeof( Texture2D ) || type == typeof( Texture ) ) {
+				return new Texture2D( 32, 32 ) { name = name };
+			}
+			if( type == typeof( Sprite ) ) {
+				var tex = new Texture2D( 32, 32 ) { name = name };
+				var s = Sprite.Create( tex, new Rect( 0f, 0f, 32f, 32f ), Vector2.zero );
+				s.name = name;
+				return s;
+			}
+			if( type == typeof( Shader ) ) {
+				return Shader.Find( name );
+			}
+			if( type == typeof( Material ) ) {
+				return new Material( Shader.Find( "Diffuse" ) ) { name = name };
+			}
+			if( typeof( ScriptableObject ).IsAssignableFrom( type ) ) {
+				if( type.IsAbstract ) {
+					return null;
+				}
+				var so = ScriptableObject.CreateInstance( type );
+				so.name = name;
+				return so;
+			}
+			if( type == typeof( TextAsset ) ) {
+				return null;
+			}
+			const System.Reflection.BindingFlags ctorFlags = System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic;
+			if( !type.IsAbstract && type.GetConstructor( ctorFlags, null, Type.EmptyTypes, null ) != null ) {
+				var o = (Object)Activator.CreateInstance( type, true );
+				o.name = name;
+				return o;
+			}
+			return null;
+		}
+	}
+
+	public sealed class AssetBundle : Object
+	{
+		private AssetBundle()
+		{
+		}
+
+		// The stand-in's bundles hold nothing.
+		public static AssetBundleCreateRequest CreateFromMemory( byte[] binary )
+		{
+			var r = new AssetBundleCreateRequest( new AssetBundle() );
+			r.finish();
+			return r;
+		}
+
+		public bool Contains( string name )
+		{
+			return false;
+		}
+
+		public Object[] LoadAll()
+		{
+			return new Object[0];
+		}
+
+		public void Unload( bool unloadAllLoadedObjects )
+		{
+		}
+
+		public AssetBundleRequest LoadAsync( string name, Type type )
+		{
+			var r = new AssetBundleRequest();
+			r.finish();
+			return r;
+		}
+	}
+
+	public sealed class AssetBundleCreateRequest : AsyncOperation
+	{
+		private readonly AssetBundle assetBundle_;
+
+		internal AssetBundleCreateRequest( AssetBundle bundle )
+		{
+			assetBundle_ = bundle;
+		}
+
+		public AssetBundle assetBundle
+		{
+			get { return assetBundle_; }
+		}
+	}
+
+	public sealed class AssetBundleRequest : AsyncOperation
+	{
+		internal AssetBundleRequest()
+		{
+		}
+
+		public Object asset
+		{
+			get { return null; }
+		}
+	}
+}
