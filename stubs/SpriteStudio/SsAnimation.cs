@@ -2,12 +2,14 @@
 using UnityEngine;
 
 /// <summary>Play settings of an animation.</summary>
+[System.Serializable]
 public class SsAnimationSettings
 {
 	public int frameRate = 60;
 }
 
 /// <summary>An image the animation draws from, with the materials made for it.</summary>
+[System.Serializable]
 public class SsImageFile
 {
 	public Texture2D texture;

@@ -8,6 +8,7 @@ public interface SsAttrValueInterface
 }
 
 /// <summary>User data of a key.</summary>
+[System.Serializable]
 public class SsUserDataKeyValue : SsAttrValueInterface
 {
 	public string String = string.Empty;
@@ -29,6 +30,7 @@ public class SsUserDataKeyValue : SsAttrValueInterface
 }
 
 /// <summary>A user data key: its frame and value.</summary>
+[System.Serializable]
 public class SsUserDataKeyFrame
 {
 	public int Time;
@@ -42,6 +44,7 @@ public class SsUserDataKeyFrame
 }
 
 /// <summary>The data of one part of an animation.</summary>
+[System.Serializable]
 public class SsPartRes
 {
 	public string Name = string.Empty;

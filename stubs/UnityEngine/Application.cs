@@ -4,7 +4,8 @@
 //   UNITY_PERSISTENT_DATA_PATH  Application.persistentDataPath (default: <current directory>/save).
 // Host hook:
 //   Application.sceneLoader(name, additive) is called when a scene load takes effect (at the start
-//   of the frame after LoadLevel*; an async load once allowSceneActivation is true).
+//   of the frame after LoadLevel*; an async load once allowSceneActivation is true). Default:
+//   SceneLoader.load (Scenes.cs), the scene classes found by their moniker.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -23,10 +24,10 @@ namespace UnityEngine
 
 	public static class Application
 	{
-		/// <summary>Host hook: loads the scene of that name (additive or not). Without it a load
-		/// only records loadedLevelName (a non-additive load still destroys the objects that are not
-		/// DontDestroyOnLoad).</summary>
-		public static Action<string, bool> sceneLoader;
+		/// <summary>Host hook: loads the scene of that name (additive or not), by default
+		/// SceneLoader.load. Set to null, a load only records loadedLevelName (a non-additive load
+		/// still destroys the objects that are not DontDestroyOnLoad).</summary>
+		public static Action<string, bool> sceneLoader = SceneLoader.load;
 
 		private sealed class LevelLoad
 		{
@@ -154,6 +155,7 @@ namespace UnityEngine
 		internal static void resetState()
 		{
 			loads_.Clear();
+			SceneLoader.clear();
 			loadedLevelName_ = string.Empty;
 		}
 	}

@@ -324,7 +324,7 @@ namespace UnityEngine
 			}
 			foreach( RequireComponent req in t.GetCustomAttributes( typeof( RequireComponent ), true ) ) {
 				foreach( var r in req.types_ ) {
-					if( r != null && (object)go.GetComponent( r ) == null ) {
+					if( r != null && (object)go.findComponent( r ) == null ) {
 						addComponent( go, r );
 					}
 				}

@@ -23,6 +23,10 @@ namespace UnityEngine
 		internal bool persistent_;
 		// Asset objects (Resources placeholders) are outside the scene: no life cycle, not found.
 		internal bool isAsset_;
+		// A blank stand-in for scene or prefab content (SceneLoader): GetComponent adds what is
+		// missing. Depth: its level below the scene root or asset it belongs to.
+		internal bool placeholder_;
+		internal int placeholderDepth_;
 
 		public GameObject() : this( "New Game Object", false )
 		{
@@ -115,6 +119,16 @@ namespace UnityEngine
 
 		public Component GetComponent( Type type )
 		{
+			var c = findComponent( type );
+			if( (object)c == null && placeholder_ && (object)type != null ) {
+				c = SceneLoader.addTo( this, type );
+			}
+			return c;
+		}
+
+		// GetComponent without adding to a placeholder.
+		internal Component findComponent( Type type )
+		{
 			if( type == null ) {
 				return null;
 			}
@@ -166,15 +180,24 @@ namespace UnityEngine
 
 		public Component GetComponentInChildren( Type type )
 		{
+			var c = findInChildren( type );
+			if( (object)c == null && placeholder_ && activeInHierarchy && (object)type != null ) {
+				c = SceneLoader.addTo( this, type );
+			}
+			return c;
+		}
+
+		private Component findInChildren( Type type )
+		{
 			if( !activeInHierarchy ) {
 				return null;
 			}
-			var c = GetComponent( type );
+			var c = findComponent( type );
 			if( (object)c != null ) {
 				return c;
 			}
 			foreach( var child in transform_.children_ ) {
-				c = child.gameObject_.GetComponentInChildren( type );
+				c = child.gameObject_.findInChildren( type );
 				if( (object)c != null ) {
 					return c;
 				}

@@ -69,6 +69,8 @@ namespace UnityEngine
 			go.layer_ = src.layer_;
 			go.tag_ = src.tag_;
 			go.hideFlags = src.hideFlags;
+			go.placeholder_ = src.placeholder_;
+			go.placeholderDepth_ = src.placeholderDepth_;
 			var st = src.transform_;
 			var t = go.transform_;
 			t.localPosition_ = st.localPosition_;

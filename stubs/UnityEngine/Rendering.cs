@@ -577,7 +577,7 @@ namespace UnityEngine
 					if( go.destroyed_ || !go.activeInHierarchy ) {
 						continue;
 					}
-					var cam = go.GetComponent<Camera>();
+					var cam = go.findComponent( typeof( Camera ) ) as Camera;
 					if( isNull( cam ) || !cam.enabled_ ) {
 						continue;
 					}

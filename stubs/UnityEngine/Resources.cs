@@ -2,13 +2,16 @@
 //
 // Settings (environment variables):
 //   UNITY_RESOURCES_PATH  folder whose files Resources.Load answers as TextAssets
-//                         (path, path.bytes, path.txt or path.json).
+//                         (path, path.bytes, path.txt or path.json); default: the folder
+//                         Resources beside the program, if there is one. A ScriptableObject is
+//                         read from path.json, an object holding its serialized fields by name.
 // Host hooks:
 //   Resources.loader(path, type)     answers Resources.Load; a null answer falls back to the default.
 //   Resources.allLoader(path, type)  answers Resources.LoadAll; null falls back to the default.
-// Default: a TextAsset from the resources folder if the file exists, otherwise a blank placeholder
-// of the requested type (never null for art: GameObject, textures, sprites, materials, shaders,
-// audio clips, ScriptableObjects...). Loads of the same path and type answer the same object.
+// Default: a TextAsset (or ScriptableObject) from the resources folder if the file exists,
+// otherwise a blank placeholder of the requested type (never null for art: GameObject, textures,
+// sprites, materials, shaders, audio clips, ScriptableObjects...); a placeholder prefab adds the
+// components asked of it (Scenes.cs). Loads of the same path and type answer the same object.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -60,11 +63,13 @@ namespace UnityEngine
 		// Objects answered so far, by path (a later load of the path answers the same object).
 		private static readonly Dictionary<string, List<Object>> cache_ = new Dictionary<string, List<Object>>();
 
-		// Untyped loads of a missing file: what the top folder holds (null: data, not art).
+		// Untyped loads of a missing file: what the top folder holds (null: data, not art; sound
+		// clips are TextAssets, a blank one is empty).
 		private static readonly Dictionary<string, Type> folderTypes_ = new Dictionary<string, Type>( StringComparer.OrdinalIgnoreCase ) {
 			{ "textures", typeof( Texture2D ) },
 			{ "shaders", typeof( Shader ) },
 			{ "scenario", null },
+			{ "sound", typeof( TextAsset ) },
 		};
 
 		public static Object Load( string path )
@@ -155,7 +160,10 @@ namespace UnityEngine
 		{
 			string root = Environment.GetEnvironmentVariable( "UNITY_RESOURCES_PATH" );
 			if( string.IsNullOrEmpty( root ) ) {
-				return null;
+				root = Path.Combine( AppContext.BaseDirectory, "Resources" );
+				if( !Directory.Exists( root ) ) {
+					return null;
+				}
 			}
 			return Path.Combine( root, path.Replace( '/', Path.DirectorySeparatorChar ) );
 		}
@@ -199,6 +207,11 @@ namespace UnityEngine
 				if( file != null ) {
 					o = new TextAsset( lastName( path ), File.ReadAllBytes( file ) );
 				}
+			} else if( typeof( ScriptableObject ).IsAssignableFrom( type ) && !type.IsAbstract ) {
+				string full = resolve( path );
+				if( full != null && File.Exists( full + ".json" ) ) {
+					o = scriptable( lastName( path ), type, File.ReadAllText( full + ".json" ) );
+				}
 			}
 			if( (object)o == null ) {
 				o = placeholder( path, type );
@@ -207,6 +220,28 @@ namespace UnityEngine
 				cached.Add( o );
 			}
 			return o;
+		}
+
+		// A ScriptableObject asset: its serialized fields (public or [SerializeField]) from the
+		// JSON object's members of the same names; then Awake and OnEnable, as after loading.
+		private static Object scriptable( string name, Type type, string json )
+		{
+			var so = (ScriptableObject)Activator.CreateInstance( type, true );
+			so.name_ = name;
+			const System.Reflection.BindingFlags flags = System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.DeclaredOnly;
+			using( var doc = System.Text.Json.JsonDocument.Parse( json ) ) {
+				for( var t = type; t != null && t != typeof( ScriptableObject ); t = t.BaseType ) {
+					foreach( var f in t.GetFields( flags ) ) {
+						System.Text.Json.JsonElement e;
+						if( ( f.IsPublic || f.IsDefined( typeof( SerializeField ), true ) ) && !f.IsInitOnly && doc.RootElement.TryGetProperty( f.Name, out e ) ) {
+							f.SetValue( so, System.Text.Json.JsonSerializer.Deserialize( e.GetRawText(), f.FieldType ) );
+						}
+					}
+				}
+			}
+			Engine.callMessage( so, "Awake" );
+			Engine.callMessage( so, "OnEnable" );
+			return so;
 		}
 
 		private static Object placeholder( string path, Type type )
@@ -220,16 +255,19 @@ namespace UnityEngine
 				if( type == null ) {
 					return null;
 				}
+				if( type == typeof( TextAsset ) ) {
+					return new TextAsset( name, null );
+				}
 			}
 			if( type == typeof( GameObject ) ) {
-				return new GameObject( name, true );
+				return new GameObject( name, true ) { placeholder_ = true };
 			}
 			if( typeof( Component ).IsAssignableFrom( type ) ) {
 				if( type.IsAbstract ) {
 					return null;
 				}
-				var go = new GameObject( name, true );
-				return go.AddComponent( type );
+				var go = new GameObject( name, true ) { placeholder_ = true };
+				return go.GetComponent( type );
 			}
 			if( type == typeof( Texture2D ) || type == typeof( Texture ) ) {
 				return new Texture2D( 32, 32 ) { name = name };

@@ -127,7 +127,8 @@ namespace UnityEngine
 			return children_.ToArray().GetEnumerator();
 		}
 
-		// Finds a child by name, or a descendant by a "a/b/c" path of names (inactive ones too).
+		// Finds a child by name, or a descendant by a "a/b/c" path of names (inactive ones too); on
+		// a placeholder, a missing child is made.
 		public Transform Find( string name )
 		{
 			if( name == null ) {
@@ -146,7 +147,11 @@ namespace UnityEngine
 					}
 				}
 				if( (object)next == null ) {
-					return null;
+					// A placeholder has every child asked of it (Scenes.cs).
+					if( !t.gameObject_.placeholder_ ) {
+						return null;
+					}
+					next = SceneLoader.blank( part, t.gameObject_, t.gameObject_.placeholderDepth_ + 1 ).transform_;
 				}
 				t = next;
 			}

@@ -760,7 +760,7 @@ namespace game.character
 		/// Hides broken parts before the rage tint is applied. Only parts marked broken with HP at
 		/// or below 0 are hidden.
 		/// </summary>
-		public void checkBrokenParts(SsSprite sprite, game.scene.battle2.Battle system)
+		public void checkBrokenParts(SsSprite sprite, game.scene.battle2.Battle system = null)
 		{
 			foreach (EnemyPart part in parts_)
 			{

@@ -1140,7 +1140,7 @@ namespace game.common
 			get { return spriteStudio_; }
 		}
 
-		public SsSprite playEffect( GameObject parent, string effectName, Vector2 coord, int count )
+		public SsSprite playEffect( GameObject parent, string effectName, Vector2 coord, int count = 1 )
 		{
 			GameObject obj = new GameObject( effectName );
 			obj.transform.parent = parent.transform;

@@ -124,6 +124,17 @@ namespace game.common
         }
 
         /// <summary>
+        /// key に登録されたテクスチャを newKey に付け替える
+        /// </summary>
+        public void replaceDictionaryKey(string key, string newKey) {
+            Texture2D texture;
+            if (textures_.TryGetValue(key, out texture)) {
+                textures_.Remove(key);
+                textures_[newKey] = texture;
+            }
+        }
+
+        /// <summary>
         /// The indexer read throws if key is absent when isDispose is true; with isDispose false a
         /// missing key is simply added.
         /// </summary>

@@ -9,12 +9,17 @@
 //   headers = "content-type: application/octet-stream" (WWWBehaviour),
 //             "SP-UUID: " SaveData.unique ("" for a user not created yet, and during transfer),
 //             "SP-HASH: " lower-case hex of Serializer.toHash(body), HMAC-SHA1 of the body as sent.
-//   The body is keyed (Constant.kWebCryptoKey, the session's shared key) exactly when SP-UUID is
-//   not empty: createUser and the transfer calls clear both before they connect.
+//   Key: Constant.kWebCryptoKey, the sharedSecurityKey of the session reply, or none (null) with
+//   SP-UUID "": Title clears the key before createUser and the transfer calls, which go without a
+//   user id. So the server keys by SP-UUID: "" unkeyed (toHash then uses Serializer's fallback
+//   key), otherwise the last session key of that user (the session names the user by fullUnique).
 //
 // Reply (HTTP 200)
 //   body    = Serializer.getEncryptHashedData(Serializer.make(reply)), with the request's key
-//   reply   = { "status": int, "error": string (may be absent), "Class#method": Dictionary per call }
+//   reply   = { "status": int, "error": string (may be absent),
+//               "Class#method": Dictionary, the reply of each call by its wire name ("Unit#evolve") }
+//   Values carry the exact types callers cast to (int, long, bool, string, int[], long[],
+//   string[], Dictionary<string,object>, Dictionary<string,object>[]).
 //   headers = "SP-HASH: " lower-case hex of Serializer.toHash(body), with the request's key.
 //
 // Codes

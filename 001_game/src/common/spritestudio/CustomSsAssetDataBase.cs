@@ -7,6 +7,14 @@ using game.util;
 
 namespace game.common.spritestudio {
 public class CustomSsAssetDataBase : MonoBehaviour {
+	/// <summary>
+	/// スプライト生成用のテクスチャキー
+	/// </summary>
+	public class SpriteCreater {
+		public string assetName = "CustomSsSprite";
+	}
+	private SpriteCreater spriteCreater_ = new SpriteCreater();
+	public SpriteCreater CustomSsSpriteCreater { get { return spriteCreater_; } }
 	[SerializeField]
 	private List<SsAnimation> animationList_;
 	private Dictionary<string, SsAnimation> animations_

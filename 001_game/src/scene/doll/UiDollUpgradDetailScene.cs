@@ -1,7 +1,6 @@
 namespace game.scene.doll
 {
 	using dialog;
-	using dialog.android;
 	using game.character;
 	using game.common;
 	using game.common.delivery;

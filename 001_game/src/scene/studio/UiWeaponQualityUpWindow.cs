@@ -123,7 +123,7 @@ namespace game.scene.studio
 			weapon1IconParam.id_ = 0;
 			weapon1IconParam.weapon_ = selectWeapon_;
 			iconSetter.setup(weapon1IconParent_, weapon1IconParam, true);
-			iconSetter.setupDepth(weapon1IconParent_, constDepth:2);
+			iconSetter.setupDepth(weapon1IconParent_, depth:2);
 			
 			UILabel weapon2NameLabel = weapon2NameParent_.GetComponent<UILabel>(); 
 			weapon2NameLabel.text = nextWeaponData.name_;
@@ -134,7 +134,7 @@ namespace game.scene.studio
 			// shows the next stage.
 			weapon2IconParam.weapon_ = selectWeapon_;
 			iconSetter.setup(weapon2IconParent_, weapon2IconParam, true);
-			iconSetter.setupDepth(weapon2IconParent_, constDepth:2);
+			iconSetter.setupDepth(weapon2IconParent_, depth:2);
 			
 			
 			UILabel needCoinLabel = needCoinParent_.GetComponent<UILabel>();

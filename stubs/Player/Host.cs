@@ -1,0 +1,231 @@
+// Stand-in for the Unity player: the host loop. It loads a scene, runs the engine's frames at
+// Application.targetFrameRate in real time, and carries out the typed commands (DESIGN.md, "The
+// host"). Program.cs reads them from standard input; tests call command() directly.
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.Globalization;
+using System.Reflection;
+using System.Text;
+using System.Threading;
+using UnityEngine;
+
+namespace host
+{
+	public sealed class Host
+	{
+		// Frame rate while the game has set none.
+		public const int kDefaultFrameRate = 30;
+
+		private readonly Stopwatch clock_ = Stopwatch.StartNew();
+		private bool quit_;
+
+		/// <summary>A fresh engine (every object and load of an earlier host is gone).</summary>
+		public Host()
+		{
+			// The scene classes are found among the loaded assemblies: the game's must be one.
+			GC.KeepAlive( typeof( game.common.SceneName ) );
+			Engine.reset();
+		}
+
+		/// <summary>Set by the command quit.</summary>
+		public bool quit
+		{
+			get { return quit_; }
+		}
+
+		/// <summary>Loads the scene as the player loads its first one, and runs the frame in
+		/// which it starts.</summary>
+		public void load( string scene )
+		{
+			Application.LoadLevel( scene );
+			frame();
+		}
+
+		/// <summary>Runs one frame, then sleeps out the rest of the frame's time.</summary>
+		public void frame()
+		{
+			double start = clock_.Elapsed.TotalSeconds;
+			Engine.frame();
+			int rate = Application.targetFrameRate > 0 ? Application.targetFrameRate : kDefaultFrameRate;
+			double rest = start + 1.0 / rate - clock_.Elapsed.TotalSeconds;
+			if( rest > 0 ) {
+				Thread.Sleep( TimeSpan.FromSeconds( rest ) );
+			}
+		}
+
+		/// <summary>Runs frames for that many real seconds.</summary>
+		public void run( double seconds )
+		{
+			double end = clock_.Elapsed.TotalSeconds + seconds;
+			do {
+				frame();
+			} while( clock_.Elapsed.TotalSeconds < end );
+		}
+
+		/// <summary>Carries out one command line; answers what it prints (may be empty).</summary>
+		public string command( string line )
+		{
+			line = ( line ?? string.Empty ).Trim();
+			if( line.Length == 0 || line[0] == '#' ) {
+				return string.Empty;
+			}
+			var parts = line.Split( new char[] { ' ', '\t' }, 3, StringSplitOptions.RemoveEmptyEntries );
+			string arg1 = parts.Length > 1 ? parts[1] : null;
+			string rest = parts.Length > 2 ? parts[2] : null;
+			switch( parts[0] ) {
+			case "scenes":
+				return string.Join( "\n", SceneLoader.names() );
+			case "show":
+				return show();
+			case "press":
+				if( arg1 == null ) {
+					return "usage: press HANDLER [ARG]";
+				}
+				return press( arg1, rest );
+			case "click":
+				if( arg1 == null ) {
+					return "usage: click PATH";
+				}
+				return click( arg1 );
+			case "type":
+				if( arg1 == null ) {
+					return "usage: type PATH TEXT";
+				}
+				return type( arg1, rest ?? string.Empty );
+			case "wait":
+				double seconds;
+				if( arg1 == null || !double.TryParse( arg1, NumberStyles.Float, CultureInfo.InvariantCulture, out seconds ) ) {
+					return "usage: wait SECONDS";
+				}
+				run( seconds );
+				return string.Empty;
+			case "quit":
+				quit_ = true;
+				return string.Empty;
+			default:
+				return "unknown command: " + parts[0] + " (scenes, show, press, click, type, wait, quit)";
+			}
+		}
+
+		//------------------------------------------------------------------
+		// commands
+
+		// The active labels' texts and inputs' values, by object path, in creation order.
+		private static string show()
+		{
+			var lines = new List<string>();
+			foreach( var label in UnityEngine.Object.FindObjectsOfType<UILabel>() ) {
+				if( label.text.Length > 0 ) {
+					lines.Add( path( label.gameObject ) + ": " + escape( label.text ) );
+				}
+			}
+			foreach( var input in UnityEngine.Object.FindObjectsOfType<UIInput>() ) {
+				lines.Add( path( input.gameObject ) + " [input]: " + escape( input.value ) );
+			}
+			return string.Join( "\n", lines );
+		}
+
+		// A tap on a button wired by the scene file: the handler on the topmost scene that has it,
+		// sent as SceneBase sends it, and not while that scene is paused.
+		private static string press( string handler, string arg )
+		{
+			var scenes = SceneLoader.scenes();
+			MonoBehaviour scene = null;
+			MethodInfo method = null;
+			for( int i = scenes.Length - 1; i >= 0 && method == null; --i ) {
+				method = handlerOf( scenes[i].GetType(), handler, arg != null );
+				scene = scenes[i];
+			}
+			if( method == null ) {
+				return "no loaded scene has " + handler;
+			}
+			if( isPaused( scene ) ) {
+				return scene.name + " is paused: " + handler + " not called";
+			}
+			if( arg == null ) {
+				scene.SendMessage( handler );
+				return string.Empty;
+			}
+			object value = arg;
+			var ps = method.GetParameters();
+			if( ps.Length == 1 && typeof( UnityEngine.Object ).IsAssignableFrom( ps[0].ParameterType ) ) {
+				var go = GameObject.Find( arg );
+				if( go == null ) {
+					return "no object at " + arg;
+				}
+				value = ps[0].ParameterType.IsInstanceOfType( go ) ? (object)go : go.GetComponent( ps[0].ParameterType );
+			}
+			scene.SendMessage( handler, value );
+			return string.Empty;
+		}
+
+		// A tap on an object: OnClick to its scripts, as NGUI's UICamera sends it.
+		private static string click( string objectPath )
+		{
+			var go = GameObject.Find( objectPath );
+			if( go == null ) {
+				return "no object at " + objectPath;
+			}
+			go.SendMessage( "OnClick", SendMessageOptions.DontRequireReceiver );
+			return string.Empty;
+		}
+
+		private static string type( string objectPath, string text )
+		{
+			var go = GameObject.Find( objectPath );
+			var input = go == null ? null : go.GetComponent<UIInput>();
+			if( input == null ) {
+				return "no input at " + objectPath;
+			}
+			input.value = text;
+			input.Submit();
+			return string.Empty;
+		}
+
+		//------------------------------------------------------------------
+		// helpers
+
+		// A method of that name that a press can call (with an argument: one taking one).
+		private static MethodInfo handlerOf( Type t, string name, bool withArg )
+		{
+			const BindingFlags flags = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly;
+			MethodInfo any = null;
+			for( var c = t; c != null && c != typeof( MonoBehaviour ); c = c.BaseType ) {
+				foreach( var m in c.GetMethods( flags ) ) {
+					int n = m.GetParameters().Length;
+					if( m.Name != name || n > 1 || m.IsGenericMethodDefinition ) {
+						continue;
+					}
+					if( n == ( withArg ? 1 : 0 ) ) {
+						return m;
+					}
+					any = any ?? m;
+				}
+			}
+			return any;
+		}
+
+		// SceneBase.isPause (a transition, or the fader showing); other scenes never pause.
+		private static bool isPaused( MonoBehaviour scene )
+		{
+			var p = scene.GetType().GetProperty( "isPause", BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic );
+			return p != null && p.PropertyType == typeof( bool ) && (bool)p.GetValue( scene );
+		}
+
+		private static string path( GameObject go )
+		{
+			var names = new List<string>();
+			for( var t = go.transform; t != null; t = t.parent ) {
+				names.Add( t.name );
+			}
+			names.Reverse();
+			return string.Join( "/", names );
+		}
+
+		private static string escape( string text )
+		{
+			return text.Replace( "\r", "" ).Replace( "\n", "\\n" );
+		}
+	}
+}

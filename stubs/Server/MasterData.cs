@@ -1,0 +1,494 @@
+// Stand-in for the game server: a small master data set, a few rows a table, with exactly the keys
+// and value types the game's parsers read (data/*.cs, UnitData.cs, WeaponData.cs).
+using System;
+using System.Collections.Generic;
+
+namespace server
+{
+	public static class MasterData
+	{
+		public const int kVersion = 1;
+
+		// Player and table sizes
+		public const int kBaseAP = 20;
+		public const int kDollBox = 50;
+		public const int kWeaponBox = 50;
+		public const int kFriendBox = 20;
+		public const int kMaxBP = 5;
+		public const long kAPTime = 300000;
+		public const long kBPTime = 1800000;
+
+		// Items: BP recovery (small, large) and AP recovery
+		public const int kItemBPSmall = 1;
+		public const int kItemBPLarge = 2;
+		public const int kItemAP = 3;
+
+		// Materials the workbench always takes beside its key material
+		public const int kMaterialMineral = 1;
+		public const int kMaterialMagic = 2;
+		public const int kMaterialCreature = 3;
+
+		// Shop rows bought with crystals (Purchase.buy)
+		public const int kShopContinue = 101;
+		public const int kShopDollBox = 102;
+		public const int kShopWeaponBox = 103;
+		public const int kShopFriendBox = 104;
+		public const int kShopQuickCraft = 105;
+		public const int kShopBench1 = 106;
+		public const int kShopBench2 = 107;
+		public const int kShopAP = 108;
+
+		public const int kRaidBoss = 47;
+
+		/// <summary>
+		/// The tables of Define.get, by the tag of their "-version" key and their rows' key.
+		/// </summary>
+		public static readonly string[] kTags = {
+			"Weapons", "Units", "ActiveSkills", "PassiveSkills", "SpecialBlows", "Items", "Materials",
+			"Summons", "Backgrounds", "Gachas", "Enemies", "EnemyAIs", "EnemysParts", "EnemyAnger",
+		};
+
+		public static readonly Dictionary<string, Dictionary<string, object>[]> tables = new Dictionary<string, Dictionary<string, object>[]> {
+			{ "Units", new[] {
+				unit(1, "アマネ", 1, 1, 1, 101, 5, new[] { 2 }, 1000),
+				unit(2, "カエデ", 2, 2, 2, 102, 0, new int[0], 0),
+				unit(3, "シオン", 2, 3, 3, 103, 0, new int[0], 0),
+				unit(4, "ミコト", 3, 4, 4, 104, 0, new int[0], 0),
+				unit(5, "アマネ・改", 2, 1, 1, 101, 0, new int[0], 0),
+				unit(6, "ヒカリ", 4, 5, 1, 101, 0, new int[0], 0),
+			} },
+			{ "Weapons", new[] {
+				weapon(101, "木の剣", 1, 1, 0, 0),
+				weapon(102, "木の槌", 1, 2, 0, 0),
+				weapon(103, "木の槍", 1, 3, 0, 0),
+				weapon(104, "木の杖", 1, 4, 0, 0),
+				weapon(111, "鉄の剣", 2, 1, 112, 500),
+				weapon(112, "鋼の剣", 3, 1, 0, 0),
+				weapon(121, "鉄の槍", 2, 3, 0, 0),
+			} },
+			{ "Enemies", new[] {
+				enemy(45, "スライム", 1),
+				enemy(46, "ゴブリン", 2),
+				enemy(47, "オーガ", 3),
+			} },
+			{ "ActiveSkills", new[] { skill(1, "たいあたり", "敵一体に攻撃する。") } },
+			{ "PassiveSkills", new[] { skill(1, "がんばり", "攻撃力が少し上がる。") } },
+			{ "SpecialBlows", new[] { skill(1, "必殺剣", "敵一体に大ダメージ。"), skill(2, "武器破壊", "部位を破壊する。") } },
+			{ "Summons", new[] { skill(1, "火の精霊", "敵全体に火の攻撃。") } },
+			{ "Items", new[] {
+				row("id", kItemBPSmall, "name", "BP回復薬(小)", "effect", 1, "amount", 1),
+				row("id", kItemBPLarge, "name", "BP回復薬(大)", "effect", 1, "amount", 5),
+				row("id", kItemAP, "name", "AP回復薬", "effect", 2, "amount", 0),
+			} },
+			{ "Materials", new[] {
+				material(kMaterialMineral, "鉱石", 1, 10),
+				material(kMaterialMagic, "魔石", 1, 10),
+				material(kMaterialCreature, "獣の牙", 1, 10),
+				material(11, "鉄鉱石", 2, 50),
+				material(12, "古木", 2, 50),
+			} },
+			{ "Backgrounds", new[] { row("id", 1, "fever", 1, "system", 1) } },
+			{ "Gachas", new[] {
+				// enddate is a span in hours after startdate: open from 1970 on for a century.
+				row("id", 1, "time", 0, "startdate", 1L, "enddate", 1000000, "texture", 1),
+				row("id", 2, "time", 0, "startdate", 1L, "enddate", 1000000, "texture", 2),
+			} },
+			{ "GachaSets", new[] {
+				row("id", 1, "gatyabaseid", 1, "costid", 1, "ticketcount", 5, "repeat", 1),
+				row("id", 2, "gatyabaseid", 1, "costid", 1, "ticketcount", 50, "repeat", 10),
+				row("id", 3, "gatyabaseid", 2, "costid", 2, "ticketcount", 200, "repeat", 1),
+			} },
+			{ "EnemyAIs", new[] {
+				row("id", 1, "routine", "always use 1"),
+				row("id", 10001, "routine", "always use 1"),
+			} },
+			{ "EnemysParts", new Dictionary<string, object>[0] },
+			{ "EnemysPartsDrop", new Dictionary<string, object>[0] },
+			{ "EnemyAnger", new[] {
+				row("id", 1, "angersetid", 1, "angerflag", 1, "angerflagpoint", 50, "angerendattackcount", 3, "angerinterval", 2),
+			} },
+			{ "EnemyAngerSet", new[] {
+				row("id", 1, "motiontype", 1, "attack", 120, "defense", 100, "heal", 100, "speed", 100,
+					"resistfire", 0, "resistwater", 0, "resistwind", 0, "resistlight", 0, "resistdark", 0,
+					"resistnone", 0, "resistslash", 0, "resisthit", 0, "resistpierce", 0),
+			} },
+		};
+
+		/// <summary>
+		/// Gacha draws: master unit id and weight.
+		/// </summary>
+		public static readonly int[,] kGachaPool = { { 1, 30 }, { 2, 25 }, { 3, 25 }, { 4, 15 }, { 6, 5 } };
+
+		/// <summary>
+		/// Workbench: the weapon each key material makes (0: no key material).
+		/// </summary>
+		public static readonly Dictionary<int, int> kRecipes = new Dictionary<int, int> {
+			{ 0, 101 }, { 11, 111 }, { 12, 121 },
+		};
+		public const long kCraftTime = 30 * 60 * 1000L;
+		public const int kCraftCoinPerMaterial = 10;
+
+		// ---- quests ----
+
+		public static readonly Dictionary<string, object>[] questWorlds = {
+			row("id", 1, "name", "はじまりの大地", "x", 0, "y", 0),
+		};
+
+		public static readonly Dictionary<string, object>[] questAreas = {
+			row("id", 1, "worldid", 1, "x", 100, "y", 100, "name", "始まりの森", "text", "静かな森。"),
+			row("id", 2, "worldid", 1, "x", 300, "y", 150, "name", "古の遺跡", "text", "崩れた遺跡。"),
+		};
+
+		public static readonly Dictionary<string, object>[] quests = {
+			quest(1, 1, "森の入口", 1, true, 100, 200, null),
+			quest(2, 1, "森の奥", 2, true, 150, 300, new[] { 1 }),
+			quest(3, 2, "遺跡の門", 3, true, 200, 400, new[] { 2 }),
+			quest(4, 2, "遺跡の探索", 2, false, 120, 500, new[] { 1 }),
+		};
+
+		public static readonly Dictionary<string, object>[] subQuestAreas = {
+			row("id", 101, "worldid", 1, "x", 0, "y", 0, "name", "外伝", "text", "もう一つの物語。"),
+		};
+
+		public static readonly Dictionary<string, object>[] subQuests = {
+			quest(1001, 101, "外伝 第一話", 1, false, 100, 200, null),
+		};
+
+		public static readonly Dictionary<string, object>[] eventQuestAreas = {
+			row("id", 201, "worldid", 1, "x", 0, "y", 0, "name", "イベント", "text", "期間限定。",
+				"startdate", 0L, "enddate", 4102444800000L, "startday", "-"),
+		};
+
+		public static readonly Dictionary<string, object>[] eventQuests = {
+			quest(2001, 201, "限定クエスト", 3, false, 300, 1000, null),
+		};
+
+		public static readonly Dictionary<string, object>[] raidWorlds = {
+			row("id", 9, "name", "レイド", "x", 0, "y", 0, "areas", new[] {
+				row("id", 901, "worldid", 9, "x", 0, "y", 0, "name", "オーガ襲来", "text", "大きな敵が現れた。",
+					"startdate", 0L, "enddate", 4102444800000L, "startday", "-"),
+			}),
+		};
+
+		/// <summary>
+		/// Rewards of a quest's first clear (the "rewards" rows of Quest.begin): reward set id to
+		/// free crystals.
+		/// </summary>
+		public static readonly Dictionary<int, int> kFirstClearCrystals = new Dictionary<int, int> { { 1, 5 } };
+
+		/// <summary>
+		/// A quest row as Quest.begin sends it: the fragment row and its enemies, rewards,
+		/// background and panel rates.
+		/// </summary>
+		public static Dictionary<string, object> questBattle(Dictionary<string, object> quest)
+		{
+			var q = new Dictionary<string, object>(quest);
+			var id = (int)q["id"];
+			var boss = id >= 3 ? 47 : 46;
+			q["enemies"] = new[] {
+				enemySet(id * 10 + 1, 1, false, new[] { 45, 45 }, 1),
+				enemySet(id * 10 + 2, 2, true, new[] { boss }, 3),
+			};
+			q["rewards"] = new[] { row("id", 1, "text", "神晶石×5") };
+			q["background"] = new[] { row("id", 1, "fever", 1, "system", 1) };
+			q["panelrate"] = row("id", 1, "slash", 25, "hit", 25, "pierce", 25, "heart", 25, "link1", 10, "link2", 5);
+			return q;
+		}
+
+		public static Dictionary<string, object> findQuest(int id)
+		{
+			foreach (var list in new[] { quests, subQuests, eventQuests }) {
+				foreach (var q in list) {
+					if ((int)q["id"] == id) {
+						return q;
+					}
+				}
+			}
+			return null;
+		}
+
+		// ---- shrines, missions, banners, shop ----
+
+		public static readonly Dictionary<string, object> shrines = row(
+			"define_shrine", new[] {
+				shrine(1, "サクヤ", 1, 1),
+				shrine(2, "ツバキ", 2, 2),
+				shrine(3, "ユズリハ", 3, 3),
+			},
+			"define_shrinetouch", new[] {
+				touch(101, 1, 1, "いらっしゃい。"), touch(102, 1, 3, "ありがとう！"),
+				touch(201, 2, 1, "あら、こんにちは。"), touch(202, 2, 3, "嬉しいわ。"),
+				touch(301, 3, 1, "……どうも。"), touch(302, 3, 3, "……悪くない。"),
+			},
+			"define_presentitem", new[] {
+				row("id", 1, "name", "花束", "text", "きれいな花束。"),
+				row("id", 2, "name", "お菓子", "text", "甘いお菓子。"),
+			});
+
+		public static readonly long[] kMikoLevels = { 0, 100, 300, 600, 1000, 1500, 2100, 2800, 3600, 4500 };
+
+		public static readonly Dictionary<string, object> missions = row(
+			"define_missionset", new[] {
+				row("id", 1, "itemtype", 8, "itemid", 0, "amount", 5),
+			},
+			"define_mission", new[] {
+				row("id", 1, "missionsetid", 1, "text", "クエストを1回クリアする", "condition", 1, "parameter1", 1,
+					"parameter2", 0, "parameter3", 0, "itemtype", 2, "itemid", 0, "amount", 1000, "nextsceneid", 1),
+				row("id", 2, "missionsetid", 1, "text", "ドールを1回強化する", "condition", 2, "parameter1", 1,
+					"parameter2", 0, "parameter3", 0, "itemtype", 1, "itemid", kMaterialMineral, "amount", 5, "nextsceneid", 2),
+			});
+
+		public static readonly Dictionary<string, object>[] banners = {
+			row("id", 1, "sceneid", 1, "nextsceneid", 3, "texturename", "banner_001", "time", 0, "startdate", 0L, "enddate", 0),
+		};
+
+		public static readonly Dictionary<string, object>[] shop = {
+			shopRow(kShopContinue, "コンティニュー", 5),
+			shopRow(kShopDollBox, "ドール枠拡大", 10),
+			shopRow(kShopWeaponBox, "武器枠拡大", 10),
+			shopRow(kShopFriendBox, "フレンド枠拡大", 10),
+			shopRow(kShopQuickCraft, "武器高速製作", 5),
+			shopRow(kShopBench1, "作業台", 30),
+			shopRow(kShopBench2, "作業台", 30),
+			shopRow(kShopAP, "AP回復", 5),
+			shopRow(1, "BP回復薬(小)", 2, row("id", 1, "itemtype", 3, "itemid", kItemBPSmall, "amount", 1)),
+			shopRow(2, "BP回復薬(大)", 5, row("id", 2, "itemtype", 3, "itemid", kItemBPLarge, "amount", 1)),
+			shopRow(201, "花束", 3, row("id", 201, "itemtype", 4, "itemid", 1, "amount", 1)),
+			shopRow(202, "お菓子", 3, row("id", 202, "itemtype", 4, "itemid", 2, "amount", 1)),
+		};
+
+		public static readonly Dictionary<string, object>[] products = {
+			row("id", 1, "name", "神晶石10個", "productid", "crystal_010", "buystone", 10, "servicestone", 0, "price", 120),
+			row("id", 2, "name", "神晶石50個", "productid", "crystal_050", "buystone", 50, "servicestone", 5, "price", 500),
+		};
+
+		/// <summary>
+		/// Codes for Present.inputCode: what each puts in the mailbox (type, id, amount).
+		/// </summary>
+		public static readonly Dictionary<string, int[]> kSerials = new Dictionary<string, int[]> {
+			{ "WELCOME", new[] { 8, 0, 10 } },
+			{ "COINS", new[] { 2, 0, 5000 } },
+		};
+
+		// ---- login bonus ----
+
+		public static readonly Dictionary<string, object>[] loginMilestones = {
+			row("t", 8, "i", 0, "a", 10),
+			row("t", 3, "i", kItemAP, "a", 2),
+			row("t", 8, "i", 0, "a", 20),
+			row("t", 1, "i", 11, "a", 10),
+			row("t", 8, "i", 0, "a", 30),
+			row("t", 8, "i", 0, "a", 50),
+		};
+
+		public static readonly Dictionary<string, object>[] loginDaily = {
+			row("t", 2, "i", 0, "a", 1000),
+			row("t", 1, "i", kMaterialMineral, "a", 5),
+			row("t", 1, "i", kMaterialMagic, "a", 5),
+			row("t", 1, "i", kMaterialCreature, "a", 5),
+			row("t", 3, "i", kItemBPSmall, "a", 1),
+		};
+
+		// ---- experience ----
+
+		public static readonly long[] playerLevels = levels(99, 100);
+
+		public static long[] unitLevels(int rare)
+		{
+			return levels(10 + rare * 10, 20 * rare);
+		}
+
+		public static long[] weaponLevels(int rare)
+		{
+			return levels(10 + rare * 10, 15 * rare);
+		}
+
+		public static Dictionary<string, object> experienceTable()
+		{
+			var et = new Dictionary<string, object>();
+			et["playerlv"] = playerLevels;
+			for (var i = 1; i <= 7; ++i) {
+				et["unitrare" + i] = unitLevels(i);
+				et["weaponrare" + i] = weaponLevels(i);
+			}
+			et["mikolv"] = kMikoLevels;
+			return et;
+		}
+
+		/// <summary>
+		/// The level a total reaches with a table of cumulative totals (as game.common.Level).
+		/// </summary>
+		public static int levelOf(long[] table, long exp)
+		{
+			var level = 1;
+			while (level < table.Length && table[level] <= exp) {
+				++level;
+			}
+			return level;
+		}
+
+		/// <summary>
+		/// first at level 1, last at the highest level, linear between (as game.Calculation).
+		/// </summary>
+		public static long byLevel(int level, int max, long first, long last)
+		{
+			if (max <= 1) {
+				return first;
+			}
+			return first + (last - first) * (level - 1) / (max - 1);
+		}
+
+		public static Dictionary<string, object> unitRow(int sid)
+		{
+			return find(tables["Units"], sid);
+		}
+
+		public static Dictionary<string, object> weaponRow(int wid)
+		{
+			return find(tables["Weapons"], wid);
+		}
+
+		public static Dictionary<string, object> find(Dictionary<string, object>[] rows, int id)
+		{
+			foreach (var r in rows) {
+				if ((int)r["id"] == id) {
+					return r;
+				}
+			}
+			return null;
+		}
+
+		public static Dictionary<string, object> shopItem(int id)
+		{
+			return find(shop, id);
+		}
+
+		// ---- row builders ----
+
+		public static Dictionary<string, object> row(params object[] pairs)
+		{
+			var d = new Dictionary<string, object>();
+			for (var i = 0; i + 1 < pairs.Length; i += 2) {
+				d[(string)pairs[i]] = pairs[i + 1];
+			}
+			return d;
+		}
+
+		private static long[] levels(int count, long step)
+		{
+			var t = new long[count];
+			for (var i = 1; i < count; ++i) {
+				t[i] = t[i - 1] + step * i;
+			}
+			return t;
+		}
+
+		/// <summary>
+		/// The 52 keys of UnitData; element and weapon category are 1-based.
+		/// </summary>
+		private static Dictionary<string, object> character(int id, string name, int rare, int element, int category,
+			int weaponType, int motion, int hp, int attack)
+		{
+			var maxLv = 10 + rare * 10;
+			return row(
+				"id", id, "texture", id, "name", name, "rare", rare, "text", name + "。", "scale", 100,
+				"motiontype", motion, "aitype", 1, "unittypeid", 1, "elementid", element,
+				"weaponcategoryid", category, "weapontypeid", weaponType, "maxlv", maxLv,
+				"passiveskillid", 1, "activeskillid", 1, "specialblowid", 1,
+				"hitpoint", hp, "maxhitpoint", hp * 3, "defense", 10 * rare, "attack", attack,
+				"maxattack", attack * 3, "maxdefense", 30 * rare, "heal", 10, "maxheal", 30,
+				"speed", 10, "maxspeed", 20,
+				"fire", 0, "water", 0, "wind", 0, "light", 0, "dark", 0, "none", 0,
+				"maxfire", 0, "maxwater", 0, "maxwind", 0, "maxlight", 0, "maxdark", 0, "maxnone", 0,
+				"resistfire", 0, "resistwater", 0, "resistwind", 0, "resistlight", 0, "resistdark", 0,
+				"resistnone", 0, "resistslash", 0, "resisthit", 0, "resistpierce", 0,
+				"evolutionunitid", 0, "evolutionmaterial", new int[0], "evolutioncost", 0,
+				"gold", 100 * rare, "maxgold", 1000 * rare, "mixedexp", 50 * rare, "maxmixedexp", 500 * rare);
+		}
+
+		private static Dictionary<string, object> unit(int id, string name, int rare, int element, int category,
+			int weaponType, int evolution, int[] materials, int cost)
+		{
+			var d = character(id, name, rare, element, category, weaponType, id, 100 * rare, 20 * rare);
+			d["evolutionunitid"] = evolution;
+			d["evolutionmaterial"] = materials;
+			d["evolutioncost"] = cost;
+			return d;
+		}
+
+		private static Dictionary<string, object> weapon(int id, string name, int rare, int category, int evolution, int cost)
+		{
+			// A weapon's type is the id of its category's first weapon, the default weapon of the
+			// dolls of that category.
+			var d = character(id, name, rare, 1, category, 100 + category, 0, 10 * rare, 10 * rare);
+			d["evolutionunitid"] = evolution;
+			d["evolutioncost"] = cost;
+			d["criticalpercentage"] = 5;
+			d["criticaldamage"] = 150;
+			d["specialblowpercentage"] = 10;
+			d["breakblowid"] = 2;
+			return d;
+		}
+
+		private static Dictionary<string, object> enemy(int id, string name, int rare)
+		{
+			return character(id, name, rare, 6, 1, 101, 1, 200 * rare, 15 * rare);
+		}
+
+		private static Dictionary<string, object> skill(int id, string name, string text)
+		{
+			return row("id", id, "name", name, "text", text,
+				"targetunittype", new[] { 1 }, "targetelementtype", new[] { 0 }, "targetparameter", new[] { 1 },
+				"originunittype", new[] { 1 }, "originelementtype", new[] { 0 }, "originparameter", new[] { 1 },
+				"addtype", new[] { 1 }, "addvalue", new[] { 100 }, "time", new[] { 1 },
+				"conditionhp", 0, "conditioncost", 0, "motion", 1);
+		}
+
+		private static Dictionary<string, object> material(int id, string name, int rare, int sell)
+		{
+			return row("id", id, "name", name, "rare", rare, "text", name + "。", "buycost", sell * 2, "sellcost", sell);
+		}
+
+		private static Dictionary<string, object> quest(int id, int area, string name, int ap, bool story,
+			int exp, int money, int[] condition)
+		{
+			var q = row("id", id, "areaid", area, "name", name, "text", name + "。", "ap", ap, "isstory", story,
+				"experience", exp, "money", money, "bgid", 1, "panelid", 1, "panelrateid", 1, "skillcost", 3);
+			if (condition != null) {
+				q["condition"] = condition;
+			}
+			return q;
+		}
+
+		private static Dictionary<string, object> enemySet(int setId, int round, bool isBoss, int[] enemies, int level)
+		{
+			var rows = new Dictionary<string, object>[enemies.Length];
+			for (var i = 0; i < enemies.Length; ++i) {
+				rows[i] = row("id", setId * 10 + i, "setid", setId, "enemyid", enemies[i], "level", level, "exp", 10 * level,
+					"rewards", new[] {
+						row("rate", 50, "rewards", new[] {
+							row("id", 1, "setid", 1, "type", 1, "itemid", kMaterialMineral, "amount", 1, "rate", 100),
+						}),
+					});
+			}
+			return row("round", round, "rate", 100, "isboss", isBoss, "enemies", rows);
+		}
+
+		private static Dictionary<string, object> shrine(int id, string name, int realId, int weaponType)
+		{
+			return row("id", id, "mikoname", name, "cv", "-", "birthday", "4月1日", "height", "150cm",
+				"countrya", "東の国", "countryb", "社", "favorite", "花", "dislike", "雷",
+				"realid", realId, "weapontype", weaponType);
+		}
+
+		private static Dictionary<string, object> touch(int id, int miko, int level, string text)
+		{
+			return row("id", id, "mikoid", miko, "mikolv", level, "partid", 1, "text", text, "faceid", 1, "voiceid", 1);
+		}
+
+		private static Dictionary<string, object> shopRow(int id, string name, int stone, params Dictionary<string, object>[] items)
+		{
+			return row("id", id, "name", name, "stone", stone, "items", items);
+		}
+	}
+}

@@ -1,0 +1,290 @@
+// Stand-in for the Unity engine: scenes by name and the part of the scene files (which are not
+// here). SceneLoader is not Unity API; it is Application.sceneLoader's default.
+//
+// A scene is the MonoBehaviour class, in any loaded assembly, whose static SceneName field
+// `moniker` (or `kName`) names it. Loading it makes a root object of that name with the class
+// as its component. Before Awake, every null field of it that Unity serializes (public or
+// [SerializeField]) and whose type is GameObject or a component gets a blank placeholder child
+// named after the field (arrays and lists get kListCount of them); the components put on
+// placeholders are filled the same way, kMaxDepth levels deep. As after Unity's loading, null
+// strings are empty, and null arrays and lists hold kListCount default values (numbers,
+// vectors, strings) or nothing (assets and other classes). A placeholder also stands in for
+// prefab content: GetComponent / GetComponentInChildren on it add the component when missing,
+// and transform.Find makes the child it names.
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Reflection;
+
+namespace UnityEngine
+{
+	public static class SceneLoader
+	{
+		// Elements of a placeholder array or list.
+		public const int kListCount = 5;
+		// Levels of placeholder children below a scene root or a placeholder asset.
+		public const int kMaxDepth = 3;
+
+		private sealed class Loaded
+		{
+			public string name;
+			public MonoBehaviour scene;
+		}
+
+		private static readonly List<Loaded> loaded_ = new List<Loaded>();
+		private static Dictionary<string, Type> types_;
+		private static int assemblyCount_;
+		private static readonly Dictionary<Type, FieldInfo[]> fields_ = new Dictionary<Type, FieldInfo[]>();
+
+		/// <summary>Loads the scene of that name (Application.sceneLoader's default).</summary>
+		public static void load( string name, bool additive )
+		{
+			var type = find( name );
+			if( type == null ) {
+				Debug.LogError( "Level '" + name + "' couldn't be loaded: no scene class has that moniker" );
+				return;
+			}
+			var root = new GameObject( name );
+			root.activeSelf_ = false;
+			var scene = (MonoBehaviour)Engine.addComponent( root, type );
+			loaded_.Add( new Loaded { name = name, scene = scene } );
+			fill( root.components_.ToArray(), 0 );
+			root.SetActive( true );
+		}
+
+		/// <summary>The names of the loaded scenes still alive, in load order (the top one last).</summary>
+		public static string[] names()
+		{
+			var list = new List<string>();
+			foreach( var l in alive() ) {
+				list.Add( l.name );
+			}
+			return list.ToArray();
+		}
+
+		/// <summary>The scene components of the loaded scenes still alive, in load order.</summary>
+		public static MonoBehaviour[] scenes()
+		{
+			var list = new List<MonoBehaviour>();
+			foreach( var l in alive() ) {
+				list.Add( l.scene );
+			}
+			return list.ToArray();
+		}
+
+		private static List<Loaded> alive()
+		{
+			loaded_.RemoveAll( l => Object.isNull( l.scene ) );
+			return loaded_;
+		}
+
+		internal static void clear()
+		{
+			loaded_.Clear();
+		}
+
+		//------------------------------------------------------------------
+		// monikers
+
+		private static Type find( string name )
+		{
+			var assemblies = AppDomain.CurrentDomain.GetAssemblies();
+			if( types_ == null || assemblies.Length != assemblyCount_ ) {
+				assemblyCount_ = assemblies.Length;
+				types_ = new Dictionary<string, Type>();
+				foreach( var a in assemblies ) {
+					if( !a.IsDynamic && usesEngine( a ) ) {
+						collect( a );
+					}
+				}
+			}
+			Type t;
+			return name != null && types_.TryGetValue( name, out t ) ? t : null;
+		}
+
+		private static bool usesEngine( Assembly a )
+		{
+			foreach( var r in a.GetReferencedAssemblies() ) {
+				if( r.Name == typeof( MonoBehaviour ).Assembly.GetName().Name ) {
+					return true;
+				}
+			}
+			return false;
+		}
+
+		private static void collect( Assembly a )
+		{
+			Type[] types;
+			try {
+				types = a.GetTypes();
+			} catch( ReflectionTypeLoadException e ) {
+				types = e.Types;
+			}
+			const BindingFlags flags = BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly;
+			foreach( var t in types ) {
+				if( t == null || t.IsAbstract || t.ContainsGenericParameters || !typeof( MonoBehaviour ).IsAssignableFrom( t ) ) {
+					continue;
+				}
+				var f = t.GetField( "moniker", flags );
+				if( f == null || f.FieldType.Name != "SceneName" ) {
+					f = t.GetField( "kName", flags );
+				}
+				if( f == null || f.FieldType.Name != "SceneName" ) {
+					continue;
+				}
+				string name = null;
+				try {
+					var v = f.GetValue( null );
+					var p = v == null ? null : v.GetType().GetProperty( "name" );
+					name = p == null ? null : p.GetValue( v ) as string;
+				} catch( Exception ) {
+				}
+				if( name != null && !types_.ContainsKey( name ) ) {
+					types_[name] = t;
+				}
+			}
+		}
+
+		//------------------------------------------------------------------
+		// placeholders
+
+		// Fills components of a scene root or placeholder at that depth.
+		private static void fill( Component[] components, int depth )
+		{
+			foreach( var c in components ) {
+				if( c is Transform || c.destroyed_ ) {
+					continue;
+				}
+				foreach( var f in serialized( c.GetType() ) ) {
+					object v = f.GetValue( c );
+					if( v == null || ( v is Object && Object.isNull( (Object)v ) ) ) {
+						v = make( f.FieldType, f.Name, c.gameObject_, depth + 1 );
+						if( v != null ) {
+							f.SetValue( c, v );
+						}
+					}
+				}
+			}
+		}
+
+		// The fields Unity fills from a scene file that get a value here: references to objects
+		// and components, strings, arrays and lists.
+		private static FieldInfo[] serialized( Type type )
+		{
+			FieldInfo[] found;
+			if( fields_.TryGetValue( type, out found ) ) {
+				return found;
+			}
+			const BindingFlags flags = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly;
+			var list = new List<FieldInfo>();
+			for( var t = type; t != null && t != typeof( MonoBehaviour ) && t != typeof( Behaviour ) && t != typeof( Component ); t = t.BaseType ) {
+				foreach( var f in t.GetFields( flags ) ) {
+					if( f.IsInitOnly || f.IsDefined( typeof( NonSerializedAttribute ), false ) || f.IsDefined( typeof( HideInInspector ), true ) ) {
+						continue;
+					}
+					if( !f.IsPublic && !f.IsDefined( typeof( SerializeField ), true ) ) {
+						continue;
+					}
+					var ft = f.FieldType;
+					if( fits( ft ) || ft == typeof( string ) || elementOf( ft ) != null ) {
+						list.Add( f );
+					}
+				}
+			}
+			found = list.ToArray();
+			fields_[type] = found;
+			return found;
+		}
+
+		// GameObject, or a component type that can be added.
+		private static bool fits( Type t )
+		{
+			if( t == typeof( GameObject ) ) {
+				return true;
+			}
+			return typeof( Component ).IsAssignableFrom( t ) && !t.IsAbstract && !t.ContainsGenericParameters
+				&& t != typeof( Component ) && t != typeof( Behaviour ) && t != typeof( MonoBehaviour );
+		}
+
+		// The element type of an array or List<>, or null.
+		private static Type elementOf( Type t )
+		{
+			if( t.IsArray ) {
+				return t.GetArrayRank() == 1 ? t.GetElementType() : null;
+			}
+			return t.IsGenericType && t.GetGenericTypeDefinition() == typeof( List<> ) ? t.GetGenericArguments()[0] : null;
+		}
+
+		// Objects and components: placeholders (within kMaxDepth). Strings: empty. Arrays and lists:
+		// kListCount placeholders or values (strings, numbers, vectors...), else empty.
+		private static object make( Type t, string name, GameObject parent, int depth )
+		{
+			if( fits( t ) ) {
+				return depth <= kMaxDepth ? child( t, name, parent, depth ) : null;
+			}
+			if( t == typeof( string ) ) {
+				return string.Empty;
+			}
+			var e = elementOf( t );
+			int n = ( fits( e ) && depth <= kMaxDepth ) || e.IsValueType || e == typeof( string ) ? kListCount : 0;
+			var items = Array.CreateInstance( e, n );
+			for( int i = 0; i < n; ++i ) {
+				items.SetValue( fits( e ) ? child( e, name + "[" + i + "]", parent, depth ) : e == typeof( string ) ? string.Empty : Activator.CreateInstance( e ), i );
+			}
+			if( t.IsArray ) {
+				return items;
+			}
+			var list = (IList)Activator.CreateInstance( t );
+			foreach( var item in items ) {
+				list.Add( item );
+			}
+			return list;
+		}
+
+		// A placeholder child of parent holding t (the object itself, its transform or a component).
+		private static Object child( Type t, string name, GameObject parent, int depth )
+		{
+			var go = blank( name, parent, depth );
+			if( t == typeof( GameObject ) ) {
+				return go;
+			}
+			if( t == typeof( Transform ) ) {
+				return go.transform_;
+			}
+			return addTo( go, t );
+		}
+
+		/// <summary>An empty placeholder child.</summary>
+		internal static GameObject blank( string name, GameObject parent, int depth )
+		{
+			var go = new GameObject( name, parent.isAsset_ );
+			go.placeholder_ = true;
+			go.placeholderDepth_ = depth;
+			go.transform_.setParent( parent.transform_ );
+			return go;
+		}
+
+		/// <summary>Adds a component to a placeholder and fills it before it wakes.</summary>
+		internal static Component addTo( GameObject go, Type t )
+		{
+			if( !fits( t ) || t == typeof( GameObject ) || go.destroyed_ ) {
+				return null;
+			}
+			bool active = go.activeSelf_;
+			go.activeSelf_ = false;
+			Component c;
+			try {
+				// The new component, and those it requires, are filled.
+				int before = go.components_.Count;
+				c = Engine.addComponent( go, t );
+				fill( go.components_.GetRange( before, go.components_.Count - before ).ToArray(), go.placeholderDepth_ );
+			} finally {
+				go.activeSelf_ = active;
+			}
+			if( go.activeInHierarchy ) {
+				Engine.activateTree( go );
+			}
+			return c;
+		}
+	}
+}
