@@ -159,30 +159,37 @@ namespace server
 			return row("slist", user_.units.ConvertAll(unitRow).ToArray());
 		}
 
-		private D Unit_add(D a)
+		/// <summary>
+		/// A doll given by the debug screens: a new one, or for a kind owned already that one one
+		/// step stronger (answered without "id").
+		/// </summary>
+		private D addUnit(D r)
 		{
-			var r = arg(a, "unit") as D ?? new D();
+			var sid = argInt(r, "sid");
+			var owned = user_.units.Find(o => o.sid == sid);
+			if (owned != null) {
+				owned.extend = Math.Min(99, owned.extend + 1);
+				return row("sid", sid, "e", owned.extend);
+			}
 			if (user_.units.Count >= dollLimit(user_)) {
 				throw new Refusal(413, "ドールの所持数が限界です");
 			}
-			var o = newUnit(argInt(r, "sid"));
-			o.extend = argInt(r, "e");
-			o.exp = argLong(r, "exp");
-			return unitRow(o);
+			var unit = newUnit(sid);
+			unit.extend = argInt(r, "e");
+			unit.exp = argLong(r, "exp");
+			return unitRow(unit);
+		}
+
+		private D Unit_add(D a)
+		{
+			return addUnit(arg(a, "unit") as D ?? new D());
 		}
 
 		private D Unit_addAny(D a)
 		{
-			var rows = argDicts(a, "units");
-			if (user_.units.Count + rows.Length > dollLimit(user_)) {
-				throw new Refusal(413, "ドールの所持数が限界です");
-			}
 			var list = new List<D>();
-			foreach (var r in rows) {
-				var o = newUnit(argInt(r, "sid"));
-				o.extend = argInt(r, "e");
-				o.exp = argLong(r, "exp");
-				list.Add(unitRow(o));
+			foreach (var r in argDicts(a, "units")) {
+				list.Add(addUnit(r));
 			}
 			return row("ss", list.ToArray());
 		}

@@ -303,17 +303,22 @@ namespace server
 			var u = user_;
 			var ids = new List<long>();
 			var list = new List<D>();
+			var isFull = false;
 			foreach (var id in argLongs(a, "ids")) {
 				var p = u.presents.Find(o => o.id == id && o.limit >= now_);
 				if (p == null) {
 					continue;
 				}
 				if ((p.type == kUnit && u.units.Count >= dollLimit(u)) || (p.type == kWeapon && u.weapons.Count >= weaponLimit(u))) {
+					isFull = true;
 					continue;
 				}
 				list.Add(give(p.type, p.itemId, p.amount, false));
 				ids.Add(p.id);
 				u.presents.Remove(p);
+			}
+			if (ids.Count == 0 && isFull) {
+				throw new Refusal(413, "所持数が上限に達しているため\n受け取ることができませんでした。");
 			}
 			if (ids.Count == 0 && argLongs(a, "ids").Length > 0) {
 				throw new Refusal(404, "プレゼントが見つかりません。\n受け取り期限が過ぎている可能性があります。");

@@ -43,7 +43,7 @@ namespace server
 			state_ = state;
 			foreach (var m in GetType().GetMethods(BindingFlags.Instance | BindingFlags.NonPublic)) {
 				var p = m.GetParameters();
-				if (m.Name.Contains("_") && m.ReturnType == typeof(D) && p.Length == 1 && p[0].ParameterType == typeof(D)) {
+				if (!m.Name.StartsWith("<") && m.Name.Contains("_") && m.ReturnType == typeof(D) && p.Length == 1 && p[0].ParameterType == typeof(D)) {
 					var i = m.Name.IndexOf('_');
 					table_.Add(m.Name.Substring(0, i) + "#" + m.Name.Substring(i + 1), (Func<D, D>)Delegate.CreateDelegate(typeof(Func<D, D>), this, m));
 				}

@@ -11,7 +11,13 @@ namespace server
 	{
 		public static int Main(string[] args)
 		{
-			var server = new GameServer(game.Constant.Net.kServerURL);
+			GameServer server;
+			try {
+				server = new GameServer(game.Constant.Net.kServerURL);
+			} catch (ArgumentException e) {
+				Console.Error.WriteLine(e.Message);
+				return 2;
+			}
 			foreach (var arg in args) {
 				if (arg == "--no-login-bonus") {
 					server.isLoginBonus = false;

@@ -1,6 +1,7 @@
 using UnityEngine;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Text;
 using System;
 using System.Security.Cryptography;
@@ -70,7 +71,8 @@ namespace game.util
             }
             { //シャッフル
                 var bitPattern = (uint)(new System.Random().Next(int.MinValue, int.MaxValue));
-                d.Sort((l, r) => Serializer.bit(bitPattern = Serializer.rotate(bitPattern)));
+                // List.Sort throws on .NET when the comparison answers at random, so each entry draws its key once.
+                d = d.OrderBy(kv => Serializer.bit(bitPattern = Serializer.rotate(bitPattern))).ToList();
             }
             foreach (var kv in d)
             {

@@ -55,7 +55,7 @@ namespace game.scene.splash
 			Title.loadHeavySaveData();
 
 			Connector.create();
-			SDSoundManager.create();
+			DontDestroyOnLoad(SDSoundManager.create());
 			fader_.transform.parent = null;
 			DontDestroyOnLoad(new GameObject("PaymentSystem", typeof(PaymentSystem)));
 
