@@ -12,6 +12,8 @@ namespace game
     {
         namespace battle2
         {
+            // The scene file's root holds the TouchSystem that SceneBase.touch reads.
+            [RequireComponent(typeof(lib.input.TouchSystem))]
             public partial class Battle : SceneBase<Battle>
             {
                 /// <summary>

@@ -36,6 +36,8 @@ namespace game
 	{
 		namespace mainmenu
 		{
+			// The scene file's root holds the TouchSystem that SceneBase.touch reads.
+			[RequireComponent(typeof(lib.input.TouchSystem))]
 			public class MainScene2 : SceneBase<MainScene2>
 			{
 				public static readonly SceneName moniker = (SceneName)"ui_main";

@@ -3,7 +3,8 @@ using UnityEngine;
 
 public class UI2DSprite : UIWidget
 {
-	Sprite mSprite;
+	// Serialized, as NGUI's: a scene file's sprite holds one.
+	[SerializeField] Sprite mSprite;
 
 	public Sprite sprite2D { get { return mSprite; } set { mSprite = value; } }
 }

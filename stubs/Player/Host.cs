@@ -174,9 +174,15 @@ namespace host
 		private static string type( string objectPath, string text )
 		{
 			var go = GameObject.Find( objectPath );
+			// A label with no input of its own (the ID field of the friend search) is typed into
+			// by the scene file's input that draws it: that input's label is this one.
+			var labels = go == null || go.GetComponents<UIInput>().Length > 0 ? null : go.GetComponents<UILabel>();
 			var input = go == null ? null : go.GetComponent<UIInput>();
 			if( input == null ) {
 				return "no input at " + objectPath;
+			}
+			if( labels != null && labels.Length > 0 ) {
+				input.label = labels[0];
 			}
 			input.value = text;
 			input.Submit();

@@ -306,22 +306,7 @@ namespace server
 			state_.random.NextBytes(rotate);
 			var converter = new BinaryConverter();
 			converter.setEnvironment(key == null ? null : Encoding.UTF8.GetBytes(key), rotate);
-			return converter.convert(make(reply));
-		}
-
-		/// <summary>
-		/// Serializer.make shuffles each dictionary's entries with a random comparison, which
-		/// .NET's sort now and then rejects (ArgumentException) past 16 entries; another shuffle
-		/// passes.
-		/// </summary>
-		private static byte[] make(Dictionary<string, object> reply)
-		{
-			for (var i = 0; ; ++i) {
-				try {
-					return Serializer.make(reply);
-				} catch (ArgumentException) when (i < 50) {
-				}
-			}
+			return converter.convert(Serializer.make(reply));
 		}
 
 		// ---- session ----

@@ -49,27 +49,34 @@ namespace server
 		};
 
 		public static readonly Dictionary<string, Dictionary<string, object>[]> tables = new Dictionary<string, Dictionary<string, object>[]> {
-			{ "Units", new[] {
-				unit(1, "アマネ", 1, 1, 1, 101, 5, new[] { 2 }, 1000),
-				unit(2, "カエデ", 2, 2, 2, 102, 0, new int[0], 0),
-				unit(3, "シオン", 2, 3, 3, 103, 0, new int[0], 0),
-				unit(4, "ミコト", 3, 4, 4, 104, 0, new int[0], 0),
-				unit(5, "アマネ・改", 2, 1, 1, 101, 0, new int[0], 0),
-				unit(6, "ヒカリ", 4, 5, 1, 101, 0, new int[0], 0),
-			} },
+			{ "Units", units() },
 			{ "Weapons", new[] {
-				weapon(101, "木の剣", 1, 1, 0, 0),
-				weapon(102, "木の槌", 1, 2, 0, 0),
-				weapon(103, "木の槍", 1, 3, 0, 0),
-				weapon(104, "木の杖", 1, 4, 0, 0),
+				// Default weapons, one a category: a doll's weapon type names one of these.
+				weapon(1, "木の剣", 1, 1, 0, 0),
+				weapon(2, "木の槌", 1, 2, 0, 0),
+				weapon(3, "木の槍", 1, 3, 0, 0),
+				weapon(4, "木の杖", 1, 4, 0, 0),
 				weapon(111, "鉄の剣", 2, 1, 112, 500),
 				weapon(112, "鋼の剣", 3, 1, 0, 0),
 				weapon(121, "鉄の槍", 2, 3, 0, 0),
+				// The tutorial's guest party (UiLoadScene) carries these.
+				weapon(3010, "古の槍", 3, 3, 0, 0),
+				weapon(4012, "聖なる杖", 4, 4, 0, 0),
+				weapon(6016, "天の剣", 5, 1, 0, 0),
+				weapon(8011, "雷の槌", 4, 2, 0, 0),
+				weapon(10012, "風の槍", 4, 3, 0, 0),
+				weapon(11009, "星の剣", 4, 1, 0, 0),
+				// The weapon AdventureScene gives each doll of a scenario.
+				weapon(11001, "旅の剣", 1, 1, 0, 0),
 			} },
 			{ "Enemies", new[] {
-				enemy(45, "スライム", 1),
-				enemy(46, "ゴブリン", 2),
-				enemy(47, "オーガ", 3),
+				// 1, 2, 151 and 45: the tutorial battle (BattleStart); 45 also the main menu's.
+				enemy(1, "スライム", 1),
+				enemy(2, "ゴブリン", 1),
+				enemy(151, "大蝙蝠", 2),
+				enemy(45, "オーガ", 3),
+				enemy(46, "ゴーレム", 2),
+				enemy(47, "ドラゴン", 4),
 			} },
 			{ "ActiveSkills", new[] { skill(1, "たいあたり", "敵一体に攻撃する。") } },
 			{ "PassiveSkills", new[] { skill(1, "がんばり", "攻撃力が少し上がる。") } },
@@ -123,7 +130,7 @@ namespace server
 		/// Workbench: the weapon each key material makes (0: no key material).
 		/// </summary>
 		public static readonly Dictionary<int, int> kRecipes = new Dictionary<int, int> {
-			{ 0, 101 }, { 11, 111 }, { 12, 121 },
+			{ 0, 1 }, { 11, 111 }, { 12, 121 },
 		};
 		public const long kCraftTime = 30 * 60 * 1000L;
 		public const int kCraftCoinPerMaterial = 10;
@@ -151,8 +158,16 @@ namespace server
 		};
 
 		public static readonly Dictionary<string, object>[] subQuests = {
-			quest(1001, 101, "外伝 第一話", 1, false, 100, 200, null),
+			// A side story opens with its miko's level (mikoid, mikolv).
+			withMiko(quest(1001, 101, "外伝 第一話", 1, false, 100, 200, null), 1, 1),
 		};
+
+		private static Dictionary<string, object> withMiko(Dictionary<string, object> q, int miko, int level)
+		{
+			q["mikoid"] = miko;
+			q["mikolv"] = level;
+			return q;
+		}
 
 		public static readonly Dictionary<string, object>[] eventQuestAreas = {
 			row("id", 201, "worldid", 1, "x", 0, "y", 0, "name", "イベント", "text", "期間限定。",
@@ -184,9 +199,9 @@ namespace server
 		{
 			var q = new Dictionary<string, object>(quest);
 			var id = (int)q["id"];
-			var boss = id >= 3 ? 47 : 46;
+			var boss = id >= 3 ? 45 : 46;
 			q["enemies"] = new[] {
-				enemySet(id * 10 + 1, 1, false, new[] { 45, 45 }, 1),
+				enemySet(id * 10 + 1, 1, false, new[] { 1, 2 }, 1),
 				enemySet(id * 10 + 2, 2, true, new[] { boss }, 3),
 			};
 			q["rewards"] = new[] { row("id", 1, "text", "神晶石×5") };
@@ -214,6 +229,10 @@ namespace server
 				shrine(1, "サクヤ", 1, 1),
 				shrine(2, "ツバキ", 2, 2),
 				shrine(3, "ユズリハ", 3, 3),
+				// The tutorial offers twelve partners (UiTutoMikoListScene); 4 to 12 own dolls 184 to 192.
+				shrine(4, "巫女4", 184, 1), shrine(5, "巫女5", 185, 2), shrine(6, "巫女6", 186, 3),
+				shrine(7, "巫女7", 187, 4), shrine(8, "巫女8", 188, 1), shrine(9, "巫女9", 189, 2),
+				shrine(10, "巫女10", 190, 3), shrine(11, "巫女11", 191, 4), shrine(12, "巫女12", 192, 1),
 			},
 			"define_shrinetouch", new[] {
 				touch(101, 1, 1, "いらっしゃい。"), touch(102, 1, 3, "ありがとう！"),
@@ -406,6 +425,33 @@ namespace server
 				"gold", 100 * rare, "maxgold", 1000 * rare, "mixedexp", 50 * rare, "maxmixedexp", 500 * rare);
 		}
 
+		/// <summary>
+		/// The dolls: a few to own, the tutorial's guest party (53, 128, 131, 134, 143, 180,
+		/// UiLoadScene) and the dolls the download screen shows (181 to 192, UiDownloading).
+		/// </summary>
+		private static Dictionary<string, object>[] units()
+		{
+			var list = new List<Dictionary<string, object>> {
+				unit(1, "アマネ", 1, 1, 1, 1, 5, new[] { 2 }, 1000),
+				unit(2, "カエデ", 2, 2, 2, 2, 0, new int[0], 0),
+				unit(3, "シオン", 2, 3, 3, 3, 0, new int[0], 0),
+				unit(4, "ミコト", 3, 4, 4, 4, 0, new int[0], 0),
+				unit(5, "アマネ・改", 2, 1, 1, 1, 0, new int[0], 0),
+				unit(6, "ヒカリ", 4, 5, 1, 1, 0, new int[0], 0),
+				unit(53, "ツムギ", 3, 3, 3, 3, 0, new int[0], 0),
+				unit(128, "サヤ", 4, 4, 4, 4, 0, new int[0], 0),
+				unit(131, "イブキ", 4, 2, 2, 2, 0, new int[0], 0),
+				unit(134, "ナギ", 4, 3, 3, 3, 0, new int[0], 0),
+				unit(143, "ホタル", 4, 6, 1, 1, 0, new int[0], 0),
+				unit(180, "アカリ", 5, 1, 1, 1, 0, new int[0], 0),
+			};
+			for (var id = 181; id <= 192; ++id) {
+				var category = id % 4 + 1;
+				list.Add(unit(id, "ドール" + id, 3, id % 6 + 1, category, category, 0, new int[0], 0));
+			}
+			return list.ToArray();
+		}
+
 		private static Dictionary<string, object> unit(int id, string name, int rare, int element, int category,
 			int weaponType, int evolution, int[] materials, int cost)
 		{
@@ -418,9 +464,8 @@ namespace server
 
 		private static Dictionary<string, object> weapon(int id, string name, int rare, int category, int evolution, int cost)
 		{
-			// A weapon's type is the id of its category's first weapon, the default weapon of the
-			// dolls of that category.
-			var d = character(id, name, rare, 1, category, 100 + category, 0, 10 * rare, 10 * rare);
+			// A weapon's type is the id of its category's default weapon.
+			var d = character(id, name, rare, 1, category, category, 0, 10 * rare, 10 * rare);
 			d["evolutionunitid"] = evolution;
 			d["evolutioncost"] = cost;
 			d["criticalpercentage"] = 5;
@@ -432,7 +477,7 @@ namespace server
 
 		private static Dictionary<string, object> enemy(int id, string name, int rare)
 		{
-			return character(id, name, rare, 6, 1, 101, 1, 200 * rare, 15 * rare);
+			return character(id, name, rare, 6, 1, 1, 1, 200 * rare, 15 * rare);
 		}
 
 		private static Dictionary<string, object> skill(int id, string name, string text)

@@ -121,7 +121,7 @@ namespace UnityEngine
 		{
 			var c = findComponent( type );
 			if( (object)c == null && placeholder_ && (object)type != null ) {
-				c = SceneLoader.addTo( this, type );
+				c = SceneLoader.addTo( this, type, true );
 			}
 			return c;
 		}
@@ -182,7 +182,7 @@ namespace UnityEngine
 		{
 			var c = findInChildren( type );
 			if( (object)c == null && placeholder_ && activeInHierarchy && (object)type != null ) {
-				c = SceneLoader.addTo( this, type );
+				c = SceneLoader.addTo( this, type, true );
 			}
 			return c;
 		}

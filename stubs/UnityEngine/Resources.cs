@@ -4,7 +4,9 @@
 //   UNITY_RESOURCES_PATH  folder whose files Resources.Load answers as TextAssets
 //                         (path, path.bytes, path.txt or path.json); default: the folder
 //                         Resources beside the program, if there is one. A ScriptableObject is
-//                         read from path.json, an object holding its serialized fields by name.
+//                         read from path.json, an object holding its serialized fields by name
+//                         (an untyped load too, when its "m_Script" member names its class); a
+//                         path.json holding only a string answers the asset at that path.
 // Host hooks:
 //   Resources.loader(path, type)     answers Resources.Load; a null answer falls back to the default.
 //   Resources.allLoader(path, type)  answers Resources.LoadAll; null falls back to the default.
@@ -202,15 +204,14 @@ namespace UnityEngine
 				}
 			}
 			Object o = null;
-			if( type.IsAssignableFrom( typeof( TextAsset ) ) ) {
+			string full = resolve( path );
+			if( full != null && File.Exists( full + ".json" ) && ( type == typeof( Object ) || typeof( ScriptableObject ).IsAssignableFrom( type ) ) ) {
+				o = asset( path, type, File.ReadAllText( full + ".json" ) );
+			}
+			if( (object)o == null && type.IsAssignableFrom( typeof( TextAsset ) ) ) {
 				string file = findFile( path );
 				if( file != null ) {
 					o = new TextAsset( lastName( path ), File.ReadAllBytes( file ) );
-				}
-			} else if( typeof( ScriptableObject ).IsAssignableFrom( type ) && !type.IsAbstract ) {
-				string full = resolve( path );
-				if( full != null && File.Exists( full + ".json" ) ) {
-					o = scriptable( lastName( path ), type, File.ReadAllText( full + ".json" ) );
 				}
 			}
 			if( (object)o == null ) {
@@ -222,20 +223,65 @@ namespace UnityEngine
 			return o;
 		}
 
+		// A ScriptableObject asset from its JSON file, or null when the file is not one (an untyped
+		// load of a file without "m_Script"); a string is the path of the asset it stands for.
+		private static Object asset( string path, Type type, string json )
+		{
+			using( var doc = System.Text.Json.JsonDocument.Parse( json ) ) {
+				var root = doc.RootElement;
+				if( root.ValueKind == System.Text.Json.JsonValueKind.String ) {
+					return Load( root.GetString(), type );
+				}
+				if( root.ValueKind != System.Text.Json.JsonValueKind.Object || type == typeof( Object ) && !root.TryGetProperty( "m_Script", out _ ) ) {
+					return null;
+				}
+				var t = scriptType( root, type == typeof( Object ) ? typeof( ScriptableObject ) : type );
+				return t.IsAbstract ? null : scriptable( lastName( path ), t, root );
+			}
+		}
+
+		// The class a ScriptableObject's JSON object names in "m_Script" (a class name), else the
+		// declared type.
+		private static Type scriptType( System.Text.Json.JsonElement e, Type declared )
+		{
+			System.Text.Json.JsonElement s;
+			if( !e.TryGetProperty( "m_Script", out s ) ) {
+				return declared;
+			}
+			string name = s.GetString();
+			foreach( var a in AppDomain.CurrentDomain.GetAssemblies() ) {
+				Type[] types;
+				try {
+					types = a.GetTypes();
+				} catch( System.Reflection.ReflectionTypeLoadException ex ) {
+					types = ex.Types;
+				}
+				foreach( var t in types ) {
+					if( t != null && ( t.Name == name || t.FullName == name ) && declared.IsAssignableFrom( t ) ) {
+						return t;
+					}
+				}
+			}
+			throw new InvalidOperationException( "Resources: no ScriptableObject class " + name );
+		}
+
+		private static readonly System.Text.Json.JsonSerializerOptions jsonOptions_ = new System.Text.Json.JsonSerializerOptions {
+			IncludeFields = true,
+			Converters = { new System.Text.Json.Serialization.JsonStringEnumConverter() },
+		};
+
 		// A ScriptableObject asset: its serialized fields (public or [SerializeField]) from the
 		// JSON object's members of the same names; then Awake and OnEnable, as after loading.
-		private static Object scriptable( string name, Type type, string json )
+		private static ScriptableObject scriptable( string name, Type type, System.Text.Json.JsonElement root )
 		{
 			var so = (ScriptableObject)Activator.CreateInstance( type, true );
 			so.name_ = name;
 			const System.Reflection.BindingFlags flags = System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.DeclaredOnly;
-			using( var doc = System.Text.Json.JsonDocument.Parse( json ) ) {
-				for( var t = type; t != null && t != typeof( ScriptableObject ); t = t.BaseType ) {
-					foreach( var f in t.GetFields( flags ) ) {
-						System.Text.Json.JsonElement e;
-						if( ( f.IsPublic || f.IsDefined( typeof( SerializeField ), true ) ) && !f.IsInitOnly && doc.RootElement.TryGetProperty( f.Name, out e ) ) {
-							f.SetValue( so, System.Text.Json.JsonSerializer.Deserialize( e.GetRawText(), f.FieldType ) );
-						}
+			for( var t = type; t != null && t != typeof( ScriptableObject ); t = t.BaseType ) {
+				foreach( var f in t.GetFields( flags ) ) {
+					System.Text.Json.JsonElement e;
+					if( ( f.IsPublic || f.IsDefined( typeof( SerializeField ), true ) ) && !f.IsInitOnly && root.TryGetProperty( f.Name, out e ) ) {
+						f.SetValue( so, value( e, f.FieldType ) );
 					}
 				}
 			}
@@ -244,13 +290,42 @@ namespace UnityEngine
 			return so;
 		}
 
-		private static Object placeholder( string path, Type type )
+		// A serialized value: a nested ScriptableObject is a JSON object (of the class its
+		// "m_Script" names) or a string, the path of another asset; lists hold the same.
+		private static object value( System.Text.Json.JsonElement e, Type t )
+		{
+			if( typeof( Object ).IsAssignableFrom( t ) ) {
+				if( e.ValueKind == System.Text.Json.JsonValueKind.String ) {
+					return Load( e.GetString(), t );
+				}
+				if( e.ValueKind == System.Text.Json.JsonValueKind.Object && typeof( ScriptableObject ).IsAssignableFrom( t ) ) {
+					var st = scriptType( e, t );
+					return scriptable( st.Name, st, e );
+				}
+				return null;
+			}
+			var arg = t.IsGenericType && t.GetGenericTypeDefinition() == typeof( List<> ) ? t.GetGenericArguments()[0] : null;
+			if( arg != null && typeof( Object ).IsAssignableFrom( arg ) ) {
+				var list = (System.Collections.IList)Activator.CreateInstance( t );
+				foreach( var item in e.EnumerateArray() ) {
+					list.Add( value( item, arg ) );
+				}
+				return list;
+			}
+			return System.Text.Json.JsonSerializer.Deserialize( e.GetRawText(), t, jsonOptions_ );
+		}
+
+		internal static Object placeholder( string path, Type type )
 		{
 			string name = lastName( path );
+			int slash = path.IndexOf( '/' );
+			string top = slash < 0 ? path : path.Substring( 0, slash );
+			Type t;
+			// A data folder's missing asset is missing whatever the type asked (a scenario pack).
+			if( folderTypes_.TryGetValue( top, out t ) && t == null ) {
+				return null;
+			}
 			if( type == typeof( Object ) ) {
-				int slash = path.IndexOf( '/' );
-				string top = slash < 0 ? path : path.Substring( 0, slash );
-				Type t;
 				type = folderTypes_.TryGetValue( top, out t ) ? t : typeof( GameObject );
 				if( type == null ) {
 					return null;

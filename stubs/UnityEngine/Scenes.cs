@@ -8,7 +8,8 @@
 // named after the field (arrays and lists get kListCount of them); the components put on
 // placeholders are filled the same way, kMaxDepth levels deep. As after Unity's loading, null
 // strings are empty, and null arrays and lists hold kListCount default values (numbers,
-// vectors, strings) or nothing (assets and other classes). A placeholder also stands in for
+// vectors, strings) or nothing (other assets and classes). Art (sprites, textures, materials)
+// gets blank placeholders as Resources.Load answers them. A placeholder also stands in for
 // prefab content: GetComponent / GetComponentInChildren on it add the component when missing,
 // and transform.Find makes the child it names.
 using System;
@@ -22,6 +23,9 @@ namespace UnityEngine
 	{
 		// Elements of a placeholder array or list.
 		public const int kListCount = 5;
+		// Elements of a placeholder list of art: enough for the sprite tables the code indexes
+		// (digits 0-9 and comma; six rarities for each of the six weapon categories).
+		public const int kArtListCount = 36;
 		// Levels of placeholder children below a scene root or a placeholder asset.
 		public const int kMaxDepth = 3;
 
@@ -47,9 +51,29 @@ namespace UnityEngine
 			var root = new GameObject( name );
 			root.activeSelf_ = false;
 			var scene = (MonoBehaviour)Engine.addComponent( root, type );
+			addMapper( root, scene );
 			loaded_.Add( new Loaded { name = name, scene = scene } );
 			fill( root.components_.ToArray(), 0 );
 			root.SetActive( true );
+		}
+
+		// The scene file's button mapper: the component that the scene's notifyButtonMapper takes,
+		// aimed at the scene; it wires the buttons the code maps (SceneBase.setButtonCallback).
+		private static void addMapper( GameObject root, MonoBehaviour scene )
+		{
+			const BindingFlags flags = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly;
+			for( var t = scene.GetType(); t != null && t != typeof( MonoBehaviour ); t = t.BaseType ) {
+				var m = t.GetMethod( "notifyButtonMapper", flags );
+				var ps = m == null ? null : m.GetParameters();
+				if( ps != null && ps.Length == 1 && fits( ps[0].ParameterType ) ) {
+					var mapper = Engine.addComponent( root, ps[0].ParameterType );
+					var f = mapper.GetType().GetField( "target_", flags );
+					if( f != null ) {
+						f.SetValue( mapper, scene );
+					}
+					return;
+				}
+			}
 		}
 
 		/// <summary>The names of the loaded scenes still alive, in load order (the top one last).</summary>
@@ -186,7 +210,7 @@ namespace UnityEngine
 						continue;
 					}
 					var ft = f.FieldType;
-					if( fits( ft ) || ft == typeof( string ) || elementOf( ft ) != null ) {
+					if( fits( ft ) || art( ft ) || ft == typeof( string ) || elementOf( ft ) != null ) {
 						list.Add( f );
 					}
 				}
@@ -204,6 +228,12 @@ namespace UnityEngine
 			}
 			return typeof( Component ).IsAssignableFrom( t ) && !t.IsAbstract && !t.ContainsGenericParameters
 				&& t != typeof( Component ) && t != typeof( Behaviour ) && t != typeof( MonoBehaviour );
+		}
+
+		// Sprites, textures and materials: a blank one stands in for the scene file's.
+		private static bool art( Type t )
+		{
+			return t == typeof( Sprite ) || t == typeof( Texture ) || t == typeof( Texture2D ) || t == typeof( Material );
 		}
 
 		// The element type of an array or List<>, or null.
@@ -225,11 +255,17 @@ namespace UnityEngine
 			if( t == typeof( string ) ) {
 				return string.Empty;
 			}
+			if( art( t ) ) {
+				return Resources.placeholder( name, t );
+			}
 			var e = elementOf( t );
-			int n = ( fits( e ) && depth <= kMaxDepth ) || e.IsValueType || e == typeof( string ) ? kListCount : 0;
+			// Elements of a [Serializable] class of the game are made too, as Unity's loading makes them.
+			bool data = e.IsClass && e.IsDefined( typeof( SerializableAttribute ), false ) && e.GetConstructor( Type.EmptyTypes ) != null;
+			int n = art( e ) ? kArtListCount : ( fits( e ) && depth <= kMaxDepth ) || e.IsValueType || e == typeof( string ) || data ? kListCount : 0;
 			var items = Array.CreateInstance( e, n );
 			for( int i = 0; i < n; ++i ) {
-				items.SetValue( fits( e ) ? child( e, name + "[" + i + "]", parent, depth ) : e == typeof( string ) ? string.Empty : Activator.CreateInstance( e ), i );
+				items.SetValue( fits( e ) ? child( e, name + "[" + i + "]", parent, depth ) : art( e ) ? Resources.placeholder( name + "[" + i + "]", e )
+					: e == typeof( string ) ? string.Empty : Activator.CreateInstance( e ), i );
 			}
 			if( t.IsArray ) {
 				return items;
@@ -264,8 +300,9 @@ namespace UnityEngine
 			return go;
 		}
 
-		/// <summary>Adds a component to a placeholder and fills it before it wakes.</summary>
-		internal static Component addTo( GameObject go, Type t )
+		/// <summary>Adds a component to a placeholder and fills it before it wakes. One the code
+		/// asks for (GetComponent) gets its own fields at any depth, as prefab content has them.</summary>
+		internal static Component addTo( GameObject go, Type t, bool asked = false )
 		{
 			if( !fits( t ) || t == typeof( GameObject ) || go.destroyed_ ) {
 				return null;
@@ -277,7 +314,8 @@ namespace UnityEngine
 				// The new component, and those it requires, are filled.
 				int before = go.components_.Count;
 				c = Engine.addComponent( go, t );
-				fill( go.components_.GetRange( before, go.components_.Count - before ).ToArray(), go.placeholderDepth_ );
+				fill( go.components_.GetRange( before, go.components_.Count - before ).ToArray(),
+					asked ? Math.Min( go.placeholderDepth_, kMaxDepth - 1 ) : go.placeholderDepth_ );
 			} finally {
 				go.activeSelf_ = active;
 			}

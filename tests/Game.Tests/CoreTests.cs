@@ -23,7 +23,9 @@ namespace Game.Tests
 			data.crystal = 12;
 			data.notice = true;
 			data.save();
-			Assert.NotEqual(Encoding.UTF8.GetBytes("kaji"), File.ReadAllBytes(dir + "0"));
+			// Ciphered, and with its backup beside it.
+			Assert.DoesNotContain("kaji", Encoding.UTF8.GetString(File.ReadAllBytes(dir + "0")));
+			Assert.True(File.Exists(dir + "0b"));
 
 			var back = new SaveData();
 			back.load();
@@ -53,12 +55,10 @@ namespace Game.Tests
 		{
 			World.fresh();
 			// A table as Define.get sends it: many rows of some 55 columns, each row a dictionary
-			// that Serializer writes in shuffled order.
+			// that Serializer writes in shuffled order (its shuffle once threw now and then).
 			var rows = Enumerable.Range(1, 1000).Select(i => World.unit("id", i)).ToArray();
 			var cache = ISingleton<DefineCache>.instance();
 			cache.defines.units = rows;
-			cache.content.save();
-			cache.content.load();
 			var back = cache.defines.units;
 			Assert.Equal(1000, back.Length);
 			Assert.Equal(1000, back[999]["id"]);

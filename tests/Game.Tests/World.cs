@@ -17,7 +17,8 @@ namespace Game.Tests
 	/// </summary>
 	static class World
 	{
-		private static int version_;
+		// Versions of the master sets, apart from those the server stand-in sends.
+		private static int version_ = 1000000;
 
 		/// <summary>
 		/// Resets the engine and points the saves at an empty folder, as the splash scene does.

@@ -269,10 +269,9 @@ namespace game.common
 
 				if( parcels != null )
 				{
-					// When parcels exist for this name, they must carry "isBaseDialog". openDialog
-					// always adds it.
+					// openDialog adds "isBaseDialog"; parcels delivered to a scene lack it (false).
 					Parcel isBaseDialog = parcels.get( "isBaseDialog" );
-					isDialog_ = isBaseDialog.obtain<bool>();
+					isDialog_ = isBaseDialog.obtain<bool>( false );
 					if( isDialog_ )
 					{
 						isAnimatedDialog_ = true;

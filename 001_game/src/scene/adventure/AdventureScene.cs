@@ -18,6 +18,8 @@ using daltalor;
 
 namespace game.scene.adventure
 {
+// The scene's object carries the script engine beside the scene (init fetches it).
+[RequireComponent(typeof(ScriptEngine))]
 public class AdventureScene : SceneBase<AdventureScene>
 {
 	//-------------------------------------------------------

@@ -55,6 +55,7 @@ namespace game.scene.splash
 			Title.loadHeavySaveData();
 
 			Connector.create();
+			DontDestroyOnLoad(new GameObject("ResourceLoader", typeof(game.net.ResourceLoader)));
 			DontDestroyOnLoad(SDSoundManager.create());
 			fader_.transform.parent = null;
 			DontDestroyOnLoad(new GameObject("PaymentSystem", typeof(PaymentSystem)));

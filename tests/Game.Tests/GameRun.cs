@@ -1,0 +1,75 @@
+using System;
+using System.Linq;
+using System.Runtime.CompilerServices;
+using System.Threading;
+using UnityEngine;
+
+namespace Game.Tests
+{
+	/// <summary>
+	/// A job's run: the server stand-in in-process and the game booted from "splash" in the host,
+	/// frames driven in real time until the game reaches what the test waits for.
+	/// </summary>
+	static class GameRun
+	{
+		private static global::server.GameServer server_;
+
+		// Constant.Net reads the server's URL once, so it is fixed before any test runs.
+		[ModuleInitializer]
+		internal static void init()
+		{
+			Environment.SetEnvironmentVariable("GAME_SERVER_URL", global::server.GameServer.freeURL());
+		}
+
+		public static global::server.GameServer server
+		{
+			get
+			{
+				if (server_ == null) {
+					server_ = new global::server.GameServer(Environment.GetEnvironmentVariable("GAME_SERVER_URL")).start();
+				}
+				return server_;
+			}
+		}
+
+		/// <summary>
+		/// Starts the game as the player does; keepSave starts it again on the saves of the last run.
+		/// </summary>
+		public static host.Host boot(bool keepSave = false)
+		{
+			GC.KeepAlive(server);
+			if (keepSave) {
+				Engine.reset();
+			} else {
+				World.fresh();
+			}
+			var h = new host.Host();
+			h.load("splash");
+			return h;
+		}
+
+		/// <summary>
+		/// Runs frames until the condition holds (true) or the time is up (false).
+		/// </summary>
+		public static bool until(Func<bool> condition, double seconds = 30)
+		{
+			var end = DateTime.UtcNow.AddSeconds(seconds);
+			while (!condition()) {
+				if (DateTime.UtcNow > end) {
+					return false;
+				}
+				Engine.frame();
+				Thread.Sleep(2);
+			}
+			return true;
+		}
+
+		/// <summary>
+		/// Waits until the scene is loaded.
+		/// </summary>
+		public static bool reach(string scene, double seconds = 30)
+		{
+			return until(() => SceneLoader.names().Contains(scene), seconds);
+		}
+	}
+}
