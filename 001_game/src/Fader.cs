@@ -105,6 +105,8 @@ namespace game {
 
 					gameObject.SetActive(true);
 					gameObject.GetComponentInChildren<Camera>().depth = cameraDepth_;
+					// A fade-in still running would hide the fader at its end and stop this fade-out.
+					StopAllCoroutines();
 					StartCoroutine(doFadeOut(onDone));
 				}
 

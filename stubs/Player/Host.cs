@@ -93,6 +93,8 @@ namespace host
 					return "usage: type PATH TEXT";
 				}
 				return type( arg1, rest ?? string.Empty );
+			case "touch":
+				return touch( line.Split( new char[] { ' ', '\t' }, StringSplitOptions.RemoveEmptyEntries ) );
 			case "wait":
 				double seconds;
 				if( arg1 == null || !double.TryParse( arg1, NumberStyles.Float, CultureInfo.InvariantCulture, out seconds ) ) {
@@ -104,7 +106,7 @@ namespace host
 				quit_ = true;
 				return string.Empty;
 			default:
-				return "unknown command: " + parts[0] + " (scenes, show, press, click, type, wait, quit)";
+				return "unknown command: " + parts[0] + " (scenes, show, press, click, type, touch, wait, quit)";
 			}
 		}
 
@@ -171,18 +173,61 @@ namespace host
 			return string.Empty;
 		}
 
+		// A finger on the screen: down at the first point, through the others a frame each, lifted
+		// after the last. Points are where the top scene's TouchSystem reports the finger; they
+		// become screen points through its own (linear) conversion.
+		private string touch( string[] words )
+		{
+			var points = new List<Vector2>();
+			for( int i = 1; i + 1 < words.Length; i += 2 ) {
+				float x, y;
+				if( !float.TryParse( words[i], NumberStyles.Float, CultureInfo.InvariantCulture, out x )
+					|| !float.TryParse( words[i + 1], NumberStyles.Float, CultureInfo.InvariantCulture, out y ) ) {
+					points.Clear();
+					break;
+				}
+				points.Add( new Vector2( x, y ) );
+			}
+			if( points.Count == 0 || words.Length % 2 == 0 ) {
+				return "usage: touch X Y [X Y ...]";
+			}
+			lib.input.TouchGesture gesture = null;
+			var scenes = SceneLoader.scenes();
+			for( int i = scenes.Length - 1; i >= 0 && gesture == null; --i ) {
+				var system = scenes[i].GetComponent<lib.input.TouchSystem>();
+				gesture = system == null ? null : system.getTouchGesture();
+			}
+			if( gesture == null ) {
+				return "no loaded scene takes touches";
+			}
+			var convert = typeof( lib.input.TouchGesture ).GetMethod( "convertPoint", BindingFlags.Instance | BindingFlags.NonPublic,
+				null, new[] { typeof( float ), typeof( float ) }, null );
+			Func<float, float, Vector2> at = ( x, y ) => (Vector2)convert.Invoke( gesture, new object[] { x, y } );
+			Vector2 o = at( 0f, 0f ), ex = at( 1f, 0f ) - o, ey = at( 0f, 1f ) - o;
+			float det = ex.x * ey.y - ex.y * ey.x;
+			foreach( var p in points ) {
+				Vector2 d = p - o;
+				Input.setTouch( new Vector2( ( d.x * ey.y - d.y * ey.x ) / det, ( ex.x * d.y - ex.y * d.x ) / det ) );
+				frame();
+				frame();
+			}
+			Input.setTouch( null );
+			frame();
+			return string.Empty;
+		}
+
 		private static string type( string objectPath, string text )
 		{
 			var go = GameObject.Find( objectPath );
 			// A label with no input of its own (the ID field of the friend search) is typed into
 			// by the scene file's input that draws it: that input's label is this one.
-			var labels = go == null || go.GetComponents<UIInput>().Length > 0 ? null : go.GetComponents<UILabel>();
+			var label = go == null || go.GetComponents<UIInput>().Length > 0 ? null : go.GetComponent<UILabel>();
 			var input = go == null ? null : go.GetComponent<UIInput>();
 			if( input == null ) {
 				return "no input at " + objectPath;
 			}
-			if( labels != null && labels.Length > 0 ) {
-				input.label = labels[0];
+			if( label != null ) {
+				input.label = label;
 			}
 			input.value = text;
 			input.Submit();

@@ -710,8 +710,8 @@ namespace server
 		}
 
 		/// <summary>
-		/// Starts a weapon: the key material picks it, and the bench takes the materials and 10
-		/// coins for each.
+		/// Starts a weapon: the key material picks it, and the bench takes the materials and ten
+		/// times the key material's price (the cost UiWeaponMakeScene shows).
 		/// </summary>
 		private D Smithy_build(D a)
 		{
@@ -735,14 +735,13 @@ namespace server
 			if (!MasterData.kRecipes.TryGetValue(key, out weaponId)) {
 				throw new Refusal(400, "リクエストが正しくありません。");
 			}
-			var total = 0;
 			foreach (var pair in use) {
 				if (pair.Value < 0 || count(u.materials, pair.Key) < pair.Value) {
 					throw new Refusal(402, "素材が足りません。");
 				}
-				total += pair.Value;
 			}
-			spendMoney(u, (long)total * MasterData.kCraftCoinPerMaterial, 402);
+			var keyRow = MasterData.find(MasterData.tables["Materials"], key);
+			spendMoney(u, keyRow == null ? 0 : (long)(int)keyRow["buycost"] * MasterData.kCraftCoinPerMaterial, 402);
 			foreach (var pair in use) {
 				u.materials[pair.Key] = count(u.materials, pair.Key) - pair.Value;
 			}

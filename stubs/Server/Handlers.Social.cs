@@ -383,8 +383,8 @@ namespace server
 		}
 
 		/// <summary>
-		/// A gift raises the miko's affection by 100; "rn" is her reaction (the touch row of her
-		/// level), "r" what she gives back (nothing).
+		/// A gift raises the miko's affection by 100; "rn" is her reaction (her present thanks of
+		/// the highest level reached), "r" what she gives back (a mineral; "am" the new total).
 		/// </summary>
 		private D Shrine_present(D a)
 		{
@@ -400,12 +400,13 @@ namespace server
 			var reaction = 0;
 			var best = -1;
 			foreach (var t in (D[])MasterData.shrines["define_shrinetouch"]) {
-				if ((int)t["mikoid"] == id && (int)t["mikolv"] <= lv && (int)t["mikolv"] > best) {
+				if ((int)t["mikoid"] == id && (int)t["partid"] == 7 && (int)t["id"] != id * 22 - 2 && (int)t["mikolv"] <= lv && (int)t["mikolv"] > best) {
 					best = (int)t["mikolv"];
 					reaction = (int)t["id"];
 				}
 			}
-			return row("a", u.amity[id], "rn", reaction, "r", row("ii", new int[0], "t", new int[0], "am", new int[0]));
+			var total = (long)give(kMaterial, MasterData.kMaterialMineral, 1, false)["_am"];
+			return row("a", u.amity[id], "rn", reaction, "r", row("ii", new[] { MasterData.kMaterialMineral }, "t", new[] { kMaterial }, "am", new[] { (int)total }));
 		}
 
 		// ---- fount: the laboratory's four gathering points ----

@@ -149,6 +149,7 @@ namespace server
 			u.materials[MasterData.kMaterialMagic] = 10;
 			u.materials[MasterData.kMaterialCreature] = 10;
 			u.materials[11] = 3;
+			u.presentItems[1] = 1;
 			foreach (var miko in (D[])MasterData.shrines["define_shrine"]) {
 				u.amity[(int)miko["id"]] = 0;
 			}

@@ -58,7 +58,9 @@ namespace server
 				weapon(4, "木の杖", 1, 4, 0, 0),
 				weapon(111, "鉄の剣", 2, 1, 112, 500),
 				weapon(112, "鋼の剣", 3, 1, 0, 0),
-				weapon(121, "鉄の槍", 2, 3, 0, 0),
+				// Its quality up costs more than a new user's coins.
+				weapon(121, "鉄の槍", 2, 3, 122, 5000),
+				weapon(122, "鋼の槍", 3, 3, 0, 0),
 				// The tutorial's guest party (UiLoadScene) carries these.
 				weapon(3010, "古の槍", 3, 3, 0, 0),
 				weapon(4012, "聖なる杖", 4, 4, 0, 0),
@@ -151,6 +153,8 @@ namespace server
 			quest(2, 1, "森の奥", 2, true, 150, 300, new[] { 1 }),
 			quest(3, 2, "遺跡の門", 3, true, 200, 400, new[] { 2 }),
 			quest(4, 2, "遺跡の探索", 2, false, 120, 500, new[] { 1 }),
+			// Costs more AP than a new player has at most: the list greys it out.
+			quest(6, 1, "森の主", 30, false, 500, 1000, null),
 		};
 
 		public static readonly Dictionary<string, object>[] subQuestAreas = {
@@ -234,11 +238,7 @@ namespace server
 				shrine(7, "巫女7", 187, 4), shrine(8, "巫女8", 188, 1), shrine(9, "巫女9", 189, 2),
 				shrine(10, "巫女10", 190, 3), shrine(11, "巫女11", 191, 4), shrine(12, "巫女12", 192, 1),
 			},
-			"define_shrinetouch", new[] {
-				touch(101, 1, 1, "いらっしゃい。"), touch(102, 1, 3, "ありがとう！"),
-				touch(201, 2, 1, "あら、こんにちは。"), touch(202, 2, 3, "嬉しいわ。"),
-				touch(301, 3, 1, "……どうも。"), touch(302, 3, 3, "……悪くない。"),
-			},
+			"define_shrinetouch", touches(12),
 			"define_presentitem", new[] {
 				row("id", 1, "name", "花束", "text", "きれいな花束。"),
 				row("id", 2, "name", "お菓子", "text", "甘いお菓子。"),
@@ -526,9 +526,33 @@ namespace server
 				"realid", realId, "weapontype", weaponType);
 		}
 
-		private static Dictionary<string, object> touch(int id, int miko, int level, string text)
+		/// <summary>
+		/// Each miko's reactions, her ids (miko - 1) * 22 + n as MikoTopScene reads them: parts 1
+		/// and 2 the touches, 3 to 6 the greetings by time of day, 7 the thanks for a present;
+		/// n 20 the words that come with her return gift.
+		/// </summary>
+		private static Dictionary<string, object>[] touches(int mikos)
 		{
-			return row("id", id, "mikoid", miko, "mikolv", level, "partid", 1, "text", text, "faceid", 1, "voiceid", 1);
+			var list = new List<Dictionary<string, object>>();
+			for (var m = 1; m <= mikos; ++m) {
+				var b = (m - 1) * 22;
+				list.Add(touch(b + 1, m, 1, 1, "きゃっ、どうしたの？", 2));
+				list.Add(touch(b + 2, m, 1, 2, "もう、くすぐったい！", 3));
+				list.Add(touch(b + 3, m, 3, 1, "ふふ、あなたなら平気。", 4));
+				list.Add(touch(b + 4, m, 1, 3, "おはよう。", 0));
+				list.Add(touch(b + 5, m, 1, 4, "こんにちは。", 0));
+				list.Add(touch(b + 6, m, 1, 5, "こんばんは。", 0));
+				list.Add(touch(b + 7, m, 1, 6, "夜更かしはだめだよ。", 0));
+				list.Add(touch(b + 8, m, 1, 7, "わあ、ありがとう！", 2));
+				list.Add(touch(b + 9, m, 3, 7, "嬉しい、大事にするね。", 4));
+				list.Add(touch(b + 20, m, 1, 7, "お返しにこれをどうぞ。", 2));
+			}
+			return list.ToArray();
+		}
+
+		private static Dictionary<string, object> touch(int id, int miko, int level, int part, string text, int face)
+		{
+			return row("id", id, "mikoid", miko, "mikolv", level, "partid", part, "text", text, "faceid", face, "voiceid", id);
 		}
 
 		private static Dictionary<string, object> shopRow(int id, string name, int stone, params Dictionary<string, object>[] items)

@@ -99,6 +99,11 @@ namespace UnityEngine
 					Debug.LogWarning( "StatFs(" + path + "): " + e.Message );
 				}
 			}
+			// A device short of space: UNITY_STORAGE_FREE gives the free bytes.
+			long setting;
+			if( long.TryParse( Environment.GetEnvironmentVariable( "UNITY_STORAGE_FREE" ), out setting ) ) {
+				free = setting;
+			}
 			switch( method ) {
 			case "getBlockSize":
 			case "getBlockSizeLong":
@@ -217,9 +222,17 @@ namespace UnityEngine
 		}
 	}
 
-	// No touches, no keys, the mouse never pressed, no gyroscope.
+	// No keys, the mouse never pressed, no gyroscope; the touches are the ones the host sets.
 	public static class Input
 	{
+		private static Touch[] touches_ = new Touch[0];
+
+		/// <summary>Host hook (not Unity API): finger 0 down at that screen point, or lifted (null).</summary>
+		public static void setTouch( Vector2? position )
+		{
+			touches_ = position == null ? new Touch[0] : new[] { new Touch( 0, (Vector2)position ) };
+		}
+
 		private static readonly Gyroscope gyro_ = new Gyroscope();
 
 		public static Gyroscope gyro
@@ -239,12 +252,12 @@ namespace UnityEngine
 
 		public static int touchCount
 		{
-			get { return 0; }
+			get { return touches_.Length; }
 		}
 
 		public static Touch[] touches
 		{
-			get { return new Touch[0]; }
+			get { return (Touch[])touches_.Clone(); }
 		}
 
 		public static bool GetMouseButtonDown( int button )

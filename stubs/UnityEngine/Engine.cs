@@ -63,6 +63,7 @@ namespace UnityEngine
 			Resources.clearCache();
 			Shader.clearCache();
 			Time.reset();
+			Input.setTouch( null );
 			lastFrameAt_ = clock_.Elapsed.TotalSeconds;
 		}
 

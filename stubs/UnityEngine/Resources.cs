@@ -139,6 +139,11 @@ namespace UnityEngine
 					}
 				}
 			}
+			// A sprite sheet that is not here: its one sprite, named after the sheet.
+			var sheet = list.Count == 0 && type == typeof( Sprite ) ? Load( path, type ) : null;
+			if( !Object.isNull( sheet ) ) {
+				list.Add( sheet );
+			}
 			return list.ToArray();
 		}
 
@@ -326,7 +331,9 @@ namespace UnityEngine
 				return null;
 			}
 			if( type == typeof( Object ) ) {
-				type = folderTypes_.TryGetValue( top, out t ) ? t : typeof( GameObject );
+				// A sound library clip (.akb) is a sound file wherever it is asked for (voices).
+				type = name.EndsWith( ".akb", StringComparison.OrdinalIgnoreCase ) ? typeof( TextAsset )
+					: folderTypes_.TryGetValue( top, out t ) ? t : typeof( GameObject );
 				if( type == null ) {
 					return null;
 				}

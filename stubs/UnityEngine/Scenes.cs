@@ -5,11 +5,12 @@
 // `moniker` (or `kName`) names it. Loading it makes a root object of that name with the class
 // as its component. Before Awake, every null field of it that Unity serializes (public or
 // [SerializeField]) and whose type is GameObject or a component gets a blank placeholder child
-// named after the field (arrays and lists get kListCount of them); the components put on
+// named after the field (arrays and lists get kListCount of them, or more where the class's own
+// loops count further: slots()); the components put on
 // placeholders are filled the same way, kMaxDepth levels deep. As after Unity's loading, null
 // strings are empty, and null arrays and lists hold kListCount default values (numbers,
-// vectors, strings) or nothing (other assets and classes). Art (sprites, textures, materials)
-// gets blank placeholders as Resources.Load answers them. A placeholder also stands in for
+// vectors, strings) or nothing (other assets and classes). Art (sprites, textures, materials,
+// shaders) gets blank placeholders as Resources.Load answers them. A placeholder also stands in for
 // prefab content: GetComponent / GetComponentInChildren on it add the component when missing,
 // and transform.Find makes the child it names.
 using System;
@@ -28,6 +29,8 @@ namespace UnityEngine
 		public const int kArtListCount = 36;
 		// Levels of placeholder children below a scene root or a placeholder asset.
 		public const int kMaxDepth = 3;
+		// Most slots a scene list gets from the loops of its class (slots()).
+		public const int kMaxSlots = 12;
 
 		private sealed class Loaded
 		{
@@ -39,6 +42,7 @@ namespace UnityEngine
 		private static Dictionary<string, Type> types_;
 		private static int assemblyCount_;
 		private static readonly Dictionary<Type, FieldInfo[]> fields_ = new Dictionary<Type, FieldInfo[]>();
+		private static readonly Dictionary<Type, int> slots_ = new Dictionary<Type, int>();
 
 		/// <summary>Loads the scene of that name (Application.sceneLoader's default).</summary>
 		public static void load( string name, bool additive )
@@ -182,7 +186,7 @@ namespace UnityEngine
 				foreach( var f in serialized( c.GetType() ) ) {
 					object v = f.GetValue( c );
 					if( v == null || ( v is Object && Object.isNull( (Object)v ) ) ) {
-						v = make( f.FieldType, f.Name, c.gameObject_, depth + 1 );
+						v = make( f.FieldType, f.Name, c.gameObject_, depth + 1, slots( f.DeclaringType ) );
 						if( v != null ) {
 							f.SetValue( c, v );
 						}
@@ -230,10 +234,10 @@ namespace UnityEngine
 				&& t != typeof( Component ) && t != typeof( Behaviour ) && t != typeof( MonoBehaviour );
 		}
 
-		// Sprites, textures and materials: a blank one stands in for the scene file's.
+		// Sprites, textures, materials and shaders: a blank one stands in for the scene file's.
 		private static bool art( Type t )
 		{
-			return t == typeof( Sprite ) || t == typeof( Texture ) || t == typeof( Texture2D ) || t == typeof( Material );
+			return t == typeof( Sprite ) || t == typeof( Texture ) || t == typeof( Texture2D ) || t == typeof( Material ) || t == typeof( Shader );
 		}
 
 		// The element type of an array or List<>, or null.
@@ -247,7 +251,7 @@ namespace UnityEngine
 
 		// Objects and components: placeholders (within kMaxDepth). Strings: empty. Arrays and lists:
 		// kListCount placeholders or values (strings, numbers, vectors...), else empty.
-		private static object make( Type t, string name, GameObject parent, int depth )
+		private static object make( Type t, string name, GameObject parent, int depth, int count )
 		{
 			if( fits( t ) ) {
 				return depth <= kMaxDepth ? child( t, name, parent, depth ) : null;
@@ -261,7 +265,7 @@ namespace UnityEngine
 			var e = elementOf( t );
 			// Elements of a [Serializable] class of the game are made too, as Unity's loading makes them.
 			bool data = e.IsClass && e.IsDefined( typeof( SerializableAttribute ), false ) && e.GetConstructor( Type.EmptyTypes ) != null;
-			int n = art( e ) ? kArtListCount : ( fits( e ) && depth <= kMaxDepth ) || e.IsValueType || e == typeof( string ) || data ? kListCount : 0;
+			int n = art( e ) ? kArtListCount : ( fits( e ) && depth <= kMaxDepth ) || e.IsValueType || e == typeof( string ) || data ? count : 0;
 			var items = Array.CreateInstance( e, n );
 			for( int i = 0; i < n; ++i ) {
 				items.SetValue( fits( e ) ? child( e, name + "[" + i + "]", parent, depth ) : art( e ) ? Resources.placeholder( name + "[" + i + "]", e )
@@ -275,6 +279,45 @@ namespace UnityEngine
 				list.Add( item );
 			}
 			return list;
+		}
+
+		// Slots of a scene file's lists: kListCount, or as many as the class's own loops count up
+		// to (the largest constant N of an "i < N" in its methods, the cases of a switch, or a
+		// constant index N - 1 of a field, at most kMaxSlots): the scene holds as many rows as
+		// the code walks through or picks from.
+		private static int slots( Type type )
+		{
+			int found;
+			if( slots_.TryGetValue( type, out found ) ) {
+				return found;
+			}
+			found = kListCount;
+			const BindingFlags flags = BindingFlags.Instance | BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly;
+			foreach( var m in type.GetMethods( flags ) ) {
+				var il = m.GetMethodBody() == null ? null : m.GetMethodBody().GetILAsByteArray();
+				for( int i = 0; il != null && i + 1 < il.Length; ++i ) {
+					// ldc.i4.N (N up to 8) or ldc.i4.s N, then blt / blt.s (or clt, as a debug build has it)
+					int n = il[i] >= 0x16 && il[i] <= 0x1E ? il[i] - 0x16 : il[i] == 0x1F && i + 2 < il.Length ? il[i + 1] : -1;
+					int next = il[i] == 0x1F ? i + 2 : i + 1;
+					if( n > found && n <= kMaxSlots && next < il.Length && ( il[next] == 0x32 || il[next] == 0x3F || ( il[next] == 0xFE && next + 1 < il.Length && il[next + 1] == 0x04 ) ) ) {
+						found = n;
+					}
+					// switch with N cases from 0 (a sort window picks its row by case); cases from
+					// another value subtract it first (sub)
+					if( il[i] == 0x45 && i + 4 < il.Length && ( i == 0 || il[i - 1] != 0x59 ) && il[i + 1] > found && il[i + 1] <= kMaxSlots && il[i + 2] == 0 && il[i + 3] == 0 && il[i + 4] == 0 ) {
+						found = il[i + 1];
+					}
+					// a field's element N: ldfld, ldc.i4 N, then callvirt (get_Item) or ldelem.ref
+					int k = i + 5 < il.Length && il[i] == 0x7B ? i + 5 : -1;
+					int e = k < 0 ? -1 : il[k] >= 0x16 && il[k] <= 0x1E ? il[k] - 0x16 : il[k] == 0x1F && k + 2 < il.Length ? il[k + 1] : -1;
+					int after = k < 0 ? -1 : il[k] == 0x1F ? k + 2 : k + 1;
+					if( e >= found && e < kMaxSlots && after < il.Length && ( il[after] == 0x6F || il[after] == 0x9A ) ) {
+						found = e + 1;
+					}
+				}
+			}
+			slots_[type] = found;
+			return found;
 		}
 
 		// A placeholder child of parent holding t (the object itself, its transform or a component).

@@ -117,8 +117,12 @@ namespace UnityEngine
 			get { return children_.Count; }
 		}
 
+		// On a placeholder, missing children up to index are made (as Find makes them).
 		public Transform GetChild( int index )
 		{
+			while( gameObject_.placeholder_ && index >= children_.Count && index >= 0 ) {
+				SceneLoader.blank( "child" + children_.Count, gameObject_, gameObject_.placeholderDepth_ + 1 );
+			}
 			return children_[index];
 		}
 

@@ -82,15 +82,15 @@ namespace Game.Tests
 				Constant.kWebCryptoKey = saved;
 			}
 
-			// As SaveSystem calls it: no rotate key, the length kept, the same key needed back.
+			// As SaveSystem calls it: no rotate key, a check value added, the same key needed back.
 			var save = new BinaryConverter();
 			save.setEnvironment(Encoding.UTF8.GetBytes("key0"), null);
 			var stored = save.convert(packet);
-			Assert.Equal(packet.Length, stored.Length);
+			Assert.Equal(packet.Length + 4, stored.Length);
 			Assert.Equal(packet, save.revert(stored));
 			var other = new BinaryConverter();
 			other.setEnvironment(Encoding.UTF8.GetBytes("key1"), null);
-			Assert.NotEqual(packet, other.revert(stored));
+			Assert.ThrowsAny<Exception>(() => other.revert(stored));
 		}
 
 		[Fact]

@@ -1,70 +1,114 @@
 using System;
-using System.IO;
+using System.Linq;
+using game.common;
+using game.data;
+using game.save;
+using UnityEngine;
 using Xunit;
 
 namespace Game.Tests
 {
-	// J05, J12-J15, J17-J19: quests and battles.
+	// J12 the quest map, J13 a story quest's start and the battle it loads (J17).
 	public class QuestTests
 	{
-		static void tree(UnityEngine.Transform t, string pre, TextWriter log)
+		private const string kPin = "ui_map_area/pinParent_/PinListMain/pinPrefab_(Clone)/map_point_on";
+
+		// A user past the tutorial, at the home screen: made at the title, given the party that the
+		// tutorial's end asks for (User.initializeUser, as UiTutoMikoListScene sends it), started again.
+		private static host.Host home()
 		{
-			var comps = string.Join(",", System.Linq.Enumerable.Select(t.GetComponents<UnityEngine.Component>(), c => c.GetType().Name));
-			log.WriteLine(pre + t.name + (t.gameObject.activeSelf ? "" : " (off)") + " [" + comps + "]");
-			for (int i = 0; i < t.childCount; ++i) {
-				tree(t.GetChild(i), pre + "  ", log);
-			}
+			var h = GameRun.boot();
+			Assert.True(GameRun.reach("title"));
+			GameRun.until(() => h.command("press onBeginButtonPressed") == string.Empty, 10);
+			Assert.True(GameRun.reach("dialog_three_button"));
+			h.command("click dialog_three_button/rightButton_");
+			Assert.True(GameRun.reach("ui_tuto_name", 60));
+			var api = new game.net.WebAPI();
+			new game.net.api.User(api).initializeUser(1);
+			bool done = false;
+			api.connect(game.Constant.Net.kAPIURL, null, (c, r, b) => done = true, (c, e, r) => done = true);
+			Assert.True(GameRun.until(() => done, 10));
+
+			h = GameRun.boot(true);
+			Assert.True(GameRun.reach("title"));
+			GameRun.until(() => h.command("press onBeginButtonPressed") == string.Empty, 10);
+			// The resources are downloaded first (J04).
+			Assert.True(GameRun.reach("dialog_one_button", 60));
+			h.command("click dialog_one_button/okButton_");
+			Assert.True(GameRun.reach("dialog_one_button_s", 60));
+			h.command("click dialog_one_button_s/okButton_");
+			Assert.True(GameRun.reach("ui_main", 60));
+			return h;
+		}
+
+		// Repeats a tap until the scene opens (a button is dead while its scene comes in).
+		private static bool tap(host.Host h, string command, string scene)
+		{
+			var next = DateTime.MinValue;
+			return GameRun.until(() => {
+				if (DateTime.UtcNow > next) {
+					h.command(command);
+					next = DateTime.UtcNow.AddSeconds(1);
+				}
+				return SceneLoader.names().Contains(scene);
+			});
+		}
+
+		private static void click(GameObject go)
+		{
+			go.SendMessage("OnClick", SendMessageOptions.DontRequireReceiver);
+		}
+
+		private static server.UserData user()
+		{
+			return GameRun.server.state.users.Values.Last();
+		}
+
+		// Map, pin, quest list, helper, party pages: the start of a chosen quest.
+		private static host.Host toParty(int questId)
+		{
+			var h = home();
+			Assert.True(tap(h, "press onQuestPushed", "ui_map_area"));
+			Assert.True(GameRun.until(() => h.command("show").Contains("ui_map_area/areaNameParent_: 始まりの森")));
+			Assert.True(tap(h, "click " + kPin, "ui_quest_list"));
+			game.scene.quest.QuestListItem row = null;
+			Assert.True(GameRun.until(() => (row = UnityEngine.Object.FindObjectsOfType<game.scene.quest.QuestListItem>().FirstOrDefault(i => i.id == questId)) != null));
+			click(row.transform.FindChild("button_").gameObject);
+			Assert.True(GameRun.reach("ui_quest_friend"));
+			Assert.True(GameRun.until(() => h.command("show").Contains("itemBase_(Clone)/name_: 案内人ルナ")));
+			h.command("click ui_quest_friend/scrollViewParent_/itemBase_(Clone)/button_");
+			Assert.True(GameRun.reach("ui_quest_party"));
+			Assert.True(GameRun.until(() => h.command("show").Contains("ui_quest_party/partyNameParent_: パーティー No.1")));
+			return h;
 		}
 
 		[Fact]
-		public void Scratch()
+		public void StoryQuestStartsFromTheMapAndLoadsItsBattle()
 		{
-			var cmds = Environment.GetEnvironmentVariable("QUEST_CMDS");
-			if (cmds == null) {
-				return;
-			}
-			var log = new StringWriter();
-			var old = Console.Out;
-			Console.SetOut(log);
-			try {
-				var h = GameRun.boot();
-				GameRun.reach("title");
-				GameRun.until(() => h.command("press onBeginButtonPressed") == string.Empty, 10);
-				GameRun.reach("dialog_three_button");
-				h.command("click dialog_three_button/rightButton_");
-				GameRun.reach("ui_tuto_name", 60);
-				var api = new game.net.WebAPI();
-				var user = new game.net.api.User(api);
-				user.initializeUser(1);
-				bool done = false;
-				api.connect(game.Constant.Net.kAPIURL, null, (c, r, b) => done = true, (c, e, r) => { log.WriteLine("FAIL " + c + e); done = true; });
-				GameRun.until(() => done, 10);
-				log.WriteLine("==== second boot");
-				h = GameRun.boot(true);
-				GameRun.reach("title");
-				GameRun.until(() => h.command("press onBeginButtonPressed") == string.Empty, 10);
-				foreach (var line in File.ReadAllLines(cmds)) {
-					if (line.StartsWith("#") || line.Trim().Length == 0) {
-						continue;
-					}
-					log.WriteLine("> " + line);
-					if (line.StartsWith("until ")) {
-						log.WriteLine(GameRun.reach(line.Substring(6), 30) ? "reached" : "NOT reached");
-					} else if (line.StartsWith("tree ")) {
-						tree(UnityEngine.GameObject.Find(line.Substring(5)).transform, "", log);
-					} else if (line.StartsWith("load ")) {
-						UnityEngine.Application.LoadLevel(line.Substring(5));
-					} else if (line.StartsWith("wait ")) {
-						var s = double.Parse(line.Substring(5));
-						GameRun.until(() => false, s);
-					} else {
-						log.WriteLine(h.command(line));
-					}
-				}
-			} finally {
-				Console.SetOut(old);
-				File.WriteAllText("/tmp/quest/scratch.txt", log.ToString());
-			}
+			var h = toParty(1);
+			Assert.Contains("ui_quest_party/useAPNumber_/label_: 1", h.command("show"));
+			var ap = PlayerParam.instance().nowAP;
+
+			h.command("press onStartButtonPressed");
+			Assert.True(GameRun.until(() => user().activeQuest == 1 && PlayerParam.instance().nowAP == ap - 1));
+			Assert.NotNull(ISingleton<QuestBattleCache>.instance().datas);
+			// Quest 1 opens with its story; skipped, the battle loads the party and the helper.
+			Assert.True(tap(h, "press onSkipButtonPressed", "battle2main"));
+			// The party's HP with the helper's.
+			var hp = PlayerParam.instance().getPartyHP(0);
+			var max = "";
+			Assert.True(GameRun.until(() => (max = h.command("show").Split('\n').FirstOrDefault(l => l.StartsWith("battle2main/inspector_/playerHPMaxFont_: "))) != null));
+			Assert.True(int.Parse(max.Substring(max.LastIndexOf(' ') + 1)) > hp, max);
+		}
+
+		[Fact]
+		public void QuestOverMaxAPOpensTheAPDialog()
+		{
+			var h = toParty(6);
+			h.command("press onStartButtonPressed");
+			Assert.True(GameRun.reach("dialog_one_button"));
+			Assert.True(GameRun.until(() => h.command("show").Contains("dialog_one_button/textArea_: " + game.common.language.Language.text(10))));
+			Assert.Equal(0, user().activeQuest);
 		}
 	}
 }

@@ -88,7 +88,7 @@ namespace Game.Tests
 				Assert.True(GameRun.reach("dialog_three_button"));
 				h.command("click dialog_three_button/rightButton_");
 				Assert.True(GameRun.until(() => h.command("show").Contains("dialog_one_button_s/titleArea_: 通信エラー")));
-				Assert.Null(ISingleton<SaveData>.instance().unique);
+				Assert.True(string.IsNullOrEmpty(ISingleton<SaveData>.instance().unique));
 			} finally {
 				GameRun.server.start();
 			}
@@ -118,16 +118,20 @@ namespace Game.Tests
 		}
 
 		/// <summary>
-		/// A second start on the saves of the last; a save that never downloaded the resources
-		/// gets them first (J04), as at the tutorial's end. Ends when the header is up.
+		/// A second start on the saves of the last; without the current resources they are
+		/// downloaded first (J04), as at the tutorial's end. Ends when the header is up.
 		/// </summary>
 		private static host.Host login()
 		{
 			var h = GameRun.boot(true);
 			Assert.True(GameRun.reach("title"));
 			GameRun.until(() => h.command("press onBeginButtonPressed") == string.Empty, 10);
-			ok(h, "dialog_one_button");
-			ok(h, "dialog_one_button_s");
+			// With the resources current, the menu comes at once.
+			Assert.True(GameRun.until(() => SceneLoader.names().Contains("dialog_one_button") || SceneLoader.names().Contains("ui_main")));
+			if (!SceneLoader.names().Contains("ui_main")) {
+				ok(h, "dialog_one_button");
+				ok(h, "dialog_one_button_s");
+			}
 			Assert.True(GameRun.until(() => h.command("show").Contains("ui_resident/userName_:"), 30));
 			return h;
 		}

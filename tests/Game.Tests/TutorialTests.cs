@@ -1,59 +1,227 @@
 using System;
 using System.IO;
 using System.Linq;
-using Xunit;
+using game.common;
+using game.data;
+using game.save;
 using UnityEngine;
+using Xunit;
 
 namespace Game.Tests
 {
+	// J06-J08 (the tutorial), J16 (the scenario player) and J59 (its debug screen).
 	public class TutorialTests
 	{
-		[Fact]
-		public void Scratch()
+		/// <summary>A new user at the name entry (title, terms, no party).</summary>
+		static host.Host newUser()
 		{
+			// A new process: the loader's queue holds nothing that an earlier test left running.
+			var flags = System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic;
+			typeof(AsyncLoader).GetField("onDone_", flags).SetValue(null, null);
+			((System.Collections.IList)typeof(AsyncLoader).GetField("resources_", flags).GetValue(null)).Clear();
+			((System.Collections.IList)typeof(AsyncLoader).GetField("packs_", flags).GetValue(null)).Clear();
+			var h = GameRun.boot();
+			Assert.True(GameRun.reach("title"));
+			GameRun.until(() => h.command("press onBeginButtonPressed") == string.Empty, 10);
+			Assert.True(GameRun.reach("dialog_three_button"));
+			h.command("click dialog_three_button/rightButton_");
+			Assert.True(GameRun.reach("ui_tuto_nameentry", 60));
+			return h;
+		}
+
+		/// <summary>A user with a party at ui_main, then at the scenario debug screen (Coach's debug button).</summary>
+		static host.Host debugScreen()
+		{
+			var h = newUser();
+			var api = new game.net.WebAPI();
+			new game.net.api.User(api).initializeUser(1);
+			bool done = false;
+			api.connect(game.Constant.Net.kAPIURL, null, (c, r, b) => done = true, (c, e, r) => done = true);
+			Assert.True(GameRun.until(() => done, 10));
+			h = GameRun.boot(true);
+			Assert.True(GameRun.reach("title"));
+			GameRun.until(() => h.command("press onBeginButtonPressed") == string.Empty, 10);
+			// A first start without resources asks for the download first; the hub is then started by name.
+			Assert.True(GameRun.until(() => SceneLoader.names().Contains("ui_main") || SceneLoader.names().Contains("dialog_one_button"), 60));
+			if (!SceneLoader.names().Contains("ui_main")) {
+				h.load("gameobject_loader");
+			}
+			Assert.True(GameRun.reach("ui_main", 60), h.command("scenes"));
+			press(h, "onCoachPushed");
+			Assert.True(GameRun.reach("ui_basha"));
+			press(h, "onAdvDebugButtonPressed");
+			Assert.True(GameRun.reach("adventureDebug"));
+			return h;
+		}
+
+		static void press(host.Host h, string command)
+		{
+			Assert.True(GameRun.until(() => h.command("press " + command) == string.Empty, 10), command);
+		}
+
+		static server.UserData serverUser()
+		{
+			var unique = ISingleton<SaveData>.instance().fullUnique;
+			return GameRun.server.state.users.Values.Single(u => u.fullUnique == unique);
+		}
+
+		static string show(host.Host h)
+		{
+			return h.command("show");
+		}
+
+		/// <summary>Taps the message box, a tap a second, until the text shows (or the time is up).</summary>
+		static bool tapUntil(host.Host h, string text, double seconds = 15)
+		{
+			return GameRun.until(() => {
+				if (show(h).Contains(text)) {
+					return true;
+				}
+				h.command("press onMessageButtonPressed");
+				GameRun.until(() => false, 1);
+				return false;
+			}, seconds);
+		}
+
+		/// <summary>Taps the message box, a tap a second, until the scene is loaded.</summary>
+		static bool tapUntilScene(host.Host h, string scene, double seconds = 30)
+		{
+			return GameRun.until(() => {
+				h.command("press onMessageButtonPressed");
+				return GameRun.reach(scene, 1);
+			}, seconds);
+		}
+
+		// J06, J07: the name is sent and saved, the prologue plays on taps and leads to the
+		// tutorial battle with the guest party.
+		[Fact]
+		public void NameThenPrologueThenTutorialBattle()
+		{
+			var h = newUser();
+			GameRun.until(() => h.command("type ui_tuto_nameentry/inputField_ Ali ce") == string.Empty, 10);
+			Assert.Contains("ui_tuto_nameentry/inputField_ [input]: Alice", show(h));
+			press(h, "onOKButtonPressed");
+			Assert.True(GameRun.reach("ui_tuto_nameconfirm"));
+			Assert.Contains("ui_tuto_nameconfirm/inputEnter_: Alice", show(h));
+			press(h, "onYESButtonPressed");
+			Assert.True(GameRun.reach("adventure"));
+			Assert.Equal("Alice", serverUser().name);
+			Assert.Equal("Alice", ISingleton<SaveData>.instance().name);
+
+			Assert.True(tapUntil(h, "（プロローグ 1）"));
+			Assert.True(tapUntil(h, "（プロローグ 3）"));
+			Assert.True(tapUntilScene(h, "battle2main"), h.command("scenes"));
+			Assert.Empty(PlayerParam.instance().GetParties());
+		}
+
+		// J06 mistake: an empty name is refused by the server and the error window leads back.
+		[Fact]
+		public void EmptyNameOpensTheNameError()
+		{
+			var h = newUser();
+			press(h, "onOKButtonPressed");
+			Assert.True(GameRun.reach("ui_tuto_nameconfirm"));
+			press(h, "onYESButtonPressed");
+			Assert.True(GameRun.reach("ui_tuto_nameerror", 10));
+			Assert.False(SceneLoader.names().Contains("adventure"));
+			Assert.Equal("名も無き冒険者", serverUser().name);
+			press(h, "onBackButtonPressed");
+			Assert.True(GameRun.reach("ui_tuto_nameentry"));
+		}
+
+		// J08: the twelve partners, the detail window, and choosing one initializes the user.
+		[Fact]
+		public void ChoosingAPartnerInitializesTheUser()
+		{
+			var h = newUser();
+			// The tutorial battle's end brings the player here (Tutorial_02, then ui_tuto_miko_list).
+			h.load("ui_tuto_miko_list");
+			Assert.True(GameRun.reach("dialog_one_button"));
+			GameRun.until(() => h.command("click dialog_one_button/okButton_") == string.Empty, 10);
+			var grid = GameObject.Find("ui_tuto_miko_list/scrollViewParent_");
+			Assert.True(GameRun.until(() => grid.transform.childCount == 12, 20));
+			Assert.Equal(12, serverUser().amity.Count);
+
+			var third = grid.transform.GetChild(2).Find("leader_w").gameObject;
+			Assert.True(GameRun.until(() => {
+				third.SendMessage("OnClick");
+				return GameRun.reach("ui_tuto_miko_detail_win", 0.5);
+			}, 10));
+			Assert.Contains("ui_tuto_miko_detail_win/mikoNameParent_: ユズリハ", show(h));
+			press(h, "onOkButtonPressed");
+
+			// A first start has no resources yet: the download, then the main menu.
+			Assert.True(GameRun.reach("dialog_one_button", 20));
+			GameRun.until(() => h.command("click dialog_one_button/okButton_") == string.Empty, 10);
+			Assert.True(GameRun.reach("ui_downloading", 20));
+			var user = serverUser();
+			Assert.True(user.initialized);
+			Assert.Equal(3, user.partner);
+			Assert.Equal(5, user.decks.Count);
+			Assert.Equal(3, PlayerParam.instance().getPartnerMikoId());
+			Assert.Equal(5, PlayerParam.instance().GetParties().Count);
+		}
+
+		// J16: a scenario pack plays lines and names, characters, background, BGM and SE, balloon,
+		// choice, screen effects and the back log, then returns to the scene it was given.
+		[Fact]
+		public void ScenarioPlaysToItsEndAndReturns()
+		{
+			var h = debugScreen();
 			var log = new StringWriter();
 			var old = Console.Out;
 			Console.SetOut(log);
 			try {
-				var h = GameRun.boot();
-				GameRun.reach("title");
-				GameRun.until(() => h.command("press onBeginButtonPressed") == string.Empty, 10);
-				GameRun.reach("dialog_three_button");
-				h.command("click dialog_three_button/rightButton_");
-				GameRun.reach("ui_tuto_nameentry", 60);
-				GameRun.until(() => h.command("type ui_tuto_nameentry/inputField_ Alice") == string.Empty, 10);
-				GameRun.until(() => h.command("press onOKButtonPressed") == string.Empty, 10);
-				GameRun.reach("ui_tuto_nameconfirm");
-				GameRun.until(() => h.command("press onYESButtonPressed") == string.Empty, 10);
-				GameRun.reach("adventure");
-				GameRun.until(() => false, 1);
-				Application.LoadLevel("ui_tuto_miko_list");
-				GameRun.reach("ui_tuto_miko_list");
-				GameRun.until(() => false, 2);
-				log.WriteLine(h.command("scenes"));
-				log.WriteLine(h.command("show"));
-				GameRun.until(() => h.command("click dialog_one_button/okButton_") == string.Empty, 10);
-				GameRun.until(() => false, 4);
-				log.WriteLine(h.command("scenes"));
-				log.WriteLine(h.command("show"));
-				var parent = GameObject.Find("ui_tuto_miko_list/scrollViewParent_");
-				log.WriteLine("children " + parent.transform.childCount);
-				var w = parent.transform.GetChild(2).Find("leader_w").gameObject;
-				w.SendMessage("OnClick");
-				GameRun.reach("ui_tuto_miko_detail_win");
-				GameRun.until(() => false, 1);
-				log.WriteLine(h.command("show"));
-				GameRun.until(() => h.command("press onOkButtonPressed") == string.Empty, 10);
-				GameRun.reach("dialog_one_button");
-				GameRun.until(() => h.command("click dialog_one_button/okButton_") == string.Empty, 10);
-				log.WriteLine("==== ok");
-				GameRun.until(() => false, 15);
-				log.WriteLine(h.command("scenes"));
-				log.WriteLine(h.command("show"));
+				press(h, "onGoScriptButtonPressed");
+				Assert.True(GameRun.reach("adventure"));
+				Assert.True(tapUntil(h, "（第1章 第1話 1）"));
+				Assert.Contains("/name: アマネ", show(h));
+				Assert.NotNull(GameObject.Find("アマネ"));
+				Assert.True(tapUntil(h, "（第1章 第1話 2）"));
+				h.command("press onMessageButtonPressed");
+				Assert.True(GameRun.until(() => show(h).Contains("（選択肢 2）"), 10));
+				GameObject.Find("adventure/leftTop_/selectButton/selectButtonPrefab_(Clone)/leader_w").SendMessage("OnClick");
+				Assert.True(GameRun.until(() => show(h).Contains("（名も無き冒険者 第1章 第1話 3）"), 10));
+
+				press(h, "onBackLogButtonPressed");
+				Assert.Contains("backlog/ScrollView/logMessagePrefab_(Clone)/txt: （第1章 第1話 1）", show(h));
+				press(h, "onBackLogCloseButtonPressed");
+				Assert.DoesNotContain("backlog", show(h));
+
+				Assert.True(tapUntilScene(h, "adventureDebug"));
 			} finally {
 				Console.SetOut(old);
-				File.WriteAllText("/tmp/tuto-scratch/out.txt", log.ToString());
 			}
+			Assert.Contains("BGM name = coach", log.ToString());
+			Assert.Contains("SE name = sse_0032", log.ToString());
+			Assert.DoesNotContain("Error:", log.ToString().Replace("Error: Fail to load:", ""));
+		}
+
+		// J59: the debug screen steps main/side, chapter, story and part (wrapping), plays the
+		// chosen side story, which a skip ends at once, and comes back.
+		[Fact]
+		public void DebugPlayerStepsAndPlaysTheChosenScenario()
+		{
+			var h = debugScreen();
+			Assert.Contains("adventureDebug/partLabelObj_: Aパート", show(h));
+			press(h, "onChapterSubButtonPressed");
+			Assert.Contains("adventureDebug/chapterLabelObj_: 第8章", show(h));
+			press(h, "onChapterAddButtonPressed");
+			press(h, "onPartSubButtonPressed");
+			Assert.Contains("adventureDebug/partLabelObj_: Test2", show(h));
+			press(h, "onPartAddButtonPressed");
+			press(h, "onChangeMainSubButtonPressed");
+			Assert.Contains("adventureDebug/mainsubLabelObj_: サブシナリオ", show(h));
+			Assert.Contains("adventureDebug/chapterLabelObj_: 1番", show(h));
+			Assert.Contains("adventureDebug/storyLabelObj_: 第1話", show(h));
+			Assert.Contains("adventureDebug/partLabelObj_: Aパート", show(h));
+
+			press(h, "onGoScriptButtonPressed");
+			Assert.True(GameRun.reach("adventure"));
+			Assert.True(tapUntil(h, "（外伝 1）"));
+			press(h, "onSkipButtonPressed");
+			Assert.True(GameRun.until(() => SceneLoader.names().Contains("adventureDebug"), 10));
+			Assert.DoesNotContain("（外伝 2）", show(h));
 		}
 	}
 }

@@ -1,4 +1,5 @@
 using System;
+using System.IO;
 using System.Security.Cryptography;
 
 namespace game.util
@@ -6,13 +7,16 @@ namespace game.util
 	/// <summary>
 	/// The reversible cipher of the wire, the saves and the resource archive: the bytes are XORed
 	/// with a keystream of SHA-256 blocks over the key, the rotate key and a block number.
-	/// Without a rotate key the length is kept. With one, it goes in front of the converted
-	/// bytes, and revert reads it back from there, so the two ends need not share it.
+	/// Without a rotate key the length is kept, unless there is a key (the saves): then a check
+	/// value ends the bytes and revert throws on a damaged file. With a rotate key, it goes in
+	/// front of the converted bytes, and revert reads it back from there.
 	/// </summary>
 	public class BinaryConverter
 	{
 		private byte[] key_ = new byte[0];
 		private byte[] rotateKey_;
+
+		private const int kCheckLength = 4;
 
 		/// <summary>
 		/// A null key is the empty key; a null rotate key is none.
@@ -27,6 +31,12 @@ namespace game.util
 		public byte[] convert(byte[] data)
 		{
 			if (rotateKey_ == null) {
+				if (key_.Length > 0) {
+					var withCheck = new byte[data.Length + kCheckLength];
+					Array.Copy(data, withCheck, data.Length);
+					Array.Copy(check(data, data.Length), 0, withCheck, data.Length, kCheckLength);
+					data = withCheck;
+				}
 				return transform(data, 0, null);
 			}
 
@@ -41,13 +51,36 @@ namespace game.util
 		public byte[] revert(byte[] data)
 		{
 			if (rotateKey_ == null) {
-				return transform(data, 0, null);
+				if (key_.Length == 0) {
+					return transform(data, 0, null);
+				}
+				var plain = transform(data, 0, null);
+				var length = Math.Max(plain.Length - kCheckLength, 0);
+				var sum = check(plain, length);
+				for (var i = 0; i < kCheckLength; ++i) {
+					if (length + i >= plain.Length || plain[length + i] != sum[i]) {
+						throw new InvalidDataException("damaged data");
+					}
+				}
+				Array.Resize(ref plain, length);
+				return plain;
 			}
 
 			var rotate = new byte[rotateKey_.Length];
 			Array.Copy(data, rotate, rotate.Length);
 
 			return transform(data, rotate.Length, rotate);
+		}
+
+		// The check value: the head of SHA-256 over the key and the plain bytes.
+		private byte[] check(byte[] data, int length)
+		{
+			var all = new byte[key_.Length + length];
+			Array.Copy(key_, all, key_.Length);
+			Array.Copy(data, 0, all, key_.Length, length);
+			using (var sha = SHA256.Create()) {
+				return sha.ComputeHash(all);
+			}
 		}
 
 		private byte[] transform(byte[] data, int offset, byte[] rotate)

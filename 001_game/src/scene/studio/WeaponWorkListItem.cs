@@ -85,6 +85,7 @@ namespace game.scene.studio
 		{
 			isOpen = true;
 			lockParent_.SetActive(false);
+			extendButton_.gameObject.SetActive(false);
 		}
 
 		/// <summary>
@@ -117,7 +118,8 @@ namespace game.scene.studio
 			finishTime_ = finishTime;
 			isRunning_ = true;
 			setMode(runningParent_);
-			updateTime();
+			// The time shows from the next frame; a bench the list gives as done or empty is
+			// set so by the owner before then, and is not counted here.
 		}
 
 		public void setModeFinished(int kind1, int num1, int kind2, int num2, int kind3, int num3, int kind4, int num4)
@@ -174,6 +176,11 @@ namespace game.scene.studio
 			readyParent_.SetActive(readyParent_ == active);
 			runningParent_.SetActive(runningParent_ == active);
 			finishedParent_.SetActive(finishedParent_ == active);
+			// Each state's buttons belong to its part of the row.
+			startButton_.gameObject.SetActive(readyParent_ == active);
+			endButton_.gameObject.SetActive(finishedParent_ == active);
+			cancelButton_.gameObject.SetActive(runningParent_ == active);
+			boostButton_.gameObject.SetActive(runningParent_ == active);
 		}
 
 		private void setCallback(UIButton button, MonoBehaviour owner, string method)

@@ -1,0 +1,508 @@
+using System;
+using System.IO;
+using System.Linq;
+using UnityEngine;
+using Xunit;
+
+namespace Game.Tests
+{
+	// J31-J36: the weapon workshop, from the Coach hub (ui_basha).
+	public class WeaponTests
+	{
+		static host.Host partyUser()
+		{
+			var h = GameRun.boot();
+			Assert.True(GameRun.reach("title"));
+			GameRun.until(() => h.command("press onBeginButtonPressed") == string.Empty, 10);
+			Assert.True(GameRun.reach("dialog_three_button"));
+			h.command("click dialog_three_button/rightButton_");
+			Assert.True(GameRun.reach("ui_tuto_name", 60));
+			var api = new game.net.WebAPI();
+			new game.net.api.User(api).initializeUser(1);
+			bool done = false;
+			api.connect(game.Constant.Net.kAPIURL, null, (c, r, b) => done = true, (c, e, r) => done = true);
+			Assert.True(GameRun.until(() => done, 10));
+			h = GameRun.boot(true);
+			Assert.True(GameRun.reach("title"));
+			GameRun.until(() => h.command("press onBeginButtonPressed") == string.Empty, 10);
+			Assert.True(GameRun.until(() => SceneLoader.names().Contains("ui_main") || SceneLoader.names().Contains("dialog_one_button"), 60));
+			if (!SceneLoader.names().Contains("ui_main")) {
+				h.load("gameobject_loader");
+			}
+			Assert.True(GameRun.reach("ui_main", 30), h.command("scenes"));
+			return h;
+		}
+
+		/// <summary>
+		/// The Coach hub for a user with a party, its first-visit hint closed. ui_main is left
+		/// through its footer once it starts; until then the hub is started by name.
+		/// </summary>
+		static host.Host coach()
+		{
+			var h = partyUser();
+			if (!GameRun.until(() => press(h, "onCoachPushed"), 3)) {
+				h.load("ui_basha");
+			}
+			closeHint(h, "ui_basha");
+			return h;
+		}
+
+		// Presses a handler once the scene that has it is loaded and not paused.
+		static bool press(host.Host h, string handler)
+		{
+			return GameRun.until(() => h.command("press " + handler) == string.Empty, 10);
+		}
+
+		// The first visit of a screen shows a hint (Tutorial.view) over it.
+		static void closeHint(host.Host h, string scene)
+		{
+			Assert.True(GameRun.reach(scene));
+			Assert.True(GameRun.reach("dialog_one_button"));
+			h.command("click dialog_one_button/okButton_");
+			Assert.True(GameRun.until(() => !SceneLoader.names().Contains("dialog_one_button")));
+		}
+
+		/// <summary>
+		/// Weapons of those kinds through the Coach's debug screen (Weapon.add), back at the hub.
+		/// </summary>
+		static long[] addWeapons(host.Host h, params int[] wids)
+		{
+			Assert.True(press(h, "onConnectDebugButtonPressed"));
+			Assert.True(GameRun.reach("connectDebug"));
+			foreach (var wid in wids) {
+				var count = user.weapons.Count;
+				text("connectDebug/addWeaponIDLabelParent_", wid.ToString());
+				Assert.True(press(h, "onCreateWeaponIDButtonPressed"));
+				Assert.True(GameRun.until(() => game.data.PlayerParam.instance().GetWeapons().Count > count));
+			}
+			Assert.True(press(h, "onBackButtonPressed"));
+			Assert.True(GameRun.reach("ui_basha"));
+			return user.weapons.Skip(user.weapons.Count - wids.Length).Select(o => o.id).ToArray();
+		}
+
+		/// <summary>
+		/// The weapon list (Coach ▸ Reinforce weapon), its hint closed.
+		/// </summary>
+		static void weaponList(host.Host h)
+		{
+			Assert.True(press(h, "onReinforceWeaponPressed"));
+			closeHint(h, "ui_studio_weapon_list");
+		}
+
+		static server.UserData user
+		{
+			get { return GameRun.server.state.users.Values.Last(o => !o.isNpc); }
+		}
+
+		static string text(string path)
+		{
+			var go = GameObject.Find(path);
+			return go == null ? null : go.GetComponent<UILabel>().text;
+		}
+
+		static void text(string path, string value)
+		{
+			GameObject.Find(path).GetComponent<UILabel>().text = value;
+		}
+
+		// The active objects of that name, in creation order.
+		static GameObject[] all(string name)
+		{
+			return UnityEngine.Object.FindObjectsOfType<Transform>().Where(t => t.gameObject.activeInHierarchy && t.name == name).Select(t => t.gameObject).ToArray();
+		}
+
+		static void tap(GameObject go)
+		{
+			go.SendMessage("OnClick", SendMessageOptions.DontRequireReceiver);
+		}
+
+		// Taps until the window opens (a screen takes no tap while it fades in or talks to the
+		// server).
+		static void open(Func<GameObject> target, string window)
+		{
+			Assert.True(GameRun.until(() => {
+				var go = target();
+				if (go != null) {
+					tap(go);
+				}
+				return GameRun.reach(window, 0.5);
+			}, 15), window);
+		}
+
+		// Taps a weapon's icon until it shows checked.
+		static void check(long id)
+		{
+			Assert.True(GameRun.until(() => {
+				if (icon(id) != null && !icon(id).isCheck_) {
+					tap(icon(id).gameObject);
+				}
+				return GameRun.until(() => icon(id) != null && icon(id).isCheck_, 0.5);
+			}, 15));
+		}
+
+		// The active icon of that weapon.
+		static WeaponIconParam icon(long id)
+		{
+			return UnityEngine.Object.FindObjectsOfType<WeaponIconParam>().FirstOrDefault(o => o.gameObject.activeInHierarchy && o.weapon_ != null && o.weapon_.id == id);
+		}
+
+		static string root(Transform t)
+		{
+			while (t.parent != null) {
+				t = t.parent;
+			}
+			return t.name;
+		}
+
+		// The weapon grid of a screen, in its order.
+		static long[] grid(string scene)
+		{
+			return UnityEngine.Object.FindObjectsOfType<WeaponIconParam>().Where(o => o.gameObject.activeInHierarchy && o.weapon_ != null && root(o.transform) == scene)
+				.OrderBy(o => o.id_).Select(o => o.weapon_.id).ToArray();
+		}
+
+		/// <summary>
+		/// From the work list: the bench's start button, iron ore as key material and one of
+		/// each other material, then Make; back at the work list.
+		/// </summary>
+		static void craft(host.Host h, int row)
+		{
+			tap(all("startButton_")[row]);
+			Assert.True(GameRun.reach("ui_weapon_make"));
+			Assert.True(press(h, "onSozaiKeyButtonPressed"));
+			Assert.True(GameRun.reach("ui_sozai_list"));
+			Assert.True(GameRun.until(() => all("scrollItem_(Clone)").Length == 1));
+			tap(GameObject.Find("ui_sozai_list/scrollView_/scrollItem_(Clone)/button_"));
+			Assert.True(press(h, "onDecideButtonPressed"));
+			Assert.True(GameRun.reach("ui_weapon_make"));
+			Assert.True(GameRun.until(() => text("ui_weapon_make/needCoinNumParent_") == "1,000"));
+			foreach (var slot in new[] { "Key", "Mineral", "Creature", "Magic" }) {
+				Assert.True(press(h, "on" + slot + "UpButtonPressed"));
+			}
+			Assert.True(GameObject.Find("ui_weapon_make/createButtonParent_").GetComponent<UIButton>().isEnabled);
+			Assert.True(press(h, "onMakeButtonPressed"));
+			Assert.True(GameRun.reach("ui_weapon_work_list"));
+			Assert.True(GameRun.until(() => !SceneLoader.names().Contains("ui_weapon_make")));
+		}
+
+		// J31: the key material comes from the material list (sorted, one sold there), the
+		// make screen shows the key's cost, and Make starts the bench until its finish time with
+		// the materials and coins taken; the busy bench offers no second start.
+		[Fact]
+		public void CraftingStartsTheBenchWithTheChosenMaterials()
+		{
+			var h = coach();
+			var money = user.money;
+			Assert.True(press(h, "onCreateWeaponPressed"));
+			closeHint(h, "ui_weapon_work_list");
+			Assert.True(GameRun.until(() => all("startButton_").Length == 2));
+			Assert.Equal("2", text("ui_weapon_work_list/workMax_"));
+			Assert.Equal("0", text("ui_weapon_work_list/workComplete_"));
+
+			tap(all("startButton_")[0]);
+			Assert.True(GameRun.reach("ui_weapon_make"));
+			Assert.True(GameRun.until(() => text("ui_weapon_make/workspaceLabel_") == "作業台No.1"));
+			Assert.True(press(h, "onSozaiKeyButtonPressed"));
+			Assert.True(GameRun.reach("ui_sozai_list"));
+			Assert.True(press(h, "onSortButtonPressed"));
+			Assert.True(GameRun.reach("ui_sozai_sort_win"));
+			Assert.True(press(h, "onSortCategoryTotsuButtonPressed"));
+			Assert.True(press(h, "onBackButtonPressed"));
+			Assert.True(GameRun.until(() => text("ui_sozai_list/sortLabel_") == "突属性優先"));
+			// only the key material (iron ore) is listed; one of the three is sold
+			tap(GameObject.Find("ui_sozai_list/scrollView_/scrollItem_(Clone)/button_"));
+			Assert.Equal("鉄鉱石", text("ui_sozai_list/selectSozaiName_"));
+			Assert.True(press(h, "onSellButtonPressed"));
+			Assert.True(GameRun.reach("ui_sozai_disposal_win"));
+			Assert.True(GameRun.until(() => text("ui_sozai_disposal_win/sellPrice_") == "50"));
+			Assert.True(press(h, "onOKButtonPressed"));
+			Assert.True(GameRun.until(() => user.materials[11] == 2));
+			Assert.Equal(money + 50, user.money);
+			Assert.True(GameRun.until(() => text("ui_sozai_list/scrollView_/scrollItem_(Clone)/num_") == "2"));
+			Assert.True(press(h, "onDecideButtonPressed"));
+			Assert.True(GameRun.reach("ui_weapon_make"));
+			Assert.True(GameRun.until(() => text("ui_weapon_make/hasKeyItemLabel_[0]") == "2"));
+			Assert.Equal("1,000", text("ui_weapon_make/needCoinNumParent_"));
+			Assert.True(press(h, "onKeyUpButtonPressed"));
+			Assert.True(press(h, "onKeyUp10ButtonPressed"));
+			Assert.Equal("2", text("ui_weapon_make/sozaiWakuParentList_[0]/ui_form_waku/num"));
+			Assert.True(press(h, "onMineralUp10ButtonPressed"));
+			Assert.True(press(h, "onCreatureUpButtonPressed"));
+			Assert.True(press(h, "onMagicUpButtonPressed"));
+			Assert.True(press(h, "onMakeButtonPressed"));
+			Assert.True(GameRun.reach("ui_weapon_work_list"));
+
+			var bench = user.benches.Find(o => o.slot == 0);
+			Assert.True(GameRun.until(() => bench.status == "d"));
+			Assert.Equal(111, bench.weaponId);
+			Assert.Equal(money + 50 - 1000, user.money);
+			Assert.Equal(0, user.materials[11]);
+			Assert.Equal(0, user.materials[1]);
+			Assert.Equal(9, user.materials[2]);
+			Assert.Equal(9, user.materials[3]);
+			Assert.Equal(user.money, game.data.PlayerParam.instance().GetMoney());
+			Assert.True(GameRun.until(() => (text("ui_weapon_work_list/scrollView_/scrollItem_(Clone)/timeLabel_") ?? "").StartsWith("あと 00:29:")));
+			// the busy bench takes no second order: only the free bench has a start button
+			Assert.True(GameRun.until(() => all("slotLabel_").Length == 6));
+			Assert.Single(all("startButton_"));
+			Assert.Equal("2", all("startButton_")[0].transform.parent.Find("slotLabel_").GetComponent<UILabel>().text);
+		}
+
+		// J32: a cancelled bench is free again; a finished one gives its weapon, shown in the
+		// detail window and then in the weapon list.
+		[Fact]
+		public void FinishedBenchGivesTheWeaponAndCancelFreesTheBench()
+		{
+			var h = coach();
+			Assert.True(press(h, "onCreateWeaponPressed"));
+			closeHint(h, "ui_weapon_work_list");
+			Assert.True(GameRun.until(() => all("startButton_").Length == 2));
+			craft(h, 0);
+			Assert.True(GameRun.until(() => all("startButton_").Length == 1));
+			craft(h, 0);
+			Assert.True(GameRun.until(() => all("cancelButton_").Length == 2));
+			Assert.All(user.benches, o => Assert.Equal("d", o.status));
+
+			tap(all("cancelButton_")[1]);
+			Assert.True(GameRun.reach("dialog_two_button"));
+			Assert.Equal("キャンセル", text("dialog_two_button/titleArea_"));
+			h.command("click dialog_two_button/okButton_");
+			Assert.True(GameRun.until(() => user.benches.Find(o => o.slot == 1).status == "e"));
+			Assert.True(GameRun.until(() => all("startButton_").Length == 1 && all("cancelButton_").Length == 1));
+
+			// half an hour later
+			user.benches.Find(o => o.slot == 0).finishAt = DateTimeOffset.UtcNow.ToUnixTimeMilliseconds();
+			Assert.True(press(h, "onBackButtonPressed"));
+			Assert.True(GameRun.reach("ui_basha"));
+			Assert.True(press(h, "onCreateWeaponPressed"));
+			Assert.True(GameRun.until(() => all("endButton_").Length == 1));
+			Assert.Equal("1", text("ui_weapon_work_list/workComplete_"));
+			tap(all("endButton_")[0]);
+			Assert.True(GameRun.reach("ui_weapon_detail_win"));
+			Assert.True(GameRun.until(() => text("ui_weapon_detail_win/weaponNameParent_") == "鉄の剣"));
+			var weapon = Assert.Single(user.weapons);
+			Assert.Equal(111, weapon.wid);
+			Assert.Equal("e", user.benches.Find(o => o.slot == 0).status);
+			Assert.True(press(h, "onBackButtonPressed"));
+			Assert.True(GameRun.until(() => !SceneLoader.names().Contains("ui_weapon_detail_win") && all("startButton_").Length == 2));
+
+			Assert.True(press(h, "onBackButtonPressed"));
+			Assert.True(GameRun.reach("ui_basha"));
+			weaponList(h);
+			Assert.True(GameRun.until(() => grid("ui_studio_weapon_list").SequenceEqual(new[] { weapon.id })));
+			Assert.Equal("1", text("ui_studio_weapon_list/weaponHaveNumParent_"));
+		}
+
+		// J33: the list shows every weapon, sorts by rarity, saves a favourite on the server and
+		// shows a held weapon's two detail pages.
+		[Fact]
+		public void WeaponListSortsMarksFavouriteAndShowsDetails()
+		{
+			var h = coach();
+			var ids = addWeapons(h, 1, 111);
+			weaponList(h);
+			Assert.True(GameRun.until(() => grid("ui_studio_weapon_list").Length == 2));
+			Assert.Equal("2", text("ui_studio_weapon_list/weaponHaveNumParent_"));
+			Assert.Equal("50", text("ui_studio_weapon_list/weaponHaveMaxParent_"));
+			Assert.True(press(h, "onSortButtonPressed"));
+			Assert.True(GameRun.reach("ui_weapon_sort_win"));
+			Assert.True(press(h, "onSortRareButtonPressed"));
+			Assert.True(GameRun.until(() => text("ui_studio_weapon_list/sortNameParent_") == "レア度"));
+			Assert.Equal(new[] { ids[1], ids[0] }, grid("ui_studio_weapon_list"));
+			Assert.True(press(h, "onBackButtonPressed"));
+			Assert.True(GameRun.until(() => !SceneLoader.names().Contains("ui_weapon_sort_win")));
+
+			open(() => icon(ids[1])?.gameObject, "ui_weapon_upgrad_win");
+			Assert.True(GameRun.until(() => text("ui_weapon_upgrad_win/favoriteButtonTextParent_") == "お気に入り登録"));
+			Assert.Equal("鉄の剣", text("ui_weapon_upgrad_win/weaponNameParent_"));
+			Assert.True(press(h, "onFavoriteButtonPressed"));
+			Assert.True(GameRun.until(() => user.weapon(ids[1]).favorite));
+			Assert.True(GameRun.until(() => text("ui_weapon_upgrad_win/favoriteButtonTextParent_") == "お気に入り解除"));
+			Assert.True(press(h, "onBackButtonPressed"));
+			Assert.True(GameRun.until(() => !SceneLoader.names().Contains("ui_weapon_upgrad_win")));
+
+			Assert.True(GameRun.until(() => h.command("press onWeaponIconButtonHoldPressed ui_studio_weapon_list/scrollViewParent_/weaponIcon/weaponIconPrefab_(Clone)") == string.Empty
+				&& GameRun.reach("ui_weapon_detail_win", 0.5)));
+			Assert.True(GameRun.until(() => text("ui_weapon_detail_win/pageNumParent_") == "1/2"));
+			Assert.NotNull(text("ui_weapon_detail_win/weaponAttackParent_"));
+			Assert.True(press(h, "onViewChangeButtonPressed"));
+			Assert.Equal("2/2", text("ui_weapon_detail_win/pageNumParent_"));
+		}
+
+		// J34: two material weapons raise the weapon's experience and level by what the server
+		// computes, leave the list and cost the coins shown.
+		[Fact]
+		public void ReinforceUsesMaterialWeaponsForExperienceAndCoins()
+		{
+			var h = coach();
+			var ids = addWeapons(h, 111, 1, 1);
+			var money = user.money;
+			weaponList(h);
+			open(() => icon(ids[0])?.gameObject, "ui_weapon_upgrad_win");
+			Assert.True(press(h, "onUpGradButtonPressed"));
+			Assert.True(GameRun.reach("ui_weapon_upgrad_detail"));
+			Assert.True(GameRun.until(() => text("ui_weapon_upgrad_detail/weaponLevelNowParent_") == "1"));
+			Assert.True(press(h, "onCostWeaponIconButtonPressed"));
+			Assert.True(GameRun.reach("ui_weapon_sozai_select"));
+			check(ids[1]);
+			check(ids[2]);
+			Assert.True(GameRun.until(() => text("ui_weapon_sozai_select/selectSozaiNumParent_") == "2/9"));
+			var exp = text("ui_weapon_sozai_select/expNumParent_");
+			var coin = text("ui_weapon_sozai_select/needCoinNumParent_");
+			Assert.True(press(h, "onOkButtonPressed"));
+			Assert.True(GameRun.until(() => text("ui_weapon_upgrad_detail/weaponExpGetParent_") == exp));
+			Assert.Equal(coin, text("ui_weapon_upgrad_detail/needCoinParent_"));
+			Assert.True(press(h, "onUpgradButtonPressed"));
+			Assert.True(GameRun.reach("ui_weapon_mixconf_win"));
+			Assert.True(press(h, "onYesButtonPressed"));
+
+			Assert.True(GameRun.until(() => user.weapon(ids[1]) == null));
+			Assert.Null(user.weapon(ids[2]));
+			Assert.Equal(long.Parse(exp), user.weapon(ids[0]).exp);
+			Assert.Equal(money - long.Parse(coin), user.money);
+			var weapon = game.data.PlayerParam.instance().GetWeapons().Find(o => o.id == ids[0]);
+			Assert.True(GameRun.until(() => weapon.level.totalExperience == long.Parse(exp)));
+			Assert.Single(game.data.PlayerParam.instance().GetWeapons());
+			Assert.True(weapon.level.level > 1);
+			Assert.True(GameRun.until(() => text("ui_weapon_upgrad_detail/weaponLevelNowParent_") == weapon.level.level.ToString()));
+		}
+
+		// J35: the window shows both weapons and the cost; Yes turns the weapon into the next
+		// rarity, shown in the detail window. With too few coins Yes takes no tap.
+		[Fact]
+		public void QualityUpGivesTheNextRarityAndNeedsTheCoins()
+		{
+			var h = coach();
+			var ids = addWeapons(h, 111, 121);
+			var money = user.money;
+			weaponList(h);
+			open(() => icon(ids[1])?.gameObject, "ui_weapon_upgrad_win");
+			Assert.True(press(h, "onQualityUpButtonPressed"));
+			Assert.True(GameRun.reach("ui_weapon_qualityup_win"));
+			Assert.True(GameRun.until(() => text("ui_weapon_qualityup_win/needCoinParent_") == "5,000"));
+			Assert.True(money < 5000);
+			Assert.False(GameObject.Find("ui_weapon_qualityup_win/yesButtonParent_").GetComponent<BoxCollider>().enabled);
+			Assert.True(press(h, "onNoButtonPressed"));
+			Assert.True(GameRun.until(() => !SceneLoader.names().Contains("ui_weapon_qualityup_win")));
+			Assert.True(press(h, "onBackButtonPressed"));
+			Assert.True(GameRun.until(() => !SceneLoader.names().Contains("ui_weapon_upgrad_win")));
+			Assert.Equal(121, user.weapon(ids[1]).wid);
+
+			open(() => icon(ids[0])?.gameObject, "ui_weapon_upgrad_win");
+			Assert.True(press(h, "onQualityUpButtonPressed"));
+			Assert.True(GameRun.reach("ui_weapon_qualityup_win"));
+			Assert.True(GameRun.until(() => text("ui_weapon_qualityup_win/weapon2NameParent_") == "鋼の剣"));
+			Assert.Equal("鉄の剣", text("ui_weapon_qualityup_win/weapon1NameParent_"));
+			Assert.Equal("500", text("ui_weapon_qualityup_win/needCoinParent_"));
+			Assert.True(GameObject.Find("ui_weapon_qualityup_win/yesButtonParent_").GetComponent<BoxCollider>().enabled);
+			Assert.True(press(h, "onYesButtonPressed"));
+			Assert.True(GameRun.until(() => user.weapon(ids[0]).wid == 112));
+			Assert.Equal(money - 500, user.money);
+			Assert.True(GameRun.reach("ui_weapon_detail_win"));
+			Assert.True(GameRun.until(() => text("ui_weapon_detail_win/weaponNameParent_") == "鋼の剣"));
+			Assert.Equal(112, game.data.PlayerParam.instance().GetWeapons().Find(o => o.id == ids[0]).data.id_);
+		}
+
+		// J36: a favourite can't be chosen; the coins shown are what the sale brings, and the
+		// sold weapons leave the list.
+		[Fact]
+		public void SaleRemovesTheWeaponsAndPaysTheShownCoins()
+		{
+			var h = coach();
+			var ids = addWeapons(h, 111, 1, 2);
+			weaponList(h);
+			open(() => icon(ids[0])?.gameObject, "ui_weapon_upgrad_win");
+			Assert.True(press(h, "onFavoriteButtonPressed"));
+			Assert.True(GameRun.until(() => user.weapon(ids[0]).favorite));
+			Assert.True(press(h, "onBackButtonPressed"));
+			Assert.True(GameRun.until(() => !SceneLoader.names().Contains("ui_weapon_upgrad_win")));
+			var money = user.money;
+			Assert.True(press(h, "onSaleButtonPressed"));
+			Assert.True(GameRun.reach("ui_weapon_sale"));
+			check(ids[1]);
+			tap(icon(ids[0]).gameObject);
+			check(ids[2]);
+			Assert.True(GameRun.until(() => text("ui_weapon_sale/selectSozaiNumParent_") == "2/10"));
+			Assert.False(icon(ids[0]).isCheck_);
+			var coin = text("ui_weapon_sale/saleNumParent_");
+			Assert.True(press(h, "onSaleButtonPressed"));
+			Assert.True(GameRun.reach("ui_doll_saleconf_win"));
+			Assert.Equal(coin, text("ui_doll_saleconf_win/coinNumLabelParent_"));
+			Assert.True(press(h, "onYesButtonPressed"));
+
+			Assert.True(GameRun.until(() => user.weapon(ids[1]) == null));
+			Assert.Null(user.weapon(ids[2]));
+			Assert.NotNull(user.weapon(ids[0]));
+			Assert.Equal(money + long.Parse(coin), user.money);
+			Assert.True(GameRun.reach("dialog_one_button_s"));
+			Assert.True(GameRun.until(() => text("dialog_one_button_s/textArea_") == "武器を売却しました"));
+			Assert.Equal("1", text("ui_weapon_sale/weaponHaveNumParent_"));
+			Assert.Equal(new[] { ids[0] }, grid("ui_weapon_sale"));
+		}
+
+		[Fact]
+		public void Scratch()
+		{
+			var cmds = Environment.GetEnvironmentVariable("WEAPONS_CMDS");
+			if (cmds == null) {
+				return;
+			}
+			var log = new StringWriter();
+			var old = Console.Out;
+			Console.SetOut(log);
+			try {
+				var h = partyUser();
+				foreach (var line in File.ReadAllLines(cmds)) {
+					if (line.StartsWith("#") || line.Trim().Length == 0) {
+						continue;
+					}
+					log.WriteLine("> " + line);
+					var u = GameRun.server.state.users.Values.Last(o => !o.isNpc);
+					if (line.StartsWith("until ")) {
+						log.WriteLine(GameRun.reach(line.Substring(6), 30) ? "reached" : "NOT reached");
+					} else if (line == "state") {
+						log.WriteLine("server: money=" + u.money + " crystal=" + u.crystal + "/" + u.freeCrystal + " weapons=" + string.Join(",", u.weapons.Select(o => o.id + ":" + o.wid + "/x" + o.exp + (o.favorite ? "*" : "")))
+							+ " materials=" + string.Join(",", u.materials.Select(o => o.Key + ":" + o.Value)) + " benches=" + string.Join(",", u.benches.Select(o => o.slot + ":" + o.status + "/" + o.weaponId))
+							+ " units=" + string.Join(",", u.units.Select(o => o.id + "/w" + o.weapon1)));
+					} else if (line == "finish") {
+						foreach (var b in u.benches.Where(o => o.status == "d")) {
+							b.finishAt = DateTimeOffset.UtcNow.ToUnixTimeMilliseconds();
+						}
+					} else if (line.StartsWith("clicks ")) {
+						var parts = line.Split(' ');
+						var all = UnityEngine.Object.FindObjectsOfType<Transform>().Where(t => t.gameObject.activeInHierarchy && t.name == parts[1]).ToList();
+						log.WriteLine(all.Count + " found");
+						all[int.Parse(parts[2])].gameObject.SendMessage("OnClick", SendMessageOptions.DontRequireReceiver);
+					} else if (line.StartsWith("find ")) {
+						foreach (var t in UnityEngine.Object.FindObjectsOfType<Transform>().Where(t => t.name == line.Substring(5))) {
+							var names = new System.Collections.Generic.List<string>();
+							for (var p = t; p != null; p = p.parent) names.Insert(0, p.name);
+							log.WriteLine(string.Join("/", names) + (t.gameObject.activeInHierarchy ? "" : " (inactive)"));
+						}
+					} else if (line == "wicons") {
+						foreach (var t in UnityEngine.Object.FindObjectsOfType<WeaponIconParam>().Where(t => t.gameObject.activeInHierarchy)) {
+							log.WriteLine(t.id_ + " " + (t.weapon_ == null ? "-" : t.weapon_.id + ":" + t.weapon_.data.id_ + " lv" + t.weapon_.level.level) + (t.equipDoll_ != null ? " E" : "") + (t.isCheck_ ? " C" : "") + " pos=" + t.transform.localPosition + " " + t.transform.parent.parent.name);
+						}
+					} else if (line.StartsWith("clickw ")) {
+						var parts = line.Split(' ');
+						var all = UnityEngine.Object.FindObjectsOfType<WeaponIconParam>().Where(t => t.gameObject.activeInHierarchy && t.weapon_ != null && t.weapon_.id == long.Parse(parts[1])).ToList();
+						log.WriteLine(all.Count + " found");
+						all[parts.Length > 2 ? int.Parse(parts[2]) : 0].gameObject.SendMessage("OnClick", SendMessageOptions.DontRequireReceiver);
+					} else if (line.StartsWith("load ")) {
+						h.load(line.Substring(5));
+					} else if (line.StartsWith("wait ")) {
+						var s = double.Parse(line.Substring(5));
+						GameRun.until(() => false, s);
+					} else {
+						log.WriteLine(h.command(line));
+					}
+				}
+			} catch (Exception e) {
+				log.WriteLine("THROWN " + e);
+			} finally {
+				Console.SetOut(old);
+				File.WriteAllText("/tmp/weapons/scratch.txt", log.ToString());
+			}
+		}
+	}
+}
