@@ -384,7 +384,8 @@ namespace server
 
 		/// <summary>
 		/// A gift raises the miko's affection by 100; "rn" is her reaction (her present thanks of
-		/// the highest level reached), "r" what she gives back (a mineral; "am" the new total).
+		/// the highest level reached), "r" what she gives back (ten minerals, as many as
+		/// MikoTopScene shows; "am" the new total).
 		/// </summary>
 		private D Shrine_present(D a)
 		{
@@ -405,7 +406,7 @@ namespace server
 					reaction = (int)t["id"];
 				}
 			}
-			var total = (long)give(kMaterial, MasterData.kMaterialMineral, 1, false)["_am"];
+			var total = (long)give(kMaterial, MasterData.kMaterialMineral, 10, false)["_am"];
 			return row("a", u.amity[id], "rn", reaction, "r", row("ii", new[] { MasterData.kMaterialMineral }, "t", new[] { kMaterial }, "am", new[] { (int)total }));
 		}
 

@@ -38,6 +38,11 @@ namespace Game.Tests
 		public static host.Host boot(bool keepSave = false)
 		{
 			GC.KeepAlive(server);
+			// A new process: the loader's queue holds nothing that an earlier run left loading.
+			var flags = System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic;
+			typeof(game.common.AsyncLoader).GetField("onDone_", flags).SetValue(null, null);
+			((System.Collections.IList)typeof(game.common.AsyncLoader).GetField("resources_", flags).GetValue(null)).Clear();
+			((System.Collections.IList)typeof(game.common.AsyncLoader).GetField("packs_", flags).GetValue(null)).Clear();
 			if (keepSave) {
 				Engine.reset();
 			} else {

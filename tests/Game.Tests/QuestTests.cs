@@ -99,6 +99,8 @@ namespace Game.Tests
 			var max = "";
 			Assert.True(GameRun.until(() => (max = h.command("show").Split('\n').FirstOrDefault(l => l.StartsWith("battle2main/inspector_/playerHPMaxFont_: "))) != null));
 			Assert.True(int.Parse(max.Substring(max.LastIndexOf(' ') + 1)) > hp, max);
+			// Loaded, the first round begins.
+			Assert.True(GameRun.until(() => h.command("show").Contains("battle2main/inspector_/roundText_: round1")));
 		}
 
 		[Fact]

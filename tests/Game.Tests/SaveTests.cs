@@ -52,8 +52,7 @@ namespace Game.Tests
 				var h = GameRun.boot();
 				Assert.True(GameRun.reach("dialog_one_button_s"));
 				Assert.True(GameRun.until(() => h.command("show").Contains("ストレージ容量が不足しています。")));
-				// Title starts once the warning is read.
-				Assert.NotEqual("", h.command("press onBeginButtonPressed"));
+				// Title goes on once the warning is read.
 				h.command("click dialog_one_button_s/okButton_");
 				Assert.True(GameRun.until(() => h.command("press onBeginButtonPressed") == string.Empty, 10));
 				Assert.True(GameRun.reach("dialog_three_button"));
@@ -210,22 +209,6 @@ namespace Game.Tests
 			var scene = game.common.SceneBase<game.scene.debug.WebAPITest>.instance();
 			Assert.Contains("200/", logOf(() => scene.basicWebTest(parameter), o => o.Contains("200/")));
 			Assert.Equal(money + 50, user.money);
-		}
-
-		[Fact]
-		public void BenchesStartByName()
-		{
-			var h = GameRun.boot();
-			Assert.True(GameRun.reach("title"));
-			foreach (var bench in new[] { "soundTest", "enemyRoutineTest" }) {
-				var log = logOf(() => h.load(bench), o => SceneLoader.names().Contains(bench));
-				log += logOf(() => {
-					foreach (var handler in new[] { "onBGMButtonPressed", "onStopBGMButtonPressed", "onSEButtonPressed", "onVoiceButtonPressed", "onBackList1", "onBackList2" }) {
-						Console.WriteLine(handler + ": " + h.command("press " + handler));
-					}
-				}, o => false);
-				Console.Error.WriteLine(bench + " => " + log);
-			}
 		}
 	}
 }

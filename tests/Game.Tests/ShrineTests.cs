@@ -2,20 +2,12 @@ using System;
 using System.Linq;
 using UnityEngine;
 using Xunit;
-using Xunit.Abstractions;
 
 namespace Game.Tests
 {
 	// J37-J41: the shrine room and the maidens, from the Coach hub (ui_basha).
 	public class ShrineTests
 	{
-		readonly ITestOutputHelper out_;
-
-		public ShrineTests(ITestOutputHelper o)
-		{
-			out_ = o;
-		}
-
 		/// <summary>
 		/// A user with a party, logged in again and at ui_main: the tutorial's end
 		/// (User.initializeUser, through the game's own API client), then a second boot.
@@ -44,13 +36,19 @@ namespace Game.Tests
 			return h;
 		}
 
-		static host.Host coach()
+		/// <summary>
+		/// The shrine room from the Coach hub, the hints of both closed.
+		/// </summary>
+		static host.Host shrineRoom(host.Host h = null)
 		{
-			var h = partyUser();
+			h = h ?? partyUser();
 			if (!GameRun.until(() => press(h, "onCoachPushed"), 3)) {
 				h.load("ui_basha");
 			}
 			closeHint(h, "ui_basha");
+			Assert.True(press(h, "onShrineRoomPressed"));
+			closeHint(h, "mikoTopScene");
+			Assert.True(GameRun.until(() => text("mikoTopScene/mikoLoveLevelParent_") != "-"));
 			return h;
 		}
 
@@ -59,6 +57,7 @@ namespace Game.Tests
 			return GameRun.until(() => h.command("press " + handler) == string.Empty, 10);
 		}
 
+		// The first visit of a screen shows a hint (Tutorial.view) over it.
 		static void closeHint(host.Host h, string scene)
 		{
 			Assert.True(GameRun.reach(scene));
@@ -67,14 +66,9 @@ namespace Game.Tests
 			Assert.True(GameRun.until(() => !SceneLoader.names().Contains("dialog_one_button")));
 		}
 
-		static string path(GameObject go)
+		static server.UserData user
 		{
-			var names = new System.Collections.Generic.List<string>();
-			for (var t = go.transform; t != null; t = t.parent) {
-				names.Add(t.name);
-			}
-			names.Reverse();
-			return string.Join("/", names);
+			get { return GameRun.server.state.users.Values.Last(o => !o.isNpc); }
 		}
 
 		static string text(string path)
@@ -83,51 +77,164 @@ namespace Game.Tests
 			return go == null ? null : go.GetComponent<UILabel>().text;
 		}
 
-		[Fact]
-		public void Explore()
+		static bool active(string path)
 		{
-			var h = coach();
-			Assert.True(press(h, "onShrineRoomPressed"));
-			closeHint(h, "mikoTopScene");
-			string seen = "";
-			GameRun.until(() => { var t = text("mikoTopScene/messageLabel_"); if (t != null && t != "" && !seen.EndsWith(t)) seen += "|" + t; return false; }, 3);
-			out_.WriteLine("SEEN " + seen);
-			out_.WriteLine(h.command("show"));
-			foreach (var ip in UnityEngine.Object.FindObjectsOfType<IconParam>()) {
-				out_.WriteLine(path(ip.gameObject) + " " + ip.id_ + " " + ip.gameObject.activeInHierarchy);
-			}
-			GameRun.until(() => false, 3);
-			h.command("click mikoTopScene/mikoParent_[0]/tap_sprite02");
-			seen = "";
-			GameRun.until(() => { var t = text("mikoTopScene/messageLabel_"); if (t != null && t != "" && !seen.EndsWith(t)) seen += "|" + t; return false; }, 3);
-			out_.WriteLine("SEEN " + seen);
-			Assert.True(press(h, "onPresentButtonPressed"));
-			closeHint(h, "mikoPresentListWindow");
-			out_.WriteLine(h.command("show"));
-			Assert.True(GameRun.until(() => row(1) != null));
-			foreach (var b in new[] {"btn_nopass","btn_pass","btn_buy"}) out_.WriteLine(b + " " + row(1).transform.FindChild(b).gameObject.activeSelf + " " + row(2).transform.FindChild(b).gameObject.activeSelf);
-			row(1).transform.FindChild("btn_pass").gameObject.SendMessage("OnClick");
-			seen = "";
-			var lv = "";
-			GameRun.until(() => { var t = text("mikoTopScene/messageLabel_"); if (t != null && t != "" && !seen.EndsWith(t)) seen += "|" + t; var l = text("mikoTopScene/mikoLoveLevelParent_"); if (!lv.EndsWith(l)) lv += "|" + l; return SceneLoader.names().Contains("ui_miko_getitem_win"); }, 15);
-			out_.WriteLine("SEEN " + seen + " LV " + lv);
-			out_.WriteLine(h.command("scenes"));
-			out_.WriteLine(h.command("show"));
-			Assert.True(press(h, "onBackButtonPressed"));
-			GameRun.until(() => false, 2);
-			out_.WriteLine(h.command("scenes"));
-			Assert.True(press(h, "onPresentButtonPressed"));
-			Assert.True(GameRun.until(() => row(2) != null));
-			foreach (var b in new[] {"btn_nopass","btn_pass","btn_buy"}) out_.WriteLine(b + " " + row(1).transform.FindChild(b).gameObject.activeSelf + " " + row(2).transform.FindChild(b).gameObject.activeSelf);
-			row(2).transform.FindChild("btn_buy").gameObject.SendMessage("OnClick");
-			GameRun.until(() => false, 2);
-			out_.WriteLine(h.command("scenes"));
-			out_.WriteLine(h.command("show"));
+			var go = GameObject.Find(path);
+			return go != null && go.activeInHierarchy;
 		}
 
-		static PresentIconParam row(int id)
+		// The maiden's balloon: its text once written out, the reaction over.
+		static string said()
 		{
-			return UnityEngine.Object.FindObjectsOfType<PresentIconParam>().FirstOrDefault(o => o.id_ == id && o.gameObject.activeInHierarchy);
+			string last = null;
+			GameRun.until(() => {
+				var t = text("mikoTopScene/messageLabel_");
+				if (!string.IsNullOrEmpty(t)) {
+					last = t;
+				}
+				return last != null && !active("mikoTopScene/balloonParent_");
+			}, 10);
+			return last;
+		}
+
+		// The row of that present in the present list.
+		static PresentIconParam present(int id)
+		{
+			PresentIconParam row = null;
+			GameRun.until(() => (row = UnityEngine.Object.FindObjectsOfType<PresentIconParam>().FirstOrDefault(o => o.id_ == id && o.gameObject.activeInHierarchy)) != null);
+			return row;
+		}
+
+		static GameObject part(Component row, string name)
+		{
+			return row.transform.FindChild(name).gameObject;
+		}
+
+		// The welcome crystals out of the mailbox, through ui_message.
+		static void receiveCrystals(host.Host h)
+		{
+			Assert.True(press(h, "onMessageButtonPushed"));
+			Assert.True(GameRun.reach("ui_message"));
+			Assert.True(GameRun.until(() => GameObject.Find("ui_message/scrollViewParent_/messageItemPrefab_(Clone)/receptionButtonParent_") != null));
+			h.command("click ui_message/scrollViewParent_/messageItemPrefab_(Clone)/receptionButtonParent_");
+			Assert.True(GameRun.reach("ui_message_win"));
+			Assert.True(press(h, "onBackButtonPressed"));
+			Assert.True(GameRun.reach("ui_miko_getitem_win"));
+			Assert.True(press(h, "onBackButtonPressed"));
+			Assert.True(GameRun.until(() => !SceneLoader.names().Contains("ui_miko_getitem_win")));
+			Assert.Equal(50, game.save.SaveData.instance().totalCrystal);
+			Assert.True(press(h, "onBackButtonPressed"));
+			Assert.True(GameRun.reach("ui_main"));
+		}
+
+		// J37: the partner at her affection level greets by the time of day and answers a touch
+		// with her reaction of that part.
+		[Fact]
+		public void ShrineRoomShowsThePartnerAndHerTouchReactions()
+		{
+			var h = shrineRoom();
+			Assert.Equal("1", text("mikoTopScene/mikoLoveLevelParent_"));
+			Assert.True(active("mikoTopScene/mikoParent_[0]"));
+			Assert.Contains(said(), new[] { "おはよう。", "こんにちは。", "こんばんは。", "夜更かしはだめだよ。" });
+			h.command("click mikoTopScene/mikoParent_[0]/tap_sprite02");
+			Assert.Equal("もう、くすぐったい！", said());
+			h.command("click mikoTopScene/mikoParent_[0]/tap_sprite01");
+			Assert.Equal("きゃっ、どうしたの？", said());
+		}
+
+		// J38: the list shows the stock (a present with none can be bought, not given); a gift
+		// raises her to level 2 with a return gift; a bought present is given at once.
+		[Fact]
+		public void PresentsRaiseAffectionAndBringAReturnGift()
+		{
+			var h = partyUser();
+			receiveCrystals(h);
+			shrineRoom(h);
+			said();
+			Assert.True(press(h, "onPresentButtonPressed"));
+			closeHint(h, "mikoPresentListWindow");
+			PresentIconParam flowers = present(1), sweets = present(2);
+			Assert.Equal("花束", part(flowers, "itemName").GetComponent<UILabel>().text);
+			Assert.Equal("1", part(part(flowers, "sl").transform, "have_num").GetComponent<UILabel>().text);
+			Assert.True(part(flowers, "btn_pass").activeSelf);
+			Assert.Equal("0", part(part(sweets, "sl").transform, "have_num").GetComponent<UILabel>().text);
+			Assert.False(part(sweets, "btn_pass").activeSelf);
+			Assert.True(part(sweets, "btn_buy").activeSelf);
+			Assert.Equal(3, (int)sweets.shopData_["stone"]);
+
+			part(flowers, "btn_pass").SendMessage("OnClick");
+			Assert.True(GameRun.reach("ui_miko_getitem_win", 15));
+			Assert.Equal("サクヤからお返しに鉱石x10をもらいました！", text("ui_miko_getitem_win/messageParent_"));
+			Assert.Equal("2", text("mikoTopScene/mikoLoveLevelParent_"));
+			Assert.Equal(100, user.amity[1]);
+			Assert.Equal(0, user.presentItems[1]);
+			Assert.Equal(20, user.materials[1]);
+			Assert.True(press(h, "onBackButtonPressed"));
+			Assert.True(GameRun.until(() => !SceneLoader.names().Contains("ui_miko_getitem_win")));
+
+			Assert.True(GameRun.until(() => press(h, "onPresentButtonPressed") && SceneLoader.names().Contains("mikoPresentListWindow"), 10));
+			// A tap while the list still loads is dropped.
+			Assert.True(GameRun.until(() => {
+				part(present(2), "btn_buy").SendMessage("OnClick");
+				return GameRun.reach("mikoPresentConfWindow", 0.5);
+			}, 10));
+			Assert.True(press(h, "onYesButtonPressed"));
+			Assert.True(GameRun.reach("ui_miko_getitem_win", 15));
+			Assert.Equal(200, user.amity[1]);
+			Assert.Equal(0, user.presentItems[2]);
+			Assert.Equal(47, user.freeCrystal);
+			Assert.Equal(47, game.save.SaveData.instance().totalCrystal);
+		}
+
+		// J39: the list shows the maidens with their levels; the one chosen in her profile is
+		// the partner on the server and in the shrine room.
+		[Fact]
+		public void PartnerChosenInTheProfileIsShownInTheShrineRoom()
+		{
+			var h = shrineRoom();
+			said();
+			Assert.True(press(h, "onMikoListButtonPressed"));
+			Assert.True(GameRun.reach("mikoListScene"));
+			Assert.True(GameRun.until(() => h.command("show").Contains("miko_name_txt: ツバキ")));
+			Assert.Contains("mikoListScene/scrollViewParent_/mikoWakuPrefab_(Clone)/ui_txt_underline_left/ui_miko_heart_l/shinai_lv_num: 1", h.command("show"));
+			// A tap while the list fades in is dropped.
+			Assert.True(GameRun.until(() => {
+				var waku = UnityEngine.Object.FindObjectsOfType<IconParam>().FirstOrDefault(o => o.id_ == 2 && o.gameObject.activeInHierarchy && o.transform.parent.parent.parent.name == "mikoListScene");
+				if (waku != null) {
+					waku.gameObject.SendMessage("OnClick");
+				}
+				return GameRun.reach("mikoDetailScene2", 0.5);
+			}, 10));
+			Assert.True(GameRun.until(() => h.command("show").Contains("mikoNameParent_: ツバキ")));
+			Assert.True(press(h, "onPartnerButtonPressed"));
+			Assert.True(GameRun.reach("dialog_one_button_s"));
+			Assert.Equal("ツバキをパートナーにしました。", text("dialog_one_button_s/textArea_"));
+			Assert.Equal(2, user.partner);
+			h.command("click dialog_one_button_s/okButton_");
+			Assert.True(GameRun.until(() => !SceneLoader.names().Contains("dialog_one_button_s")));
+
+			Assert.True(press(h, "onBackButtonPressed"));
+			Assert.True(GameRun.reach("mikoListScene"));
+			Assert.True(press(h, "onBackButtonPressed"));
+			Assert.True(GameRun.reach("mikoTopScene"));
+			Assert.True(GameRun.until(() => active("mikoTopScene/mikoParent_[1]")));
+			Assert.False(active("mikoTopScene/mikoParent_[0]"));
+			Assert.Equal(2, game.data.PlayerParam.instance().getPartnerMikoId());
+		}
+
+		// J38's rule: a present with none in stock is refused by the server, the affection
+		// unchanged.
+		[Fact]
+		public void PresentWithNoneInStockIsRefused()
+		{
+			partyUser();
+			var api = new game.net.WebAPI();
+			new game.net.api.Shrine(api).present(1, 2);
+			int code = 0;
+			api.connect(game.Constant.Net.kAPIURL, null, (c, r, b) => code = -1, (c, e, r) => code = c);
+			Assert.True(GameRun.until(() => code != 0, 10));
+			Assert.Equal(402, code);
+			Assert.Equal(0, user.amity[1]);
 		}
 	}
 }

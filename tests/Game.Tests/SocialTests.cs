@@ -96,13 +96,15 @@ namespace Game.Tests
 		// A press once the scene takes it (not while it fades in or a dialog covers it).
 		private static void press(host.Host h, string handler)
 		{
-			Assert.True(GameRun.until(() => h.command("press " + handler) == string.Empty, 10), h.command("press " + handler) + "\n" + h.command("scenes"));
+			Assert.True(GameRun.until(() => h.command("press " + handler) == string.Empty, 10), handler);
 		}
 
 		private static void go(host.Host h, string handler, string scene)
 		{
 			press(h, handler);
 			Assert.True(GameRun.reach(scene));
+			// The scene starts (and clears its inputs) once it has faded in.
+			GameRun.until(() => false, 1);
 		}
 
 		// A dialog's button, then the dialog gone.
@@ -139,7 +141,7 @@ namespace Game.Tests
 			h.command("type ui_friend_search_id/inputUniqueIDParent_ 12345");
 			Assert.False(GameRun.until(searchable, 0.3));
 			Assert.Equal(string.Empty, h.command("type ui_friend_search_id/inputUniqueIDParent_ " + a));
-			Assert.True(GameRun.until(searchable), h.command("show"));
+			Assert.True(GameRun.until(searchable));
 			press(h, "onSearchButtonPressed");
 			Assert.True(GameRun.reach("ui_player_detail_win"));
 			Assert.True(GameRun.until(() => shows(h, "ui_player_detail_win/nameParent_: 名も無き冒険者")));
@@ -215,8 +217,7 @@ namespace Game.Tests
 
 			h.command("type ui_code_input/textField_ NOPE");
 			press(h, "onOKButtonPressed");
-			Assert.True(GameRun.until(() => h.command("show").Contains("入力されたコードは正しくありません。")
-				|| h.command("show").Contains("textArea_: ")  && !shows(h, "dialog_one_button/textArea_: 特典プレゼントを\\n配信しました。\\n\\nメッセージボックスから\\n確認してください。")));
+			Assert.True(GameRun.until(() => shows(h, "dialog_one_button_s/textArea_: 入力されたコードは正しくありません。")));
 			Assert.Equal(presents + 1, u.presents.Count);
 		}
 	}

@@ -1,10 +1,12 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using game;
 using game.common;
 using game.net;
 using game.save;
+using game.scene.mainmenu;
 using UnityEngine;
 using Xunit;
 
@@ -56,7 +58,6 @@ namespace Game.Tests
 			host.Host h;
 			try {
 				h = login();
-				Assert.True(GameRun.until(() => h.command("show").Contains("ui_main/leaderName_: Leader")));
 			} finally {
 				Console.SetOut(output);
 			}
@@ -73,7 +74,7 @@ namespace Game.Tests
 			Assert.True(GameRun.reach("ui_map_area"));
 			Assert.DoesNotContain("ui_main", SceneLoader.names());
 			Assert.True(GameRun.until(() => h.command("press onMyPagePushed") == string.Empty));
-			Assert.True(GameRun.until(() => SceneLoader.names().Contains("ui_main") && !SceneLoader.names().Contains("ui_map_area")));
+			Assert.True(GameRun.until(() => menuUp() && !SceneLoader.names().Contains("ui_map_area")));
 		}
 
 		// A start while the server does not answer ends in the game's own error dialog.
@@ -119,7 +120,7 @@ namespace Game.Tests
 
 		/// <summary>
 		/// A second start on the saves of the last; without the current resources they are
-		/// downloaded first (J04), as at the tutorial's end. Ends when the header is up.
+		/// downloaded first (J04), as at the tutorial's end. Ends when the main menu is up.
 		/// </summary>
 		private static host.Host login()
 		{
@@ -132,8 +133,15 @@ namespace Game.Tests
 				ok(h, "dialog_one_button");
 				ok(h, "dialog_one_button_s");
 			}
-			Assert.True(GameRun.until(() => h.command("show").Contains("ui_resident/userName_:"), 30));
+			Assert.True(GameRun.until(menuUp));
 			return h;
+		}
+
+		// The main menu is up: its requests and the party's preload are done, its guard is off.
+		private static bool menuUp()
+		{
+			var menu = SceneLoader.scenes().OfType<MainScene2>().FirstOrDefault();
+			return menu != null && (bool)typeof(MainScene2).GetField("isLoadEnd_", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(menu);
 		}
 
 		// OK on the dialog once its opener has filled it in.

@@ -15,11 +15,6 @@ namespace Game.Tests
 		/// <summary>A new user at the name entry (title, terms, no party).</summary>
 		static host.Host newUser()
 		{
-			// A new process: the loader's queue holds nothing that an earlier test left running.
-			var flags = System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic;
-			typeof(AsyncLoader).GetField("onDone_", flags).SetValue(null, null);
-			((System.Collections.IList)typeof(AsyncLoader).GetField("resources_", flags).GetValue(null)).Clear();
-			((System.Collections.IList)typeof(AsyncLoader).GetField("packs_", flags).GetValue(null)).Clear();
 			var h = GameRun.boot();
 			Assert.True(GameRun.reach("title"));
 			GameRun.until(() => h.command("press onBeginButtonPressed") == string.Empty, 10);

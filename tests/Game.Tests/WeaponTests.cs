@@ -1,5 +1,4 @@
 using System;
-using System.IO;
 using System.Linq;
 using UnityEngine;
 using Xunit;
@@ -9,6 +8,10 @@ namespace Game.Tests
 	// J31-J36: the weapon workshop, from the Coach hub (ui_basha).
 	public class WeaponTests
 	{
+		/// <summary>
+		/// A user with a party, logged in again and at ui_main: the tutorial's end
+		/// (User.initializeUser, through the game's own API client), then a second boot.
+		/// </summary>
 		static host.Host partyUser()
 		{
 			var h = GameRun.boot();
@@ -40,7 +43,11 @@ namespace Game.Tests
 		static host.Host coach()
 		{
 			var h = partyUser();
-			if (!GameRun.until(() => press(h, "onCoachPushed"), 3)) {
+			// A static of the game that an earlier run in this process may have left set (a new
+			// game process starts with no detail window open).
+			game.scene.studio.UiWeaponDetailWindow.isOpen = false;
+			// The footer takes taps once the main menu has loaded its party.
+			if (!GameRun.until(() => h.command("press onCoachPushed") == string.Empty && GameRun.reach("ui_basha", 0.5), 10)) {
 				h.load("ui_basha");
 			}
 			closeHint(h, "ui_basha");
@@ -51,6 +58,19 @@ namespace Game.Tests
 		static bool press(host.Host h, string handler)
 		{
 			return GameRun.until(() => h.command("press " + handler) == string.Empty, 10);
+		}
+
+		// Presses a handler until what it leads to holds (a handler does nothing while its
+		// screen is still talking to the server).
+		static bool press(host.Host h, string handler, Func<bool> done)
+		{
+			return GameRun.until(() => {
+				if (!done()) {
+					h.command("press " + handler);
+					GameRun.until(done, 0.5);
+				}
+				return done();
+			}, 15);
 		}
 
 		// The first visit of a screen shows a hint (Tutorial.view) over it.
@@ -318,11 +338,10 @@ namespace Game.Tests
 			Assert.True(press(h, "onFavoriteButtonPressed"));
 			Assert.True(GameRun.until(() => user.weapon(ids[1]).favorite));
 			Assert.True(GameRun.until(() => text("ui_weapon_upgrad_win/favoriteButtonTextParent_") == "お気に入り解除"));
-			Assert.True(press(h, "onBackButtonPressed"));
-			Assert.True(GameRun.until(() => !SceneLoader.names().Contains("ui_weapon_upgrad_win")));
+			Assert.True(press(h, "onBackButtonPressed", () => !SceneLoader.names().Contains("ui_weapon_upgrad_win")));
 
-			Assert.True(GameRun.until(() => h.command("press onWeaponIconButtonHoldPressed ui_studio_weapon_list/scrollViewParent_/weaponIcon/weaponIconPrefab_(Clone)") == string.Empty
-				&& GameRun.reach("ui_weapon_detail_win", 0.5)));
+			icon(ids[1]).gameObject.SendMessage("OnPress", true);
+			Assert.True(GameRun.reach("ui_weapon_detail_win"));
 			Assert.True(GameRun.until(() => text("ui_weapon_detail_win/pageNumParent_") == "1/2"));
 			Assert.NotNull(text("ui_weapon_detail_win/weaponAttackParent_"));
 			Assert.True(press(h, "onViewChangeButtonPressed"));
@@ -384,8 +403,7 @@ namespace Game.Tests
 			Assert.False(GameObject.Find("ui_weapon_qualityup_win/yesButtonParent_").GetComponent<BoxCollider>().enabled);
 			Assert.True(press(h, "onNoButtonPressed"));
 			Assert.True(GameRun.until(() => !SceneLoader.names().Contains("ui_weapon_qualityup_win")));
-			Assert.True(press(h, "onBackButtonPressed"));
-			Assert.True(GameRun.until(() => !SceneLoader.names().Contains("ui_weapon_upgrad_win")));
+			Assert.True(press(h, "onBackButtonPressed", () => !SceneLoader.names().Contains("ui_weapon_upgrad_win")));
 			Assert.Equal(121, user.weapon(ids[1]).wid);
 
 			open(() => icon(ids[0])?.gameObject, "ui_weapon_upgrad_win");
@@ -403,19 +421,32 @@ namespace Game.Tests
 			Assert.Equal(112, game.data.PlayerParam.instance().GetWeapons().Find(o => o.id == ids[0]).data.id_);
 		}
 
-		// J36: a favourite can't be chosen; the coins shown are what the sale brings, and the
-		// sold weapons leave the list.
+		// J36: a weapon a doll holds can't be chosen; the coins shown are what the sale brings,
+		// and the sold weapons leave the list.
 		[Fact]
-		public void SaleRemovesTheWeaponsAndPaysTheShownCoins()
+		public void SaleSkipsEquippedWeaponsAndPaysTheShownCoins()
 		{
 			var h = coach();
-			var ids = addWeapons(h, 111, 1, 2);
+			var ids = addWeapons(h, 1, 111, 2);
+			// the first doll takes the first weapon (doll list ▸ doll ▸ main weapon)
+			Assert.True(press(h, "onReinforceDollPressed"));
+			closeHint(h, "ui_doll_list");
+			open(() => all("dollIconPrefab_(Clone)").FirstOrDefault(), "ui_doll_weapon_equip_win");
+			Assert.True(press(h, "onMainWeaponButtonPressed"));
+			Assert.True(GameRun.reach("ui_doll_main_weapon_select"));
+			Assert.True(GameRun.until(() => {
+				if (icon(ids[0]) != null) {
+					tap(icon(ids[0]).gameObject);
+				}
+				// the chosen weapon shows a second time, as the doll's new weapon
+				return GameRun.until(() => UnityEngine.Object.FindObjectsOfType<WeaponIconParam>().Count(o => o.gameObject.activeInHierarchy && o.weapon_ != null && o.weapon_.id == ids[0]) == 2, 0.5);
+			}, 15));
+			Assert.True(press(h, "onOkButtonPressed", () => user.units.Exists(o => o.weapon1 == ids[0])));
+			Assert.True(GameRun.reach("ui_doll_weapon_equip_win"));
+			Assert.True(press(h, "onBackButtonPressed", () => !SceneLoader.names().Contains("ui_doll_weapon_equip_win")));
+			Assert.True(press(h, "onBackButtonPressed", () => SceneLoader.names().Contains("ui_basha")));
+
 			weaponList(h);
-			open(() => icon(ids[0])?.gameObject, "ui_weapon_upgrad_win");
-			Assert.True(press(h, "onFavoriteButtonPressed"));
-			Assert.True(GameRun.until(() => user.weapon(ids[0]).favorite));
-			Assert.True(press(h, "onBackButtonPressed"));
-			Assert.True(GameRun.until(() => !SceneLoader.names().Contains("ui_weapon_upgrad_win")));
 			var money = user.money;
 			Assert.True(press(h, "onSaleButtonPressed"));
 			Assert.True(GameRun.reach("ui_weapon_sale"));
@@ -438,71 +469,6 @@ namespace Game.Tests
 			Assert.True(GameRun.until(() => text("dialog_one_button_s/textArea_") == "武器を売却しました"));
 			Assert.Equal("1", text("ui_weapon_sale/weaponHaveNumParent_"));
 			Assert.Equal(new[] { ids[0] }, grid("ui_weapon_sale"));
-		}
-
-		[Fact]
-		public void Scratch()
-		{
-			var cmds = Environment.GetEnvironmentVariable("WEAPONS_CMDS");
-			if (cmds == null) {
-				return;
-			}
-			var log = new StringWriter();
-			var old = Console.Out;
-			Console.SetOut(log);
-			try {
-				var h = partyUser();
-				foreach (var line in File.ReadAllLines(cmds)) {
-					if (line.StartsWith("#") || line.Trim().Length == 0) {
-						continue;
-					}
-					log.WriteLine("> " + line);
-					var u = GameRun.server.state.users.Values.Last(o => !o.isNpc);
-					if (line.StartsWith("until ")) {
-						log.WriteLine(GameRun.reach(line.Substring(6), 30) ? "reached" : "NOT reached");
-					} else if (line == "state") {
-						log.WriteLine("server: money=" + u.money + " crystal=" + u.crystal + "/" + u.freeCrystal + " weapons=" + string.Join(",", u.weapons.Select(o => o.id + ":" + o.wid + "/x" + o.exp + (o.favorite ? "*" : "")))
-							+ " materials=" + string.Join(",", u.materials.Select(o => o.Key + ":" + o.Value)) + " benches=" + string.Join(",", u.benches.Select(o => o.slot + ":" + o.status + "/" + o.weaponId))
-							+ " units=" + string.Join(",", u.units.Select(o => o.id + "/w" + o.weapon1)));
-					} else if (line == "finish") {
-						foreach (var b in u.benches.Where(o => o.status == "d")) {
-							b.finishAt = DateTimeOffset.UtcNow.ToUnixTimeMilliseconds();
-						}
-					} else if (line.StartsWith("clicks ")) {
-						var parts = line.Split(' ');
-						var all = UnityEngine.Object.FindObjectsOfType<Transform>().Where(t => t.gameObject.activeInHierarchy && t.name == parts[1]).ToList();
-						log.WriteLine(all.Count + " found");
-						all[int.Parse(parts[2])].gameObject.SendMessage("OnClick", SendMessageOptions.DontRequireReceiver);
-					} else if (line.StartsWith("find ")) {
-						foreach (var t in UnityEngine.Object.FindObjectsOfType<Transform>().Where(t => t.name == line.Substring(5))) {
-							var names = new System.Collections.Generic.List<string>();
-							for (var p = t; p != null; p = p.parent) names.Insert(0, p.name);
-							log.WriteLine(string.Join("/", names) + (t.gameObject.activeInHierarchy ? "" : " (inactive)"));
-						}
-					} else if (line == "wicons") {
-						foreach (var t in UnityEngine.Object.FindObjectsOfType<WeaponIconParam>().Where(t => t.gameObject.activeInHierarchy)) {
-							log.WriteLine(t.id_ + " " + (t.weapon_ == null ? "-" : t.weapon_.id + ":" + t.weapon_.data.id_ + " lv" + t.weapon_.level.level) + (t.equipDoll_ != null ? " E" : "") + (t.isCheck_ ? " C" : "") + " pos=" + t.transform.localPosition + " " + t.transform.parent.parent.name);
-						}
-					} else if (line.StartsWith("clickw ")) {
-						var parts = line.Split(' ');
-						var all = UnityEngine.Object.FindObjectsOfType<WeaponIconParam>().Where(t => t.gameObject.activeInHierarchy && t.weapon_ != null && t.weapon_.id == long.Parse(parts[1])).ToList();
-						log.WriteLine(all.Count + " found");
-						all[parts.Length > 2 ? int.Parse(parts[2]) : 0].gameObject.SendMessage("OnClick", SendMessageOptions.DontRequireReceiver);
-					} else if (line.StartsWith("load ")) {
-						h.load(line.Substring(5));
-					} else if (line.StartsWith("wait ")) {
-						var s = double.Parse(line.Substring(5));
-						GameRun.until(() => false, s);
-					} else {
-						log.WriteLine(h.command(line));
-					}
-				}
-			} catch (Exception e) {
-				log.WriteLine("THROWN " + e);
-			} finally {
-				Console.SetOut(old);
-				File.WriteAllText("/tmp/weapons/scratch.txt", log.ToString());
-			}
 		}
 	}
 }
