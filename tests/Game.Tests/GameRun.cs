@@ -3,6 +3,7 @@ using System.Linq;
 using System.Runtime.CompilerServices;
 using System.Threading;
 using UnityEngine;
+using Xunit;
 
 namespace Game.Tests
 {
@@ -75,6 +76,44 @@ namespace Game.Tests
 		public static bool reach(string scene, double seconds = 30)
 		{
 			return until(() => SceneLoader.names().Contains(scene), seconds);
+		}
+
+		/// <summary>
+		/// A new user at the tutorial's start (title, terms, no party yet).
+		/// </summary>
+		public static host.Host newUser()
+		{
+			var h = boot();
+			Assert.True(reach("title"));
+			until(() => h.command("press onBeginButtonPressed") == string.Empty, 10);
+			Assert.True(reach("dialog_three_button"));
+			h.command("click dialog_three_button/rightButton_");
+			Assert.True(reach("ui_tuto_name", 60));
+			return h;
+		}
+
+		/// <summary>
+		/// A user with a party, logged in again and at ui_main: the tutorial's end
+		/// (User.initializeUser, through the game's own API client), then a second start, which
+		/// downloads the resources first (J04).
+		/// </summary>
+		public static host.Host partyUser()
+		{
+			newUser();
+			var api = new game.net.WebAPI();
+			new game.net.api.User(api).initializeUser(1);
+			bool done = false;
+			api.connect(game.Constant.Net.kAPIURL, null, (c, r, b) => done = true, (c, e, r) => done = true);
+			Assert.True(until(() => done, 10));
+			var h = boot(true);
+			Assert.True(reach("title"));
+			until(() => h.command("press onBeginButtonPressed") == string.Empty, 10);
+			Assert.True(reach("dialog_one_button", 60));
+			h.command("click dialog_one_button/okButton_");
+			Assert.True(reach("dialog_one_button_s", 60));
+			h.command("click dialog_one_button_s/okButton_");
+			Assert.True(reach("ui_main", 60));
+			return h;
 		}
 	}
 }

@@ -13,34 +13,6 @@ namespace Game.Tests
 	{
 		private const string kPin = "ui_map_area/pinParent_/PinListMain/pinPrefab_(Clone)/map_point_on";
 
-		// A user past the tutorial, at the home screen: made at the title, given the party that the
-		// tutorial's end asks for (User.initializeUser, as UiTutoMikoListScene sends it), started again.
-		private static host.Host home()
-		{
-			var h = GameRun.boot();
-			Assert.True(GameRun.reach("title"));
-			GameRun.until(() => h.command("press onBeginButtonPressed") == string.Empty, 10);
-			Assert.True(GameRun.reach("dialog_three_button"));
-			h.command("click dialog_three_button/rightButton_");
-			Assert.True(GameRun.reach("ui_tuto_name", 60));
-			var api = new game.net.WebAPI();
-			new game.net.api.User(api).initializeUser(1);
-			bool done = false;
-			api.connect(game.Constant.Net.kAPIURL, null, (c, r, b) => done = true, (c, e, r) => done = true);
-			Assert.True(GameRun.until(() => done, 10));
-
-			h = GameRun.boot(true);
-			Assert.True(GameRun.reach("title"));
-			GameRun.until(() => h.command("press onBeginButtonPressed") == string.Empty, 10);
-			// The resources are downloaded first (J04).
-			Assert.True(GameRun.reach("dialog_one_button", 60));
-			h.command("click dialog_one_button/okButton_");
-			Assert.True(GameRun.reach("dialog_one_button_s", 60));
-			h.command("click dialog_one_button_s/okButton_");
-			Assert.True(GameRun.reach("ui_main", 60));
-			return h;
-		}
-
 		// Repeats a tap until the scene opens (a button is dead while its scene comes in).
 		private static bool tap(host.Host h, string command, string scene)
 		{
@@ -67,7 +39,7 @@ namespace Game.Tests
 		// Map, pin, quest list, helper, party pages: the start of a chosen quest.
 		private static host.Host toParty(int questId)
 		{
-			var h = home();
+			var h = GameRun.partyUser();
 			Assert.True(tap(h, "press onQuestPushed", "ui_map_area"));
 			Assert.True(GameRun.until(() => h.command("show").Contains("ui_map_area/areaNameParent_: 始まりの森")));
 			Assert.True(tap(h, "click " + kPin, "ui_quest_list"));

@@ -68,35 +68,6 @@ namespace Game.Tests
 	// J58, J60, J61: the debug screens, started as their buttons or the editor start them.
 	public class DebugTests
 	{
-		/// <summary>
-		/// A user with a party at ui_main (as DollTests sets one up: the tutorial's end through
-		/// the game's own API client, then a second boot).
-		/// </summary>
-		static host.Host partyUser()
-		{
-			var h = GameRun.boot();
-			Assert.True(GameRun.reach("title"));
-			GameRun.until(() => h.command("press onBeginButtonPressed") == string.Empty, 10);
-			Assert.True(GameRun.reach("dialog_three_button"));
-			h.command("click dialog_three_button/rightButton_");
-			Assert.True(GameRun.reach("ui_tuto_name", 60));
-			var api = new game.net.WebAPI();
-			new game.net.api.User(api).initializeUser(1);
-			bool done = false;
-			api.connect(game.Constant.Net.kAPIURL, null, (c, r, b) => done = true, (c, e, r) => done = true);
-			Assert.True(GameRun.until(() => done, 10));
-			h = GameRun.boot(true);
-			Assert.True(GameRun.reach("title"));
-			GameRun.until(() => h.command("press onBeginButtonPressed") == string.Empty, 10);
-			// Until the boot reaches ui_main by itself, the hub is started by name once logged in.
-			Assert.True(GameRun.until(() => SceneLoader.names().Contains("ui_main") || SceneLoader.names().Contains("dialog_one_button"), 60));
-			if (!SceneLoader.names().Contains("ui_main")) {
-				h.load("gameobject_loader");
-			}
-			Assert.True(GameRun.reach("ui_main", 30), h.command("scenes"));
-			return h;
-		}
-
 		static bool press(host.Host h, string handler)
 		{
 			return GameRun.until(() => h.command("press " + handler) == string.Empty, 10);
@@ -115,7 +86,7 @@ namespace Game.Tests
 		[Fact]
 		public void ConnectDebugGrantsThroughTheServer()
 		{
-			var h = partyUser();
+			var h = GameRun.partyUser();
 			Assert.True(press(h, "onCoachPushed"));
 			Assert.True(GameRun.reach("ui_basha"));
 			// The first visit's hint over the hub.
@@ -185,7 +156,7 @@ namespace Game.Tests
 		[Fact]
 		public void WebAPITestSendsEachCall()
 		{
-			var h = partyUser();
+			var h = GameRun.partyUser();
 			h.load("webAPITest");
 			Assert.True(GameRun.reach("webAPITest"));
 			var money = user.money;

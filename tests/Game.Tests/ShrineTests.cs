@@ -9,39 +9,11 @@ namespace Game.Tests
 	public class ShrineTests
 	{
 		/// <summary>
-		/// A user with a party, logged in again and at ui_main: the tutorial's end
-		/// (User.initializeUser, through the game's own API client), then a second boot.
-		/// </summary>
-		static host.Host partyUser()
-		{
-			var h = GameRun.boot();
-			Assert.True(GameRun.reach("title"));
-			GameRun.until(() => h.command("press onBeginButtonPressed") == string.Empty, 10);
-			Assert.True(GameRun.reach("dialog_three_button"));
-			h.command("click dialog_three_button/rightButton_");
-			Assert.True(GameRun.reach("ui_tuto_name", 60));
-			var api = new game.net.WebAPI();
-			new game.net.api.User(api).initializeUser(1);
-			bool done = false;
-			api.connect(game.Constant.Net.kAPIURL, null, (c, r, b) => done = true, (c, e, r) => done = true);
-			Assert.True(GameRun.until(() => done, 10));
-			h = GameRun.boot(true);
-			Assert.True(GameRun.reach("title"));
-			GameRun.until(() => h.command("press onBeginButtonPressed") == string.Empty, 10);
-			Assert.True(GameRun.until(() => SceneLoader.names().Contains("ui_main") || SceneLoader.names().Contains("dialog_one_button"), 60));
-			if (!SceneLoader.names().Contains("ui_main")) {
-				h.load("gameobject_loader");
-			}
-			Assert.True(GameRun.reach("ui_main", 30), h.command("scenes"));
-			return h;
-		}
-
-		/// <summary>
 		/// The shrine room from the Coach hub, the hints of both closed.
 		/// </summary>
 		static host.Host shrineRoom(host.Host h = null)
 		{
-			h = h ?? partyUser();
+			h = h ?? GameRun.partyUser();
 			if (!GameRun.until(() => press(h, "onCoachPushed"), 3)) {
 				h.load("ui_basha");
 			}
@@ -147,7 +119,7 @@ namespace Game.Tests
 		[Fact]
 		public void PresentsRaiseAffectionAndBringAReturnGift()
 		{
-			var h = partyUser();
+			var h = GameRun.partyUser();
 			receiveCrystals(h);
 			shrineRoom(h);
 			said();
@@ -227,7 +199,7 @@ namespace Game.Tests
 		[Fact]
 		public void PresentWithNoneInStockIsRefused()
 		{
-			partyUser();
+			GameRun.partyUser();
 			var api = new game.net.WebAPI();
 			new game.net.api.Shrine(api).present(1, 2);
 			int code = 0;

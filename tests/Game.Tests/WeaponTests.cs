@@ -9,40 +9,12 @@ namespace Game.Tests
 	public class WeaponTests
 	{
 		/// <summary>
-		/// A user with a party, logged in again and at ui_main: the tutorial's end
-		/// (User.initializeUser, through the game's own API client), then a second boot.
-		/// </summary>
-		static host.Host partyUser()
-		{
-			var h = GameRun.boot();
-			Assert.True(GameRun.reach("title"));
-			GameRun.until(() => h.command("press onBeginButtonPressed") == string.Empty, 10);
-			Assert.True(GameRun.reach("dialog_three_button"));
-			h.command("click dialog_three_button/rightButton_");
-			Assert.True(GameRun.reach("ui_tuto_name", 60));
-			var api = new game.net.WebAPI();
-			new game.net.api.User(api).initializeUser(1);
-			bool done = false;
-			api.connect(game.Constant.Net.kAPIURL, null, (c, r, b) => done = true, (c, e, r) => done = true);
-			Assert.True(GameRun.until(() => done, 10));
-			h = GameRun.boot(true);
-			Assert.True(GameRun.reach("title"));
-			GameRun.until(() => h.command("press onBeginButtonPressed") == string.Empty, 10);
-			Assert.True(GameRun.until(() => SceneLoader.names().Contains("ui_main") || SceneLoader.names().Contains("dialog_one_button"), 60));
-			if (!SceneLoader.names().Contains("ui_main")) {
-				h.load("gameobject_loader");
-			}
-			Assert.True(GameRun.reach("ui_main", 30), h.command("scenes"));
-			return h;
-		}
-
-		/// <summary>
 		/// The Coach hub for a user with a party, its first-visit hint closed. ui_main is left
 		/// through its footer once it starts; until then the hub is started by name.
 		/// </summary>
 		static host.Host coach()
 		{
-			var h = partyUser();
+			var h = GameRun.partyUser();
 			// A static of the game that an earlier run in this process may have left set (a new
 			// game process starts with no detail window open).
 			game.scene.studio.UiWeaponDetailWindow.isOpen = false;

@@ -26,6 +26,8 @@ namespace Game.Tests
 		public static string fresh()
 		{
 			Engine.reset();
+			// A new process: the master tables are built afresh from the next definitions.
+			typeof(MasterParam).GetField("instance_", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, null);
 			// persistentDataPath gets no separator from SaveSystem, so it carries one here.
 			string dir = Path.Combine(AppContext.BaseDirectory, "saves") + Path.DirectorySeparatorChar;
 			if (Directory.Exists(dir)) {
