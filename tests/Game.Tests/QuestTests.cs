@@ -47,7 +47,7 @@ namespace Game.Tests
 			Assert.True(GameRun.until(() => (row = UnityEngine.Object.FindObjectsOfType<game.scene.quest.QuestListItem>().FirstOrDefault(i => i.id == questId)) != null));
 			click(row.transform.FindChild("button_").gameObject);
 			Assert.True(GameRun.reach("ui_quest_friend"));
-			Assert.True(GameRun.until(() => h.command("show").Contains("itemBase_(Clone)/name_: ")));
+			Assert.True(GameRun.until(() => GameObject.Find("ui_quest_friend/scrollViewParent_/itemBase_(Clone)/button_") != null));
 			h.command("click ui_quest_friend/scrollViewParent_/itemBase_(Clone)/button_");
 			Assert.True(GameRun.reach("ui_quest_party"));
 			Assert.True(GameRun.until(() => h.command("show").Contains("ui_quest_party/partyNameParent_: パーティー No.1")));
