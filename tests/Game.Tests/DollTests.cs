@@ -2,6 +2,7 @@ using System;
 using System.Linq;
 using UnityEngine;
 using Xunit;
+using static Game.Tests.GameRun;
 
 namespace Game.Tests
 {
@@ -20,38 +21,6 @@ namespace Game.Tests
 			}
 			closeHint(h, "ui_basha");
 			return h;
-		}
-
-		/// <summary>
-		/// Presses a handler once the scene that has it is loaded and not paused.
-		/// </summary>
-		static bool press(host.Host h, string handler)
-		{
-			return GameRun.until(() => h.command("press " + handler) == string.Empty, 10);
-		}
-
-		/// <summary>
-		/// Presses a handler until what it leads to holds (a handler does nothing while its
-		/// screen is still talking to the server).
-		/// </summary>
-		static bool press(host.Host h, string handler, Func<bool> done)
-		{
-			return GameRun.until(() => {
-				if (!done()) {
-					h.command("press " + handler);
-					GameRun.until(done, 0.5);
-				}
-				return done();
-			}, 15);
-		}
-
-		// The first visit of a screen shows a hint (Tutorial.view) over it.
-		static void closeHint(host.Host h, string scene)
-		{
-			Assert.True(GameRun.reach(scene));
-			Assert.True(GameRun.reach("dialog_one_button"));
-			h.command("click dialog_one_button/okButton_");
-			Assert.True(GameRun.until(() => !SceneLoader.names().Contains("dialog_one_button")));
 		}
 
 		/// <summary>

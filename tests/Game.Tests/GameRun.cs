@@ -115,5 +115,39 @@ namespace Game.Tests
 			Assert.True(reach("ui_main", 60));
 			return h;
 		}
+
+		/// <summary>
+		/// Presses a handler once the scene that has it is loaded and not paused.
+		/// </summary>
+		public static bool press(host.Host h, string handler)
+		{
+			return until(() => h.command("press " + handler) == string.Empty, 10);
+		}
+
+		/// <summary>
+		/// Presses a handler until what it leads to holds (a handler does nothing while its
+		/// screen is still talking to the server).
+		/// </summary>
+		public static bool press(host.Host h, string handler, Func<bool> done)
+		{
+			return until(() => {
+				if (!done()) {
+					h.command("press " + handler);
+					until(done, 0.5);
+				}
+				return done();
+			}, 15);
+		}
+
+		/// <summary>
+		/// The first visit of a screen shows a hint (Tutorial.view) over it: closes it.
+		/// </summary>
+		public static void closeHint(host.Host h, string scene)
+		{
+			Assert.True(reach(scene));
+			Assert.True(reach("dialog_one_button"));
+			h.command("click dialog_one_button/okButton_");
+			Assert.True(until(() => !SceneLoader.names().Contains("dialog_one_button")));
+		}
 	}
 }

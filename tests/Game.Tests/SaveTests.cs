@@ -4,6 +4,7 @@ using System.Linq;
 using game.save;
 using UnityEngine;
 using Xunit;
+using static Game.Tests.GameRun;
 
 namespace Game.Tests
 {
@@ -68,11 +69,6 @@ namespace Game.Tests
 	// J58, J60, J61: the debug screens, started as their buttons or the editor start them.
 	public class DebugTests
 	{
-		static bool press(host.Host h, string handler)
-		{
-			return GameRun.until(() => h.command("press " + handler) == string.Empty, 10);
-		}
-
 		static server.UserData user
 		{
 			get { return GameRun.server.state.users.Values.Last(o => !o.isNpc); }

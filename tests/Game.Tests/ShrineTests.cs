@@ -2,6 +2,7 @@ using System;
 using System.Linq;
 using UnityEngine;
 using Xunit;
+using static Game.Tests.GameRun;
 
 namespace Game.Tests
 {
@@ -22,20 +23,6 @@ namespace Game.Tests
 			closeHint(h, "mikoTopScene");
 			Assert.True(GameRun.until(() => text("mikoTopScene/mikoLoveLevelParent_") != "-"));
 			return h;
-		}
-
-		static bool press(host.Host h, string handler)
-		{
-			return GameRun.until(() => h.command("press " + handler) == string.Empty, 10);
-		}
-
-		// The first visit of a screen shows a hint (Tutorial.view) over it.
-		static void closeHint(host.Host h, string scene)
-		{
-			Assert.True(GameRun.reach(scene));
-			Assert.True(GameRun.reach("dialog_one_button"));
-			h.command("click dialog_one_button/okButton_");
-			Assert.True(GameRun.until(() => !SceneLoader.names().Contains("dialog_one_button")));
 		}
 
 		static server.UserData user
