@@ -39,11 +39,6 @@ namespace Game.Tests
 		// Map, pin, quest list, helper, party pages: the start of a chosen quest.
 		private static host.Host toParty(int questId)
 		{
-			// Only the guide stays of other tests' users on the shared server, as on a new server.
-			var users = GameRun.server.state.users;
-			foreach (var key in users.Where(u => u.Value.id != "100000001").Select(u => u.Key).ToList()) {
-				users.Remove(key);
-			}
 			var h = GameRun.partyUser();
 			Assert.True(tap(h, "press onQuestPushed", "ui_map_area"));
 			Assert.True(GameRun.until(() => h.command("show").Contains("ui_map_area/areaNameParent_: 始まりの森")));
