@@ -95,6 +95,18 @@ namespace host
 				return type( arg1, rest ?? string.Empty );
 			case "touch":
 				return touch( line.Split( new char[] { ' ', '\t' }, StringSplitOptions.RemoveEmptyEntries ) );
+			case "gui":
+				if( arg1 == null ) {
+					return "usage: gui BUTTON";
+				}
+				GUI.press( line.Substring( line.IndexOf( arg1, 3, StringComparison.Ordinal ) ) );
+				frame();
+				return string.Empty;
+			case "key":
+				Input.setKeyDown( true );
+				frame();
+				Input.setKeyDown( false );
+				return string.Empty;
 			case "wait":
 				double seconds;
 				if( arg1 == null || !double.TryParse( arg1, NumberStyles.Float, CultureInfo.InvariantCulture, out seconds ) ) {
@@ -106,7 +118,7 @@ namespace host
 				quit_ = true;
 				return string.Empty;
 			default:
-				return "unknown command: " + parts[0] + " (scenes, show, press, click, type, touch, wait, quit)";
+				return "unknown command: " + parts[0] + " (scenes, show, press, click, type, touch, key, gui, wait, quit)";
 			}
 		}
 
@@ -151,6 +163,25 @@ namespace host
 			}
 			object value = arg;
 			var ps = method.GetParameters();
+			if( ps.Length == 0 ) {
+				// The widget the scene file wires to a handler that takes nothing (an input's submit,
+				// one of a row of buttons): NGUI's current input and button while it runs.
+				int cut = arg.LastIndexOf( '/' );
+				var parent = cut > 0 ? GameObject.Find( arg.Substring( 0, cut ) ) : null;
+				var widget = GameObject.Find( arg ) ?? ( parent == null ? null : parent.transform.Find( arg.Substring( cut + 1 ) )?.gameObject );
+				if( widget == null ) {
+					return "no object at " + arg;
+				}
+				UIInput.current = widget.GetComponents<UIInput>().Length > 0 ? widget.GetComponent<UIInput>() : null;
+				UIButton.current = widget.GetComponent<UIButton>();
+				try {
+					scene.SendMessage( handler );
+				} finally {
+					UIInput.current = null;
+					UIButton.current = null;
+				}
+				return string.Empty;
+			}
 			if( ps.Length == 1 && typeof( UnityEngine.Object ).IsAssignableFrom( ps[0].ParameterType ) ) {
 				var go = GameObject.Find( arg );
 				if( go == null ) {

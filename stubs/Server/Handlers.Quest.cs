@@ -13,7 +13,6 @@ namespace server
 		private const int kFriendPointFriend = 10;
 		private const int kFriendPointOther = 5;
 		private const int kRaidAP = 5;
-		private const int kRaidHP = 10000;
 		private const long kRaidTime = 2 * 60 * 60 * 1000L;
 		private const int kRaidRewardPoints = 100;
 		private const int kRaidRewardCrystals = 5;
@@ -80,11 +79,14 @@ namespace server
 
 			var unitExp = Math.Max(0, argInt(a, "unitExperience"));
 			var us = new List<D>();
-			foreach (var unitId in argLongs(a, "deckIds")) {
-				var unit = u.unit(unitId);
-				if (unit != null) {
-					unit.exp += unitExp;
-					us.Add(row("id", unit.id, "ue", unit.exp));
+			// deckIds: the numbers of the parties played (PlayerParam.GetUsePartyID); their dolls gain.
+			foreach (var deckId in argLongs(a, "deckIds")) {
+				for (var i = 0; deckId >= 0 && deckId < u.decks.Count && i < 5; ++i) {
+					var unit = u.unit(u.decks[(int)deckId][i]);
+					if (unit != null) {
+						unit.exp += unitExp;
+						us.Add(row("id", unit.id, "ue", unit.exp));
+					}
 				}
 			}
 
@@ -200,15 +202,38 @@ namespace server
 		}
 
 		/// <summary>
-		/// One's own raid and the friends' raids still going.
+		/// The guide always has a raid going and asks every player for help with it.
+		/// </summary>
+		private void guideRaid()
+		{
+			foreach (var guide in state_.users.Values) {
+				if (guide.isNpc && ownRaid(guide) == null) {
+					var raid = new RaidData();
+					raid.id = state_.newId();
+					raid.owner = guide.id;
+					raid.questId = 3002;
+					raid.bossId = MasterData.kRaidBoss;
+					raid.level = MasterData.kRaidLevel;
+					raid.hp = MasterData.raidBossHP();
+					raid.escapeAt = now_ + kRaidTime;
+					raid.members.Add(guide.id);
+					state_.raids[raid.id] = raid;
+				}
+			}
+		}
+
+		/// <summary>
+		/// One's own raid, the friends' raids still going and the guide's.
 		/// </summary>
 		private D Raid_get(D a)
 		{
 			var u = user_;
 			var r = raidRow(ownRaid(u));
 			var hs = new List<D>();
+			guideRaid();
 			foreach (var raid in state_.raids.Values) {
-				if (raid.owner != u.id && isAlive(raid) && u.friends.Contains(raid.owner)) {
+				var owner = state_.find(raid.owner);
+				if (raid.owner != u.id && isAlive(raid) && (u.friends.Contains(raid.owner) || owner != null && owner.isNpc)) {
 					hs.Add(raidRow(raid));
 				}
 			}
@@ -230,8 +255,8 @@ namespace server
 				raid.owner = u.id;
 				raid.questId = argInt(a, "questId");
 				raid.bossId = MasterData.kRaidBoss;
-				raid.level = 10;
-				raid.hp = kRaidHP;
+				raid.level = MasterData.kRaidLevel;
+				raid.hp = MasterData.raidBossHP();
 				raid.escapeAt = now_ + kRaidTime;
 				state_.raids[raid.id] = raid;
 			}

@@ -759,13 +759,18 @@ namespace server
 			var cleared = new List<int>();
 			var slot = 0;
 			var all = true;
+			// A set done at an earlier check gives way to the next one.
+			if (Array.TrueForAll((D[])MasterData.missions["define_mission"], m => (int)m["missionsetid"] != u.missionSet || u.missionsDone.Contains((int)m["id"]))
+				&& MasterData.find((D[])MasterData.missions["define_missionset"], u.missionSet + 1) != null) {
+				++u.missionSet;
+			}
 			foreach (var m in (D[])MasterData.missions["define_mission"]) {
 				if ((int)m["missionsetid"] != u.missionSet) {
 					continue;
 				}
 				var id = (int)m["id"];
 				if (!u.missionsDone.Contains(id)) {
-					var progress = (int)m["condition"] == 1 ? u.questClears : u.reinforces;
+					var progress = missionCount(u, (int)m["condition"]);
 					r[slot.ToString()] = progress;
 					if (progress >= (int)m["parameter1"]) {
 						u.missionsDone.Add(id);
@@ -784,6 +789,17 @@ namespace server
 			r["c"] = u.missionSet;
 			r["cd"] = cleared.ToArray();
 			return r;
+		}
+
+		// What the user did towards a mission's condition (MasterData.missions).
+		private static int missionCount(UserData u, int condition)
+		{
+			switch (condition) {
+			case 1: return u.questClears;
+			case 2: return u.reinforces;
+			case 3: return u.invitedBy != null ? 1 : 0;
+			}
+			return 0;
 		}
 
 		// ---- test ----

@@ -39,6 +39,7 @@ namespace server
 		public const int kShopAP = 108;
 
 		public const int kRaidBoss = 47;
+		public const int kRaidLevel = 10;
 
 		/// <summary>
 		/// The tables of Define.get, by the tag of their "-version" key and their rows' key.
@@ -50,7 +51,7 @@ namespace server
 
 		public static readonly Dictionary<string, Dictionary<string, object>[]> tables = new Dictionary<string, Dictionary<string, object>[]> {
 			{ "Units", units() },
-			{ "Weapons", new[] {
+			{ "Weapons", helperWeapons(new[] {
 				// Default weapons, one a category: a doll's weapon type names one of these.
 				weapon(1, "木の剣", 1, 1, 0, 0),
 				weapon(2, "木の槌", 1, 2, 0, 0),
@@ -63,27 +64,35 @@ namespace server
 				weapon(122, "鋼の槍", 3, 3, 0, 0),
 				// The tutorial's guest party (UiLoadScene) carries these.
 				weapon(3010, "古の槍", 3, 3, 0, 0),
-				weapon(4012, "聖なる杖", 4, 4, 0, 0),
+				// A weapon's category is 1 to 3 (slash, hit, pierce: the battle's scales hold three).
+				weapon(4012, "聖なる杖", 4, 1, 0, 0),
 				weapon(6016, "天の剣", 5, 1, 0, 0),
 				weapon(8011, "雷の槌", 4, 2, 0, 0),
 				weapon(10012, "風の槍", 4, 3, 0, 0),
 				weapon(11009, "星の剣", 4, 1, 0, 0),
 				// The weapon AdventureScene gives each doll of a scenario.
 				weapon(11001, "旅の剣", 1, 1, 0, 0),
-			} },
+			}) },
 			{ "Enemies", new[] {
 				// 1, 2, 151 and 45: the tutorial battle (BattleStart); 45 also the main menu's.
 				enemy(1, "スライム", 1),
 				enemy(2, "ゴブリン", 1),
+				// 1 to 3: the enemy routine bench (EnemyRoutineTest).
+				enemy(3, "コボルト", 1),
 				enemy(151, "大蝙蝠", 2),
-				enemy(45, "オーガ", 3),
+				// The tutorial's boss at level 35 lasts to its anger and skill steps (TutorialTalk 18-21).
+				with(enemy(45, "オーガ", 3), "maxhitpoint", 99000),
 				enemy(46, "ゴーレム", 2),
-				enemy(47, "ドラゴン", 4),
+				// The raid boss: few HP, so that a raid battle is won in a turn or two.
+				character(47, "ドラゴン", 4, 6, 1, 1, 1, 200, 60),
+				// Quest 5's boss: strong enough to beat a new party (J19 lose and continue).
+				with(character(48, "森の魔王", 5, 6, 1, 1, 1, 99999, 9999), "aitype", 2, "speed", 100, "maxspeed", 100),
 			} },
-			{ "ActiveSkills", new[] { skill(1, "たいあたり", "敵一体に攻撃する。") } },
+			// 2: an enemy's attack on the party (target 6, EnemyAttack).
+			{ "ActiveSkills", new[] { skill(1, "たいあたり", "敵一体に攻撃する。"), with(skill(2, "なぎ払い", "味方全体を攻撃する。"), "targetunittype", new[] { 6, 0 }) } },
 			{ "PassiveSkills", new[] { skill(1, "がんばり", "攻撃力が少し上がる。") } },
 			{ "SpecialBlows", new[] { skill(1, "必殺剣", "敵一体に大ダメージ。"), skill(2, "武器破壊", "部位を破壊する。") } },
-			{ "Summons", new[] { skill(1, "火の精霊", "敵全体に火の攻撃。") } },
+			{ "Summons", new[] { skill(1, "火の精霊", "敵全体に火の攻撃。"), withCost(skill(2, "水の精霊", "味方全体のHPを回復する。"), 5) } },
 			{ "Items", new[] {
 				row("id", kItemBPSmall, "name", "BP回復薬(小)", "effect", 1, "amount", 1),
 				row("id", kItemBPLarge, "name", "BP回復薬(大)", "effect", 1, "amount", 5),
@@ -96,7 +105,8 @@ namespace server
 				material(11, "鉄鉱石", 2, 50),
 				material(12, "古木", 2, 50),
 			} },
-			{ "Backgrounds", new[] { row("id", 1, "fever", 1, "system", 1) } },
+			// 7: the tutorial battle's (Battle.setBackground).
+			{ "Backgrounds", new[] { row("id", 1, "fever", 1, "system", 1), row("id", 7, "fever", 1, "system", 1) } },
 			{ "Gachas", new[] {
 				// enddate is a span in hours after startdate: open from 1970 on for a century.
 				row("id", 1, "time", 0, "startdate", 1L, "enddate", 1000000, "texture", 1),
@@ -110,6 +120,7 @@ namespace server
 			{ "EnemyAIs", new[] {
 				row("id", 1, "routine", "always use 1"),
 				row("id", 10001, "routine", "always use 1"),
+				row("id", 2, "routine", "always use 2"),
 			} },
 			{ "EnemysParts", new Dictionary<string, object>[0] },
 			{ "EnemysPartsDrop", new Dictionary<string, object>[0] },
@@ -124,9 +135,10 @@ namespace server
 		};
 
 		/// <summary>
-		/// Gacha draws: master unit id and weight.
+		/// Gacha draws: master unit id and weight. Rare 1 to 3 only: the reveal has no opening
+		/// for higher ones (GachaResultScene.startSs).
 		/// </summary>
-		public static readonly int[,] kGachaPool = { { 1, 30 }, { 2, 25 }, { 3, 25 }, { 4, 15 }, { 6, 5 } };
+		public static readonly int[,] kGachaPool = { { 1, 30 }, { 2, 25 }, { 3, 25 }, { 4, 15 }, { 53, 5 } };
 
 		/// <summary>
 		/// Workbench: the weapon each key material makes (0: no key material).
@@ -153,6 +165,8 @@ namespace server
 			quest(2, 1, "森の奥", 2, true, 150, 300, new[] { 1 }),
 			quest(3, 2, "遺跡の門", 3, true, 200, 400, new[] { 2 }),
 			quest(4, 2, "遺跡の探索", 2, false, 120, 500, new[] { 1 }),
+			// Its one wave is a boss a new party cannot beat (questBattle).
+			quest(5, 1, "魔王の森", 1, false, 100, 200, null),
 			// Costs more AP than a new player has at most: the list greys it out.
 			quest(6, 1, "森の主", 30, false, 500, 1000, null),
 		};
@@ -162,8 +176,11 @@ namespace server
 		};
 
 		public static readonly Dictionary<string, object>[] subQuests = {
-			// A side story opens with its miko's level (mikoid, mikolv).
-			withMiko(quest(1001, 101, "外伝 第一話", 1, false, 100, 200, null), 1, 1),
+			// A side story opens with its miko's level (mikoid, mikolv); its id is
+			// 30100 + (miko - 1) * 100 + story (Battle.endFadeOut).
+			withMiko(quest(30101, 101, "外伝 第一話", 1, false, 100, 200, null), 1, 1),
+			// A second story: the game rebuilds an emptied list of side quests (GetSubMasterQuestList).
+			withMiko(quest(30102, 101, "外伝 第二話", 1, false, 100, 200, new[] { 30101 }), 1, 1),
 		};
 
 		private static Dictionary<string, object> withMiko(Dictionary<string, object> q, int miko, int level)
@@ -173,21 +190,48 @@ namespace server
 			return q;
 		}
 
+		// An event open from yesterday for a week (milliseconds since 1970).
+		private static readonly long kToday = DateTimeOffset.UtcNow.ToUnixTimeMilliseconds();
+
 		public static readonly Dictionary<string, object>[] eventQuestAreas = {
 			row("id", 201, "worldid", 1, "x", 0, "y", 0, "name", "イベント", "text", "期間限定。",
-				"startdate", 0L, "enddate", 4102444800000L, "startday", "-"),
+				"startdate", kToday - 86400000L, "enddate", kToday + 7 * 86400000L, "startday", "-"),
 		};
 
 		public static readonly Dictionary<string, object>[] eventQuests = {
 			quest(2001, 201, "限定クエスト", 3, false, 300, 1000, null),
 		};
 
+		// The map's boss mode shows the raid world and area of the player's current story world and
+		// area (UiMapArea), so raid ids follow the story ones; each area holds its raid quest.
 		public static readonly Dictionary<string, object>[] raidWorlds = {
-			row("id", 9, "name", "レイド", "x", 0, "y", 0, "areas", new[] {
-				row("id", 901, "worldid", 9, "x", 0, "y", 0, "name", "オーガ襲来", "text", "大きな敵が現れた。",
-					"startdate", 0L, "enddate", 4102444800000L, "startday", "-"),
+			row("id", 1, "name", "レイド", "x", 0, "y", 0, "areas", new[] {
+				raidArea(1, "オーガ襲来", 3001), raidArea(2, "竜の襲来", 3002),
 			}),
 		};
+
+		/// <summary>
+		/// A new raid's HP: its boss's at the raid level, as the battle grows it (an enemy's level
+		/// table has 100 levels), since the battle takes the raid's HP as what is left of that.
+		/// </summary>
+		public static int raidBossHP()
+		{
+			foreach (var e in tables["Enemies"]) {
+				if ((int)e["id"] == kRaidBoss) {
+					int hp = (int)e["hitpoint"], max = (int)e["maxhitpoint"];
+					return hp + (max - hp) * (kRaidLevel - 1) / 99;
+				}
+			}
+			return 0;
+		}
+
+		private static Dictionary<string, object> raidArea(int id, string name, int questId)
+		{
+			var q = questBattle(quest(questId, id, name, 5, false, 300, 1000, null));
+			q["enemies"] = new[] { enemySet(questId * 10 + 1, 1, true, new[] { kRaidBoss }, kRaidLevel) };
+			return row("id", id, "worldid", 1, "x", 0, "y", 0, "name", name, "text", "大きな敵が現れた。",
+				"startdate", 0L, "enddate", 4102444800000L, "startday", "-", "quests", new[] { q });
+		}
 
 		/// <summary>
 		/// Rewards of a quest's first clear (the "rewards" rows of Quest.begin): reward set id to
@@ -208,6 +252,9 @@ namespace server
 				enemySet(id * 10 + 1, 1, false, new[] { 1, 2 }, 1),
 				enemySet(id * 10 + 2, 2, true, new[] { boss }, 3),
 			};
+			if (id == 5) {
+				q["enemies"] = new[] { enemySet(id * 10 + 1, 1, true, new[] { 48 }, 1) };
+			}
 			q["rewards"] = new[] { row("id", 1, "text", "神晶石×5") };
 			q["background"] = new[] { row("id", 1, "fever", 1, "system", 1) };
 			q["panelrate"] = row("id", 1, "slash", 25, "hit", 25, "pierce", 25, "heart", 25, "link1", 10, "link2", 5);
@@ -246,19 +293,44 @@ namespace server
 
 		public static readonly long[] kMikoLevels = { 0, 100, 300, 600, 1000, 1500, 2100, 2800, 3600, 4500 };
 
+		// Two sets (初級, 上級) of nine panels, each panel paid in crystals (the board's pearl icon).
+		// Conditions (Handlers.missionCount): 1 quests cleared, 2 reinforces, 3 an invite code entered.
 		public static readonly Dictionary<string, object> missions = row(
 			"define_missionset", new[] {
 				row("id", 1, "itemtype", 8, "itemid", 0, "amount", 5),
+				row("id", 2, "itemtype", 8, "itemid", 0, "amount", 10),
 			},
 			"define_mission", new[] {
-				row("id", 1, "missionsetid", 1, "text", "クエストを1回クリアする", "condition", 1, "parameter1", 1,
-					"parameter2", 0, "parameter3", 0, "itemtype", 2, "itemid", 0, "amount", 1000, "nextsceneid", 1),
-				row("id", 2, "missionsetid", 1, "text", "ドールを1回強化する", "condition", 2, "parameter1", 1,
-					"parameter2", 0, "parameter3", 0, "itemtype", 1, "itemid", kMaterialMineral, "amount", 5, "nextsceneid", 2),
+				mission(1, 1, "クエストを1回クリアする", 1, 1, 1, 1),
+				mission(2, 1, "ドールを1回強化する", 2, 1, 1, 11),
+				mission(3, 1, "招待コードを入力する", 3, 1, 2, 4),
+				mission(4, 1, "クエストを3回クリアする", 1, 3, 2, 10),
+				mission(5, 1, "ドールを3回強化する", 2, 3, 2, 11),
+				mission(6, 1, "クエストを5回クリアする", 1, 5, 3, 10),
+				mission(7, 1, "ドールを5回強化する", 2, 5, 3, 11),
+				mission(8, 1, "クエストを10回クリアする", 1, 10, 5, 10),
+				mission(9, 1, "ドールを10回強化する", 2, 10, 5, 11),
+				mission(10, 2, "クエストを20回クリアする", 1, 20, 5, 10),
+				mission(11, 2, "ドールを15回強化する", 2, 15, 5, 11),
+				mission(12, 2, "クエストを30回クリアする", 1, 30, 5, 10),
+				mission(13, 2, "ドールを20回強化する", 2, 20, 5, 11),
+				mission(14, 2, "クエストを40回クリアする", 1, 40, 5, 10),
+				mission(15, 2, "ドールを25回強化する", 2, 25, 5, 11),
+				mission(16, 2, "クエストを50回クリアする", 1, 50, 10, 10),
+				mission(17, 2, "ドールを30回強化する", 2, 30, 10, 11),
+				mission(18, 2, "クエストを100回クリアする", 1, 100, 10, 10),
 			});
+
+		private static Dictionary<string, object> mission(int id, int set, string text, int condition, int count, int crystals, int nextScene)
+		{
+			return row("id", id, "missionsetid", set, "text", text, "condition", condition, "parameter1", count,
+				"parameter2", 0, "parameter3", 0, "itemtype", 8, "itemid", 0, "amount", crystals, "nextsceneid", nextScene);
+		}
 
 		public static readonly Dictionary<string, object>[] banners = {
 			row("id", 1, "sceneid", 1, "nextsceneid", 3, "texturename", "banner_001", "time", 0, "startdate", 0L, "enddate", 0),
+			// ui_main gives a lone banner no tap (its id comes out -2), so a second one: the notice.
+			row("id", 2, "sceneid", 1, "nextsceneid", 5, "texturename", "banner_002", "time", 0, "startdate", 0L, "enddate", 0),
 		};
 
 		public static readonly Dictionary<string, object>[] shop = {
@@ -405,7 +477,7 @@ namespace server
 		/// <summary>
 		/// The 52 keys of UnitData; element and weapon category are 1-based.
 		/// </summary>
-		private static Dictionary<string, object> character(int id, string name, int rare, int element, int category,
+		private static Dictionary<string, object> characterRow(int id, string name, int rare, int element, int category,
 			int weaponType, int motion, int hp, int attack)
 		{
 			var maxLv = 10 + rare * 10;
@@ -419,10 +491,22 @@ namespace server
 				"speed", 10, "maxspeed", 20,
 				"fire", 0, "water", 0, "wind", 0, "light", 0, "dark", 0, "none", 0,
 				"maxfire", 0, "maxwater", 0, "maxwind", 0, "maxlight", 0, "maxdark", 0, "maxnone", 0,
-				"resistfire", 0, "resistwater", 0, "resistwind", 0, "resistlight", 0, "resistdark", 0,
-				"resistnone", 0, "resistslash", 0, "resisthit", 0, "resistpierce", 0,
+				"resistfire", 100, "resistwater", 100, "resistwind", 100, "resistlight", 100, "resistdark", 100,
+				"resistnone", 100, "resistslash", 100, "resisthit", 100, "resistpierce", 100,
 				"evolutionunitid", 0, "evolutionmaterial", new int[0], "evolutioncost", 0,
 				"gold", 100 * rare, "maxgold", 1000 * rare, "mixedexp", 50 * rare, "maxmixedexp", 500 * rare);
+		}
+
+		// The attack in the column of the element (1 fire ... 6 or 0 none), which the damage sums;
+		// resistances 100 (no change).
+		private static Dictionary<string, object> character(int id, string name, int rare, int element, int category,
+			int weaponType, int motion, int hp, int attack)
+		{
+			var d = characterRow(id, name, rare, element, category, weaponType, motion, hp, attack);
+			var column = new[] { "fire", "water", "wind", "light", "dark", "none" }[(element + 5) % 6];
+			d[column] = attack;
+			d["max" + column] = attack * 3;
+			return d;
 		}
 
 		/// <summary>
@@ -439,6 +523,8 @@ namespace server
 				unit(5, "アマネ・改", 2, 1, 1, 1, 0, new int[0], 0),
 				unit(6, "ヒカリ", 4, 5, 1, 1, 0, new int[0], 0),
 				unit(53, "ツムギ", 3, 3, 3, 3, 0, new int[0], 0),
+				// The unit viewer's first unit (UnitCheck, UnitEdit).
+				unit(73, "ユイ", 3, 2, 2, 2, 0, new int[0], 0),
 				unit(128, "サヤ", 4, 4, 4, 4, 0, new int[0], 0),
 				unit(131, "イブキ", 4, 2, 2, 2, 0, new int[0], 0),
 				unit(134, "ナギ", 4, 3, 3, 3, 0, new int[0], 0),
@@ -449,6 +535,10 @@ namespace server
 				var category = id % 4 + 1;
 				list.Add(unit(id, "ドール" + id, 3, id % 6 + 1, category, category, 0, new int[0], 0));
 			}
+			// A reinforcement doll (強化用ドール): worth a rare-1 doll's whole level table as material.
+			var fodder = unit(200, "強化用ドール", 1, 6, 1, 1, 0, new int[0], 0);
+			fodder["mixedexp"] = fodder["maxmixedexp"] = (int)unitLevels(1)[unitLevels(1).Length - 1];
+			list.Add(fodder);
 			return list.ToArray();
 		}
 
@@ -460,6 +550,22 @@ namespace server
 			d["evolutionmaterial"] = materials;
 			d["evolutioncost"] = cost;
 			return d;
+		}
+
+		// The weapons of the game's own helpers (UiQuestFriendWindow2, when no neighbour can help):
+		// type * 1000 + 1 to 3, 5 to 7 or 9 to 11 by the player's level.
+		private static Dictionary<string, object>[] helperWeapons(Dictionary<string, object>[] list)
+		{
+			var all = new List<Dictionary<string, object>>(list);
+			for (var type = 1; type <= 4; ++type) {
+				foreach (var n in new[] { 1, 2, 3, 5, 6, 7, 9, 10, 11 }) {
+					var id = type * 1000 + n;
+					if (!all.Exists(o => (int)o["id"] == id)) {
+						all.Add(weapon(id, "助っ人の武器" + n, n / 4 + 2, type, 0, 0));
+					}
+				}
+			}
+			return all.ToArray();
 		}
 
 		private static Dictionary<string, object> weapon(int id, string name, int rare, int category, int evolution, int cost)
@@ -475,6 +581,15 @@ namespace server
 			return d;
 		}
 
+		// A row with some values changed.
+		private static Dictionary<string, object> with(Dictionary<string, object> d, params object[] pairs)
+		{
+			for (var i = 0; i < pairs.Length; i += 2) {
+				d[(string)pairs[i]] = pairs[i + 1];
+			}
+			return d;
+		}
+
 		private static Dictionary<string, object> enemy(int id, string name, int rare)
 		{
 			return character(id, name, rare, 6, 1, 1, 1, 200 * rare, 15 * rare);
@@ -483,10 +598,18 @@ namespace server
 		private static Dictionary<string, object> skill(int id, string name, string text)
 		{
 			return row("id", id, "name", name, "text", text,
-				"targetunittype", new[] { 1 }, "targetelementtype", new[] { 0 }, "targetparameter", new[] { 1 },
-				"originunittype", new[] { 1 }, "originelementtype", new[] { 0 }, "originparameter", new[] { 1 },
-				"addtype", new[] { 1 }, "addvalue", new[] { 100 }, "time", new[] { 1 },
+				// Two effects a skill: the second (a special blow's buff, read at index 1) none.
+				"targetunittype", new[] { 1, 0 }, "targetelementtype", new[] { 0, 0 }, "targetparameter", new[] { 1, 0 },
+				"originunittype", new[] { 1, 0 }, "originelementtype", new[] { 0, 0 }, "originparameter", new[] { 1, 0 },
+				"addtype", new[] { 1, 0 }, "addvalue", new[] { 100, 0 }, "time", new[] { 1, 0 },
 				"conditionhp", 0, "conditioncost", 0, "motion", 1);
+		}
+
+		// A summon's skill points to call it.
+		private static Dictionary<string, object> withCost(Dictionary<string, object> d, int cost)
+		{
+			d["conditioncost"] = cost;
+			return d;
 		}
 
 		private static Dictionary<string, object> material(int id, string name, int rare, int sell)

@@ -72,13 +72,110 @@ namespace UnityEngine
 	}
 
 	// Every state is a one-second clip started by Play or SetTrigger (the default state starts when
-	// the animator is created).
+	// the animator is created). Clip data, Resources "animator/<object name>" (JSON), gives a clip
+	// its states: {"triggers": {trigger: state}, "states": {state: {"length": s, "next": state,
+	// "keys": [{"time": s, "x": .., "y": .., "z": ..}]}}}; a state of it plays over time (speed,
+	// enabled), moves localPosition by its keys and leaves for "next" at its end.
 	public sealed class Animator : Behaviour
 	{
 		private float speed_ = 1f;
 		private string state_;
 		private float stateTime_;
 		private float stateStart_;
+		private System.Text.Json.JsonElement? clips_;
+		private bool clipsRead_;
+
+		// Runs the clip data's states each frame on the animated object.
+		private sealed class ClipPlayer : MonoBehaviour
+		{
+			internal Animator animator_;
+
+			private void Update()
+			{
+				animator_.sample();
+			}
+		}
+
+		private System.Text.Json.JsonElement? clips
+		{
+			get
+			{
+				readClips();
+				return clips_;
+			}
+		}
+
+		// The clip data is read at the first start of a state.
+		private void readClips()
+		{
+			if( clipsRead_ ) {
+				return;
+			}
+			clipsRead_ = true;
+			var data = Resources.Load<TextAsset>( "animator/" + gameObject.name );
+			if( !isNull( data ) && data.bytes.Length > 0 ) {
+				using( var doc = System.Text.Json.JsonDocument.Parse( data.text ) ) {
+					clips_ = doc.RootElement.Clone();
+				}
+				gameObject.AddComponent<ClipPlayer>().animator_ = this;
+			}
+		}
+
+		// The clip data's state of that name, if any.
+		private bool clipState( string name, out System.Text.Json.JsonElement state )
+		{
+			state = default( System.Text.Json.JsonElement );
+			System.Text.Json.JsonElement states;
+			return name != null && clips != null && clips.Value.TryGetProperty( "states", out states )
+				&& states.TryGetProperty( name, out state );
+		}
+
+		private void sample()
+		{
+			System.Text.Json.JsonElement state;
+			if( !enabled ) {
+				// Time stands still while disabled.
+				stateStart_ += Time.deltaTime;
+				return;
+			}
+			if( !clipState( state_, out state ) ) {
+				return;
+			}
+			float length = state.GetProperty( "length" ).GetSingle();
+			float t = Math.Min( elapsed, length );
+			System.Text.Json.JsonElement keys, next;
+			if( state.TryGetProperty( "keys", out keys ) && keys.GetArrayLength() > 0 ) {
+				// The two keys around t (or the last one), linearly between them.
+				var a = keys[0];
+				var b = a;
+				foreach( var k in keys.EnumerateArray() ) {
+					b = k;
+					if( k.GetProperty( "time" ).GetSingle() >= t ) {
+						break;
+					}
+					a = k;
+				}
+				float ta = a.GetProperty( "time" ).GetSingle(), tb = b.GetProperty( "time" ).GetSingle();
+				float f = tb > ta ? ( t - ta ) / ( tb - ta ) : 1f;
+				var p = transform.localPosition;
+				p.x = axis( a, b, "x", f, p.x );
+				p.y = axis( a, b, "y", f, p.y );
+				p.z = axis( a, b, "z", f, p.z );
+				transform.localPosition = p;
+			}
+			if( elapsed >= length && state.TryGetProperty( "next", out next ) ) {
+				begin( next.GetString() );
+			}
+		}
+
+		private static float axis( System.Text.Json.JsonElement a, System.Text.Json.JsonElement b, string name, float f, float now )
+		{
+			System.Text.Json.JsonElement va, vb;
+			if( !a.TryGetProperty( name, out va ) || !b.TryGetProperty( name, out vb ) ) {
+				return now;
+			}
+			return va.GetSingle() + ( vb.GetSingle() - va.GetSingle() ) * f;
+		}
 
 		public Animator()
 		{
@@ -108,6 +205,7 @@ namespace UnityEngine
 
 		private void begin( string state )
 		{
+			readClips();
 			state_ = state;
 			stateTime_ = 0f;
 			stateStart_ = Time.time;
@@ -125,7 +223,9 @@ namespace UnityEngine
 
 		public void SetTrigger( string name )
 		{
-			begin( null );
+			System.Text.Json.JsonElement triggers, state = default( System.Text.Json.JsonElement );
+			bool known = clips != null && clips.Value.TryGetProperty( "triggers", out triggers ) && triggers.TryGetProperty( name, out state );
+			begin( known ? state.GetString() : null );
 		}
 
 		public AnimatorStateInfo GetCurrentAnimatorStateInfo( int layerIndex )

@@ -222,10 +222,17 @@ namespace UnityEngine
 		}
 	}
 
-	// No keys, the mouse never pressed, no gyroscope; the touches are the ones the host sets.
+	// The mouse never pressed, no gyroscope; the touches and key presses are the ones the host sets.
 	public static class Input
 	{
 		private static Touch[] touches_ = new Touch[0];
+		private static bool keyDown_;
+
+		/// <summary>Host hook (not Unity API): a key is down in the frames until it is released.</summary>
+		public static void setKeyDown( bool down )
+		{
+			keyDown_ = down;
+		}
 
 		/// <summary>Host hook (not Unity API): finger 0 down at that screen point, or lifted (null).</summary>
 		public static void setTouch( Vector2? position )
@@ -247,7 +254,7 @@ namespace UnityEngine
 
 		public static bool anyKeyDown
 		{
-			get { return false; }
+			get { return keyDown_; }
 		}
 
 		public static int touchCount

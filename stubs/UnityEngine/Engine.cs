@@ -113,6 +113,16 @@ namespace UnityEngine
 					}
 				}
 
+				// OnGUI once a frame: a button the host pressed (GUI.press) answers true in it.
+				n = behaviours_.Count;
+				for( int i = 0; i < n; ++i ) {
+					var b = behaviours_[i];
+					if( b.live_ && b.started_ ) {
+						call( b, messagesOf( b.GetType() ).onGUI );
+					}
+				}
+				GUI.press( null );
+
 				phase_ = Phase.EndOfFrame;
 				Coroutines.poll( Phase.EndOfFrame );
 
@@ -130,7 +140,7 @@ namespace UnityEngine
 
 		internal sealed class Messages
 		{
-			public MethodInfo awake, onEnable, start, update, lateUpdate, onDisable, onDestroy;
+			public MethodInfo awake, onEnable, start, update, lateUpdate, onGUI, onDisable, onDestroy;
 		}
 
 		private static readonly Dictionary<Type, Messages> messages_ = new Dictionary<Type, Messages>();
@@ -146,6 +156,7 @@ namespace UnityEngine
 				m.start = findMessage( t, "Start" );
 				m.update = findMessage( t, "Update" );
 				m.lateUpdate = findMessage( t, "LateUpdate" );
+				m.onGUI = findMessage( t, "OnGUI" );
 				m.onDisable = findMessage( t, "OnDisable" );
 				m.onDestroy = findMessage( t, "OnDestroy" );
 				messages_[t] = m;

@@ -659,12 +659,24 @@ namespace UnityEngine
 		public float lineSpacing { get { return lineSpacing_; } set { lineSpacing_ = value; } }
 	}
 
-	// Immediate mode GUI: nothing is drawn and no button is ever pressed.
+	// Immediate mode GUI: nothing is drawn; a button is pressed only by the host (press).
 	public static class GUI
 	{
+		private static string pressed_;
+
+		/// <summary>Host hook (not Unity API): the button with that text is pressed in the next OnGUI pass.</summary>
+		public static void press( string text )
+		{
+			pressed_ = text;
+		}
+
 		public static bool Button( Rect position, string text )
 		{
-			return false;
+			if( text == null || text != pressed_ ) {
+				return false;
+			}
+			pressed_ = null;
+			return true;
 		}
 
 		public static void Label( Rect position, string text )

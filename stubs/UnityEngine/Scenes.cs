@@ -17,6 +17,7 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Reflection;
+using System.Reflection.Emit;
 
 namespace UnityEngine
 {
@@ -43,6 +44,9 @@ namespace UnityEngine
 		private static int assemblyCount_;
 		private static readonly Dictionary<Type, FieldInfo[]> fields_ = new Dictionary<Type, FieldInfo[]>();
 		private static readonly Dictionary<Type, int> slots_ = new Dictionary<Type, int>();
+		private static readonly Dictionary<Type, int> passed_ = new Dictionary<Type, int>();
+		private static readonly HashSet<Assembly> scanned_ = new HashSet<Assembly>();
+		private static readonly Dictionary<short, OperandType> operands_ = new Dictionary<short, OperandType>();
 
 		/// <summary>Loads the scene of that name (Application.sceneLoader's default).</summary>
 		public static void load( string name, bool additive )
@@ -127,7 +131,7 @@ namespace UnityEngine
 				}
 			}
 			Type t;
-			return name != null && types_.TryGetValue( name, out t ) ? t : null;
+			return name != null && ( types_.TryGetValue( name, out t ) || types_.TryGetValue( "class:" + name, out t ) ) ? t : null;
 		}
 
 		private static bool usesEngine( Assembly a )
@@ -158,6 +162,10 @@ namespace UnityEngine
 					f = t.GetField( "kName", flags );
 				}
 				if( f == null || f.FieldType.Name != "SceneName" ) {
+					// A scene without a moniker is named after its class (DebugScene).
+					if( !types_.ContainsKey( "class:" + t.Name ) ) {
+						types_["class:" + t.Name] = t;
+					}
 					continue;
 				}
 				string name = null;
@@ -214,7 +222,7 @@ namespace UnityEngine
 						continue;
 					}
 					var ft = f.FieldType;
-					if( fits( ft ) || art( ft ) || ft == typeof( string ) || elementOf( ft ) != null ) {
+					if( fits( ft ) || art( ft ) || typeof( ScriptableObject ).IsAssignableFrom( ft ) || ft == typeof( string ) || elementOf( ft ) != null ) {
 						list.Add( f );
 					}
 				}
@@ -232,6 +240,29 @@ namespace UnityEngine
 			}
 			return typeof( Component ).IsAssignableFrom( t ) && !t.IsAbstract && !t.ContainsGenericParameters
 				&& t != typeof( Component ) && t != typeof( Behaviour ) && t != typeof( MonoBehaviour );
+		}
+
+		// A data asset (ScriptableObject) of the scene file: a blank one, its own lists filled with
+		// blank sound files (TextAsset) as art.
+		private static Object asset( Type t, string name, GameObject parent, int depth )
+		{
+			var o = Resources.placeholder( name, t );
+			if( (object)o == null ) {
+				return null;
+			}
+			foreach( var f in serialized( t ) ) {
+				var e = elementOf( f.FieldType );
+				if( e == typeof( TextAsset ) && f.GetValue( o ) == null ) {
+					var list = (IList)Activator.CreateInstance( f.FieldType );
+					for( int i = 0; i < kListCount; ++i ) {
+						list.Add( new TextAsset( f.Name + "[" + i + "]", null ) );
+					}
+					f.SetValue( o, list );
+				} else if( f.GetValue( o ) == null ) {
+					f.SetValue( o, make( f.FieldType, f.Name, parent, depth + 1, kListCount ) );
+				}
+			}
+			return o;
 		}
 
 		// Sprites, textures, materials and shaders: a blank one stands in for the scene file's.
@@ -262,14 +293,18 @@ namespace UnityEngine
 			if( art( t ) ) {
 				return Resources.placeholder( name, t );
 			}
+			if( typeof( ScriptableObject ).IsAssignableFrom( t ) ) {
+				return asset( t, name, parent, depth );
+			}
 			var e = elementOf( t );
 			// Elements of a [Serializable] class of the game are made too, as Unity's loading makes them.
 			bool data = e.IsClass && e.IsDefined( typeof( SerializableAttribute ), false ) && e.GetConstructor( Type.EmptyTypes ) != null;
-			int n = art( e ) ? kArtListCount : ( fits( e ) && depth <= kMaxDepth ) || e.IsValueType || e == typeof( string ) || data ? count : 0;
+			bool assets = typeof( ScriptableObject ).IsAssignableFrom( e );
+			int n = art( e ) ? kArtListCount : ( fits( e ) && depth <= kMaxDepth ) || e.IsValueType || e == typeof( string ) || data || assets ? count : 0;
 			var items = Array.CreateInstance( e, n );
 			for( int i = 0; i < n; ++i ) {
 				items.SetValue( fits( e ) ? child( e, name + "[" + i + "]", parent, depth ) : art( e ) ? Resources.placeholder( name + "[" + i + "]", e )
-					: e == typeof( string ) ? string.Empty : Activator.CreateInstance( e ), i );
+					: assets ? asset( e, name + "[" + i + "]", parent, depth ) : e == typeof( string ) ? string.Empty : Activator.CreateInstance( e ), i );
 			}
 			if( t.IsArray ) {
 				return items;
@@ -281,7 +316,7 @@ namespace UnityEngine
 			return list;
 		}
 
-		// Slots of a scene file's lists: kListCount, or as many as the class's own loops count up
+		// Slots of a scene file's lists: kListCount (kMaxSlots in a holder of values), or as many as the class's own loops count up
 		// to (the largest constant N of an "i < N" in its methods, the cases of a switch, or a
 		// constant index N - 1 of a field, at most kMaxSlots): the scene holds as many rows as
 		// the code walks through or picks from.
@@ -291,8 +326,10 @@ namespace UnityEngine
 			if( slots_.TryGetValue( type, out found ) ) {
 				return found;
 			}
-			found = kListCount;
 			const BindingFlags flags = BindingFlags.Instance | BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly;
+			// A class that only holds the scene's values (its methods are property accessors) is
+			// indexed by other classes at counts known at run time: it holds the most rows.
+			found = Array.TrueForAll( type.GetMethods( flags ), o => o.IsSpecialName ) ? kMaxSlots : kListCount;
 			foreach( var m in type.GetMethods( flags ) ) {
 				var il = m.GetMethodBody() == null ? null : m.GetMethodBody().GetILAsByteArray();
 				for( int i = 0; il != null && i + 1 < il.Length; ++i ) {
@@ -314,10 +351,93 @@ namespace UnityEngine
 					if( e >= found && e < kMaxSlots && after < il.Length && ( il[after] == 0x6F || il[after] == 0x9A ) ) {
 						found = e + 1;
 					}
+					// a field kept at most N to index with (if( x_ > N ) x_ = N): ldfld, ldc.i4 N, cgt
+					// or ble, then ldc.i4 N, stfld within a few bytes
+					if( n >= found && n < kMaxSlots && i >= 5 && il[i - 5] == 0x7B && next + 1 < il.Length && ( ( il[next] == 0xFE && il[next + 1] == 0x02 ) || il[next] == 0x31 || il[next] == 0x3E ) ) {
+						for( int j = next + 2; j + 2 < il.Length && j < next + 16; ++j ) {
+							if( il[j] == il[i] && ( il[i] != 0x1F || il[j + 1] == il[i + 1] ) && il[il[i] == 0x1F ? j + 2 : j + 1] == 0x7D ) {
+								found = n + 1;
+								break;
+							}
+						}
+					}
 				}
+			}
+			// a slot number that other classes pass to a method of the class indexing a list with it
+			int given;
+			if( passed( type ).TryGetValue( type, out given ) && given > found ) {
+				found = Math.Min( given, kMaxSlots );
 			}
 			slots_[type] = found;
 			return found;
+		}
+
+		// Constants N that a method of the assembly passes first to an instance method indexing a
+		// field with its first parameter (setUnit(5, doll)): their class holds N + 1 slots.
+		private static Dictionary<Type, int> passed( Type type )
+		{
+			if( !scanned_.Add( type.Assembly ) ) {
+				return passed_;
+			}
+			if( operands_.Count == 0 ) {
+				foreach( var f in typeof( OpCodes ).GetFields( BindingFlags.Public | BindingFlags.Static ) ) {
+					var op = (OpCode)f.GetValue( null );
+					operands_[op.Value] = op.OperandType;
+				}
+			}
+			const BindingFlags flags = BindingFlags.Instance | BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly;
+			Type[] types;
+			try {
+				types = type.Assembly.GetTypes();
+			} catch( ReflectionTypeLoadException e ) {
+				types = e.Types;
+			}
+			foreach( var t in types ) {
+				foreach( var m in t == null ? new MethodInfo[0] : t.GetMethods( flags ) ) {
+					var il = m.GetMethodBody() == null ? null : m.GetMethodBody().GetILAsByteArray();
+					int pending = -1, prev = -1;
+					OperandType ot;
+					for( int i = 0; il != null && i < il.Length && operands_.TryGetValue( il[i] == 0xFE && i + 1 < il.Length ? unchecked( (short)( 0xFE00 | il[i + 1] ) ) : il[i], out ot ); ) {
+						int code = il[i] == 0xFE ? 0xFE00 | il[i + 1] : il[i], at = i + ( il[i] == 0xFE ? 2 : 1 );
+						int n = code >= 0x16 && code <= 0x1E ? code - 0x16 : code == 0x1F ? il[at] : -1;
+						// ldc.i4 N right after the instance (ldarg, ldloc, ldfld); the call it goes to
+						if( n >= 0 ) {
+							pending = ( prev >= 0x02 && prev <= 0x09 ) || prev == 0x0E || prev == 0x11 || prev == 0x7B ? n : -1;
+						} else if( ( code == 0x28 || code == 0x6F ) && pending >= 0 ) {
+							MethodBase callee = null;
+							try {
+								callee = m.Module.ResolveMethod( BitConverter.ToInt32( il, at ), t.IsGenericType ? t.GetGenericArguments() : null, m.IsGenericMethod ? m.GetGenericArguments() : null );
+							} catch( Exception ) {
+							}
+							var ps = callee == null || callee.IsStatic ? null : callee.GetParameters();
+							if( ps != null && ps.Length > 0 && ps[0].ParameterType == typeof( int ) && indexes( callee ) ) {
+								int had;
+								passed_[callee.DeclaringType] = passed_.TryGetValue( callee.DeclaringType, out had ) ? Math.Max( had, pending + 1 ) : pending + 1;
+								pending = -1;
+							}
+						} else if( code == 0x26 || code == 0x2A || code == 0x7D || ( code >= 0x0A && code <= 0x0D ) || code == 0x13 ) {
+							pending = -1;
+						}
+						prev = code;
+						i = at + ( ot == OperandType.InlineNone ? 0 : ot == OperandType.ShortInlineBrTarget || ot == OperandType.ShortInlineI || ot == OperandType.ShortInlineVar ? 1
+							: ot == OperandType.InlineVar ? 2 : ot == OperandType.InlineI8 || ot == OperandType.InlineR ? 8
+							: ot == OperandType.InlineSwitch ? 4 + 4 * BitConverter.ToInt32( il, at ) : 4 );
+					}
+				}
+			}
+			return passed_;
+		}
+
+		// A method indexing a list or array field with its first parameter: ldfld, ldarg.1, get_Item or ldelem.ref.
+		private static bool indexes( MethodBase m )
+		{
+			var il = m.GetMethodBody() == null ? null : m.GetMethodBody().GetILAsByteArray();
+			for( int i = 0; il != null && i + 6 < il.Length; ++i ) {
+				if( il[i] == 0x7B && il[i + 5] == 0x03 && ( il[i + 6] == 0x6F || il[i + 6] == 0x9A ) ) {
+					return true;
+				}
+			}
+			return false;
 		}
 
 		// A placeholder child of parent holding t (the object itself, its transform or a component).

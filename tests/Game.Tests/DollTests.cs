@@ -28,13 +28,35 @@ namespace Game.Tests
 		/// </summary>
 		static void addDolls(host.Host h, params int[] sids)
 		{
+			debugAdd(h, "addDollIDLabelParent_", "onCreateDollIDButtonPressed", () => game.data.PlayerParam.instance().GetDolls().Count, sids);
+		}
+
+		/// <summary>
+		/// Weapons of those kinds (Weapon.add), as addDolls.
+		/// </summary>
+		static void addWeapons(host.Host h, params int[] wids)
+		{
+			debugAdd(h, "addWeaponIDLabelParent_", "onCreateWeaponIDButtonPressed", () => game.data.PlayerParam.instance().GetWeapons().Count, wids);
+		}
+
+		/// <summary>
+		/// Summon beasts of those kinds (SummonBeast.add), as addDolls.
+		/// </summary>
+		static void addBeasts(host.Host h, params int[] bids)
+		{
+			debugAdd(h, "addSummonBeastIDParent_", "onCreateSummonBeastIDButtonPressed", () => game.data.PlayerParam.instance().GetSummons().Count, bids);
+		}
+
+		// Each id typed into the debug field, its button pressed until the game holds one more.
+		static void debugAdd(host.Host h, string field, string handler, Func<int> owned, int[] ids)
+		{
 			Assert.True(press(h, "onConnectDebugButtonPressed"));
 			Assert.True(GameRun.reach("connectDebug"));
-			foreach (var sid in sids) {
-				var count = user.units.Count;
-				text("connectDebug/addDollIDLabelParent_", sid.ToString());
-				Assert.True(press(h, "onCreateDollIDButtonPressed"));
-				Assert.True(GameRun.until(() => game.data.PlayerParam.instance().GetDolls().Count > count));
+			foreach (var id in ids) {
+				var count = owned();
+				text("connectDebug/" + field, id.ToString());
+				Assert.True(press(h, handler));
+				Assert.True(GameRun.until(() => owned() > count));
 			}
 			Assert.True(press(h, "onBackButtonPressed"));
 			Assert.True(GameRun.reach("ui_basha"));
@@ -94,6 +116,182 @@ namespace Game.Tests
 		{
 			return UnityEngine.Object.FindObjectsOfType<DollIconParam>().Where(o => o.gameObject.activeInHierarchy && o.doll_ != null)
 				.OrderBy(o => o.id_).Select(o => o.doll_.id).ToArray();
+		}
+
+		// Taps the first active summon icon that holds that beast (null: the empty slot).
+		static void tapBeast(Func<SummonBeastIconParam, bool> which)
+		{
+			Func<SummonBeastIconParam> find = () => UnityEngine.Object.FindObjectsOfType<SummonBeastIconParam>()
+				.FirstOrDefault(o => o.gameObject.activeInHierarchy && which(o));
+			Assert.True(GameRun.until(() => find() != null && !paused()));
+			find().gameObject.SendMessage("OnClick", SendMessageOptions.DontRequireReceiver);
+		}
+
+		// J24: a beast set on the party's empty slot is saved at once; another one swaps through
+		// the change window, which shows both; the party page shows the new one.
+		[Fact]
+		public void SummonBeastIsSetAndSwappedOnTheParty()
+		{
+			var h = coach();
+			addBeasts(h, 1, 2);
+			long fire = user.beasts[0].Key, water = user.beasts[1].Key;
+			Assert.True(press(h, "onEditDollPressed"));
+			closeHint(h, "ui_doll_party");
+			tapBeast(o => o.summonBeast_ == null && o.id_ == 0);
+			Assert.True(GameRun.reach("ui_doll_shokan_select"));
+			Assert.Equal("2", text("ui_doll_shokan_select/shokanHaveNumParent_"));
+			tapBeast(o => o.summonBeast_ != null && o.summonBeast_.id == fire);
+			Assert.True(GameRun.until(() => text("ui_doll_shokan_select/shokanNameParent_") == "火の精霊"));
+			Assert.Equal("敵全体に火の攻撃。", text("ui_doll_shokan_select/shokanInfoParent_"));
+			Assert.Equal("0", text("ui_doll_shokan_select/shokanCostParent_"));
+			Assert.True(press(h, "onOKButtonPressed"));
+			Assert.True(GameRun.until(() => user.decks[0][5] == fire));
+			Assert.True(GameRun.reach("ui_doll_party"));
+
+			tapBeast(o => o.summonBeast_ != null && o.summonBeast_.id == fire && o.id_ == 0);
+			Assert.True(GameRun.reach("ui_doll_shokan_select"));
+			tapBeast(o => o.summonBeast_ != null && o.summonBeast_.id == water);
+			Assert.True(press(h, "onOKButtonPressed"));
+			Assert.True(GameRun.reach("ui_doll_shokan_change_win"));
+			Assert.Equal("火の精霊", text("ui_doll_shokan_change_win/summonNameBeforeParent_"));
+			Assert.Equal("水の精霊", text("ui_doll_shokan_change_win/summonNameAfterParent_"));
+			Assert.Equal("5", text("ui_doll_shokan_change_win/summonCostAfterParent_"));
+			Assert.True(press(h, "onChangeButtonPressed"));
+			Assert.True(GameRun.until(() => user.decks[0][5] == water));
+			Assert.True(GameRun.reach("ui_doll_party"));
+			Assert.True(GameRun.until(() => UnityEngine.Object.FindObjectsOfType<UILabel>().Any(o => o.gameObject.activeInHierarchy && o.text == "水の精霊")));
+		}
+
+		static long weaponOf(int wid)
+		{
+			return user.weapons.Find(o => o.wid == wid).id;
+		}
+
+		static game.character.Kajitama doll(long id)
+		{
+			return game.data.PlayerParam.instance().GetDolls().Find(o => o.id == id);
+		}
+
+		// Taps the active weapon icon of that weapon.
+		static void tapWeapon(long id)
+		{
+			Func<WeaponIconParam> find = () => UnityEngine.Object.FindObjectsOfType<WeaponIconParam>()
+				.FirstOrDefault(o => o.gameObject.activeInHierarchy && o.weapon_ != null && o.weapon_.id == id);
+			Assert.True(GameRun.until(() => find() != null && !paused()));
+			find().gameObject.SendMessage("OnClick", SendMessageOptions.DontRequireReceiver);
+		}
+
+		// J25: the party's recommended equipment by attack puts each free weapon on the doll of
+		// its category, and the dolls' attack rises.
+		[Fact]
+		public void RecommendedEquipmentPutsTheBestFreeWeaponsOnTheParty()
+		{
+			var h = coach();
+			addWeapons(h, 111, 121);
+			long sword = weaponOf(111), spear = weaponOf(121), d1 = unitOf(1), d3 = unitOf(3);
+			var attack = doll(d1).attack;
+			Assert.True(press(h, "onEditDollPressed"));
+			closeHint(h, "ui_doll_party");
+			Assert.True(press(h, "onRecommendedEquipButtonPressed"));
+			Assert.True(GameRun.reach("ui_doll_recoequip_win"));
+			Assert.True(press(h, "onAttackButtonPressed"));
+			Assert.True(GameRun.until(() => user.unit(d1).weapon1 == sword));
+			Assert.Equal(spear, user.unit(d3).weapon1);
+			Assert.True(GameRun.reach("dialog_one_button"));
+			h.command("click dialog_one_button/okButton_");
+			Assert.True(GameRun.until(() => !SceneLoader.names().Contains("ui_doll_recoequip_win")));
+			Assert.Equal(sword, doll(d1).weapon.id);
+			Assert.True(doll(d1).attack > attack);
+		}
+
+		// J27: a weapon of another category can't be picked for the main slot (no request); the
+		// sword shows its gain and is equipped; the spear goes on as the sub weapon.
+		[Fact]
+		public void MainAndSubWeaponsAreEquippedWithAPreview()
+		{
+			var h = coach();
+			addWeapons(h, 111, 121);
+			long sword = weaponOf(111), spear = weaponOf(121), d1 = unitOf(1);
+			var attack = doll(d1).attack;
+			Assert.True(press(h, "onReinforceDollPressed"));
+			closeHint(h, "ui_doll_list");
+			tap(d1);
+			Assert.True(GameRun.reach("ui_doll_weapon_equip_win"));
+			Assert.True(press(h, "onMainWeaponButtonPressed"));
+			Assert.True(GameRun.reach("ui_doll_main_weapon_select"));
+			tapWeapon(spear);
+			GameRun.until(() => false, 0.3);
+			Assert.False(GameObject.Find("ui_doll_main_weapon_select/okButtonParent_").GetComponent<BoxCollider>().enabled);
+			tapWeapon(sword);
+			Assert.True(GameRun.until(() => text("ui_doll_main_weapon_select/selectWeaponNameParent_") == "鉄の剣"));
+			Assert.Contains(UnityEngine.Object.FindObjectsOfType<UILabel>(), o => o.gameObject.activeInHierarchy && o.text.StartsWith("+"));
+			Assert.True(press(h, "onOkButtonPressed"));
+			Assert.True(GameRun.until(() => user.unit(d1).weapon1 == sword));
+			Assert.True(GameRun.reach("ui_doll_weapon_equip_win"));
+			Assert.True(GameRun.until(() => doll(d1).attack > attack));
+
+			Assert.True(press(h, "onSubWeaponButtonPressed"));
+			Assert.True(GameRun.reach("ui_doll_main_weapon_select"));
+			tapWeapon(spear);
+			Assert.True(GameRun.until(() => text("ui_doll_main_weapon_select/selectWeaponNameParent_") == "鉄の槍"));
+			Assert.True(press(h, "onOkButtonPressed"));
+			Assert.True(GameRun.until(() => user.unit(d1).weapon2 == spear));
+			Assert.True(GameRun.until(() => doll(d1).weaponSub != null && doll(d1).weaponSub.id == spear));
+		}
+
+		// J29: the doll taken to its highest level with a reinforcement doll evolves with its
+		// material (taken off the party first) into its evolved form, for the coins shown.
+		[Fact]
+		public void EvolveTurnsTheMaxLevelDollIntoItsEvolvedForm()
+		{
+			var h = coach();
+			addDolls(h, 200);
+			long baseDoll = unitOf(1), material = unitOf(2), fodder = unitOf(200);
+			Assert.True(press(h, "onEditDollPressed"));
+			closeHint(h, "ui_doll_party");
+			tap(material);
+			Assert.True(GameRun.reach("ui_doll_list_change"));
+			Assert.True(press(h, "onTakeOffButtonPressed"));
+			Assert.True(GameRun.until(() => user.decks[0][1] == 0));
+			Assert.True(GameRun.reach("ui_doll_party"));
+			Assert.True(press(h, "onBackButtonPressed"));
+			Assert.True(GameRun.reach("ui_basha"));
+
+			Assert.True(press(h, "onReinforceDollPressed"));
+			closeHint(h, "ui_doll_list");
+			tap(baseDoll);
+			Assert.True(GameRun.reach("ui_doll_weapon_equip_win"));
+			Assert.True(press(h, "onUpgradButtonPressed"));
+			Assert.True(GameRun.reach("ui_doll_upgrad_detail"));
+			Assert.True(press(h, "onCostDollIconButtonPressed"));
+			Assert.True(GameRun.reach("ui_doll_sozai_select"));
+			tap(fodder);
+			Assert.True(GameRun.until(() => text("ui_doll_sozai_select/selectSozaiNumParent_") == "1/9"));
+			Assert.True(press(h, "onOkButtonPressed"));
+			Assert.True(GameRun.reach("ui_doll_upgrad_detail"));
+			Assert.True(press(h, "onUpgradButtonPressed"));
+			Assert.True(GameRun.reach("ui_doll_mixconf_win"));
+			Assert.True(press(h, "onYesButtonPressed"));
+			Assert.True(GameRun.until(() => user.unit(fodder) == null));
+			Assert.True(GameRun.until(() => doll(baseDoll).level.level == doll(baseDoll).level.max));
+			Assert.True(press(h, "onBackButtonPressed", () => SceneLoader.names().Contains("ui_doll_weapon_equip_win")));
+
+			var money = user.money;
+			Assert.True(press(h, "onEvolutionButtonPressed"));
+			Assert.True(GameRun.reach("ui_doll_evolve_detail"));
+			Assert.True(GameRun.until(() => GameObject.Find("ui_doll_evolve_detail/evolutionButtonParent_").GetComponent<BoxCollider>().enabled));
+			Assert.Equal("1,000", text("ui_doll_evolve_detail/needCoinParent_"));
+			// the two dolls are drawn once their motions are loaded
+			Assert.True(GameRun.until(() => GameObject.Find("ui_doll_evolve_detail/spriteStudioParent_").transform.childCount >= 2));
+			Assert.True(press(h, "onEvolveButtonPressed"));
+			Assert.True(GameRun.until(() => user.unit(baseDoll).sid == 5));
+			Assert.Null(user.unit(material));
+			Assert.Equal(money - 1000, user.money);
+			Assert.True(GameRun.reach("ui_doll_detail_win"));
+			Assert.True(GameRun.until(() => doll(baseDoll).data.id_ == 5 && doll(material) == null));
+			Assert.True(press(h, "onBackButtonPressed", () => !SceneLoader.names().Contains("ui_doll_detail_win")));
+			Assert.True(GameRun.until(() => icon(baseDoll) != null && icon(material) == null));
+			Assert.Equal("アマネ・改", icon(baseDoll).doll_.getName());
 		}
 
 		// J23: a member replaced from the list (sorted by HP), one taken off, and the party

@@ -7,7 +7,7 @@ using Xunit;
 
 namespace Game.Tests
 {
-	// J10 login bonus, J47 mail and presents, J52 profile and items, J56 info pages. A user gets
+	// J10 login bonus, J11 panel missions, J47 mail and presents, J52 profile and items, J56 info pages. A user gets
 	// its party from User.initializeUser, the call that ends the tutorial; the next start
 	// downloads the resources (J04) and reaches ui_main.
 	public class HomeTests
@@ -172,9 +172,9 @@ namespace Game.Tests
 			Assert.False(GameRun.until(() => SceneLoader.names().Count() != scenes, 0.5));
 		}
 
-		// J52 and J56: the menu's profile, items and info pages.
+		// J52: the menu's profile and items.
 		[Fact]
-		public void MenuShowsProfileItemsAndInfoPages()
+		public void MenuShowsProfileAndItems()
 		{
 			newUser(false);
 			var h = start(true);
@@ -201,22 +201,127 @@ namespace Game.Tests
 			Assert.True(shows(h, row + "itemName_: BP回復薬(大)"));
 			Assert.True(shows(h, row + "itemNum_/label_: " + u.items[server.MasterData.kItemAP]));
 			go(h, "onBackButtonPressed", "ui_menu_top");
+		}
 
-			go(h, "onNoticeButtonPressed", "dialog_one_button_webview");
-			Assert.True(GameRun.until(() => h.command("show").Contains(game.Constant.Net.kInformationURL)));
-			Assert.True(GameRun.until(() => h.command("click dialog_one_button_webview/okButton_") == string.Empty
-				&& GameRun.until(() => !SceneLoader.names().Contains("dialog_one_button_webview"), 0.5)));
-
-			// Support opens outside the game, with the device id in its address.
-			var log = new StringWriter();
+		// J56: each info entry of the menu opens its page in the web-view dialog, or outside the
+		// game (Application.OpenURL, logged by the device stand-in).
+		[Fact]
+		public void MenuEntriesOpenTheirPages()
+		{
+			var h = GameRun.partyUser();
+			Assert.True(GameRun.until(() => ready(h)));
+			go(h, "onMenuPushed", "ui_menu_top");
+			var unique = SaveData.instance().fullUnique;
+			var pages = new[] {
+				new[] { "onNoticeButtonPressed", "お知らせ", game.Constant.Net.kInformationURL },
+				new[] { "onHelpButtonPressed", "ヘルプ", "http://app.example/ingame/help.html" },
+				new[] { "onContractButtonPressed", "利用規約", "http://app.example/ingame/kiyaku.html" },
+				new[] { "onCreditButtonPressed", "クレジット", "http://app.example/ingame/credit.html" },
+				new[] { "onInquiryButtonPressed", null, game.Constant.Net.getSupportURL(unique) },
+				new[] { "onTakeOverButtonPressed", null, game.Constant.Net.getRegisterBridgeUrl(unique) },
+			};
 			var old = Console.Out;
-			Console.SetOut(log);
-			try {
-				press(h, "onInquiryButtonPressed");
-			} finally {
-				Console.SetOut(old);
+			foreach (var page in pages) {
+				var log = new StringWriter();
+				Console.SetOut(log);
+				try {
+					press(h, page[0]);
+					if (page[1] != null) {
+						Assert.True(GameRun.reach("dialog_one_button_webview"));
+						Assert.True(GameRun.until(() => shows(h, "dialog_one_button_webview/titleArea_: " + page[1])));
+						Assert.True(shows(h, "dialog_one_button_webview/textArea_: " + page[2]));
+						Assert.True(GameRun.until(() => h.command("click dialog_one_button_webview/okButton_") == string.Empty
+							&& GameRun.until(() => !SceneLoader.names().Contains("dialog_one_button_webview"), 0.5)));
+					}
+				} finally {
+					Console.SetOut(old);
+				}
+				Assert.Contains((page[1] != null ? "webview: " : "Application.OpenURL: ") + page[2], log.ToString());
 			}
-			Assert.Contains("Application.OpenURL: " + game.Constant.Net.getSupportURL(SaveData.instance().fullUnique), log.ToString());
+		}
+
+		// The mission banner of ui_main, tapped while it is the centred one (the banners turn).
+		private static void openMissions()
+		{
+			Assert.True(GameRun.until(() => {
+				var banner = UnityEngine.Object.FindObjectsOfType<BannerIconParam>().FirstOrDefault(o => o.nextScene_ == 3);
+				if (banner != null) {
+					banner.gameObject.SendMessage("OnClick", SendMessageOptions.DontRequireReceiver);
+				}
+				return GameRun.until(() => SceneLoader.names().Contains("ui_mission"), 0.2);
+			}));
+		}
+
+		// J11: ui_mission shows the first set's nine panels from the mission master data; the
+		// invite code panel leads to the code input, and the code entered there clears that
+		// mission at the next home visit: the game's dialog, then the stamp on the panel.
+		[Fact]
+		public void PanelMissionMetIsAnnouncedAndStamped()
+		{
+			var h = GameRun.partyUser();
+			Assert.True(GameRun.until(() => ready(h)));
+			openMissions();
+			var missions = ((System.Collections.Generic.Dictionary<string, object>[])server.MasterData.missions["define_mission"])
+				.Where(o => (int)o["missionsetid"] == 1).ToArray();
+			Assert.True(GameRun.until(() => shows(h, "ui_mission/panelTextParentList_[8]: " + missions[8]["text"])));
+			for (var i = 0; i < 9; ++i) {
+				Assert.True(shows(h, "ui_mission/panelTextParentList_[" + i + "]: " + missions[i]["text"]));
+				Assert.True(shows(h, "ui_mission/panelJewelNumParentList_[" + i + "]:  x" + missions[i]["amount"]));
+				Assert.Null(GameObject.Find("ui_mission/panelStampParentList_[" + i + "]"));
+			}
+			Assert.Equal("招待コードを入力する", missions[2]["text"]);
+			h.command("click ui_mission/panelButtonParentList_[2]");
+			Assert.True(GameRun.reach("ui_shotaicode_input"));
+			var code = GameRun.server.state.users.Values.First(o => o.isNpc).id;
+			Assert.Equal(string.Empty, h.command("type ui_shotaicode_input/inputField_ " + code));
+			press(h, "onOKButtonPressed");
+			Assert.True(GameRun.reach("dialog_one_button"));
+			h.command("click dialog_one_button/okButton_");
+			Assert.True(GameRun.until(() => !SceneLoader.names().Contains("dialog_one_button")));
+			go(h, "onBackButtonPressed", "ui_menu_top");
+			go(h, "onMyPagePushed", "ui_main");
+
+			Assert.True(GameRun.reach("dialog_one_button"));
+			Assert.True(GameRun.until(() => shows(h, "dialog_one_button/textArea_: パネルミッション\\n『招待コードを入力する』達成！\\n\\n神晶石を2個\\n獲得しました。")));
+			Assert.Contains(user().presents, o => o.title == "ミッション達成" && o.message == "招待コードを入力する");
+			h.command("click dialog_one_button/okButton_");
+			Assert.True(GameRun.until(() => ready(h) && !SceneLoader.names().Contains("dialog_one_button")));
+			openMissions();
+			Assert.True(GameRun.until(() => GameObject.Find("ui_mission/panelStampParentList_[2]") != null));
+			Assert.Null(GameObject.Find("ui_mission/panelStampParentList_[0]"));
+			Assert.False(GameObject.Find("ui_mission/panelButtonParentList_[2]").GetComponent<UIButton>().enabled);
+		}
+
+		// J11's sets: the whole first set met at once is one dialog for the nine panels, then the
+		// set's own; the next home visit moves the board on to the second set.
+		[Fact]
+		public void CompletedMissionSetGivesWayToTheNext()
+		{
+			var h = GameRun.partyUser();
+			Assert.True(GameRun.until(() => ready(h)));
+			var u = user();
+			u.questClears = 10;
+			u.reinforces = 10;
+			u.invitedBy = GameRun.server.state.users.Values.First(o => o.isNpc).id;
+			go(h, "onMenuPushed", "ui_menu_top");
+			go(h, "onMyPagePushed", "ui_main");
+			Assert.True(GameRun.reach("dialog_one_button"));
+			Assert.True(GameRun.until(() => shows(h, "dialog_one_button/textArea_: パネルミッションを\\n9つ達成！\\n\\n神晶石を24個\\n獲得しました。")));
+			h.command("click dialog_one_button/okButton_");
+			// The set's dialog, once the first one has gone.
+			Assert.True(GameRun.until(() => SceneLoader.names().Count(o => o == "dialog_one_button") == 1
+				&& shows(h, "dialog_one_button/textArea_: 初級パネルミッションコンプリート！\\n\\n神晶石x5を獲得しました！\\nメッセージから受け取ってください")));
+			h.command("click dialog_one_button/okButton_");
+			Assert.True(GameRun.until(() => ready(h) && !SceneLoader.names().Contains("dialog_one_button")));
+
+			// The footer takes taps once ui_main's requests after the dialogs are done.
+			Assert.True(GameRun.press(h, "onMenuPushed", () => SceneLoader.names().Contains("ui_menu_top")));
+			go(h, "onMyPagePushed", "ui_main");
+			Assert.True(GameRun.until(() => ready(h)));
+			openMissions();
+			Assert.True(GameRun.until(() => shows(h, "ui_mission/panelTextParentList_[0]: クエストを20回クリアする")));
+			// A banner for each set reached.
+			Assert.True(GameRun.until(() => GameObject.Find("ui_mission/bannerParent_").transform.childCount == 2));
 		}
 	}
 }

@@ -43,6 +43,13 @@ namespace Game.Tests
 			Assert.True(tap(h, "press onQuestPushed", "ui_map_area"));
 			Assert.True(GameRun.until(() => h.command("show").Contains("ui_map_area/areaNameParent_: 始まりの森")));
 			Assert.True(tap(h, "click " + kPin, "ui_quest_list"));
+			pick(h, questId);
+			return h;
+		}
+
+		// A quest list's row, a helper, the party pages (J13, J14, J15 alike).
+		private static void pick(host.Host h, int questId)
+		{
 			game.scene.quest.QuestListItem row = null;
 			Assert.True(GameRun.until(() => (row = UnityEngine.Object.FindObjectsOfType<game.scene.quest.QuestListItem>().FirstOrDefault(i => i.id == questId)) != null));
 			click(row.transform.FindChild("button_").gameObject);
@@ -51,7 +58,14 @@ namespace Game.Tests
 			h.command("click ui_quest_friend/scrollViewParent_/itemBase_(Clone)/button_");
 			Assert.True(GameRun.reach("ui_quest_party"));
 			Assert.True(GameRun.until(() => h.command("show").Contains("ui_quest_party/partyNameParent_: パーティー No.1")));
-			return h;
+		}
+
+		// An area row of the event or side-story list.
+		private static void area(int id)
+		{
+			game.scene.quest.EventListItem row = null;
+			Assert.True(GameRun.until(() => (row = UnityEngine.Object.FindObjectsOfType<game.scene.quest.EventListItem>().FirstOrDefault(i => i.id == id)) != null));
+			click(row.transform.FindChild("button_").gameObject);
 		}
 
 		[Fact]
@@ -59,6 +73,10 @@ namespace Game.Tests
 		{
 			var h = toParty(1);
 			Assert.Contains("ui_quest_party/useAPNumber_/label_: 1", h.command("show"));
+			// The page's totals: the party's with the helper's.
+			var totals = h.command("show").Split('\n').Where(l => l.Contains("/totalHp_/label_: ")).ToArray();
+			Assert.NotEmpty(totals);
+			Assert.All(totals, l => Assert.True(int.Parse(l.Substring(l.LastIndexOf(' ') + 1)) > PlayerParam.instance().getPartyHP(0), l));
 			var ap = PlayerParam.instance().nowAP;
 
 			h.command("press onStartButtonPressed");
@@ -69,7 +87,7 @@ namespace Game.Tests
 			// The party's HP with the helper's.
 			var hp = PlayerParam.instance().getPartyHP(0);
 			var max = "";
-			Assert.True(GameRun.until(() => (max = h.command("show").Split('\n').FirstOrDefault(l => l.StartsWith("battle2main/inspector_/playerHPMaxFont_: "))) != null));
+			Assert.True(GameRun.until(() => (max = h.command("show").Split('\n').FirstOrDefault(l => l.Contains("battle2main/inspector_/playerHPMaxFont_: "))) != null));
 			Assert.True(int.Parse(max.Substring(max.LastIndexOf(' ') + 1)) > hp, max);
 			// Loaded, the first round begins.
 			Assert.True(GameRun.until(() => h.command("show").Contains("battle2main/inspector_/roundText_: round1")));
@@ -83,6 +101,36 @@ namespace Game.Tests
 			Assert.True(GameRun.reach("dialog_one_button"));
 			Assert.True(GameRun.until(() => h.command("show").Contains("dialog_one_button/textArea_: " + game.common.language.Language.text(10))));
 			Assert.Equal(0, user().activeQuest);
+		}
+
+		// J14: the main menu's Event lists the open event with its end; its quest starts as J13.
+		[Fact]
+		public void EventQuestStartsFromTheEventList()
+		{
+			var h = GameRun.partyUser();
+			Assert.True(tap(h, "press onEventButtonPushed", "ui_event_list"));
+			Assert.True(GameRun.until(() => h.command("show").Contains("/title_: イベント")));
+			Assert.Contains("まで", h.command("show").Split('\n').First(l => l.Contains("/time_: ")));
+			area(201);
+			Assert.True(GameRun.reach("ui_event_quest_list"));
+			pick(h, 2001);
+			h.command("press onStartButtonPressed");
+			Assert.True(GameRun.until(() => user().activeQuest == 2001));
+		}
+
+		// J15: the map's side-story list, its quest, and the side story before the fight.
+		[Fact]
+		public void SideStoryQuestPlaysItsStoryFirst()
+		{
+			var h = GameRun.partyUser();
+			Assert.True(tap(h, "press onQuestPushed", "ui_map_area"));
+			Assert.True(tap(h, "press onSubScenarioButtonPressed", "ui_sub_scenario_list"));
+			area(101);
+			Assert.True(GameRun.reach("ui_sub_quest_list"));
+			pick(h, 30101);
+			h.command("press onStartButtonPressed");
+			Assert.True(GameRun.until(() => user().activeQuest == 30101));
+			Assert.True(GameRun.reach("adventure"));
 		}
 	}
 }

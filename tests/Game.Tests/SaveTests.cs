@@ -177,5 +177,39 @@ namespace Game.Tests
 			Assert.Contains("200/", logOf(() => scene.basicWebTest(parameter), o => o.Contains("200/")));
 			Assert.Equal(money + 50, user.money);
 		}
+
+		[Fact]
+		public void SoundTestAndEnemyRoutineTestRunTheirParts()
+		{
+			var h = GameRun.partyUser();
+			h.load("soundTest");
+			Assert.True(GameRun.reach("soundTest"));
+			// The scene file's BGM list: a row a clip; a row plays its clip through the sound library.
+			Assert.True(press(h, "onBGMButtonPressed"));
+			Assert.Contains("clips_[0]", h.command("show"));
+			var log = logOf(() => h.command("click soundTest/scrollPanel1_/button1_(Clone)"), o => true);
+			Assert.DoesNotContain("Error:", log);
+
+			// The enemy routine bench evaluates its command on a key press, with the loaded enemies.
+			h.load("enemyRoutineTest");
+			// Its Update runs before its start does (the storage check comes first), as in Unity.
+			Assert.True(GameRun.until(() => !logOf(() => h.frame(), o => true).Contains("Error:")));
+			log = logOf(() => h.command("key"), o => o.Contains("Target:"));
+			Assert.Matches(@"Skill:\d+", log);
+			Assert.DoesNotContain("Error:", log);
+		}
+
+		[Fact]
+		public void DebugSceneJumpsToTheScenesItLists()
+		{
+			World.fresh();
+			var h = new host.Host();
+			h.load("DebugScene");
+			// A stale name of its list is the engine's load error; "splash" starts the game.
+			Assert.Contains("couldn't be loaded", logOf(() => h.command("gui battlemain"), o => o.Contains("couldn't")));
+			h.command("gui splash");
+			Assert.True(GameRun.reach("title"));
+			Assert.Contains("DebugScene", SceneLoader.names());
+		}
 	}
 }

@@ -195,5 +195,113 @@ namespace Game.Tests
 			Assert.Equal(402, code);
 			Assert.Equal(0, user.amity[1]);
 		}
+
+		// The laboratory from the shrine room, its hint closed.
+		static host.Host laboratory()
+		{
+			var h = shrineRoom();
+			said();
+			Assert.True(press(h, "onLaboratoryButtonPressed"));
+			closeHint(h, "ui_miko_labo");
+			return h;
+		}
+
+		// Taps an object until the window opens (taps are dropped while the screen fades).
+		static bool tap(host.Host h, string path, string window)
+		{
+			return GameRun.until(() => {
+				h.command("click " + path);
+				return GameRun.reach(window, 0.5);
+			}, 10);
+		}
+
+		// J40: all four points of a new user are ready; one is harvested into its materials and
+		// then waits an hour.
+		[Fact]
+		public void ReadyLaboratoryPointIsHarvested()
+		{
+			var h = laboratory();
+			Assert.True(Enumerable.Range(0, 4).All(i => active("ui_miko_labo/PointMessageParentList_[" + i + "]")));
+			Assert.True(tap(h, "ui_miko_labo/PointButtonParentList_[0]", "ui_miko_getitem_win"));
+			Assert.Equal("鉱石x3を手に入れました！", text("ui_miko_getitem_win/messageParent_"));
+			Assert.Equal(13, user.materials[1]);
+			Assert.True(user.fountAt[1] > game.net.ServerTime.current + 59 * 60 * 1000L);
+			Assert.True(GameRun.until(() => !active("ui_miko_labo/PointMessageParentList_[0]")));
+			Assert.True(active("ui_miko_labo/PointMessageParentList_[1]"));
+		}
+
+		// J40's rule: a point not ready yet is not harvested; the alert tells the time left.
+		[Fact]
+		public void PointNotReadyShowsTheRemainingTime()
+		{
+			var h = laboratory();
+			Assert.True(tap(h, "ui_miko_labo/PointButtonParentList_[2]", "ui_miko_getitem_win"));
+			Assert.True(press(h, "onBackButtonPressed"));
+			Assert.True(tap(h, "ui_miko_labo/PointButtonParentList_[2]", "ui_miko_labo_alert"));
+			Assert.Equal("あと 59 分後に\n入手できます", text("ui_miko_labo_alert/dialogTextParent_"));
+			Assert.Equal(13, user.materials[3]);
+			Assert.True(press(h, "onBackButtonPressed"));
+			Assert.True(GameRun.until(() => !SceneLoader.names().Contains("ui_miko_labo_alert")));
+		}
+
+		// Taps the notebook's row of that id until the list shows the title.
+		static void pick(host.Host h, int id, string title)
+		{
+			Assert.True(GameRun.until(() => {
+				var row = UnityEngine.Object.FindObjectsOfType<IconParam>().FirstOrDefault(o => o.id_ == id && o.name == "leader_w" && o.gameObject.activeInHierarchy);
+				if (row != null) {
+					row.gameObject.SendMessage("OnClick");
+				}
+				return GameRun.until(() => h.command("show").Contains("scenario_title: " + title), 0.5);
+			}, 10), title);
+		}
+
+		// Plays the chosen episode to its first line, skips it and is back at the notebook.
+		static void play(host.Host h, int id, string line)
+		{
+			Assert.True(GameRun.until(() => {
+				var row = UnityEngine.Object.FindObjectsOfType<IconParam>().FirstOrDefault(o => o.id_ == id && o.name == "leader_w" && o.gameObject.activeInHierarchy);
+				if (row != null) {
+					row.gameObject.SendMessage("OnClick");
+				}
+				return GameRun.reach("adventure", 0.5);
+			}, 10));
+			Assert.True(GameRun.until(() => {
+				h.command("press onMessageButtonPressed");
+				return GameRun.until(() => h.command("show").Contains(line), 1);
+			}, 15), line);
+			Assert.True(press(h, "onSkipButtonPressed"));
+			Assert.True(GameRun.reach("mikoScenarioListScene"));
+		}
+
+		// J41: after the first main quest and Sakuya's side story are cleared, the notebook lists
+		// them as chapter, story and episode, plays each and comes back.
+		[Fact]
+		public void NotebookReplaysTheClearedStories()
+		{
+			var h = GameRun.partyUser();
+			// What the two clears left (ClearResult saves the progress the server keeps).
+			foreach (var q in new[] { 1, 30101 }) {
+				user.progress[q] = "cleared";
+				game.common.ISingleton<game.save.QuestProgress>.instance().setProgress(q, game.data.types.QuestStatus.kCleared);
+			}
+			shrineRoom(h);
+			said();
+			Assert.True(press(h, "onMikoNoteButtonPressed"));
+			Assert.True(GameRun.reach("mikoScenarioListScene"));
+			pick(h, -1, "エピソード２");
+			Assert.True(press(h, "onBackButtonPressed"));
+			pick(h, 0, "第一章　始まりの森");
+			pick(h, 0, "エピソード１");
+			Assert.DoesNotContain("エピソード２", h.command("show"));
+			play(h, 0, "（第1章 第1話 1）");
+
+			Assert.True(press(h, "onSubScenarioButtonPressed"));
+			Assert.True(GameRun.until(() => h.command("show").Contains("scenario_title: サブシナリオ【サクヤ】")));
+			pick(h, 1, "外伝 第一話");
+			pick(h, 1, "エピソード２");
+			play(h, 0, "（外伝 1）");
+			Assert.True(GameRun.until(() => h.command("show").Contains("scenario_title: プロローグ")));
+		}
 	}
 }

@@ -1,3 +1,4 @@
+using System;
 using System.IO;
 using System.Linq;
 using game.save;
@@ -6,9 +7,10 @@ using Xunit;
 
 namespace Game.Tests
 {
-	// J48-J50, J53, J54: friends, options and gift codes. A user gets its party from
-	// User.initializeUser, the call that ends the tutorial; the next start downloads the
-	// resources (J04) and reaches ui_main. A second device is a second save folder.
+	// J48-J51, J53-J55, J03, J04: friends, options, gift and invite codes, account transfer and
+	// the cache clear. A user gets its party from User.initializeUser, the call that ends the
+	// tutorial; the next start downloads the resources (J04) and reaches ui_main. A second device
+	// is a second save folder.
 	public class SocialTests
 	{
 		// The save folder kept aside as a device of that name, or put back.
@@ -67,6 +69,13 @@ namespace Game.Tests
 
 			h = GameRun.boot(true);
 			Assert.True(GameRun.reach("title"));
+			enter(h);
+			return h;
+		}
+
+		// Begin on the title, through the download of a new resource version, to ui_main.
+		private static void enter(host.Host h)
+		{
 			press(h, "onBeginButtonPressed");
 			// A new resource version is downloaded first (J04); the in-process engine keeps the
 			// define cache of the last device, so a second device may find it current.
@@ -80,7 +89,6 @@ namespace Game.Tests
 			}
 			Assert.True(GameRun.reach("ui_main", 30));
 			Assert.True(GameRun.reach("ui_resident"));
-			return h;
 		}
 
 		private static server.UserData user(string id)
@@ -174,7 +182,7 @@ namespace Game.Tests
 			Assert.Empty(user(b).friends);
 		}
 
-		// J53: volume steps, push off and a new name are sent, saved, and still there after a
+		// J53: volume steps (up to the top one), push off and a new name are sent, saved, and still there after a
 		// restart.
 		[Fact]
 		public void OptionsAreSavedAndKeptAfterARestart()
@@ -184,7 +192,8 @@ namespace Game.Tests
 			go(h, "onMenuPushed", "ui_menu_top");
 			go(h, "onOptionButtonPressed", "ui_option");
 			h.command("click ui_option/bgmBarArrow_[2]");
-			h.command("click ui_option/seBarArrow_[1]");
+			// Six steps a bar (0 to 5): the top one is there to press.
+			Assert.Equal(string.Empty, h.command("click ui_option/seBarArrow_[5]"));
 			press(h, "onNoticeOnButtonPressed");
 			h.command("type ui_option/inputField_ Bob Two");
 			press(h, "onOKButtonPressed");
@@ -195,7 +204,7 @@ namespace Game.Tests
 			h = GameRun.boot(true);
 			Assert.True(GameRun.reach("title"));
 			var save = SaveData.instance();
-			Assert.Equal(new object[] { 2, 1, false, "BobTwo" }, new object[] { save.bgm, save.se, save.notice, save.name });
+			Assert.Equal(new object[] { 2, 5, false, "BobTwo" }, new object[] { save.bgm, save.se, save.notice, save.name });
 		}
 
 		// J54: a code the server knows puts its gift in the mailbox; an unknown one gets the
@@ -219,6 +228,141 @@ namespace Game.Tests
 			press(h, "onOKButtonPressed");
 			Assert.True(GameRun.until(() => shows(h, "dialog_one_button_s/textArea_: 入力されたコードは正しくありません。")));
 			Assert.Equal(presents + 1, u.presents.Count);
+		}
+			private const string kNeighbour = "ui_friend_search_list/scrollViewParent_/friendItemPrefab_(Clone)";
+
+		private static int rows(host.Host h, string row)
+		{
+			return h.command("show").Split('\n').Count(o => o.StartsWith(row + "/nameParent_: "));
+		}
+
+		// J51: the suggested players are the server's neighbours minus friends; a request takes
+		// the player off the list, and an update does not bring them back.
+		[Fact]
+		public void SuggestedPlayerIsAskedAndLeavesTheList()
+		{
+			main();
+			var h = main();
+			var b = user(SaveData.instance().unique);
+			go(h, "onFriendButtonPushed", "ui_friend_top");
+			go(h, "onSearchButtonPressed", "ui_friend_search_top");
+			go(h, "onSearchMatchingButtonPressed", "ui_friend_search_list");
+			var others = GameRun.server.state.users.Values.Count(o => o != b && o.initialized);
+			var shown = Math.Min(10, others);
+			Assert.True(GameRun.until(() => rows(h, kNeighbour) == shown));
+			h.command("click " + kNeighbour + "/releaseButtonParent_");
+			Assert.True(GameRun.until(() => h.command("show").Contains("さんに\\nフレンド申請をしました！")));
+			Assert.Equal(1, b.outgoing.Count + b.friends.Count);
+			Assert.Equal(shown - 1, rows(h, kNeighbour));
+			close(h, "dialog_one_button_s/okButton_");
+			press(h, "onUpdateButtonPressed");
+			Assert.True(GameRun.until(() => rows(h, kNeighbour) == Math.Min(10, others) - 1
+				&& !SceneLoader.names().Contains("loading_connecting")));
+		}
+
+		// J55: the player's own code is shown; a friend's code sends both a gift and is saved;
+		// a second entry is refused by the game before it reaches the server.
+		[Fact]
+		public void InviteCodeIsTakenOnce()
+		{
+			main();
+			var a = user(SaveData.instance().unique);
+			var h = main();
+			var b = user(SaveData.instance().unique);
+			var gifts = a.presents.Count;
+			go(h, "onMenuPushed", "ui_menu_top");
+			go(h, "onShotaiCodeInputButtonPressed", "ui_shotaicode_input");
+			Assert.True(GameRun.until(() => shows(h, "ui_shotaicode_input/copyField_ [input]: " + b.id)));
+			h.command("type ui_shotaicode_input/inputField_ " + a.id);
+			press(h, "onOKButtonPressed");
+			Assert.True(GameRun.until(() => shows(h, "dialog_one_button/textArea_: 招待プレゼントを\\n配信しました。\\n\\nメッセージボックスから\\n確認してください。")));
+			Assert.Equal(a.id, SaveData.instance().inputedInviteCode);
+			Assert.Equal(a.id, b.invitedBy);
+			Assert.Equal(gifts + 1, a.presents.Count);
+			close(h, "dialog_one_button/okButton_");
+
+			var mine = b.presents.Count;
+			press(h, "onOKButtonPressed");
+			Assert.True(GameRun.until(() => shows(h, "dialog_one_button_s/textArea_: 既に招待コードは入力済みです。")));
+			Assert.Equal(mine, b.presents.Count);
+		}
+
+		// The text of the page the game opened in the browser (the last Application.OpenURL while
+		// the handler ran), fetched as the player's browser does.
+		private static string browse(host.Host h, string handler, string query = "")
+		{
+			var log = new StringWriter();
+			var old = System.Console.Out;
+			System.Console.SetOut(log);
+			try {
+				press(h, handler);
+				GameRun.until(() => log.ToString().Contains("Application.OpenURL: "), 10);
+			} finally {
+				System.Console.SetOut(old);
+			}
+			var line = log.ToString().Split('\n').Last(o => o.StartsWith("Application.OpenURL: "));
+			var url = line.Substring("Application.OpenURL: ".Length).Trim();
+			using (var client = new System.Net.Http.HttpClient()) {
+				return client.GetStringAsync(url + query).Result;
+			}
+		}
+
+		// J03: the old device shows its transfer code; a new device registers a transfer, links it
+		// with that code on the web page and commits it: its save is the old user's, who logs in.
+		// The old device then gets the game's "already transferred" dialog.
+		[Fact]
+		public void AccountMovesToANewDevice()
+		{
+			var h = main();
+			var old = SaveData.instance().unique;
+			keep("old");
+			go(h, "onMenuPushed", "ui_menu_top");
+			var page = browse(h, "onTakeOverButtonPressed");
+			var code = System.Text.RegularExpressions.Regex.Match(page, "id=\"code\">([^<]+)<").Groups[1].Value;
+			Assert.NotEqual(string.Empty, code);
+
+			h = GameRun.boot();
+			Assert.True(GameRun.reach("title"));
+			// A transfer not linked with a code on the page is not committed.
+			Assert.Contains("<form>", browse(h, "onTransferButtonPressed"));
+			press(h, "onTransferButtonPressed");
+			Assert.True(GameRun.until(() => shows(h, "dialog_one_button_s/textArea_: 引継ぎ処理に失敗しました。")));
+			Assert.Equal(string.Empty, SaveData.instance().unique);
+			close(h, "dialog_one_button_s/okButton_");
+			Assert.Contains("ゲームに戻って", browse(h, "onTransferButtonPressed", "?code=" + code));
+			press(h, "onTransferButtonPressed");
+			Assert.True(GameRun.until(() => shows(h, "dialog_one_button_s/textArea_: 引継ぎ処理が完了しました。")));
+			Assert.Equal(old, SaveData.instance().unique);
+			Assert.Equal(user(old).fullUnique, SaveData.instance().fullUnique);
+			close(h, "dialog_one_button_s/okButton_");
+			enter(h);
+
+			restore("old");
+			h = GameRun.boot(true);
+			Assert.True(GameRun.reach("title"));
+			press(h, "onBeginButtonPressed");
+			Assert.True(GameRun.until(() => shows(h, "dialog_one_button_s/textArea_: このユーザーデータは既に別の端末で\\n引継ぎ処理が行われています。"), 30));
+		}
+
+		// J04: the cache-clear button empties the define cache and the stored pack, and the start
+		// it begins downloads the pack again.
+		[Fact]
+		public void CacheClearDownloadsAgain()
+		{
+			main();
+			var pack = Path.Combine(Application.persistentDataPath, "res/e");
+			Assert.NotEqual(0, new FileInfo(pack).Length);
+			var h = GameRun.boot(true);
+			Assert.True(GameRun.reach("title"));
+			press(h, "onCacheClearButtonPressed");
+			Assert.Equal(0, DefineCache.instance().versions.resources);
+			Assert.True(GameRun.until(() => shows(h, "dialog_one_button/titleArea_: 更新データがあります。"), 60));
+			Assert.Equal(0, new FileInfo(pack).Length);
+			h.command("click dialog_one_button/okButton_");
+			Assert.True(GameRun.until(() => shows(h, "dialog_one_button_s/textArea_: ダウンロードが完了しました。"), 30));
+			Assert.NotEqual(0, new FileInfo(pack).Length);
+			h.command("click dialog_one_button_s/okButton_");
+			Assert.True(GameRun.reach("ui_main", 30));
 		}
 	}
 }

@@ -66,6 +66,12 @@ namespace game.character
 			get { return record().breakBlowId_; }
 		}
 
+		// The master weapon's id (the doll's weapon type), as the unit viewer reads it.
+		public override int weaponId
+		{
+			get { return record() != null ? owner_.data.weaponTypeId_ : 0; }
+		}
+
 		public override bool isDefaultWeapon
 		{
 			get { return true; }

@@ -49,7 +49,13 @@ namespace game.data
 			if (data.ContainsKey("startday")) {
 				startDay = (string)data["startday"];
 			}
+			// Raid area rows carry their quests (with enemies) under "quests".
+			if (data.ContainsKey("quests")) {
+				quests_ = createQuests(data);
+			}
 		}
+
+		private ReadOnlyCollection<QuestData> quests_;
 		
 		/// <summary>
 		/// ID
@@ -147,6 +153,9 @@ namespace game.data
 		/// </summary>
 		public List<QuestData> quests {
 			get {
+				if (quests_ != null) {
+					return new List<QuestData>(quests_);
+				}
 				List<QuestData> quests = new List<QuestData>();
 
 				// Built on every read by scanning the whole master quest list, so cache the result
@@ -199,7 +208,7 @@ namespace game.data
 			List<QuestData> quests = new List<QuestData>();
 			Dictionary<string, object>[] questsData = (Dictionary<string, object>[])data ["quests"];
 			foreach (Dictionary<string, object> quest in questsData) {
-				quests.Add(new QuestData(quest));
+				quests.Add(new QuestData(quest, quest.ContainsKey("enemies")));
 			}
 			// Sorted by ID in descending order: IDs 1, 3, 2 become 3, 2, 1.
 			quests.Sort((QuestData l, QuestData r) => {

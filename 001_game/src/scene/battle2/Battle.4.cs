@@ -1280,7 +1280,8 @@ namespace game.scene.battle2
 				enemyCharacter.sprite.Pause();
 
 				//開始
-				setupMaterial(enemyCharacter.sprite, targetEnemy.textureName);
+				// The boss itself: targetEnemy is null once the blow has killed it.
+				setupMaterial(enemyCharacter.sprite, enemy.textureName);
 			}
 		}
 

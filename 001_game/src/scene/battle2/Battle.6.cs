@@ -332,6 +332,11 @@ public partial class Battle : SceneBase<Battle> {
 		changeState(new PauseMain(this));
 	}
 
+	// The pause menu's volume arrows are mapped to the scene; the open PauseMain takes them.
+	public void onBgmNumberButtonPressed(IconParam iconParam) { (status_ as PauseMain).onBgmNumberButtonPressed(iconParam); }
+	public void onSeNumberButtonPressed(IconParam iconParam) { (status_ as PauseMain).onSeNumberButtonPressed(iconParam); }
+	public void onVoiceNumberButtonPressed(IconParam iconParam) { (status_ as PauseMain).onVoiceNumberButtonPressed(iconParam); }
+
 	// 投入一覧ボタン
 	public void pauseMainJewel()
 	{

@@ -12,6 +12,8 @@ using game.scene.loading;
 
 namespace game.scene.battle2
 {
+	// The scene file's root also holds the Renderer2D that SceneBase reads (setupMaterial).
+	[RequireComponent(typeof(lib.system.Renderer2D))]
 	public partial class Battle : SceneBase<Battle>
 	{
 		/// <summary>

@@ -594,7 +594,7 @@ namespace game.scene.battle2 {
 		/// Inspector-set number read by other battle code; nothing here checks its range.
 		/// </summary>
 		[SerializeField]
-		int specialPanelCost_;
+		int specialPanelCost_ = 10;	// the scene file's value: a break takes ten panels at once (tutorial text)
 		public int specialPanelCost {
 			get {
 				return(specialPanelCost_);
@@ -762,7 +762,7 @@ namespace game.scene.battle2 {
 		/// at run time; the Inspector value is only the starting value.
 		/// </summary>
 		[SerializeField]
-		float battleSpeed_;
+		float battleSpeed_ = 1f;	// the scene file's value: normal speed (isSpeedupPressed toggles 1 and 1.5)
 		public float battleSpeed {
 			get {
 				return(battleSpeed_);

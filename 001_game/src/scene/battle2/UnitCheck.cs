@@ -17,6 +17,8 @@ using game.common.delivery;
 
 namespace game.scene.battle2
 {
+	// The scene file's root also holds the Renderer2D that SceneBase reads (system, setupMaterial).
+	[RequireComponent(typeof(lib.system.Renderer2D))]
 	public class UnitCheck : SceneBase<UnitCheck>
 	{
 		/// <summary>

@@ -15,6 +15,8 @@ using game.scene.battle2;
 using game.scene.battle2.state;
 namespace game.scene.battle2
 {
+	// The scene file's root also holds the Renderer2D that SceneBase reads (system, setupMaterial).
+	[RequireComponent(typeof(lib.system.Renderer2D))]
 	public class UnitEdit : SceneBase<UnitEdit> {
 
 		public const int kWidth = 6;

@@ -51,6 +51,8 @@ namespace game.scene.debug
 			enemies_.Add (new Enemy (1));
 			enemies_.Add (new Enemy (2));
 			enemies_.Add (new Enemy (3));
+			// An enemy's HP exists once its level is set, as the battle sets it.
+			enemies_.ForEach (o => o.setLevel (1));
 		}
 		
 		protected override void onUpdate()

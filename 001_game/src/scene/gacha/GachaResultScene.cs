@@ -120,6 +120,8 @@ public class GachaResultScene : game.common.SceneBase<GachaResultScene> {
 		var dolls = parcels.get("dolls");
 		// With a null default the foreach below throws if the "dolls" parcel is missing.
 		kajitamas_ = dolls.obtain<List<game.character.Kajitama>>(null);
+		// The reveal shows the first drawn doll.
+		drawingDoll_ = kajitamas_[0];
 		foreach (var doll in kajitamas_)
 		{
 			Debug.Log("id:" + doll.data.id_);
@@ -157,8 +159,7 @@ public class GachaResultScene : game.common.SceneBase<GachaResultScene> {
 	/// </summary>
 	public void onBackGroundButtonPressed()
 	{
-		// isAnimating_ is never set to true in this scene, so taps are ignored unless something
-		// outside sets it.
+		// Taps count once the reveal has started.
 		if (isAnimating_)
 		{
 			playMetaSe("sse_0063", true);
@@ -204,11 +205,12 @@ public class GachaResultScene : game.common.SceneBase<GachaResultScene> {
 		
 		setupPreloadProduction(() =>
 		{
+			// The fourth sprite is the drawn doll's own (blink) motion.
+			ssNameList_.Insert(3, drawingDoll_.getWaitMotion());
 			ssSpriteList_ = new List<SsSprite>();
 
-			// Exactly four sprites are built from the first four names, so the list needs at least
-			// four entries: the opening animation plus one start/end pair gives three, and a
-			// second doll is needed to reach four.
+			// Exactly four sprites are built from the first four names: the opening, the first
+			// doll's start and end, and its motion.
 			for (int i = 0; i < 4; i++)
 			{
 				GameObject productionRoot = new GameObject();
@@ -301,8 +303,7 @@ public class GachaResultScene : game.common.SceneBase<GachaResultScene> {
 
 		// 瞬きアニメーションを読み込む
 		string weaponName = "gacha";
-		// drawingDoll_ is never assigned in this scene, so this line needs it to be set beforehand
-		// or it throws.
+		// drawingDoll_ is the first drawn doll (onStart).
 		drawingDoll_.uid = weaponName;
 		if (game.common.TextureHolder.instance().find(weaponName) == null)
 		{
@@ -334,6 +335,7 @@ public class GachaResultScene : game.common.SceneBase<GachaResultScene> {
 	/// </summary>
 	private void setupProductionStart()
 	{
+		isAnimating_ = true;
 		//animation
 		ssSpriteList_[ssIndex_].gameObject.SetActive(true);
 		// The sprite for the current step is shown before the previous one is destroyed, which
@@ -357,6 +359,7 @@ public class GachaResultScene : game.common.SceneBase<GachaResultScene> {
 		// never played through the normal step order.
 		if (ssIndex_ == 2)
 		{
+			setupDollImage();
 			dollImageParent_.SetActive(true);
 			ssSpriteList_[3].gameObject.SetActive(true);
 		}

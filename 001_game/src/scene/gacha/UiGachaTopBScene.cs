@@ -68,7 +68,8 @@ public class UiGachaTopBScene : SceneBase<UiGachaTopBScene> {
 		// Runs once, after every banner texture has loaded: banners are kept inactive until then
 		// so the list appears all at once, and ResetPosition recomputes scroll bounds over the
 		// now-active children.
-		if(!bannerLoadEnd_ && bannerLoadCount_ <= 0) {
+		// Before init (wait) there is no banner list yet.
+		if(bannerList_ != null && !bannerLoadEnd_ && bannerLoadCount_ <= 0) {
 			foreach(GameObject go in bannerList_) {
 				go.SetActive(true);
 			}

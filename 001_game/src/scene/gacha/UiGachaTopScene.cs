@@ -104,8 +104,8 @@ namespace game.scene.gacha
 		protected override void onUpdate()
 		{
 			// This also fires when no banner qualifies, since the count then stays at 0;
-			// bannerLoadEnd_ makes it run once.
-			if (bannerLoadEnd_ == false && bannerLoadCount_ <= 0) { // 全バナーのロード終了.
+			// bannerLoadEnd_ makes it run once. Before init (wait) there is no banner list yet.
+			if (bannerList_ != null && bannerLoadEnd_ == false && bannerLoadCount_ <= 0) { // 全バナーのロード終了.
 				foreach (GameObject banner in bannerList_) {
 					banner.SetActive( true );
 				}

@@ -181,6 +181,7 @@ namespace game.scene.raid {
 
 							StartCoroutine(waitSignal(new WaitLoadLevelSignal(),() => {
 								Loading.destroy();
+								UiRaidPartyWindow.holdPartyTextures();
 								changeScene(Battle.moniker, true);
 							}));
 						}));

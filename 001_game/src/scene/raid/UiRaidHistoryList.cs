@@ -109,6 +109,10 @@ namespace game.scene.raid {
 		}
 
 		public void onRankingButtonPressed() {
+			// The ranking hands the list back on its way back here.
+			var parcels = new Parcels();
+			parcels.add( Parcel.create< List< RaidBoss > >( "list", raidList ) );
+			delivery( UiRaidRanking.moniker, parcels );
 			switchDialog( UiRaidRanking.moniker );
 		}
 

@@ -451,6 +451,7 @@ namespace game.scene.raid {
 
 							StartCoroutine(waitSignal(new WaitLoadLevelSignal(),() => {
 								Loading.destroy();
+								holdPartyTextures();
 								changeScene(Battle.moniker, true);
 							}));
 						}));
@@ -464,6 +465,20 @@ namespace game.scene.raid {
 					openErrorDialog();
 				}
 			);
+		}
+
+		/// <summary>
+		/// A raid goes to the battle without ui_load, so the party's texture entries ("chara:" and
+		/// the party slot, as the battle names them) are registered here instead.
+		/// </summary>
+		public static void holdPartyTextures() {
+			var party = PlayerParam.instance().GetParties()[PlayerParam.instance().GetUsePartyID()];
+			List<long> dolls = party.getDollIDs();
+			for(int i = 0; i < dolls.Count; ++i) {
+				if(dolls[i] > 0 && !TextureHolder.instance().isContain("chara:" + i)) {
+					TextureHolder.instance().add("chara:" + i, AsyncLoader.TexturePack.defaultTexture);
+				}
+			}
 		}
 
 		private void startGetBP() {

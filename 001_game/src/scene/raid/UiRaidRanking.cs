@@ -48,8 +48,14 @@ namespace game.scene.raid
 			}
 		}
 		
+		private List<RaidBoss> raidList_;
+		
 		protected override void onStart(Parcels parcels)
 		{
+			if (parcels != null)
+			{
+				this.raidList_ = parcels.get("list").obtain<List<RaidBoss>>(null);
+			}
 			List<GameObject> list = new List<GameObject>();
 			GameObject gameObject = UnityEngine.Object.Instantiate(this.scrollItem1st_) as GameObject;
 			Utility.setLayer(gameObject, this.scrollView_.transform.gameObject.layer);
@@ -96,6 +102,9 @@ namespace game.scene.raid
 		public void onBackButtonPressed()
 		{
 			// Back leads to the raid history list rather than simply closing this screen.
+			Parcels parcels = new Parcels();
+			parcels.add(Parcel.create<List<RaidBoss>>("list", this.raidList_));
+			this.delivery(UiRaidHistoryList.moniker, parcels);
 			this.switchDialog(UiRaidHistoryList.moniker);
 		}
 		

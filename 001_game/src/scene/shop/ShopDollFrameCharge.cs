@@ -225,8 +225,8 @@ namespace game.scene.shop
                     if (purchaseResult.TryGetValue("is", out object itemValue)) {
                         var sItemList = new List<Dictionary<string,object>>();
                         var ii = itemValue as Dictionary<string,object>[];
-                        // Only material entries are sent to updateMaterials; present and item
-                        // entries are skipped.
+                        // Material entries are sent to updateMaterials and items (BP recovery)
+                        // updated one by one; present entries are skipped.
                         foreach (var item in ii) {
                             int typeValue = (int)item["ttt"];
 
@@ -238,6 +238,7 @@ namespace game.scene.shop
                                 case game.data.types.ItemType.kPresent:
                                     break;
                                 case game.data.types.ItemType.kItem:
+                                    PlayerParam.instance().updateItem((int)item["iid"], (int)item["am"]);
                                     break;
                             }
                         }

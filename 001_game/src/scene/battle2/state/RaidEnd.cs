@@ -71,8 +71,6 @@ namespace game.scene.battle2.state
 			
 			if(code == 200){
 				
-				system.changeState(new FriendRequest(system));
-				
 				var friend = PlayerParam.instance().activeFriend;
 				
 				// Only a guest friend who is not an NPC leads to the friend-request state; every

@@ -1,0 +1,239 @@
+using System;
+using System.Linq;
+using game.common;
+using game.data;
+using game.save;
+using UnityEngine;
+using Xunit;
+
+namespace Game.Tests
+{
+	// J17 a battle and J18 its win, J19 the pause menu's retire, J05 the resume of a battle cut off.
+	public class BattleTests
+	{
+		private const string kPin = "ui_map_area/pinParent_/PinListMain/pinPrefab_(Clone)/map_point_on";
+
+		private static bool tap(host.Host h, string command, string scene)
+		{
+			var next = DateTime.MinValue;
+			return GameRun.until(() => {
+				if (DateTime.UtcNow > next) {
+					h.command(command);
+					next = DateTime.UtcNow.AddSeconds(1);
+				}
+				return SceneLoader.names().Contains(scene);
+			});
+		}
+
+		// The quest's start as a user goes (map, pin, list, helper, party, start), up to its battle.
+		private static host.Host toBattle(int questId)
+		{
+			return toBattle(GameRun.partyUser(), questId);
+		}
+
+		private static host.Host toBattle(host.Host h, int questId)
+		{
+			Assert.True(tap(h, "press onQuestPushed", "ui_map_area"));
+			Assert.True(tap(h, "click " + kPin, "ui_quest_list"));
+			game.scene.quest.QuestListItem row = null;
+			Assert.True(GameRun.until(() => (row = UnityEngine.Object.FindObjectsOfType<game.scene.quest.QuestListItem>().FirstOrDefault(i => i.id == questId)) != null));
+			row.transform.FindChild("button_").gameObject.SendMessage("OnClick", SendMessageOptions.DontRequireReceiver);
+			Assert.True(GameRun.reach("ui_quest_friend"));
+			Assert.True(GameRun.until(() => GameObject.Find("ui_quest_friend/scrollViewParent_/itemBase_(Clone)/button_") != null));
+			h.command("click ui_quest_friend/scrollViewParent_/itemBase_(Clone)/button_");
+			Assert.True(GameRun.reach("ui_quest_party"));
+			Assert.True(GameRun.until(() => h.command("show").Contains("ui_quest_party/partyNameParent_: パーティー No.1")));
+			h.command("press onStartButtonPressed");
+			Assert.True(GameRun.until(() => SceneLoader.names().Contains("adventure") || SceneLoader.names().Contains("battle2main")));
+			if (!SceneLoader.names().Contains("battle2main")) {
+				Assert.True(tap(h, "press onSkipButtonPressed", "battle2main"));
+			}
+			return h;
+		}
+
+		private static string stateOf(game.scene.battle2.Battle battle)
+		{
+			var st = typeof(game.scene.battle2.Battle).GetField("status_", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(battle);
+			return st == null ? "" : st.GetType().Name;
+		}
+
+		// The longest run of linked panels of one kind on the board (a finger's path through them).
+		private static System.Collections.Generic.List<game.scene.battle2.Panel> chain(game.scene.battle2.Battle battle)
+		{
+			var panels = battle.panels;
+			var best = new System.Collections.Generic.List<game.scene.battle2.Panel>();
+			var path = new System.Collections.Generic.List<game.scene.battle2.Panel>();
+			Action<game.scene.battle2.Panel> walk = null;
+			walk = p => {
+				path.Add(p);
+				if (path.Count > best.Count) {
+					best = path.ToList();
+				}
+				for (int dx = -1; dx <= 1 && best.Count < 12; ++dx) {
+					for (int dy = -1; dy <= 1; ++dy) {
+						int x = p.x + dx, y = p.y + dy;
+						if (x < 0 || y < 0 || x >= panels.GetLength(0) || y >= panels.GetLength(1)) {
+							continue;
+						}
+						var n = panels[x, y];
+						if (n != null && !n.isNext() && !path.Contains(n) && n.weaponCategory == path[0].weaponCategory && (!battle.isTutorialQuest || n.tutorialActive)) {
+							walk(n);
+						}
+					}
+				}
+				path.RemoveAt(path.Count - 1);
+			};
+			foreach (var p in panels) {
+				if (p != null && !p.isNext() && (!battle.isTutorialQuest || p.tutorialActive)) {
+					walk(p);
+				}
+			}
+			return best;
+		}
+
+		// A finger through the panels: the host's touch at each panel's centre (BattleMain's
+		// conversion: x + 249, y - 359).
+		private static string touch(host.Host h, System.Collections.Generic.IEnumerable<game.scene.battle2.Panel> panels)
+		{
+			return h.command("touch " + string.Join(" ", panels.Select(p => (p.center.x + 249f).ToString(System.Globalization.CultureInfo.InvariantCulture) + " "
+				+ (p.center.y - 359f).ToString(System.Globalization.CultureInfo.InvariantCulture))));
+		}
+
+		private static server.UserData user()
+		{
+			return GameRun.server.state.users.Values.Last();
+		}
+
+		// Plays the battle as a user does (the longest chain on the board each turn) until done.
+		private static bool fight(host.Host h, game.scene.battle2.Battle battle, Func<bool> done, double seconds = 90)
+		{
+			return GameRun.until(() => {
+				if (SceneLoader.names().Contains("battle2main") && stateOf(battle) == "BattleMain") {
+					touch(h, chain(battle));
+					GameRun.until(() => stateOf(battle) != "BattleMain", 3);
+				}
+				return done();
+			}, seconds);
+		}
+
+		[Fact]
+		public void WonBattleClearsTheQuestAndTheDollsKeepTheirExperience()
+		{
+			var h = toBattle(1);
+			var battle = game.scene.battle2.Battle.instance();
+			var u = user();
+			var deck = u.decks[u.selectedDeck].Where(id => id != 0).ToArray();
+			var exp = deck.Select(id => u.unit(id).exp).ToArray();
+			var money = u.money;
+			// The game's own speed button.
+			Assert.True(GameRun.until(() => stateOf(battle) == "BattleMain"));
+			h.command("press isSpeedupPressed");
+			// Wave 1, then the boss, down by the panels; Quest.clear on the result.
+			Assert.True(fight(h, battle, () => u.clearedNonce != null));
+			Assert.True(u.money > money);
+			Assert.True(deck.Select(id => u.unit(id).exp).Zip(exp, (a, b) => a > b).All(x => x));
+			// The result: a tap skips its counting, OK (and the rank-up's OK) leads on to the map.
+			Assert.True(GameRun.until(() => {
+				if (SceneLoader.names().Contains("dialog_rank_up")) {
+					h.command("press onOKPressed");
+				} else if (SceneLoader.names().Contains("battle2main") && stateOf(battle) == "FriendRequest") {
+					h.command("press onFriendRequestNo");
+				} else if (SceneLoader.names().Contains("battle2main") && stateOf(battle) == "ClearResult") {
+					var ok = GameObject.Find("battle2main/inspector_/battleResultWindow_/LeftTop/btn_back");
+					if (ok != null && ok.GetComponent<BoxCollider>().enabled) {
+						h.command("press onResultOkPressed");
+					} else {
+						h.command("touch 300 -300");
+					}
+				}
+				GameRun.until(() => false, 0.3);
+				return SceneLoader.names().Contains("ui_map_area");
+			}, 40));
+			Assert.Null(ISingleton<QuestBattleCache>.instance().datas);
+		}
+
+		// J19: the pause menu's retire ends the quest and leads to the main menu, its cache gone.
+		[Fact]
+		public void PauseRetireLeavesTheQuestForTheMainMenu()
+		{
+			var h = toBattle(1);
+			var battle = game.scene.battle2.Battle.instance();
+			Assert.True(GameRun.until(() => stateOf(battle) == "BattleMain"));
+			Assert.NotNull(ISingleton<QuestBattleCache>.instance().datas);
+			h.command("press pressedPauseMain");
+			Assert.True(GameRun.until(() => stateOf(battle) == "PauseMain"));
+			// The volume arrows (steps 0..5) set the saved volumes as the menu closes.
+			var bars = UnityEngine.Object.FindObjectOfType<game.scene.battle2.PauseMenuParameters>();
+			int bgm = (ISingleton<SaveData>.instance().bgm + 1) % 6, se = (ISingleton<SaveData>.instance().se + 2) % 6;
+			bars.bgmBarArrow_[bgm].SendMessage("OnClick", SendMessageOptions.DontRequireReceiver);
+			bars.seBarArrow_[se].SendMessage("OnClick", SendMessageOptions.DontRequireReceiver);
+			h.command("press pauseMainRetire");
+			Assert.True(GameRun.until(() => stateOf(battle) == "PauseRetire"));
+			Assert.Equal(bgm, ISingleton<SaveData>.instance().bgm);
+			Assert.Equal(se, ISingleton<SaveData>.instance().se);
+			h.command("press pressedRetireOk");
+			Assert.True(GameRun.reach("ui_main"));
+			Assert.Null(ISingleton<QuestBattleCache>.instance().datas);
+		}
+
+		// J19: quest 5's boss beats the party; a continue with too few crystals offers the shop,
+		// and retire sends Quest.retire and ends on the map.
+		[Fact]
+		public void LostBattleOffersTheShopThenRetires()
+		{
+			var h = toBattle(5);
+			var battle = game.scene.battle2.Battle.instance();
+			var u = user();
+			Assert.True(u.crystal + u.freeCrystal < 5);
+			Assert.True(GameRun.until(() => stateOf(battle) == "BattleMain"));
+			h.command("press isSpeedupPressed");
+			Assert.True(fight(h, battle, () => stateOf(battle) == "PlayerDie", 60));
+			Assert.NotNull(u.questNonce);
+			h.command("press onContinueOkPressed");
+			Assert.True(GameRun.reach("dialog_two_button"));
+			h.command("press onNGPressed");
+			Assert.True(GameRun.until(() => !SceneLoader.names().Contains("dialog_two_button")));
+			h.command("press onContinueCancelPressed");
+			Assert.True(GameRun.until(() => stateOf(battle) == "QuestLoseEnd"));
+			Assert.True(GameRun.until(() => u.questNonce == null));
+			Assert.True(GameRun.reach("ui_map_area"));
+			Assert.Null(ISingleton<QuestBattleCache>.instance().datas);
+		}
+
+		// A battle cut off, and the game started again: the resume offer.
+		private static host.Host cutOff()
+		{
+			var h = toBattle(1);
+			var battle = game.scene.battle2.Battle.instance();
+			Assert.True(GameRun.until(() => stateOf(battle) == "BattleMain"));
+			h = GameRun.boot(true);
+			Assert.True(GameRun.reach("title"));
+			GameRun.until(() => h.command("press onBeginButtonPressed") == string.Empty, 10);
+			Assert.True(GameRun.reach("dialog_two_button", 60));
+			return h;
+		}
+
+		// J05: yes returns to the battle (the offer comes once: the cache is spent).
+		[Fact]
+		public void CutOffBattleResumes()
+		{
+			var h = cutOff();
+			h.command("press onOKPressed");
+			// Quest 1 opens with its story again; skipped, the battle.
+			Assert.True(tap(h, "press onSkipButtonPressed", "battle2main"));
+			var battle = game.scene.battle2.Battle.instance();
+			Assert.True(GameRun.until(() => stateOf(battle) == "BattleMain"));
+			Assert.Null(ISingleton<QuestBattleCache>.instance().datas);
+		}
+
+		// J05: no drops the cache and goes to the main menu.
+		[Fact]
+		public void CutOffBattleDropped()
+		{
+			var h = cutOff();
+			h.command("press onNGPressed");
+			Assert.True(GameRun.reach("ui_main", 60));
+			Assert.Null(ISingleton<QuestBattleCache>.instance().datas);
+		}
+	}
+}
