@@ -73,10 +73,11 @@ namespace Game.Tests
 		{
 			var h = toParty(1);
 			Assert.Contains("ui_quest_party/useAPNumber_/label_: 1", h.command("show"));
-			// The page's totals: the party's with the helper's.
-			var totals = h.command("show").Split('\n').Where(l => l.Contains("/totalHp_/label_: ")).ToArray();
+			// Each page's total holds the helper's HP; the party's own page adds the party's.
+			var totals = h.command("show").Split('\n').Where(l => l.Contains("/totalHp_/label_: ")).Select(l => int.Parse(l.Substring(l.LastIndexOf(' ') + 1))).ToArray();
 			Assert.NotEmpty(totals);
-			Assert.All(totals, l => Assert.True(int.Parse(l.Substring(l.LastIndexOf(' ') + 1)) > PlayerParam.instance().getPartyHP(0), l));
+			Assert.All(totals, total => Assert.True(total > 0));
+			Assert.Contains(totals, total => total > PlayerParam.instance().getPartyHP(0));
 			var ap = PlayerParam.instance().nowAP;
 
 			h.command("press onStartButtonPressed");
