@@ -65,11 +65,13 @@ namespace server
 				// The tutorial's guest party (UiLoadScene) carries these.
 				weapon(3010, "古の槍", 3, 3, 0, 0),
 				// A weapon's category is 1 to 3 (slash, hit, pierce: the battle's scales hold three).
-				weapon(4012, "聖なる杖", 4, 1, 0, 0),
+				// In the tutorial's fixed turn order each step's front line holds the category of
+				// its guided panels (TutorialPanelDefine).
+				weapon(4012, "聖なる剣", 4, 1, 0, 0),
 				weapon(6016, "天の剣", 5, 1, 0, 0),
-				weapon(8011, "雷の槌", 4, 2, 0, 0),
+				weapon(8011, "雷の槍", 4, 3, 0, 0),
 				weapon(10012, "風の槍", 4, 3, 0, 0),
-				weapon(11009, "星の剣", 4, 1, 0, 0),
+				weapon(11009, "星の槌", 4, 2, 0, 0),
 				// The weapon AdventureScene gives each doll of a scenario.
 				weapon(11001, "旅の剣", 1, 1, 0, 0),
 			}) },
@@ -89,7 +91,10 @@ namespace server
 				with(character(48, "森の魔王", 5, 6, 1, 1, 1, 99999, 9999), "aitype", 2, "speed", 100, "maxspeed", 100),
 			} },
 			// 2: an enemy's attack on the party (target 6, EnemyAttack).
-			{ "ActiveSkills", new[] { skill(1, "たいあたり", "敵一体に攻撃する。"), with(skill(2, "なぎ払い", "味方全体を攻撃する。"), "targetunittype", new[] { 6, 0 }) } },
+			{ "ActiveSkills", new[] { skill(1, "たいあたり", "敵一体に攻撃する。"), with(skill(2, "なぎ払い", "味方全体を攻撃する。"), "targetunittype", new[] { 6, 0 }),
+				// Attack up (target 4, parameter 2) of the slash element (1) by half.
+				with(skill(3, "斬撃強化", "斬属性の攻撃力を上げる。"), "targetunittype", new[] { 4, 0 }, "targetparameter", new[] { 2, 0 },
+					"targetelementtype", new[] { 1, 0 }, "addvalue", new[] { 150, 0 }) } },
 			{ "PassiveSkills", new[] { skill(1, "がんばり", "攻撃力が少し上がる。") } },
 			{ "SpecialBlows", new[] { skill(1, "必殺剣", "敵一体に大ダメージ。"), skill(2, "武器破壊", "部位を破壊する。") } },
 			{ "Summons", new[] { skill(1, "火の精霊", "敵全体に火の攻撃。"), withCost(skill(2, "水の精霊", "味方全体のHPを回復する。"), 5) } },
@@ -122,10 +127,21 @@ namespace server
 				row("id", 10001, "routine", "always use 1"),
 				row("id", 2, "routine", "always use 2"),
 			} },
-			{ "EnemysParts", new Dictionary<string, object>[0] },
+			{ "EnemysParts", new[] {
+				// The tutorial boss's horn, broken by the pierce break attack (master category 3) of
+				// tutorial step 18; its stats are percentages of the boss's own (100: as they are).
+				row("id", 1, "defaultname", "角", "partshitpoint", 1, "enemyid", 45, "hitpoint", 100, "attack", 100, "speed", 100,
+					"fire", 100, "water", 100, "wind", 100, "light", 100, "dark", 100, "none", 100,
+					"resistfire", 100, "resistwater", 100, "resistwind", 100, "resistlight", 100, "resistdark", 100, "resistnone", 100,
+					"resistslash", 100, "resisthit", 100, "resistpierce", 100,
+					"breakableweaponcategory", new[] { 3 }, "hpbwc", new[] { 100 }, "breakableweapontype", new[] { 0 }, "hpbwt", new[] { 0 },
+					"partsnames", new[] { "角" }),
+			} },
 			{ "EnemysPartsDrop", new Dictionary<string, object>[0] },
 			{ "EnemyAnger", new[] {
 				row("id", 1, "angersetid", 1, "angerflag", 1, "angerflagpoint", 50, "angerendattackcount", 3, "angerinterval", 2),
+				// A broken part angers (flag 6): the tutorial boss after its horn (TutorialTalk 18).
+				row("id", 2, "angersetid", 1, "angerflag", 6, "angerflagpoint", 1, "angerendattackcount", 3, "angerinterval", 2),
 			} },
 			{ "EnemyAngerSet", new[] {
 				row("id", 1, "motiontype", 1, "attack", 120, "defense", 100, "heal", 100, "speed", 100,
@@ -539,6 +555,10 @@ namespace server
 			var fodder = unit(200, "強化用ドール", 1, 6, 1, 1, 0, new int[0], 0);
 			fodder["mixedexp"] = fodder["maxmixedexp"] = (int)unitLevels(1)[unitLevels(1).Length - 1];
 			list.Add(fodder);
+			// The tutorial's skill step (TutorialTalk 20) uses a guest's slash attack up.
+			foreach (var guest in list.FindAll(o => Array.IndexOf(new[] { 53, 128, 131, 134, 143, 180 }, o["id"]) >= 0)) {
+				guest["activeskillid"] = 3;
+			}
 			return list.ToArray();
 		}
 

@@ -302,8 +302,11 @@ namespace UnityEngine
 			bool assets = typeof( ScriptableObject ).IsAssignableFrom( e );
 			int n = art( e ) ? kArtListCount : ( fits( e ) && depth <= kMaxDepth ) || e.IsValueType || e == typeof( string ) || data || assets ? count : 0;
 			var items = Array.CreateInstance( e, n );
+			// Objects of a list are children of an object of the list's name, each named by its index
+			// (a button's name read as its number: Battle.onSkillUsePressed).
+			var holder = fits( e ) && n > 0 ? blank( name, parent, depth ) : null;
 			for( int i = 0; i < n; ++i ) {
-				items.SetValue( fits( e ) ? child( e, name + "[" + i + "]", parent, depth ) : art( e ) ? Resources.placeholder( name + "[" + i + "]", e )
+				items.SetValue( fits( e ) ? child( e, i.ToString(), holder, depth ) : art( e ) ? Resources.placeholder( name + "[" + i + "]", e )
 					: assets ? asset( e, name + "[" + i + "]", parent, depth ) : e == typeof( string ) ? string.Empty : Activator.CreateInstance( e ), i );
 			}
 			if( t.IsArray ) {

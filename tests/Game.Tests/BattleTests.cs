@@ -13,18 +13,6 @@ namespace Game.Tests
 	{
 		private const string kPin = "ui_map_area/pinParent_/PinListMain/pinPrefab_(Clone)/map_point_on";
 
-		private static bool tap(host.Host h, string command, string scene)
-		{
-			var next = DateTime.MinValue;
-			return GameRun.until(() => {
-				if (DateTime.UtcNow > next) {
-					h.command(command);
-					next = DateTime.UtcNow.AddSeconds(1);
-				}
-				return SceneLoader.names().Contains(scene);
-			});
-		}
-
 		// The quest's start as a user goes (map, pin, list, helper, party, start), up to its battle.
 		private static host.Host toBattle(int questId)
 		{
@@ -33,8 +21,8 @@ namespace Game.Tests
 
 		private static host.Host toBattle(host.Host h, int questId)
 		{
-			Assert.True(tap(h, "press onQuestPushed", "ui_map_area"));
-			Assert.True(tap(h, "click " + kPin, "ui_quest_list"));
+			Assert.True(GameRun.tap(h, "press onQuestPushed", "ui_map_area"));
+			Assert.True(GameRun.tap(h, "click " + kPin, "ui_quest_list"));
 			game.scene.quest.QuestListItem row = null;
 			Assert.True(GameRun.until(() => (row = UnityEngine.Object.FindObjectsOfType<game.scene.quest.QuestListItem>().FirstOrDefault(i => i.id == questId)) != null));
 			row.transform.FindChild("button_").gameObject.SendMessage("OnClick", SendMessageOptions.DontRequireReceiver);
@@ -46,19 +34,19 @@ namespace Game.Tests
 			h.command("press onStartButtonPressed");
 			Assert.True(GameRun.until(() => SceneLoader.names().Contains("adventure") || SceneLoader.names().Contains("battle2main")));
 			if (!SceneLoader.names().Contains("battle2main")) {
-				Assert.True(tap(h, "press onSkipButtonPressed", "battle2main"));
+				Assert.True(GameRun.tap(h, "press onSkipButtonPressed", "battle2main"));
 			}
 			return h;
 		}
 
-		private static string stateOf(game.scene.battle2.Battle battle)
+		internal static string stateOf(game.scene.battle2.Battle battle)
 		{
 			var st = typeof(game.scene.battle2.Battle).GetField("status_", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(battle);
 			return st == null ? "" : st.GetType().Name;
 		}
 
 		// The longest run of linked panels of one kind on the board (a finger's path through them).
-		private static System.Collections.Generic.List<game.scene.battle2.Panel> chain(game.scene.battle2.Battle battle)
+		internal static System.Collections.Generic.List<game.scene.battle2.Panel> chain(game.scene.battle2.Battle battle)
 		{
 			var panels = battle.panels;
 			var best = new System.Collections.Generic.List<game.scene.battle2.Panel>();
@@ -93,7 +81,7 @@ namespace Game.Tests
 
 		// A finger through the panels: the host's touch at each panel's centre (BattleMain's
 		// conversion: x + 249, y - 359).
-		private static string touch(host.Host h, System.Collections.Generic.IEnumerable<game.scene.battle2.Panel> panels)
+		internal static string touch(host.Host h, System.Collections.Generic.IEnumerable<game.scene.battle2.Panel> panels)
 		{
 			return h.command("touch " + string.Join(" ", panels.Select(p => (p.center.x + 249f).ToString(System.Globalization.CultureInfo.InvariantCulture) + " "
 				+ (p.center.y - 359f).ToString(System.Globalization.CultureInfo.InvariantCulture))));
@@ -105,7 +93,7 @@ namespace Game.Tests
 		}
 
 		// Plays the battle as a user does (the longest chain on the board each turn) until done.
-		private static bool fight(host.Host h, game.scene.battle2.Battle battle, Func<bool> done, double seconds = 90)
+		internal static bool fight(host.Host h, game.scene.battle2.Battle battle, Func<bool> done, double seconds = 90)
 		{
 			return GameRun.until(() => {
 				if (SceneLoader.names().Contains("battle2main") && stateOf(battle) == "BattleMain") {
@@ -220,7 +208,7 @@ namespace Game.Tests
 			var h = cutOff();
 			h.command("press onOKPressed");
 			// Quest 1 opens with its story again; skipped, the battle.
-			Assert.True(tap(h, "press onSkipButtonPressed", "battle2main"));
+			Assert.True(GameRun.tap(h, "press onSkipButtonPressed", "battle2main"));
 			var battle = game.scene.battle2.Battle.instance();
 			Assert.True(GameRun.until(() => stateOf(battle) == "BattleMain"));
 			Assert.Null(ISingleton<QuestBattleCache>.instance().datas);

@@ -117,6 +117,21 @@ namespace Game.Tests
 		}
 
 		/// <summary>
+		/// Sends a command a second until one of the scenes is loaded.
+		/// </summary>
+		public static bool tap(host.Host h, string command, params string[] scenes)
+		{
+			var next = DateTime.MinValue;
+			return until(() => {
+				if (DateTime.UtcNow > next) {
+					h.command(command);
+					next = DateTime.UtcNow.AddSeconds(1);
+				}
+				return scenes.Any(s => SceneLoader.names().Contains(s));
+			});
+		}
+
+		/// <summary>
 		/// Presses a handler once the scene that has it is loaded and not paused.
 		/// </summary>
 		public static bool press(host.Host h, string handler)

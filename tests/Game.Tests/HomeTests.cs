@@ -92,9 +92,9 @@ namespace Game.Tests
 			Assert.True(GameRun.reach("ui_loginbonus"));
 			Assert.True(GameRun.until(() => shows(h, "ui_loginbonus/loginDays_: " + user().loginDays)));
 			Assert.True(shows(h, "ui_loginbonus/loginText_: 30日連続ログインで神晶石を50個ゲット！"));
-			Assert.True(shows(h, "ui_loginbonus/loginItemWaku_[1]/itemNum_: x2"));
-			Assert.True(GameRun.until(() => h.command("click ui_loginbonus/loginItemDaily_[2]/button_") == string.Empty
-				&& GameObject.Find("ui_loginbonus/loginItemDaily_[2]/select_") != null, 10));
+			Assert.True(shows(h, "ui_loginbonus/loginItemWaku_/1/itemNum_: x2"));
+			Assert.True(GameRun.until(() => h.command("click ui_loginbonus/loginItemDaily_/2/button_") == string.Empty
+				&& GameObject.Find("ui_loginbonus/loginItemDaily_/2/select_") != null, 10));
 			press(h, "onOKButtonPressed");
 			Assert.True(GameRun.reach("ui_miko_getitem_win"));
 			var bonus = user().presents.Last(o => o.title == "ログインボーナス");
@@ -190,7 +190,7 @@ namespace Game.Tests
 			Assert.True(shows(h, "ui_menu_player_profile/hpParent_: " + player.getPartyHP()));
 			Assert.True(shows(h, "ui_menu_player_profile/attackParent_: " + player.getPartyAttack()));
 			Assert.True(shows(h, "ui_menu_player_profile/userIDParent_: " + u.id));
-			Assert.Equal(3, Enumerable.Range(0, 5).Count(i => GameObject.Find("ui_menu_player_profile/dollIconParentList_[" + i + "]") != null));
+			Assert.Equal(3, Enumerable.Range(0, 5).Count(i => GameObject.Find("ui_menu_player_profile/dollIconParentList_/" + i) != null));
 			press(h, "onBackButtonPressed");
 			Assert.True(GameRun.until(() => !SceneLoader.names().Contains("ui_menu_player_profile")));
 
@@ -263,14 +263,14 @@ namespace Game.Tests
 			openMissions();
 			var missions = ((System.Collections.Generic.Dictionary<string, object>[])server.MasterData.missions["define_mission"])
 				.Where(o => (int)o["missionsetid"] == 1).ToArray();
-			Assert.True(GameRun.until(() => shows(h, "ui_mission/panelTextParentList_[8]: " + missions[8]["text"])));
+			Assert.True(GameRun.until(() => shows(h, "ui_mission/panelTextParentList_/8: " + missions[8]["text"])));
 			for (var i = 0; i < 9; ++i) {
-				Assert.True(shows(h, "ui_mission/panelTextParentList_[" + i + "]: " + missions[i]["text"]));
-				Assert.True(shows(h, "ui_mission/panelJewelNumParentList_[" + i + "]:  x" + missions[i]["amount"]));
-				Assert.Null(GameObject.Find("ui_mission/panelStampParentList_[" + i + "]"));
+				Assert.True(shows(h, "ui_mission/panelTextParentList_/" + i + ": " + missions[i]["text"]));
+				Assert.True(shows(h, "ui_mission/panelJewelNumParentList_/" + i + ":  x" + missions[i]["amount"]));
+				Assert.Null(GameObject.Find("ui_mission/panelStampParentList_/" + i));
 			}
 			Assert.Equal("招待コードを入力する", missions[2]["text"]);
-			h.command("click ui_mission/panelButtonParentList_[2]");
+			h.command("click ui_mission/panelButtonParentList_/2");
 			Assert.True(GameRun.reach("ui_shotaicode_input"));
 			var code = GameRun.server.state.users.Values.First(o => o.isNpc).id;
 			Assert.Equal(string.Empty, h.command("type ui_shotaicode_input/inputField_ " + code));
@@ -287,9 +287,9 @@ namespace Game.Tests
 			h.command("click dialog_one_button/okButton_");
 			Assert.True(GameRun.until(() => ready(h) && !SceneLoader.names().Contains("dialog_one_button")));
 			openMissions();
-			Assert.True(GameRun.until(() => GameObject.Find("ui_mission/panelStampParentList_[2]") != null));
-			Assert.Null(GameObject.Find("ui_mission/panelStampParentList_[0]"));
-			Assert.False(GameObject.Find("ui_mission/panelButtonParentList_[2]").GetComponent<UIButton>().enabled);
+			Assert.True(GameRun.until(() => GameObject.Find("ui_mission/panelStampParentList_/2") != null));
+			Assert.Null(GameObject.Find("ui_mission/panelStampParentList_/0"));
+			Assert.False(GameObject.Find("ui_mission/panelButtonParentList_/2").GetComponent<UIButton>().enabled);
 		}
 
 		// J11's sets: the whole first set met at once is one dialog for the nine panels, then the
@@ -319,7 +319,7 @@ namespace Game.Tests
 			go(h, "onMyPagePushed", "ui_main");
 			Assert.True(GameRun.until(() => ready(h)));
 			openMissions();
-			Assert.True(GameRun.until(() => shows(h, "ui_mission/panelTextParentList_[0]: クエストを20回クリアする")));
+			Assert.True(GameRun.until(() => shows(h, "ui_mission/panelTextParentList_/0: クエストを20回クリアする")));
 			// A banner for each set reached.
 			Assert.True(GameRun.until(() => GameObject.Find("ui_mission/bannerParent_").transform.childCount == 2));
 		}

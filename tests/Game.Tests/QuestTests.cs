@@ -14,18 +14,6 @@ namespace Game.Tests
 		private const string kPin = "ui_map_area/pinParent_/PinListMain/pinPrefab_(Clone)/map_point_on";
 
 		// Repeats a tap until the scene opens (a button is dead while its scene comes in).
-		private static bool tap(host.Host h, string command, string scene)
-		{
-			var next = DateTime.MinValue;
-			return GameRun.until(() => {
-				if (DateTime.UtcNow > next) {
-					h.command(command);
-					next = DateTime.UtcNow.AddSeconds(1);
-				}
-				return SceneLoader.names().Contains(scene);
-			});
-		}
-
 		private static void click(GameObject go)
 		{
 			go.SendMessage("OnClick", SendMessageOptions.DontRequireReceiver);
@@ -40,9 +28,9 @@ namespace Game.Tests
 		private static host.Host toParty(int questId)
 		{
 			var h = GameRun.partyUser();
-			Assert.True(tap(h, "press onQuestPushed", "ui_map_area"));
+			Assert.True(GameRun.tap(h, "press onQuestPushed", "ui_map_area"));
 			Assert.True(GameRun.until(() => h.command("show").Contains("ui_map_area/areaNameParent_: 始まりの森")));
-			Assert.True(tap(h, "click " + kPin, "ui_quest_list"));
+			Assert.True(GameRun.tap(h, "click " + kPin, "ui_quest_list"));
 			pick(h, questId);
 			return h;
 		}
@@ -84,7 +72,7 @@ namespace Game.Tests
 			Assert.True(GameRun.until(() => user().activeQuest == 1 && PlayerParam.instance().nowAP == ap - 1));
 			Assert.NotNull(ISingleton<QuestBattleCache>.instance().datas);
 			// Quest 1 opens with its story; skipped, the battle loads the party and the helper.
-			Assert.True(tap(h, "press onSkipButtonPressed", "battle2main"));
+			Assert.True(GameRun.tap(h, "press onSkipButtonPressed", "battle2main"));
 			// The party's HP with the helper's.
 			var hp = PlayerParam.instance().getPartyHP(0);
 			var max = "";
@@ -109,7 +97,7 @@ namespace Game.Tests
 		public void EventQuestStartsFromTheEventList()
 		{
 			var h = GameRun.partyUser();
-			Assert.True(tap(h, "press onEventButtonPushed", "ui_event_list"));
+			Assert.True(GameRun.tap(h, "press onEventButtonPushed", "ui_event_list"));
 			Assert.True(GameRun.until(() => h.command("show").Contains("/title_: イベント")));
 			Assert.Contains("まで", h.command("show").Split('\n').First(l => l.Contains("/time_: ")));
 			area(201);
@@ -124,8 +112,8 @@ namespace Game.Tests
 		public void SideStoryQuestPlaysItsStoryFirst()
 		{
 			var h = GameRun.partyUser();
-			Assert.True(tap(h, "press onQuestPushed", "ui_map_area"));
-			Assert.True(tap(h, "press onSubScenarioButtonPressed", "ui_sub_scenario_list"));
+			Assert.True(GameRun.tap(h, "press onQuestPushed", "ui_map_area"));
+			Assert.True(GameRun.tap(h, "press onSubScenarioButtonPressed", "ui_sub_scenario_list"));
 			area(101);
 			Assert.True(GameRun.reach("ui_sub_quest_list"));
 			pick(h, 30101);

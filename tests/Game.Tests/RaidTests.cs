@@ -15,18 +15,6 @@ namespace Game.Tests
 		private const string kFriend = "ui_quest_friend/scrollViewParent_/itemBase_(Clone)/button_";
 
 		// Repeats a tap until the scene opens (a button is dead while its scene comes in).
-		private static bool tap(host.Host h, string command, string scene)
-		{
-			var next = DateTime.MinValue;
-			return GameRun.until(() => {
-				if (DateTime.UtcNow > next) {
-					h.command(command);
-					next = DateTime.UtcNow.AddSeconds(1);
-				}
-				return SceneLoader.names().Contains(scene);
-			});
-		}
-
 		private static bool shows(host.Host h, string line)
 		{
 			return GameRun.until(() => h.command("show").Contains(line));
@@ -49,8 +37,8 @@ namespace Game.Tests
 			var h = GameRun.partyUser();
 			// A new process: RaidCheck loads the raid events once again.
 			game.scene.raid.RaidCheck.isRaidCheck = true;
-			Assert.True(tap(h, "press onQuestPushed", "ui_map_area"));
-			Assert.True(tap(h, "press onRaidBossButtonPressed", "ui_raid_check"));
+			Assert.True(GameRun.tap(h, "press onQuestPushed", "ui_map_area"));
+			Assert.True(GameRun.tap(h, "press onRaidBossButtonPressed", "ui_raid_check"));
 			Assert.True(GameRun.until(() => !SceneLoader.names().Contains("ui_raid_check") && SceneLoader.names().Contains("ui_map_area")));
 			Assert.True(shows(h, "ui_map_area/worldNameParent_: レイド"));
 			return h;
@@ -68,12 +56,12 @@ namespace Game.Tests
 		// A raid row ▸ helper ▸ party (a raid going: no "出発") ▸ start: User.getBattlePoint, the BP page.
 		private static void toBPSelect(host.Host h)
 		{
-			Assert.True(tap(h, "click ui_raid_appear_list/scrollView_/itemBase_(Clone)/button_", "ui_quest_friend"));
+			Assert.True(GameRun.tap(h, "click ui_raid_appear_list/scrollView_/itemBase_(Clone)/button_", "ui_quest_friend"));
 			Assert.True(GameRun.until(() => GameObject.Find(kFriend) != null));
-			Assert.True(tap(h, "click " + kFriend, "ui_raid_party"));
+			Assert.True(GameRun.tap(h, "click " + kFriend, "ui_raid_party"));
 			Assert.True(shows(h, "ui_raid_party/partyName_: パーティー No.1"));
 			Assert.DoesNotContain("ui_raid_party/startTxt_: 出発", h.command("show"));
-			Assert.True(tap(h, "press onStartButtonPressed", "ui_raid_bp_select"));
+			Assert.True(GameRun.tap(h, "press onStartButtonPressed", "ui_raid_bp_select"));
 		}
 
 		[Fact]
@@ -81,12 +69,12 @@ namespace Game.Tests
 		{
 			var h = toBossMap();
 			// The map's list is empty until reloaded: the area's pin opens its raid quest (5 AP).
-			Assert.True(tap(h, "click " + kPin, "ui_raid_quest_list"));
+			Assert.True(GameRun.tap(h, "click " + kPin, "ui_raid_quest_list"));
 			Assert.True(shows(h, "ui_raid_quest_list/scrollView_/itemBase_(Clone)/apNeed_: 5"));
 			Assert.True(GameRun.press(h, "onBackButtonPressed", () => !SceneLoader.names().Contains("ui_raid_quest_list")));
 			// Reloaded, the guide's raid is up: the pin tells so.
 			Assert.True(GameRun.press(h, "onRaidBossButtonPressed"));
-			Assert.True(tap(h, "click " + kPin, "dialog_one_button_s"));
+			Assert.True(GameRun.tap(h, "click " + kPin, "dialog_one_button_s"));
 			Assert.True(shows(h, "dialog_one_button_s/textArea_: レイドボス出現中！！"));
 		}
 
@@ -94,10 +82,10 @@ namespace Game.Tests
 		public void RaidBeginsAndItsBattleSendsTheDamage()
 		{
 			var h = toBossMap();
-			Assert.True(tap(h, "click " + kPin, "ui_raid_quest_list"));
-			Assert.True(tap(h, "click ui_raid_quest_list/scrollView_/itemBase_(Clone)/button_", "ui_quest_friend"));
+			Assert.True(GameRun.tap(h, "click " + kPin, "ui_raid_quest_list"));
+			Assert.True(GameRun.tap(h, "click ui_raid_quest_list/scrollView_/itemBase_(Clone)/button_", "ui_quest_friend"));
 			Assert.True(GameRun.until(() => GameObject.Find(kFriend) != null));
-			Assert.True(tap(h, "click " + kFriend, "ui_raid_party"));
+			Assert.True(GameRun.tap(h, "click " + kFriend, "ui_raid_party"));
 			Assert.True(shows(h, "ui_raid_party/startTxt_: 出発"));
 			var ap = PlayerParam.instance().nowAP;
 
@@ -114,20 +102,14 @@ namespace Game.Tests
 			var battle = UnityEngine.Object.FindObjectsOfType<game.scene.battle2.Battle>().First();
 			var hp = raid.hp;
 			// The battle's own speed button.
-			Assert.True(GameRun.until(() => stateOf(battle) == "BattleMain"));
+			Assert.True(GameRun.until(() => BattleTests.stateOf(battle) == "BattleMain"));
 			h.command("press isSpeedupPressed");
-			Assert.True(GameRun.until(() => {
-				if (stateOf(battle) == "BattleMain") {
-					touch(h, chain(battle));
-					GameRun.until(() => stateOf(battle) != "BattleMain", 3);
-				}
-				return raid.attackCount == 1;
-			}, 90));
+			Assert.True(BattleTests.fight(h, battle, () => raid.attackCount == 1));
 			Assert.True(battle.raidBossDamage > 0);
 			Assert.Equal(Math.Max(0, hp - battle.raidBossDamage), raid.hp);
 			// Back to the raid check: the guest helper's friend request, once its window is in, declined.
 			Assert.True(GameRun.until(() => {
-				if (SceneLoader.names().Contains("battle2main") && stateOf(battle) == "FriendRequest") {
+				if (SceneLoader.names().Contains("battle2main") && BattleTests.stateOf(battle) == "FriendRequest") {
 					var no = battle.inspector.friendWindow.transform.FindChild("LeftTop").FindChild("btn_back").gameObject;
 					if (battle.inspector.battleFadeTop.alpha == 0.5f && no.GetComponent<BoxCollider>().enabled) {
 						h.command("press onFriendRequestNo");
@@ -139,9 +121,9 @@ namespace Game.Tests
 			Assert.True(GameRun.until(() => !SceneLoader.names().Contains("ui_raid_check") && SceneLoader.names().Contains("ui_map_area")));
 			Assert.True(GameRun.press(h, "onRaidBossButtonPressed"));
 			Assert.True(GameRun.press(h, "onReliefButtonPressed", () => SceneLoader.names().Contains("ui_raid_appear_list")));
-			Assert.True(tap(h, "press onHistoryButtonPressed", "ui_raid_history_list"));
+			Assert.True(GameRun.tap(h, "press onHistoryButtonPressed", "ui_raid_history_list"));
 			Assert.True(shows(h, "ui_raid_history_list/scrollView_/itemBase_(Clone)/bossName_: ドラゴン"));
-			Assert.True(tap(h, "click ui_raid_history_list/scrollView_/itemBase_(Clone)/button_", "ui_raid_detail"));
+			Assert.True(GameRun.tap(h, "click ui_raid_history_list/scrollView_/itemBase_(Clone)/button_", "ui_raid_detail"));
 		}
 
 		[Fact]
@@ -169,8 +151,8 @@ namespace Game.Tests
 				h.command("click dialog_one_button_s/okButton_");
 				return SceneLoader.names().Contains("ui_main");
 			}, 60));
-			Assert.True(tap(h, "press onQuestPushed", "ui_map_area"));
-			Assert.True(tap(h, "press onRaidBossButtonPressed", "ui_raid_check"));
+			Assert.True(GameRun.tap(h, "press onQuestPushed", "ui_map_area"));
+			Assert.True(GameRun.tap(h, "press onRaidBossButtonPressed", "ui_raid_check"));
 			Assert.True(GameRun.until(() => !SceneLoader.names().Contains("ui_raid_check") && SceneLoader.names().Contains("ui_map_area")));
 			Assert.True(GameRun.press(h, "onRaidBossButtonPressed"));
 			Assert.True(GameRun.press(h, "onReliefButtonPressed", () => SceneLoader.names().Contains("ui_raid_appear_list")));
@@ -184,7 +166,7 @@ namespace Game.Tests
 
 			// A small recovery item restores 1 BP.
 			var items = u.items[server.MasterData.kItemBPSmall];
-			Assert.True(tap(h, "press onRestoreButtonPressed", "ui_raid_bp_charge"));
+			Assert.True(GameRun.tap(h, "press onRestoreButtonPressed", "ui_raid_bp_charge"));
 			Assert.True(GameRun.press(h, "onRestoreOneButtonPressed", () => !SceneLoader.names().Contains("ui_raid_bp_charge")));
 			Assert.Equal(3, PlayerParam.instance().nowBP);
 			Assert.Equal(items - 1, u.items[server.MasterData.kItemBPSmall]);
@@ -199,50 +181,14 @@ namespace Game.Tests
 			Assert.True(shows(h, "ui_raid_appear_list/scrollView_/itemBase_(Clone)/bossLevel_: " + raid.level));
 			Assert.True(shows(h, "ui_raid_appear_list/scrollView_/itemBase_(Clone)/joinNum_: " + raid.attackCount));
 			// History (of raids fought to the end: none yet) and the ranking, a fixed layout.
-			Assert.True(tap(h, "press onHistoryButtonPressed", "ui_raid_history_list"));
-			Assert.True(tap(h, "press onRankingButtonPressed", "ui_raid_ranking"));
+			Assert.True(GameRun.tap(h, "press onHistoryButtonPressed", "ui_raid_history_list"));
+			Assert.True(GameRun.tap(h, "press onRankingButtonPressed", "ui_raid_ranking"));
 			Assert.True(shows(h, "ui_raid_ranking/scrollView_/scrollItem1st_(Clone)/rank_/label_: 0"));
 			// Back through the history, the rescue list still holds the raids; a row leads to the helpers.
-			Assert.True(tap(h, "press onBackButtonPressed", "ui_raid_history_list"));
-			Assert.True(tap(h, "press onAppearButtonPressed", "ui_raid_appear_list"));
+			Assert.True(GameRun.tap(h, "press onBackButtonPressed", "ui_raid_history_list"));
+			Assert.True(GameRun.tap(h, "press onAppearButtonPressed", "ui_raid_appear_list"));
 			Assert.True(shows(h, "ui_raid_appear_list/scrollView_/itemBase_(Clone)/bossName_: ドラゴン"));
-			Assert.True(tap(h, "click ui_raid_appear_list/scrollView_/itemBase_(Clone)/button_", "ui_quest_friend"));
-		}
-	
-		// The battle's state (J17's state machine).
-		private static string stateOf(game.scene.battle2.Battle battle)
-		{
-			var st = typeof(game.scene.battle2.Battle).GetField("status_", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(battle);
-			return st == null ? "" : st.GetType().Name;
-		}
-		// The longest run of linked panels of one kind on the board.
-		private static System.Collections.Generic.List<game.scene.battle2.Panel> chain(game.scene.battle2.Battle battle)
-		{
-			var panels = battle.panels;
-			var best = new System.Collections.Generic.List<game.scene.battle2.Panel>();
-			var path = new System.Collections.Generic.List<game.scene.battle2.Panel>();
-			Action<game.scene.battle2.Panel> walk = null;
-			walk = p => {
-				path.Add(p);
-				if (path.Count > best.Count) { best = path.ToList(); }
-				for (int dx = -1; dx <= 1 && best.Count < 12; ++dx) {
-					for (int dy = -1; dy <= 1; ++dy) {
-						int x = p.x + dx, y = p.y + dy;
-						if (x < 0 || y < 0 || x >= panels.GetLength(0) || y >= panels.GetLength(1)) { continue; }
-						var n = panels[x, y];
-						if (n != null && !n.isNext() && !path.Contains(n) && n.weaponCategory == path[0].weaponCategory) { walk(n); }
-					}
-				}
-				path.RemoveAt(path.Count - 1);
-			};
-			foreach (var p in panels) { if (p != null && !p.isNext()) { walk(p); } }
-			return best;
-		}
-		// A finger through the panels at their centres (BattleMain's conversion: x + 249, y - 359).
-		private static string touch(host.Host h, System.Collections.Generic.IEnumerable<game.scene.battle2.Panel> panels)
-		{
-			return h.command("touch " + string.Join(" ", panels.Select(p => (p.center.x + 249f).ToString(System.Globalization.CultureInfo.InvariantCulture) + " "
-				+ (p.center.y - 359f).ToString(System.Globalization.CultureInfo.InvariantCulture))));
+			Assert.True(GameRun.tap(h, "click ui_raid_appear_list/scrollView_/itemBase_(Clone)/button_", "ui_quest_friend"));
 		}
 	}
 }

@@ -139,7 +139,7 @@ namespace Game.Tests
 			press(h, "onNormalTabButtonPressed");
 			Assert.True(GameRun.reach("ui_gacha_top_b"));
 			const string fp = "ui_gacha_top_b/scrollViewParent_/bannerPrefab_(Clone)";
-			Assert.True(GameRun.until(() => shows(h, fp + "/oneGachaFpButtonParent_/btn_txt/num: 200") && shows(h, fp + "/haveItemSpriteParentList_[2]/num_fp: 0")));
+			Assert.True(GameRun.until(() => shows(h, fp + "/oneGachaFpButtonParent_/btn_txt/num: 200") && shows(h, fp + "/haveItemSpriteParentList_/2/num_fp: 0")));
 			// Without the friend points the game's own check refuses.
 			h.command("click " + fp + "/oneGachaFpButtonParent_");
 			answer(h, "dialog_one_button_s", "フレンドポイントが不足しています。");

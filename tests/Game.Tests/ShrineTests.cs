@@ -93,11 +93,11 @@ namespace Game.Tests
 		{
 			var h = shrineRoom();
 			Assert.Equal("1", text("mikoTopScene/mikoLoveLevelParent_"));
-			Assert.True(active("mikoTopScene/mikoParent_[0]"));
+			Assert.True(active("mikoTopScene/mikoParent_/0"));
 			Assert.Contains(said(), new[] { "おはよう。", "こんにちは。", "こんばんは。", "夜更かしはだめだよ。" });
-			h.command("click mikoTopScene/mikoParent_[0]/tap_sprite02");
+			h.command("click mikoTopScene/mikoParent_/0/tap_sprite02");
 			Assert.Equal("もう、くすぐったい！", said());
-			h.command("click mikoTopScene/mikoParent_[0]/tap_sprite01");
+			h.command("click mikoTopScene/mikoParent_/0/tap_sprite01");
 			Assert.Equal("きゃっ、どうしたの？", said());
 		}
 
@@ -176,8 +176,8 @@ namespace Game.Tests
 			Assert.True(GameRun.reach("mikoListScene"));
 			Assert.True(press(h, "onBackButtonPressed"));
 			Assert.True(GameRun.reach("mikoTopScene"));
-			Assert.True(GameRun.until(() => active("mikoTopScene/mikoParent_[1]")));
-			Assert.False(active("mikoTopScene/mikoParent_[0]"));
+			Assert.True(GameRun.until(() => active("mikoTopScene/mikoParent_/1")));
+			Assert.False(active("mikoTopScene/mikoParent_/0"));
 			Assert.Equal(2, game.data.PlayerParam.instance().getPartnerMikoId());
 		}
 
@@ -221,13 +221,13 @@ namespace Game.Tests
 		public void ReadyLaboratoryPointIsHarvested()
 		{
 			var h = laboratory();
-			Assert.True(Enumerable.Range(0, 4).All(i => active("ui_miko_labo/PointMessageParentList_[" + i + "]")));
-			Assert.True(tap(h, "ui_miko_labo/PointButtonParentList_[0]", "ui_miko_getitem_win"));
+			Assert.True(Enumerable.Range(0, 4).All(i => active("ui_miko_labo/PointMessageParentList_/" + i)));
+			Assert.True(tap(h, "ui_miko_labo/PointButtonParentList_/0", "ui_miko_getitem_win"));
 			Assert.Equal("鉱石x3を手に入れました！", text("ui_miko_getitem_win/messageParent_"));
 			Assert.Equal(13, user.materials[1]);
 			Assert.True(user.fountAt[1] > game.net.ServerTime.current + 59 * 60 * 1000L);
-			Assert.True(GameRun.until(() => !active("ui_miko_labo/PointMessageParentList_[0]")));
-			Assert.True(active("ui_miko_labo/PointMessageParentList_[1]"));
+			Assert.True(GameRun.until(() => !active("ui_miko_labo/PointMessageParentList_/0")));
+			Assert.True(active("ui_miko_labo/PointMessageParentList_/1"));
 		}
 
 		// J40's rule: a point not ready yet is not harvested; the alert tells the time left.
@@ -235,9 +235,9 @@ namespace Game.Tests
 		public void PointNotReadyShowsTheRemainingTime()
 		{
 			var h = laboratory();
-			Assert.True(tap(h, "ui_miko_labo/PointButtonParentList_[2]", "ui_miko_getitem_win"));
+			Assert.True(tap(h, "ui_miko_labo/PointButtonParentList_/2", "ui_miko_getitem_win"));
 			Assert.True(press(h, "onBackButtonPressed"));
-			Assert.True(tap(h, "ui_miko_labo/PointButtonParentList_[2]", "ui_miko_labo_alert"));
+			Assert.True(tap(h, "ui_miko_labo/PointButtonParentList_/2", "ui_miko_labo_alert"));
 			Assert.Equal("あと 59 分後に\n入手できます", text("ui_miko_labo_alert/dialogTextParent_"));
 			Assert.Equal(13, user.materials[3]);
 			Assert.True(press(h, "onBackButtonPressed"));

@@ -191,9 +191,9 @@ namespace Game.Tests
 			var id = SaveData.instance().unique;
 			go(h, "onMenuPushed", "ui_menu_top");
 			go(h, "onOptionButtonPressed", "ui_option");
-			h.command("click ui_option/bgmBarArrow_[2]");
+			h.command("click ui_option/bgmBarArrow_/2");
 			// Six steps a bar (0 to 5): the top one is there to press.
-			Assert.Equal(string.Empty, h.command("click ui_option/seBarArrow_[5]"));
+			Assert.Equal(string.Empty, h.command("click ui_option/seBarArrow_/5"));
 			press(h, "onNoticeOnButtonPressed");
 			h.command("type ui_option/inputField_ Bob Two");
 			press(h, "onOKButtonPressed");

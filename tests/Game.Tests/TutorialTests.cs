@@ -88,7 +88,7 @@ namespace Game.Tests
 		}
 
 		// J06, J07: the name is sent and saved, the prologue plays on taps and leads to the
-		// tutorial battle with the guest party.
+		// tutorial battle with the guest party, played to its end and the scenario after it.
 		[Fact]
 		public void NameThenPrologueThenTutorialBattle()
 		{
@@ -107,6 +107,22 @@ namespace Game.Tests
 			Assert.True(tapUntil(h, "（プロローグ 3）"));
 			Assert.True(tapUntilScene(h, "battle2main"), h.command("scenes"));
 			Assert.Empty(PlayerParam.instance().GetParties());
+
+			// The battle as its guide says: a tap a line, the lit panels, the skill it names
+			// (the third button); the pierce break attack breaks the boss's horn and angers it.
+			var battle = game.scene.battle2.Battle.instance();
+			Assert.True(BattleTests.fight(h, battle, () => {
+				var state = BattleTests.stateOf(battle);
+				if (state == "TutorialTalk") {
+					h.command("touch 300 -300");
+				} else if (state == "SlillSelect") {
+					h.command("press onSkillUsePressed battle2main/inspector_/activeSkillBtns_/2");
+				}
+				GameRun.until(() => false, 0.2);
+				return SceneLoader.names().Contains("adventure");
+			}, 240), BattleTests.stateOf(battle) + " " + battle.tutorialState);
+			Assert.True(battle.enemies[0].getParts()[0].breakMark);
+			Assert.True(battle.enemies[0].isAnger);
 		}
 
 		// J06 mistake: an empty name is refused by the server and the error window leads back.

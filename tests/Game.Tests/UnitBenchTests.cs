@@ -11,18 +11,6 @@ namespace Game.Tests
 		private const string kPin = "ui_map_area/pinParent_/PinListMain/pinPrefab_(Clone)/map_point_on";
 
 		// A tap repeated each second until one of the scenes is loaded.
-		private static bool tap(host.Host h, string command, params string[] scenes)
-		{
-			var next = DateTime.MinValue;
-			return GameRun.until(() => {
-				if (DateTime.UtcNow > next) {
-					h.command(command);
-					next = DateTime.UtcNow.AddSeconds(1);
-				}
-				return scenes.Any(s => SceneLoader.names().Contains(s));
-			});
-		}
-
 		private static string motion(game.scene.battle2.CharacterObject o)
 		{
 			return o.sprite.Animation == null ? "" : o.sprite.Animation.name;
@@ -79,15 +67,15 @@ namespace Game.Tests
 		{
 			var h = GameRun.partyUser();
 			// The quest last started gives the editor its background (Quest.begin's row).
-			Assert.True(tap(h, "press onQuestPushed", "ui_map_area"));
-			Assert.True(tap(h, "click " + kPin, "ui_quest_list"));
+			Assert.True(GameRun.tap(h, "press onQuestPushed", "ui_map_area"));
+			Assert.True(GameRun.tap(h, "click " + kPin, "ui_quest_list"));
 			game.scene.quest.QuestListItem row = null;
 			Assert.True(GameRun.until(() => (row = UnityEngine.Object.FindObjectsOfType<game.scene.quest.QuestListItem>().FirstOrDefault(i => i.id == 1)) != null));
 			row.transform.FindChild("button_").gameObject.SendMessage("OnClick", SendMessageOptions.DontRequireReceiver);
 			Assert.True(GameRun.until(() => GameObject.Find("ui_quest_friend/scrollViewParent_/itemBase_(Clone)/button_") != null));
 			h.command("click ui_quest_friend/scrollViewParent_/itemBase_(Clone)/button_");
 			Assert.True(GameRun.until(() => h.command("show").Contains("ui_quest_party/partyNameParent_: パーティー No.1")));
-			Assert.True(tap(h, "press onStartButtonPressed", "adventure", "battle2main"));
+			Assert.True(GameRun.tap(h, "press onStartButtonPressed", "adventure", "battle2main"));
 			// The story's loads done, the editor opens the unit editor.
 			var loading = typeof(game.common.AsyncLoader).GetField("onDone_", System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic);
 			Assert.True(GameRun.until(() => loading.GetValue(null) == null));

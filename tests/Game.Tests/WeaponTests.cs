@@ -186,11 +186,11 @@ namespace Game.Tests
 			Assert.True(GameRun.until(() => text("ui_sozai_list/scrollView_/scrollItem_(Clone)/num_") == "2"));
 			Assert.True(press(h, "onDecideButtonPressed"));
 			Assert.True(GameRun.reach("ui_weapon_make"));
-			Assert.True(GameRun.until(() => text("ui_weapon_make/hasKeyItemLabel_[0]") == "2"));
+			Assert.True(GameRun.until(() => text("ui_weapon_make/hasKeyItemLabel_/0") == "2"));
 			Assert.Equal("1,000", text("ui_weapon_make/needCoinNumParent_"));
 			Assert.True(press(h, "onKeyUpButtonPressed"));
 			Assert.True(press(h, "onKeyUp10ButtonPressed"));
-			Assert.Equal("2", text("ui_weapon_make/sozaiWakuParentList_[0]/ui_form_waku/num"));
+			Assert.Equal("2", text("ui_weapon_make/sozaiWakuParentList_/0/ui_form_waku/num"));
 			Assert.True(press(h, "onMineralUp10ButtonPressed"));
 			Assert.True(press(h, "onCreatureUpButtonPressed"));
 			Assert.True(press(h, "onMagicUpButtonPressed"));
