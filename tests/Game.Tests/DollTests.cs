@@ -96,8 +96,15 @@ namespace Game.Tests
 		/// </summary>
 		static void tap(long id)
 		{
-			Assert.True(GameRun.until(() => icon(id) != null && !paused()));
-			icon(id).gameObject.SendMessage("OnClick", SendMessageOptions.DontRequireReceiver);
+			tapIcon<DollIconParam>(o => o.doll_ != null && o.doll_.id == id);
+		}
+
+		// Taps the first active icon of that kind that holds what is asked for.
+		static void tapIcon<T>(Func<T, bool> which) where T : Component
+		{
+			Func<T> find = () => UnityEngine.Object.FindObjectsOfType<T>().FirstOrDefault(o => o.gameObject.activeInHierarchy && which(o));
+			Assert.True(GameRun.until(() => find() != null && !paused()));
+			find().gameObject.SendMessage("OnClick", SendMessageOptions.DontRequireReceiver);
 		}
 
 		// SceneBase.isPause of a loaded scene (a transition or a fade): taps are dropped then.
@@ -118,15 +125,6 @@ namespace Game.Tests
 				.OrderBy(o => o.id_).Select(o => o.doll_.id).ToArray();
 		}
 
-		// Taps the first active summon icon that holds that beast (null: the empty slot).
-		static void tapBeast(Func<SummonBeastIconParam, bool> which)
-		{
-			Func<SummonBeastIconParam> find = () => UnityEngine.Object.FindObjectsOfType<SummonBeastIconParam>()
-				.FirstOrDefault(o => o.gameObject.activeInHierarchy && which(o));
-			Assert.True(GameRun.until(() => find() != null && !paused()));
-			find().gameObject.SendMessage("OnClick", SendMessageOptions.DontRequireReceiver);
-		}
-
 		// J24: a beast set on the party's empty slot is saved at once; another one swaps through
 		// the change window, which shows both; the party page shows the new one.
 		[Fact]
@@ -137,10 +135,10 @@ namespace Game.Tests
 			long fire = user.beasts[0].Key, water = user.beasts[1].Key;
 			Assert.True(press(h, "onEditDollPressed"));
 			closeHint(h, "ui_doll_party");
-			tapBeast(o => o.summonBeast_ == null && o.id_ == 0);
+			tapIcon<SummonBeastIconParam>(o => o.summonBeast_ == null && o.id_ == 0);
 			Assert.True(GameRun.reach("ui_doll_shokan_select"));
 			Assert.Equal("2", text("ui_doll_shokan_select/shokanHaveNumParent_"));
-			tapBeast(o => o.summonBeast_ != null && o.summonBeast_.id == fire);
+			tapIcon<SummonBeastIconParam>(o => o.summonBeast_ != null && o.summonBeast_.id == fire);
 			Assert.True(GameRun.until(() => text("ui_doll_shokan_select/shokanNameParent_") == "火の精霊"));
 			Assert.Equal("敵全体に火の攻撃。", text("ui_doll_shokan_select/shokanInfoParent_"));
 			Assert.Equal("0", text("ui_doll_shokan_select/shokanCostParent_"));
@@ -148,9 +146,9 @@ namespace Game.Tests
 			Assert.True(GameRun.until(() => user.decks[0][5] == fire));
 			Assert.True(GameRun.reach("ui_doll_party"));
 
-			tapBeast(o => o.summonBeast_ != null && o.summonBeast_.id == fire && o.id_ == 0);
+			tapIcon<SummonBeastIconParam>(o => o.summonBeast_ != null && o.summonBeast_.id == fire && o.id_ == 0);
 			Assert.True(GameRun.reach("ui_doll_shokan_select"));
-			tapBeast(o => o.summonBeast_ != null && o.summonBeast_.id == water);
+			tapIcon<SummonBeastIconParam>(o => o.summonBeast_ != null && o.summonBeast_.id == water);
 			Assert.True(press(h, "onOKButtonPressed"));
 			Assert.True(GameRun.reach("ui_doll_shokan_change_win"));
 			Assert.Equal("火の精霊", text("ui_doll_shokan_change_win/summonNameBeforeParent_"));
@@ -175,10 +173,7 @@ namespace Game.Tests
 		// Taps the active weapon icon of that weapon.
 		static void tapWeapon(long id)
 		{
-			Func<WeaponIconParam> find = () => UnityEngine.Object.FindObjectsOfType<WeaponIconParam>()
-				.FirstOrDefault(o => o.gameObject.activeInHierarchy && o.weapon_ != null && o.weapon_.id == id);
-			Assert.True(GameRun.until(() => find() != null && !paused()));
-			find().gameObject.SendMessage("OnClick", SendMessageOptions.DontRequireReceiver);
+			tapIcon<WeaponIconParam>(o => o.weapon_ != null && o.weapon_.id == id);
 		}
 
 		// J25: the party's recommended equipment by attack puts each free weapon on the doll of

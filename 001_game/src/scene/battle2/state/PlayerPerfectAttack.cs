@@ -230,7 +230,7 @@ namespace game.scene.battle2.state
                     // enemies, using integer division; 1000 damage across 3 enemies gives 333
                     // each. This needs arriveEnemyCount to be above 0, or the division fails.
                     int damage = Mathf.FloorToInt(PlayerAttack.calculateTotalDamage(system, history_, true, enemy)) / system.arriveEnemyCount();
-                    total += damage; Debug.Log("DBG total " + damage);
+                    total += damage;
                     c.setTotalHitDamage(damage);
                 }
             }
@@ -280,7 +280,6 @@ namespace game.scene.battle2.state
             c = (part, value) =>
             {
                 // 特殊専用
-                Debug.Log("DBG key " + value + " " + player.sprite.IsPausing());
                 if (!player.sprite.IsPausing() && value.ToString().Contains("hit"))
                 {
                     system.playPlayerAttackSe(player, 0, true);
@@ -319,7 +318,7 @@ namespace game.scene.battle2.state
                                 mainDamage -= (addDamage - totalHitDamage);
                             }
 
-                            system.enemyCharacters[i].setHitDamage(mainDamage); Debug.Log("DBG main " + mainDamage + " tot " + totalHitDamage);
+                            system.enemyCharacters[i].setHitDamage(mainDamage);
 
 
 
