@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.Linq;
 using game.common;
 using game.data;
@@ -13,20 +14,14 @@ namespace Game.Tests
 	{
 		private const string kPin = "ui_map_area/pinParent_/PinListMain/pinPrefab_(Clone)/map_point_on";
 
-		// The quest's start as a user goes (map, pin, list, helper, party, start), up to its battle.
-		private static host.Host toBattle(int questId)
+		// The quest's start as a user goes (map, pin, the list's row, helper, party, start), up to its
+		// battle: quest 1 is the third row, quest 5 the second.
+		private static host.Host toBattle(int row)
 		{
-			return toBattle(GameRun.partyUser(), questId);
-		}
-
-		private static host.Host toBattle(host.Host h, int questId)
-		{
+			var h = GameRun.partyUser();
 			Assert.True(GameRun.tap(h, "press onQuestPushed", "ui_map_area"));
 			Assert.True(GameRun.tap(h, "click " + kPin, "ui_quest_list"));
-			game.scene.quest.QuestListItem row = null;
-			Assert.True(GameRun.until(() => (row = UnityEngine.Object.FindObjectsOfType<game.scene.quest.QuestListItem>().FirstOrDefault(i => i.id == questId)) != null));
-			row.transform.FindChild("button_").gameObject.SendMessage("OnClick", SendMessageOptions.DontRequireReceiver);
-			Assert.True(GameRun.reach("ui_quest_friend"));
+			Assert.True(GameRun.tap(h, "click ui_quest_list/scrollViewParent_/itemBase_(Clone)[" + row + "]/button_", "ui_quest_friend"));
 			Assert.True(GameRun.until(() => GameObject.Find("ui_quest_friend/scrollViewParent_/itemBase_(Clone)/button_") != null));
 			h.command("click ui_quest_friend/scrollViewParent_/itemBase_(Clone)/button_");
 			Assert.True(GameRun.reach("ui_quest_party"));
@@ -79,12 +74,14 @@ namespace Game.Tests
 			return best;
 		}
 
-		// A finger through the panels: the host's touch at each panel's centre (BattleMain's
-		// conversion: x + 249, y - 359).
+		// A finger through the panels at the points show gives them, the board placed as the scene
+		// file has it (README: 249 right, 359 down).
 		internal static string touch(host.Host h, System.Collections.Generic.IEnumerable<game.scene.battle2.Panel> panels)
 		{
-			return h.command("touch " + string.Join(" ", panels.Select(p => (p.center.x + 249f).ToString(System.Globalization.CultureInfo.InvariantCulture) + " "
-				+ (p.center.y - 359f).ToString(System.Globalization.CultureInfo.InvariantCulture))));
+			var at = System.Text.RegularExpressions.Regex.Matches(h.command("show"), @"(?m)/(icon\d+) \[sprite .* at (\S+) (\S+)\]$")
+				.ToDictionary(m => m.Groups[1].Value, m => (float.Parse(m.Groups[2].Value, CultureInfo.InvariantCulture) + 249f).ToString(CultureInfo.InvariantCulture) + " "
+					+ (float.Parse(m.Groups[3].Value, CultureInfo.InvariantCulture) - 359f).ToString(CultureInfo.InvariantCulture));
+			return h.command("touch " + string.Join(" ", panels.Select(p => p.parameter.obj.name).Where(at.ContainsKey).Select(n => at[n])));
 		}
 
 		private static server.UserData user()
@@ -107,7 +104,7 @@ namespace Game.Tests
 		[Fact]
 		public void WonBattleClearsTheQuestAndTheDollsKeepTheirExperience()
 		{
-			var h = toBattle(1);
+			var h = toBattle(3);
 			var battle = game.scene.battle2.Battle.instance();
 			var u = user();
 			var deck = u.decks[u.selectedDeck].Where(id => id != 0).ToArray();
@@ -144,7 +141,7 @@ namespace Game.Tests
 		[Fact]
 		public void PauseRetireLeavesTheQuestForTheMainMenu()
 		{
-			var h = toBattle(1);
+			var h = toBattle(3);
 			var battle = game.scene.battle2.Battle.instance();
 			Assert.True(GameRun.until(() => stateOf(battle) == "BattleMain"));
 			Assert.NotNull(ISingleton<QuestBattleCache>.instance().datas);
@@ -169,7 +166,7 @@ namespace Game.Tests
 		[Fact]
 		public void LostBattleOffersTheShopThenRetires()
 		{
-			var h = toBattle(5);
+			var h = toBattle(2);
 			var battle = game.scene.battle2.Battle.instance();
 			var u = user();
 			Assert.True(u.crystal + u.freeCrystal < 5);
@@ -191,7 +188,7 @@ namespace Game.Tests
 		// A battle cut off, and the game started again: the resume offer.
 		private static host.Host cutOff()
 		{
-			var h = toBattle(1);
+			var h = toBattle(3);
 			var battle = game.scene.battle2.Battle.instance();
 			Assert.True(GameRun.until(() => stateOf(battle) == "BattleMain"));
 			h = GameRun.boot(true);

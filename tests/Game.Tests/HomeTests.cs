@@ -17,9 +17,10 @@ namespace Game.Tests
 			return h.command("show").Split('\n').Contains(line);
 		}
 
-		private static int count(host.Host h, string start)
+		// The lines of a list's rows (each row with its place, show's path) that show that field.
+		private static int count(host.Host h, string row, string field = "")
 		{
-			return h.command("show").Split('\n').Count(o => o.StartsWith(start));
+			return h.command("show").Split('\n').Count(o => o.StartsWith(row) && o.Contains(field));
 		}
 
 		// A press once the scene takes it (not while it fades in or a dialog covers it).
@@ -122,7 +123,7 @@ namespace Game.Tests
 			var presents = user().presents.Count;
 			go(h, "onMessageButtonPushed", "ui_message");
 			Assert.True(GameRun.until(() => shows(h, "ui_message/messageNumParent_: " + presents)));
-			Assert.True(GameRun.until(() => count(h, "ui_message/scrollViewParent_/messageItemPrefab_(Clone)/titleParent_: ") == presents));
+			Assert.True(GameRun.until(() => count(h, "ui_message/scrollViewParent_/messageItemPrefab_(Clone)", "/titleParent_: ") == presents));
 
 			// The first row: the welcome crystals.
 			Assert.Equal(8, user().presents[0].type);
@@ -196,10 +197,10 @@ namespace Game.Tests
 
 			go(h, "onItemButtonPressed", "ui_item_a");
 			// A row for each owned item, with its count.
-			var row = "ui_item_a/scrollView_/scrollItem_(Clone)/";
-			Assert.True(GameRun.until(() => count(h, row + "itemName_: ") == u.items.Count(o => o.Value > 0)));
-			Assert.True(shows(h, row + "itemName_: BP回復薬(大)"));
-			Assert.True(shows(h, row + "itemNum_/label_: " + u.items[server.MasterData.kItemAP]));
+			var row = "ui_item_a/scrollView_/scrollItem_(Clone)";
+			Assert.True(GameRun.until(() => count(h, row, "/itemName_: ") == u.items.Count(o => o.Value > 0)));
+			Assert.True(shows(h, row + "[2]/itemName_: BP回復薬(大)"));
+			Assert.True(shows(h, row + "[2]/itemNum_/label_: " + u.items[server.MasterData.kItemBPLarge]));
 			go(h, "onBackButtonPressed", "ui_menu_top");
 		}
 
@@ -240,16 +241,12 @@ namespace Game.Tests
 			}
 		}
 
-		// The mission banner of ui_main, tapped while it is the centred one (the banners turn).
-		private static void openMissions()
+		// The mission banner of ui_main, the first after the two copies that take no tap, tapped
+		// while it is the centred one (the banners turn).
+		private static void openMissions(host.Host h)
 		{
-			Assert.True(GameRun.until(() => {
-				var banner = UnityEngine.Object.FindObjectsOfType<BannerIconParam>().FirstOrDefault(o => o.nextScene_ == 3);
-				if (banner != null) {
-					banner.gameObject.SendMessage("OnClick", SendMessageOptions.DontRequireReceiver);
-				}
-				return GameRun.until(() => SceneLoader.names().Contains("ui_mission"), 0.2);
-			}));
+			Assert.True(GameRun.until(() => h.command("click ui_main/bannerParent_/bannerPrefab_(Clone)[3]") == string.Empty
+				&& GameRun.until(() => SceneLoader.names().Contains("ui_mission"), 0.2)));
 		}
 
 		// J11: ui_mission shows the first set's nine panels from the mission master data; the
@@ -260,7 +257,7 @@ namespace Game.Tests
 		{
 			var h = GameRun.partyUser();
 			Assert.True(GameRun.until(() => ready(h)));
-			openMissions();
+			openMissions(h);
 			var missions = ((System.Collections.Generic.Dictionary<string, object>[])server.MasterData.missions["define_mission"])
 				.Where(o => (int)o["missionsetid"] == 1).ToArray();
 			Assert.True(GameRun.until(() => shows(h, "ui_mission/panelTextParentList_/8: " + missions[8]["text"])));
@@ -286,7 +283,7 @@ namespace Game.Tests
 			Assert.Contains(user().presents, o => o.title == "ミッション達成" && o.message == "招待コードを入力する");
 			h.command("click dialog_one_button/okButton_");
 			Assert.True(GameRun.until(() => ready(h) && !SceneLoader.names().Contains("dialog_one_button")));
-			openMissions();
+			openMissions(h);
 			Assert.True(GameRun.until(() => GameObject.Find("ui_mission/panelStampParentList_/2") != null));
 			Assert.Null(GameObject.Find("ui_mission/panelStampParentList_/0"));
 			Assert.False(GameObject.Find("ui_mission/panelButtonParentList_/2").GetComponent<UIButton>().enabled);
@@ -318,7 +315,7 @@ namespace Game.Tests
 			Assert.True(GameRun.press(h, "onMenuPushed", () => SceneLoader.names().Contains("ui_menu_top")));
 			go(h, "onMyPagePushed", "ui_main");
 			Assert.True(GameRun.until(() => ready(h)));
-			openMissions();
+			openMissions(h);
 			Assert.True(GameRun.until(() => shows(h, "ui_mission/panelTextParentList_/0: クエストを20回クリアする")));
 			// A banner for each set reached.
 			Assert.True(GameRun.until(() => GameObject.Find("ui_mission/bannerParent_").transform.childCount == 2));

@@ -24,23 +24,31 @@ namespace Game.Tests
 			return GameRun.server.state.users.Values.Last();
 		}
 
-		// Map, pin, quest list, helper, party pages: the start of a chosen quest.
-		private static host.Host toParty(int questId)
+		// Map, pin, the quest list's row as show names it, helper, party pages: the start of a
+		// chosen quest (quest 1 is the third row, quest 6 the first).
+		private static host.Host toParty(int row)
 		{
 			var h = GameRun.partyUser();
 			Assert.True(GameRun.tap(h, "press onQuestPushed", "ui_map_area"));
 			Assert.True(GameRun.until(() => h.command("show").Contains("ui_map_area/areaNameParent_: 始まりの森")));
 			Assert.True(GameRun.tap(h, "click " + kPin, "ui_quest_list"));
-			pick(h, questId);
+			Assert.True(GameRun.tap(h, "click ui_quest_list/scrollViewParent_/itemBase_(Clone)[" + row + "]/button_", "ui_quest_friend"));
+			helper(h);
 			return h;
 		}
 
-		// A quest list's row, a helper, the party pages (J13, J14, J15 alike).
+		// A quest list's row (J14, J15).
 		private static void pick(host.Host h, int questId)
 		{
 			game.scene.quest.QuestListItem row = null;
 			Assert.True(GameRun.until(() => (row = UnityEngine.Object.FindObjectsOfType<game.scene.quest.QuestListItem>().FirstOrDefault(i => i.id == questId)) != null));
 			click(row.transform.FindChild("button_").gameObject);
+			helper(h);
+		}
+
+		// A helper, the party pages (J13, J14, J15 alike).
+		private static void helper(host.Host h)
+		{
 			Assert.True(GameRun.reach("ui_quest_friend"));
 			Assert.True(GameRun.until(() => GameObject.Find("ui_quest_friend/scrollViewParent_/itemBase_(Clone)/button_") != null));
 			h.command("click ui_quest_friend/scrollViewParent_/itemBase_(Clone)/button_");
@@ -59,7 +67,7 @@ namespace Game.Tests
 		[Fact]
 		public void StoryQuestStartsFromTheMapAndLoadsItsBattle()
 		{
-			var h = toParty(1);
+			var h = toParty(3);
 			Assert.Contains("ui_quest_party/useAPNumber_/label_: 1", h.command("show"));
 			// Each page's total holds the helper's HP; the party's own page adds the party's.
 			var totals = h.command("show").Split('\n').Where(l => l.Contains("/totalHp_/label_: ")).Select(l => int.Parse(l.Substring(l.LastIndexOf(' ') + 1))).ToArray();
@@ -85,7 +93,7 @@ namespace Game.Tests
 		[Fact]
 		public void QuestOverMaxAPOpensTheAPDialog()
 		{
-			var h = toParty(6);
+			var h = toParty(1);
 			h.command("press onStartButtonPressed");
 			Assert.True(GameRun.reach("dialog_one_button"));
 			Assert.True(GameRun.until(() => h.command("show").Contains("dialog_one_button/textArea_: " + game.common.language.Language.text(10))));

@@ -230,9 +230,9 @@ namespace Game.Tests
 
 			press(h, "onRecoverBPItemButtonPushed");
 			Assert.True(GameRun.reach("ui_shop_bpcharge"));
-			Assert.True(GameRun.until(() => shows(h, "ui_shop_bpcharge/scrollView_/scrollItem_(Clone)/product_: BP回復薬(小)")));
+			Assert.True(GameRun.until(() => shows(h, "ui_shop_bpcharge/scrollView_/scrollItem_(Clone)[1]/product_: BP回復薬(小)")));
 			var small = game.data.PlayerParam.instance().GetItemAmount(1);
-			h.command("click ui_shop_bpcharge/scrollView_/scrollItem_(Clone)/button_");
+			h.command("click ui_shop_bpcharge/scrollView_/scrollItem_(Clone)[1]/button_");
 			Assert.True(GameRun.reach("ui_shop_dollframecharge"));
 			press(h, "onOKButtonPressed");
 			answer(h, "dialog_one_button", "BP回復薬(小)を購入しました");
@@ -262,7 +262,8 @@ namespace Game.Tests
 			int year, month;
 			Assert.True(SaveData.instance().getBirthday(out year, out month));
 			Assert.Equal(year, user().birthYear);
-			const string row = "ui_shop_shinshoseki/scrollParent_/inventoryItemBase_(Clone)";
+			// The second pack, as show names its row.
+			const string row = "ui_shop_shinshoseki/scrollParent_/inventoryItemBase_(Clone)[2]";
 			Assert.True(GameRun.until(() => shows(h, row + "/title_: 神晶石50個") && shows(h, row + "/omake_: (50個＋おまけ5個)")));
 
 			string error = null;

@@ -154,16 +154,11 @@ namespace Game.Tests
 			said();
 			Assert.True(press(h, "onMikoListButtonPressed"));
 			Assert.True(GameRun.reach("mikoListScene"));
-			Assert.True(GameRun.until(() => h.command("show").Contains("miko_name_txt: ツバキ")));
-			Assert.Contains("mikoListScene/scrollViewParent_/mikoWakuPrefab_(Clone)/ui_txt_underline_left/ui_miko_heart_l/shinai_lv_num: 1", h.command("show"));
+			const string row = "mikoListScene/scrollViewParent_/mikoWakuPrefab_(Clone)[2]";
+			Assert.True(GameRun.until(() => h.command("show").Contains(row + "/ui_txt_underline_left/miko_name_txt: ツバキ")));
+			Assert.Contains(row + "/ui_txt_underline_left/ui_miko_heart_l/shinai_lv_num: 1", h.command("show"));
 			// A tap while the list fades in is dropped.
-			Assert.True(GameRun.until(() => {
-				var waku = UnityEngine.Object.FindObjectsOfType<IconParam>().FirstOrDefault(o => o.id_ == 2 && o.gameObject.activeInHierarchy && o.transform.parent.parent.parent.name == "mikoListScene");
-				if (waku != null) {
-					waku.gameObject.SendMessage("OnClick");
-				}
-				return GameRun.reach("mikoDetailScene2", 0.5);
-			}, 10));
+			Assert.True(GameRun.tap(h, "click " + row + "/leader_w", "mikoDetailScene2"));
 			Assert.True(GameRun.until(() => h.command("show").Contains("mikoNameParent_: ツバキ")));
 			Assert.True(press(h, "onPartnerButtonPressed"));
 			Assert.True(GameRun.reach("dialog_one_button_s"));

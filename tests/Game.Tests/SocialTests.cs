@@ -233,7 +233,7 @@ namespace Game.Tests
 
 		private static int rows(host.Host h, string row)
 		{
-			return h.command("show").Split('\n').Count(o => o.StartsWith(row + "/nameParent_: "));
+			return h.command("show").Split('\n').Count(o => o.StartsWith(row) && o.Contains("/nameParent_: "));
 		}
 
 		// J51: the suggested players are the server's neighbours minus friends; a request takes

@@ -149,15 +149,12 @@ namespace Game.Tests
 			h.load("ui_tuto_miko_list");
 			Assert.True(GameRun.reach("dialog_one_button"));
 			GameRun.until(() => h.command("click dialog_one_button/okButton_") == string.Empty, 10);
-			var grid = GameObject.Find("ui_tuto_miko_list/scrollViewParent_");
-			Assert.True(GameRun.until(() => grid.transform.childCount == 12, 20));
+			const string row = "ui_tuto_miko_list/scrollViewParent_/mikoWakuPrefab_(Clone)";
+			Assert.True(GameRun.until(() => show(h).Contains(row + "[12]/leader_w [button]"), 20));
 			Assert.Equal(12, serverUser().amity.Count);
 
-			var third = grid.transform.GetChild(2).Find("leader_w").gameObject;
-			Assert.True(GameRun.until(() => {
-				third.SendMessage("OnClick");
-				return GameRun.reach("ui_tuto_miko_detail_win", 0.5);
-			}, 10));
+			// The third partner, as show names her row.
+			Assert.True(GameRun.tap(h, "click " + row + "[3]/leader_w", "ui_tuto_miko_detail_win"));
 			Assert.Contains("ui_tuto_miko_detail_win/mikoNameParent_: ユズリハ", show(h));
 			press(h, "onOkButtonPressed");
 
@@ -195,7 +192,7 @@ namespace Game.Tests
 				Assert.True(GameRun.until(() => show(h).Contains("（名も無き冒険者 第1章 第1話 3）"), 10));
 
 				press(h, "onBackLogButtonPressed");
-				Assert.Contains("backlog/ScrollView/logMessagePrefab_(Clone)/txt: （第1章 第1話 1）", show(h));
+				Assert.Contains("backlog/ScrollView/logMessagePrefab_(Clone)[1]/txt: （第1章 第1話 1）", show(h));
 				press(h, "onBackLogCloseButtonPressed");
 				Assert.DoesNotContain("backlog", show(h));
 

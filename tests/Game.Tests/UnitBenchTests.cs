@@ -27,7 +27,7 @@ namespace Game.Tests
 		public void UnitCheckShowsTheChosenUnitWeaponAndEnemyInTheirMotions()
 		{
 			var h = GameRun.partyUser();
-			h.load("unitCheck");
+			h.command("load unitCheck");
 			Assert.True(GameRun.reach("unitCheck"));
 			var scene = game.common.SceneBase<game.scene.battle2.UnitCheck>.instance();
 			Assert.True(GameRun.until(() => scene.debugParam.uis.activeSelf));
@@ -69,9 +69,8 @@ namespace Game.Tests
 			// The quest last started gives the editor its background (Quest.begin's row).
 			Assert.True(GameRun.tap(h, "press onQuestPushed", "ui_map_area"));
 			Assert.True(GameRun.tap(h, "click " + kPin, "ui_quest_list"));
-			game.scene.quest.QuestListItem row = null;
-			Assert.True(GameRun.until(() => (row = UnityEngine.Object.FindObjectsOfType<game.scene.quest.QuestListItem>().FirstOrDefault(i => i.id == 1)) != null));
-			row.transform.FindChild("button_").gameObject.SendMessage("OnClick", SendMessageOptions.DontRequireReceiver);
+			// Quest 1, the third row.
+			Assert.True(GameRun.tap(h, "click ui_quest_list/scrollViewParent_/itemBase_(Clone)[3]/button_", "ui_quest_friend"));
 			Assert.True(GameRun.until(() => GameObject.Find("ui_quest_friend/scrollViewParent_/itemBase_(Clone)/button_") != null));
 			h.command("click ui_quest_friend/scrollViewParent_/itemBase_(Clone)/button_");
 			Assert.True(GameRun.until(() => h.command("show").Contains("ui_quest_party/partyNameParent_: パーティー No.1")));
