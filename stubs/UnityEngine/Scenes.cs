@@ -320,9 +320,10 @@ namespace UnityEngine
 		}
 
 		// Slots of a scene file's lists: kListCount (kMaxSlots in a holder of values), or as many as the class's own loops count up
-		// to (the largest constant N of an "i < N" in its methods, the cases of a switch, or a
-		// constant index N - 1 of a field, at most kMaxSlots): the scene holds as many rows as
-		// the code walks through or picks from.
+		// to (the largest constant N of an "i < N" in its methods, the cases of a switch, a
+		// constant index N - 1 of a field, or the largest constant N - 1 of a method whose answer
+		// indexes a field, at most kMaxSlots): the scene holds as many rows as the code walks
+		// through or picks from.
 		private static int slots( Type type )
 		{
 			int found;
@@ -354,6 +355,16 @@ namespace UnityEngine
 					if( e >= found && e < kMaxSlots && after < il.Length && ( il[after] == 0x6F || il[after] == 0x9A ) ) {
 						found = e + 1;
 					}
+					// a field indexed with what a method of the game answers (i = rw.TypeToIndex( t );
+					// list_[i]): call, stloc N, and somewhere ldfld, ldloc N, get_Item or ldelem.ref
+					int loc = ( il[i] == 0x28 || il[i] == 0x6F ) && i + 5 < il.Length && il[i + 5] >= 0x0A && il[i + 5] <= 0x0D ? il[i + 5] - 0x04 : -1;
+					for( int j = 0; loc > 0 && j + 6 < il.Length; ++j ) {
+						if( il[j] == 0x7B && il[j + 5] == loc && ( il[j + 6] == 0x6F || il[j + 6] == 0x9A ) ) {
+							int most = largest( m, BitConverter.ToInt32( il, i + 1 ) );
+							found = most >= found && most < kMaxSlots ? most + 1 : found;
+							break;
+						}
+					}
 					// a field kept at most N to index with (if( x_ > N ) x_ = N): ldfld, ldc.i4 N, cgt
 					// or ble, then ldc.i4 N, stfld within a few bytes
 					if( n >= found && n < kMaxSlots && i >= 5 && il[i - 5] == 0x7B && next + 1 < il.Length && ( ( il[next] == 0xFE && il[next + 1] == 0x02 ) || il[next] == 0x31 || il[next] == 0x3E ) ) {
@@ -382,12 +393,6 @@ namespace UnityEngine
 			if( !scanned_.Add( type.Assembly ) ) {
 				return passed_;
 			}
-			if( operands_.Count == 0 ) {
-				foreach( var f in typeof( OpCodes ).GetFields( BindingFlags.Public | BindingFlags.Static ) ) {
-					var op = (OpCode)f.GetValue( null );
-					operands_[op.Value] = op.OperandType;
-				}
-			}
 			const BindingFlags flags = BindingFlags.Instance | BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly;
 			Type[] types;
 			try {
@@ -399,9 +404,8 @@ namespace UnityEngine
 				foreach( var m in t == null ? new MethodInfo[0] : t.GetMethods( flags ) ) {
 					var il = m.GetMethodBody() == null ? null : m.GetMethodBody().GetILAsByteArray();
 					int pending = -1, prev = -1;
-					OperandType ot;
-					for( int i = 0; il != null && i < il.Length && operands_.TryGetValue( il[i] == 0xFE && i + 1 < il.Length ? unchecked( (short)( 0xFE00 | il[i + 1] ) ) : il[i], out ot ); ) {
-						int code = il[i] == 0xFE ? 0xFE00 | il[i + 1] : il[i], at = i + ( il[i] == 0xFE ? 2 : 1 );
+					foreach( var ins in instructions( il ) ) {
+						int code = ins[0], at = ins[1];
 						int n = code >= 0x16 && code <= 0x1E ? code - 0x16 : code == 0x1F ? il[at] : -1;
 						// ldc.i4 N right after the instance (ldarg, ldloc, ldfld); the call it goes to
 						if( n >= 0 ) {
@@ -422,13 +426,48 @@ namespace UnityEngine
 							pending = -1;
 						}
 						prev = code;
-						i = at + ( ot == OperandType.InlineNone ? 0 : ot == OperandType.ShortInlineBrTarget || ot == OperandType.ShortInlineI || ot == OperandType.ShortInlineVar ? 1
-							: ot == OperandType.InlineVar ? 2 : ot == OperandType.InlineI8 || ot == OperandType.InlineR ? 8
-							: ot == OperandType.InlineSwitch ? 4 + 4 * BitConverter.ToInt32( il, at ) : 4 );
 					}
 				}
 			}
 			return passed_;
+		}
+
+		// The instructions of a method's code: each one's opcode and the place of its operand.
+		private static IEnumerable<int[]> instructions( byte[] il )
+		{
+			if( operands_.Count == 0 ) {
+				foreach( var f in typeof( OpCodes ).GetFields( BindingFlags.Public | BindingFlags.Static ) ) {
+					var op = (OpCode)f.GetValue( null );
+					operands_[op.Value] = op.OperandType;
+				}
+			}
+			OperandType ot;
+			for( int i = 0; il != null && i < il.Length && operands_.TryGetValue( il[i] == 0xFE && i + 1 < il.Length ? unchecked( (short)( 0xFE00 | il[i + 1] ) ) : il[i], out ot ); ) {
+				int code = il[i] == 0xFE ? 0xFE00 | il[i + 1] : il[i], at = i + ( il[i] == 0xFE ? 2 : 1 );
+				yield return new[] { code, at };
+				i = at + ( ot == OperandType.InlineNone ? 0 : ot == OperandType.ShortInlineBrTarget || ot == OperandType.ShortInlineI || ot == OperandType.ShortInlineVar ? 1
+					: ot == OperandType.InlineVar ? 2 : ot == OperandType.InlineI8 || ot == OperandType.InlineR ? 8
+					: ot == OperandType.InlineSwitch ? 4 + 4 * BitConverter.ToInt32( il, at ) : 4 );
+			}
+		}
+
+		// The largest constant in the code of the method a call names, when it is the game's own and
+		// answers a number (an index it maps to: RecommendWeaponSetter.TypeToIndex), or -1.
+		private static int largest( MethodBase caller, int token )
+		{
+			MethodInfo callee = null;
+			try {
+				callee = caller.Module.ResolveMethod( token ) as MethodInfo;
+			} catch( Exception ) {
+			}
+			int most = -1;
+			var body = callee == null || callee.Module != caller.Module || callee.ReturnType != typeof( int ) ? null : callee.GetMethodBody();
+			var il = body == null ? null : body.GetILAsByteArray();
+			foreach( var ins in instructions( il ) ) {
+				int code = ins[0];
+				most = Math.Max( most, code >= 0x16 && code <= 0x1E ? code - 0x16 : code == 0x1F ? (sbyte)il[ins[1]] : -1 );
+			}
+			return most;
 		}
 
 		// A method indexing a list or array field with its first parameter: ldfld, ldarg.1, get_Item or ldelem.ref.

@@ -177,7 +177,7 @@ namespace Game.Tests
 		}
 
 		// J25: the party's recommended equipment by attack puts each free weapon on the doll of
-		// its category, and the dolls' attack rises.
+		// its category, and the dolls' attack rises; remove all takes them off again.
 		[Fact]
 		public void RecommendedEquipmentPutsTheBestFreeWeaponsOnTheParty()
 		{
@@ -197,6 +197,12 @@ namespace Game.Tests
 			Assert.True(GameRun.until(() => !SceneLoader.names().Contains("ui_doll_recoequip_win")));
 			Assert.Equal(sword, doll(d1).weapon.id);
 			Assert.True(doll(d1).attack > attack);
+			Assert.True(press(h, "onRecommendedEquipButtonPressed"));
+			Assert.True(GameRun.reach("ui_doll_recoequip_win"));
+			Assert.True(press(h, "onAllTakeOffButtonPressed"));
+			Assert.True(GameRun.reach("dialog_two_button"));
+			h.command("press onOKPressed");
+			Assert.True(GameRun.until(() => user.unit(d1).weapon1 == 0 && user.unit(d3).weapon1 == 0));
 		}
 
 		// J27: a weapon of another category can't be picked for the main slot (no request); the
