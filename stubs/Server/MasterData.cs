@@ -52,11 +52,12 @@ namespace server
 		public static readonly Dictionary<string, Dictionary<string, object>[]> tables = new Dictionary<string, Dictionary<string, object>[]> {
 			{ "Units", units() },
 			{ "Weapons", helperWeapons(new[] {
-				// Default weapons, one a category: a doll's weapon type names one of these.
+				// Default weapons, one a category (and the staff a second hit one): a doll's weapon
+				// type names one of these.
 				weapon(1, "木の剣", 1, 1, 0, 0),
 				weapon(2, "木の槌", 1, 2, 0, 0),
 				weapon(3, "木の槍", 1, 3, 0, 0),
-				weapon(4, "木の杖", 1, 4, 0, 0),
+				weapon(4, "木の杖", 1, 2, 0, 0),
 				weapon(111, "鉄の剣", 2, 1, 112, 500),
 				weapon(112, "鋼の剣", 3, 1, 0, 0),
 				// Its quality up costs more than a new user's coins.
@@ -297,9 +298,9 @@ namespace server
 				shrine(2, "ツバキ", 2, 2),
 				shrine(3, "ユズリハ", 3, 3),
 				// The tutorial offers twelve partners (UiTutoMikoListScene); 4 to 12 own dolls 184 to 192.
-				shrine(4, "巫女4", 184, 1), shrine(5, "巫女5", 185, 2), shrine(6, "巫女6", 186, 3),
-				shrine(7, "巫女7", 187, 4), shrine(8, "巫女8", 188, 1), shrine(9, "巫女9", 189, 2),
-				shrine(10, "巫女10", 190, 3), shrine(11, "巫女11", 191, 4), shrine(12, "巫女12", 192, 1),
+				shrine(4, "巫女4", 184, 2), shrine(5, "巫女5", 185, 3), shrine(6, "巫女6", 186, 1),
+				shrine(7, "巫女7", 187, 2), shrine(8, "巫女8", 188, 3), shrine(9, "巫女9", 189, 1),
+				shrine(10, "巫女10", 190, 2), shrine(11, "巫女11", 191, 3), shrine(12, "巫女12", 192, 1),
 			},
 			"define_shrinetouch", touches(12),
 			"define_presentitem", new[] {
@@ -535,20 +536,20 @@ namespace server
 				unit(1, "アマネ", 1, 1, 1, 1, 5, new[] { 2 }, 1000),
 				unit(2, "カエデ", 2, 2, 2, 2, 0, new int[0], 0),
 				unit(3, "シオン", 2, 3, 3, 3, 0, new int[0], 0),
-				unit(4, "ミコト", 3, 4, 4, 4, 0, new int[0], 0),
+				unit(4, "ミコト", 3, 4, 2, 2, 0, new int[0], 0),
 				unit(5, "アマネ・改", 2, 1, 1, 1, 0, new int[0], 0),
 				unit(6, "ヒカリ", 4, 5, 1, 1, 0, new int[0], 0),
 				unit(53, "ツムギ", 3, 3, 3, 3, 0, new int[0], 0),
 				// The unit viewer's first unit (UnitCheck, UnitEdit).
 				unit(73, "ユイ", 3, 2, 2, 2, 0, new int[0], 0),
-				unit(128, "サヤ", 4, 4, 4, 4, 0, new int[0], 0),
+				unit(128, "サヤ", 4, 4, 1, 1, 0, new int[0], 0),
 				unit(131, "イブキ", 4, 2, 2, 2, 0, new int[0], 0),
 				unit(134, "ナギ", 4, 3, 3, 3, 0, new int[0], 0),
 				unit(143, "ホタル", 4, 6, 1, 1, 0, new int[0], 0),
 				unit(180, "アカリ", 5, 1, 1, 1, 0, new int[0], 0),
 			};
 			for (var id = 181; id <= 192; ++id) {
-				var category = id % 4 + 1;
+				var category = id % 3 + 1;
 				list.Add(unit(id, "ドール" + id, 3, id % 6 + 1, category, category, 0, new int[0], 0));
 			}
 			// A reinforcement doll (強化用ドール): worth a rare-1 doll's whole level table as material.
@@ -573,7 +574,8 @@ namespace server
 		}
 
 		// The weapons of the game's own helpers (UiQuestFriendWindow2, when no neighbour can help):
-		// type * 1000 + 1 to 3, 5 to 7 or 9 to 11 by the player's level.
+		// type * 1000 + 1 to 3, 5 to 7 or 9 to 11 by the player's level. Types 1 to 3 are their
+		// category; the others take one in turn.
 		private static Dictionary<string, object>[] helperWeapons(Dictionary<string, object>[] list)
 		{
 			var all = new List<Dictionary<string, object>>(list);
@@ -581,7 +583,7 @@ namespace server
 				foreach (var n in new[] { 1, 2, 3, 5, 6, 7, 9, 10, 11 }) {
 					var id = type * 1000 + n;
 					if (!all.Exists(o => (int)o["id"] == id)) {
-						all.Add(weapon(id, "助っ人の武器" + n, n / 4 + 2, type, 0, 0));
+						all.Add(weapon(id, "助っ人の武器" + n, n / 4 + 2, (type - 1) % 3 + 1, 0, 0));
 					}
 				}
 			}

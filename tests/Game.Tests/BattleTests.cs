@@ -19,7 +19,8 @@ namespace Game.Tests
 			return toBattle(GameRun.partyUser(), questId);
 		}
 
-		private static host.Host toBattle(host.Host h, int questId)
+		// leader: the helper whose leading doll is of that kind (else the first of the list).
+		private static host.Host toBattle(host.Host h, int questId, int leader = 0)
 		{
 			Assert.True(GameRun.tap(h, "press onQuestPushed", "ui_map_area"));
 			Assert.True(GameRun.tap(h, "click " + kPin, "ui_quest_list"));
@@ -28,7 +29,13 @@ namespace Game.Tests
 			row.transform.FindChild("button_").gameObject.SendMessage("OnClick", SendMessageOptions.DontRequireReceiver);
 			Assert.True(GameRun.reach("ui_quest_friend"));
 			Assert.True(GameRun.until(() => GameObject.Find("ui_quest_friend/scrollViewParent_/itemBase_(Clone)/button_") != null));
-			h.command("click ui_quest_friend/scrollViewParent_/itemBase_(Clone)/button_");
+			if (leader == 0) {
+				h.command("click ui_quest_friend/scrollViewParent_/itemBase_(Clone)/button_");
+			} else {
+				game.scene.quest.FriendListItem item = null;
+				Assert.True(GameRun.until(() => (item = UnityEngine.Object.FindObjectsOfType<game.scene.quest.FriendListItem>().FirstOrDefault(o => o.friend.party[0].data.id_ == leader)) != null));
+				item.transform.FindChild("button_").gameObject.SendMessage("OnClick", SendMessageOptions.DontRequireReceiver);
+			}
 			Assert.True(GameRun.reach("ui_quest_party"));
 			Assert.True(GameRun.until(() => h.command("show").Contains("ui_quest_party/partyNameParent_: パーティー No.1")));
 			h.command("press onStartButtonPressed");
@@ -104,10 +111,15 @@ namespace Game.Tests
 			}, seconds);
 		}
 
+		// With the other players just used as helpers (QuestUserCache), the game's own helpers: the hit doll 187's.
 		[Fact]
 		public void WonBattleClearsTheQuestAndTheDollsKeepTheirExperience()
 		{
-			var h = toBattle(1);
+			var h = GameRun.partyUser();
+			foreach (var o in GameRun.server.state.users.Keys) {
+				ISingleton<QuestUserCache>.instance().addUser(o, game.net.ServerTime.current + 3600000L);
+			}
+			toBattle(h, 1, 187);
 			var battle = game.scene.battle2.Battle.instance();
 			var u = user();
 			var deck = u.decks[u.selectedDeck].Where(id => id != 0).ToArray();

@@ -182,7 +182,7 @@ namespace Game.Tests
 		public void RecommendedEquipmentPutsTheBestFreeWeaponsOnTheParty()
 		{
 			var h = coach();
-			addWeapons(h, 111, 121);
+			addWeapons(h, 111, 121, 4);
 			long sword = weaponOf(111), spear = weaponOf(121), d1 = unitOf(1), d3 = unitOf(3);
 			var attack = doll(d1).attack;
 			Assert.True(press(h, "onEditDollPressed"));
