@@ -91,8 +91,10 @@ namespace server
 				// Quest 5's boss: strong enough to beat a new party (J19 lose and continue).
 				with(character(48, "森の魔王", 5, 6, 1, 1, 1, 99999, 9999), "aitype", 2, "speed", 100, "maxspeed", 100),
 			} },
+			// 1: a doll's attack on an enemy (target 2, parameter 46: ActiveSkillResult's direct attack).
 			// 2: an enemy's attack on the party (target 6, EnemyAttack).
-			{ "ActiveSkills", new[] { skill(1, "たいあたり", "敵一体に攻撃する。"), with(skill(2, "なぎ払い", "味方全体を攻撃する。"), "targetunittype", new[] { 6, 0 }),
+			{ "ActiveSkills", new[] { with(skill(1, "たいあたり", "敵一体に攻撃する。"), "targetunittype", new[] { 2, 0 }, "targetparameter", new[] { 46, 0 }),
+				with(skill(2, "なぎ払い", "味方全体を攻撃する。"), "targetunittype", new[] { 6, 0 }),
 				// Attack up (target 4, parameter 2) of the slash element (1) by half.
 				with(skill(3, "斬撃強化", "斬属性の攻撃力を上げる。"), "targetunittype", new[] { 4, 0 }, "targetparameter", new[] { 2, 0 },
 					"targetelementtype", new[] { 1, 0 }, "addvalue", new[] { 150, 0 }) } },

@@ -125,9 +125,13 @@ namespace Game.Tests
 			var deck = u.decks[u.selectedDeck].Where(id => id != 0).ToArray();
 			var exp = deck.Select(id => u.unit(id).exp).ToArray();
 			var money = u.money;
-			// The game's own speed button.
+			// The game's own speed button; the skill of the doll in front, and the battle goes on.
 			Assert.True(GameRun.until(() => stateOf(battle) == "BattleMain"));
 			h.command("press isSpeedupPressed");
+			h.command("press onNoticeIconPressed");
+			Assert.True(GameRun.until(() => stateOf(battle) == "SlillSelect"));
+			h.command("press onSkillUsePressed battle2main/inspector_/activeSkillBtns_/0");
+			Assert.True(GameRun.until(() => stateOf(battle) == "BattleMain"), stateOf(battle));
 			// Wave 1, then the boss, down by the panels; Quest.clear on the result.
 			Assert.True(fight(h, battle, () => u.clearedNonce != null));
 			Assert.True(u.money > money);
