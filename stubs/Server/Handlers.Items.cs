@@ -405,7 +405,7 @@ namespace server
 			var weapon = ownWeapon(argLong(a, "id"));
 			var master = MasterData.weaponRow(weapon.wid);
 			var target = (int)master["evolutionunitid"];
-			if (target == 0) {
+			if (target == -1) {
 				throw new Refusal(400, "リクエストが正しくありません。");
 			}
 			spendMoney(u, (int)master["evolutioncost"], 402);

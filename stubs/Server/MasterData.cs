@@ -53,28 +53,28 @@ namespace server
 			{ "Units", units() },
 			{ "Weapons", helperWeapons(new[] {
 				// Default weapons, one a category (and the staff a second hit one): a doll's weapon
-				// type names one of these.
-				weapon(1, "木の剣", 1, 1, 0, 0),
-				weapon(2, "木の槌", 1, 2, 0, 0),
-				weapon(3, "木の槍", 1, 3, 0, 0),
-				weapon(4, "木の杖", 1, 2, 0, 0),
+				// type names one of these. Evolution -1: no next rarity (UiWeaponUpgradWindow).
+				weapon(1, "木の剣", 1, 1, -1, 0),
+				weapon(2, "木の槌", 1, 2, -1, 0),
+				weapon(3, "木の槍", 1, 3, -1, 0),
+				weapon(4, "木の杖", 1, 2, -1, 0),
 				weapon(111, "鉄の剣", 2, 1, 112, 500),
-				weapon(112, "鋼の剣", 3, 1, 0, 0),
+				weapon(112, "鋼の剣", 3, 1, -1, 0),
 				// Its quality up costs more than a new user's coins.
 				weapon(121, "鉄の槍", 2, 3, 122, 5000),
-				weapon(122, "鋼の槍", 3, 3, 0, 0),
+				weapon(122, "鋼の槍", 3, 3, -1, 0),
 				// The tutorial's guest party (UiLoadScene) carries these.
-				weapon(3010, "古の槍", 3, 3, 0, 0),
+				weapon(3010, "古の槍", 3, 3, -1, 0),
 				// A weapon's category is 1 to 3 (slash, hit, pierce: the battle's scales hold three).
 				// In the tutorial's fixed turn order each step's front line holds the category of
 				// its guided panels (TutorialPanelDefine).
-				weapon(4012, "聖なる剣", 4, 1, 0, 0),
-				weapon(6016, "天の剣", 5, 1, 0, 0),
-				weapon(8011, "雷の槍", 4, 3, 0, 0),
-				weapon(10012, "風の槍", 4, 3, 0, 0),
-				weapon(11009, "星の槌", 4, 2, 0, 0),
+				weapon(4012, "聖なる剣", 4, 1, -1, 0),
+				weapon(6016, "天の剣", 5, 1, -1, 0),
+				weapon(8011, "雷の槍", 4, 3, -1, 0),
+				weapon(10012, "風の槍", 4, 3, -1, 0),
+				weapon(11009, "星の槌", 4, 2, -1, 0),
 				// The weapon AdventureScene gives each doll of a scenario.
-				weapon(11001, "旅の剣", 1, 1, 0, 0),
+				weapon(11001, "旅の剣", 1, 1, -1, 0),
 			}) },
 			{ "Enemies", new[] {
 				// 1, 2, 151 and 45: the tutorial battle (BattleStart); 45 also the main menu's.
@@ -585,7 +585,7 @@ namespace server
 				foreach (var n in new[] { 1, 2, 3, 5, 6, 7, 9, 10, 11 }) {
 					var id = type * 1000 + n;
 					if (!all.Exists(o => (int)o["id"] == id)) {
-						all.Add(weapon(id, "助っ人の武器" + n, n / 4 + 2, (type - 1) % 3 + 1, 0, 0));
+						all.Add(weapon(id, "助っ人の武器" + n, n / 4 + 2, (type - 1) % 3 + 1, -1, 0));
 					}
 				}
 			}

@@ -332,14 +332,18 @@ namespace Game.Tests
 		}
 
 		// J35: the window shows both weapons and the cost; Yes turns the weapon into the next
-		// rarity, shown in the detail window. With too few coins Yes takes no tap.
+		// rarity, shown in the detail window. With too few coins Yes takes no tap; a weapon with
+		// no next rarity has its button off.
 		[Fact]
 		public void QualityUpGivesTheNextRarityAndNeedsTheCoins()
 		{
 			var h = coach();
-			var ids = addWeapons(h, 111, 121);
+			var ids = addWeapons(h, 111, 121, 2);
 			var money = user.money;
 			weaponList(h);
+			open(() => icon(ids[2])?.gameObject, "ui_weapon_upgrad_win");
+			Assert.False(GameObject.Find("ui_weapon_upgrad_win/qualityUpButtonParent_").GetComponent<BoxCollider>().enabled);
+			Assert.True(press(h, "onBackButtonPressed", () => !SceneLoader.names().Contains("ui_weapon_upgrad_win")));
 			open(() => icon(ids[1])?.gameObject, "ui_weapon_upgrad_win");
 			Assert.True(press(h, "onQualityUpButtonPressed"));
 			Assert.True(GameRun.reach("ui_weapon_qualityup_win"));
