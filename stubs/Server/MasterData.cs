@@ -353,7 +353,7 @@ namespace server
 		};
 
 		public static readonly Dictionary<string, object>[] shop = {
-			shopRow(kShopContinue, "コンティニュー", 5),
+			shopRow(kShopContinue, "コンティニュー", 10),
 			shopRow(kShopDollBox, "ドール枠拡大", 10),
 			shopRow(kShopWeaponBox, "武器枠拡大", 10),
 			shopRow(kShopFriendBox, "フレンド枠拡大", 10),

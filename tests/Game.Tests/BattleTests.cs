@@ -181,14 +181,15 @@ namespace Game.Tests
 		}
 
 		// J19: quest 5's boss beats the party; a continue with too few crystals offers the shop,
-		// and retire sends Quest.retire and ends on the map.
+		// with ten it takes the ten the window shows and the battle goes on; retire sends
+		// Quest.retire and ends on the map.
 		[Fact]
 		public void LostBattleOffersTheShopThenRetires()
 		{
 			var h = toBattle(5);
 			var battle = game.scene.battle2.Battle.instance();
 			var u = user();
-			Assert.True(u.crystal + u.freeCrystal < 5);
+			Assert.True(u.crystal + u.freeCrystal < 10);
 			Assert.True(GameRun.until(() => stateOf(battle) == "BattleMain"));
 			h.command("press isSpeedupPressed");
 			Assert.True(fight(h, battle, () => stateOf(battle) == "PlayerDie", 60));
@@ -197,6 +198,11 @@ namespace Game.Tests
 			Assert.True(GameRun.reach("dialog_two_button"));
 			h.command("press onNGPressed");
 			Assert.True(GameRun.until(() => !SceneLoader.names().Contains("dialog_two_button")));
+			u.crystal = ISingleton<SaveData>.instance().crystal = 10 - u.freeCrystal;
+			h.command("press onContinueOkPressed");
+			Assert.True(GameRun.until(() => stateOf(battle) == "BattleMain"));
+			Assert.Equal(0, u.crystal + u.freeCrystal);
+			Assert.True(fight(h, battle, () => stateOf(battle) == "PlayerDie", 60));
 			h.command("press onContinueCancelPressed");
 			Assert.True(GameRun.until(() => stateOf(battle) == "QuestLoseEnd"));
 			Assert.True(GameRun.until(() => u.questNonce == null));
