@@ -530,7 +530,8 @@ namespace server
 
 		/// <summary>
 		/// The dolls: a few to own, the tutorial's guest party (53, 128, 131, 134, 143, 180,
-		/// UiLoadScene) and the dolls the download screen shows (181 to 192, UiDownloading).
+		/// UiLoadScene), the dolls the download screen shows and the game's own helpers lead (181
+		/// to 192, UiDownloading, UiQuestFriendWindow2) and the rest of the debug range.
 		/// </summary>
 		private static Dictionary<string, object>[] units()
 		{
@@ -550,14 +551,18 @@ namespace server
 				unit(143, "ホタル", 4, 6, 1, 1, 0, new int[0], 0),
 				unit(180, "アカリ", 5, 1, 1, 1, 0, new int[0], 0),
 			};
-			for (var id = 181; id <= 192; ++id) {
-				var category = id % 3 + 1;
-				list.Add(unit(id, "ドール" + id, 3, id % 6 + 1, category, category, 0, new int[0], 0));
-			}
 			// A reinforcement doll (強化用ドール): worth a rare-1 doll's whole level table as material.
 			var fodder = unit(200, "強化用ドール", 1, 6, 1, 1, 0, new int[0], 0);
 			fodder["mixedexp"] = fodder["maxmixedexp"] = (int)unitLevels(1)[unitLevels(1).Length - 1];
 			list.Add(fodder);
+			// Plain dolls for the other ids the debug screen's random dolls draw (1 to 251,
+			// ConnectDebugScene), 181 to 192 among them.
+			for (var id = 1; id <= 251; ++id) {
+				var category = id % 3 + 1;
+				if (!list.Exists(o => (int)o["id"] == id)) {
+					list.Add(unit(id, "ドール" + id, 3, id % 6 + 1, category, category, 0, new int[0], 0));
+				}
+			}
 			// The tutorial's skill step (TutorialTalk 20) uses a guest's slash attack up.
 			foreach (var guest in list.FindAll(o => Array.IndexOf(new[] { 53, 128, 131, 134, 143, 180 }, o["id"]) >= 0)) {
 				guest["activeskillid"] = 3;
@@ -575,14 +580,15 @@ namespace server
 			return d;
 		}
 
-		// The weapons of the game's own helpers (UiQuestFriendWindow2, when no neighbour can help):
-		// type * 1000 + 1 to 3, 5 to 7 or 9 to 11 by the player's level. Types 1 to 3 are their
-		// category; the others take one in turn.
+		// The weapons the debug screen's random weapons draw (type 1 to 12 * 1000 + 1 to 11,
+		// ConnectDebugScene), the game's own helpers' among them (UiQuestFriendWindow2, when no
+		// neighbour can help: a doll's type * 1000 + 1 to 3, 5 to 7 or 9 to 11 by the player's
+		// level). Types 1 to 3 are their category; the others take one in turn.
 		private static Dictionary<string, object>[] helperWeapons(Dictionary<string, object>[] list)
 		{
 			var all = new List<Dictionary<string, object>>(list);
-			for (var type = 1; type <= 4; ++type) {
-				foreach (var n in new[] { 1, 2, 3, 5, 6, 7, 9, 10, 11 }) {
+			for (var type = 1; type <= 12; ++type) {
+				for (var n = 1; n <= 11; ++n) {
 					var id = type * 1000 + n;
 					if (!all.Exists(o => (int)o["id"] == id)) {
 						all.Add(weapon(id, "助っ人の武器" + n, n / 4 + 2, (type - 1) % 3 + 1, -1, 0));

@@ -116,6 +116,16 @@ namespace Game.Tests
 			Assert.True(press(h, "onCreateSummonBeastIDButtonPressed"));
 			Assert.True(GameRun.until(() => player.GetSummons().Count == beasts + 1));
 
+			// Random dolls and weapons, of kinds drawn from the screen's whole ranges.
+			dolls = player.GetDolls().Count;
+			h.command("type connectDebug/addRandomDollNumParent_ 10");
+			Assert.True(press(h, "onCreateDollRandomButtonPressed"));
+			Assert.True(GameRun.until(() => player.GetDolls().Count > dolls && player.GetDolls().Count == user.units.Count));
+			weapons = player.GetWeapons().Count;
+			h.command("type connectDebug/addRandomWeaponNumParent_ 10");
+			Assert.True(press(h, "onCreateWeaponRandomButtonPressed"));
+			Assert.True(GameRun.until(() => player.GetWeapons().Count == weapons + 10));
+
 			var miko = user.amity.Keys.First();
 			var amity = user.amity[miko];
 			h.command("type connectDebug/mikoIDParent_ " + miko);
