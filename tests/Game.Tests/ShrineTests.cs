@@ -300,7 +300,7 @@ namespace Game.Tests
 			Assert.True(GameRun.until(() => h.command("show").Contains("scenario_title: サブシナリオ【サクヤ】")));
 			pick(h, 1, "外伝 第一話");
 			pick(h, 1, "エピソード２");
-			play(h, 0, "（外伝 1）");
+			play(h, 1, "（外伝 B 1）");
 			Assert.True(GameRun.until(() => h.command("show").Contains("scenario_title: プロローグ")));
 		}
 	}

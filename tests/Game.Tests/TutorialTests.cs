@@ -209,7 +209,8 @@ namespace Game.Tests
 		}
 
 		// J59: the debug screen steps main/side, chapter, story and part (wrapping), plays the
-		// chosen side story, which a skip ends at once, and comes back.
+		// chosen side story, which a skip ends at once, and comes back; the part Tuto1 plays the
+		// prologue.
 		[Fact]
 		public void DebugPlayerStepsAndPlaysTheChosenScenario()
 		{
@@ -233,6 +234,17 @@ namespace Game.Tests
 			press(h, "onSkipButtonPressed");
 			Assert.True(GameRun.until(() => SceneLoader.names().Contains("adventureDebug"), 10));
 			Assert.DoesNotContain("（外伝 2）", show(h));
+
+			// Back on main part A: four back is Tuto1.
+			for (int i = 0; i < 4; ++i) {
+				press(h, "onPartSubButtonPressed");
+			}
+			Assert.Contains("adventureDebug/partLabelObj_: Tuto1", show(h));
+			press(h, "onGoScriptButtonPressed");
+			Assert.True(GameRun.reach("adventure"));
+			Assert.True(tapUntil(h, "（プロローグ 1）"));
+			press(h, "onSkipButtonPressed");
+			Assert.True(GameRun.until(() => SceneLoader.names().Contains("adventureDebug"), 10));
 		}
 	}
 }
