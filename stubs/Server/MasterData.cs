@@ -52,28 +52,29 @@ namespace server
 		public static readonly Dictionary<string, Dictionary<string, object>[]> tables = new Dictionary<string, Dictionary<string, object>[]> {
 			{ "Units", units() },
 			{ "Weapons", helperWeapons(new[] {
-				// Default weapons, one a category: a doll's weapon type names one of these.
-				weapon(1, "木の剣", 1, 1, 0, 0),
-				weapon(2, "木の槌", 1, 2, 0, 0),
-				weapon(3, "木の槍", 1, 3, 0, 0),
-				weapon(4, "木の杖", 1, 4, 0, 0),
+				// Default weapons, one a category (and the staff a second hit one): a doll's weapon
+				// type names one of these. Evolution -1: no next rarity (UiWeaponUpgradWindow).
+				weapon(1, "木の剣", 1, 1, -1, 0),
+				weapon(2, "木の槌", 1, 2, -1, 0),
+				weapon(3, "木の槍", 1, 3, -1, 0),
+				weapon(4, "木の杖", 1, 2, -1, 0),
 				weapon(111, "鉄の剣", 2, 1, 112, 500),
-				weapon(112, "鋼の剣", 3, 1, 0, 0),
+				weapon(112, "鋼の剣", 3, 1, -1, 0),
 				// Its quality up costs more than a new user's coins.
 				weapon(121, "鉄の槍", 2, 3, 122, 5000),
-				weapon(122, "鋼の槍", 3, 3, 0, 0),
+				weapon(122, "鋼の槍", 3, 3, -1, 0),
 				// The tutorial's guest party (UiLoadScene) carries these.
-				weapon(3010, "古の槍", 3, 3, 0, 0),
+				weapon(3010, "古の槍", 3, 3, -1, 0),
 				// A weapon's category is 1 to 3 (slash, hit, pierce: the battle's scales hold three).
 				// In the tutorial's fixed turn order each step's front line holds the category of
 				// its guided panels (TutorialPanelDefine).
-				weapon(4012, "聖なる剣", 4, 1, 0, 0),
-				weapon(6016, "天の剣", 5, 1, 0, 0),
-				weapon(8011, "雷の槍", 4, 3, 0, 0),
-				weapon(10012, "風の槍", 4, 3, 0, 0),
-				weapon(11009, "星の槌", 4, 2, 0, 0),
+				weapon(4012, "聖なる剣", 4, 1, -1, 0),
+				weapon(6016, "天の剣", 5, 1, -1, 0),
+				weapon(8011, "雷の槍", 4, 3, -1, 0),
+				weapon(10012, "風の槍", 4, 3, -1, 0),
+				weapon(11009, "星の槌", 4, 2, -1, 0),
 				// The weapon AdventureScene gives each doll of a scenario.
-				weapon(11001, "旅の剣", 1, 1, 0, 0),
+				weapon(11001, "旅の剣", 1, 1, -1, 0),
 			}) },
 			{ "Enemies", new[] {
 				// 1, 2, 151 and 45: the tutorial battle (BattleStart); 45 also the main menu's.
@@ -90,8 +91,10 @@ namespace server
 				// Quest 5's boss: strong enough to beat a new party (J19 lose and continue).
 				with(character(48, "森の魔王", 5, 6, 1, 1, 1, 99999, 9999), "aitype", 2, "speed", 100, "maxspeed", 100),
 			} },
+			// 1: a doll's attack on an enemy (target 2, parameter 46: ActiveSkillResult's direct attack).
 			// 2: an enemy's attack on the party (target 6, EnemyAttack).
-			{ "ActiveSkills", new[] { skill(1, "たいあたり", "敵一体に攻撃する。"), with(skill(2, "なぎ払い", "味方全体を攻撃する。"), "targetunittype", new[] { 6, 0 }),
+			{ "ActiveSkills", new[] { with(skill(1, "たいあたり", "敵一体に攻撃する。"), "targetunittype", new[] { 2, 0 }, "targetparameter", new[] { 46, 0 }),
+				with(skill(2, "なぎ払い", "味方全体を攻撃する。"), "targetunittype", new[] { 6, 0 }),
 				// Attack up (target 4, parameter 2) of the slash element (1) by half.
 				with(skill(3, "斬撃強化", "斬属性の攻撃力を上げる。"), "targetunittype", new[] { 4, 0 }, "targetparameter", new[] { 2, 0 },
 					"targetelementtype", new[] { 1, 0 }, "addvalue", new[] { 150, 0 }) } },
@@ -297,9 +300,9 @@ namespace server
 				shrine(2, "ツバキ", 2, 2),
 				shrine(3, "ユズリハ", 3, 3),
 				// The tutorial offers twelve partners (UiTutoMikoListScene); 4 to 12 own dolls 184 to 192.
-				shrine(4, "巫女4", 184, 1), shrine(5, "巫女5", 185, 2), shrine(6, "巫女6", 186, 3),
-				shrine(7, "巫女7", 187, 4), shrine(8, "巫女8", 188, 1), shrine(9, "巫女9", 189, 2),
-				shrine(10, "巫女10", 190, 3), shrine(11, "巫女11", 191, 4), shrine(12, "巫女12", 192, 1),
+				shrine(4, "巫女4", 184, 2), shrine(5, "巫女5", 185, 3), shrine(6, "巫女6", 186, 1),
+				shrine(7, "巫女7", 187, 2), shrine(8, "巫女8", 188, 3), shrine(9, "巫女9", 189, 1),
+				shrine(10, "巫女10", 190, 2), shrine(11, "巫女11", 191, 3), shrine(12, "巫女12", 192, 1),
 			},
 			"define_shrinetouch", touches(12),
 			"define_presentitem", new[] {
@@ -350,7 +353,7 @@ namespace server
 		};
 
 		public static readonly Dictionary<string, object>[] shop = {
-			shopRow(kShopContinue, "コンティニュー", 5),
+			shopRow(kShopContinue, "コンティニュー", 10),
 			shopRow(kShopDollBox, "ドール枠拡大", 10),
 			shopRow(kShopWeaponBox, "武器枠拡大", 10),
 			shopRow(kShopFriendBox, "フレンド枠拡大", 10),
@@ -527,7 +530,8 @@ namespace server
 
 		/// <summary>
 		/// The dolls: a few to own, the tutorial's guest party (53, 128, 131, 134, 143, 180,
-		/// UiLoadScene) and the dolls the download screen shows (181 to 192, UiDownloading).
+		/// UiLoadScene), the dolls the download screen shows and the game's own helpers lead (181
+		/// to 192, UiDownloading, UiQuestFriendWindow2) and the rest of the debug range.
 		/// </summary>
 		private static Dictionary<string, object>[] units()
 		{
@@ -535,26 +539,30 @@ namespace server
 				unit(1, "アマネ", 1, 1, 1, 1, 5, new[] { 2 }, 1000),
 				unit(2, "カエデ", 2, 2, 2, 2, 0, new int[0], 0),
 				unit(3, "シオン", 2, 3, 3, 3, 0, new int[0], 0),
-				unit(4, "ミコト", 3, 4, 4, 4, 0, new int[0], 0),
+				unit(4, "ミコト", 3, 4, 2, 2, 0, new int[0], 0),
 				unit(5, "アマネ・改", 2, 1, 1, 1, 0, new int[0], 0),
 				unit(6, "ヒカリ", 4, 5, 1, 1, 0, new int[0], 0),
 				unit(53, "ツムギ", 3, 3, 3, 3, 0, new int[0], 0),
 				// The unit viewer's first unit (UnitCheck, UnitEdit).
 				unit(73, "ユイ", 3, 2, 2, 2, 0, new int[0], 0),
-				unit(128, "サヤ", 4, 4, 4, 4, 0, new int[0], 0),
+				unit(128, "サヤ", 4, 4, 1, 1, 0, new int[0], 0),
 				unit(131, "イブキ", 4, 2, 2, 2, 0, new int[0], 0),
 				unit(134, "ナギ", 4, 3, 3, 3, 0, new int[0], 0),
 				unit(143, "ホタル", 4, 6, 1, 1, 0, new int[0], 0),
 				unit(180, "アカリ", 5, 1, 1, 1, 0, new int[0], 0),
 			};
-			for (var id = 181; id <= 192; ++id) {
-				var category = id % 4 + 1;
-				list.Add(unit(id, "ドール" + id, 3, id % 6 + 1, category, category, 0, new int[0], 0));
-			}
 			// A reinforcement doll (強化用ドール): worth a rare-1 doll's whole level table as material.
 			var fodder = unit(200, "強化用ドール", 1, 6, 1, 1, 0, new int[0], 0);
 			fodder["mixedexp"] = fodder["maxmixedexp"] = (int)unitLevels(1)[unitLevels(1).Length - 1];
 			list.Add(fodder);
+			// Plain dolls for the other ids the debug screen's random dolls draw (1 to 251,
+			// ConnectDebugScene), 181 to 192 among them.
+			for (var id = 1; id <= 251; ++id) {
+				var category = id % 3 + 1;
+				if (!list.Exists(o => (int)o["id"] == id)) {
+					list.Add(unit(id, "ドール" + id, 3, id % 6 + 1, category, category, 0, new int[0], 0));
+				}
+			}
 			// The tutorial's skill step (TutorialTalk 20) uses a guest's slash attack up.
 			foreach (var guest in list.FindAll(o => Array.IndexOf(new[] { 53, 128, 131, 134, 143, 180 }, o["id"]) >= 0)) {
 				guest["activeskillid"] = 3;
@@ -572,16 +580,18 @@ namespace server
 			return d;
 		}
 
-		// The weapons of the game's own helpers (UiQuestFriendWindow2, when no neighbour can help):
-		// type * 1000 + 1 to 3, 5 to 7 or 9 to 11 by the player's level.
+		// The weapons the debug screen's random weapons draw (type 1 to 12 * 1000 + 1 to 11,
+		// ConnectDebugScene), the game's own helpers' among them (UiQuestFriendWindow2, when no
+		// neighbour can help: a doll's type * 1000 + 1 to 3, 5 to 7 or 9 to 11 by the player's
+		// level). Types 1 to 3 are their category; the others take one in turn.
 		private static Dictionary<string, object>[] helperWeapons(Dictionary<string, object>[] list)
 		{
 			var all = new List<Dictionary<string, object>>(list);
-			for (var type = 1; type <= 4; ++type) {
-				foreach (var n in new[] { 1, 2, 3, 5, 6, 7, 9, 10, 11 }) {
+			for (var type = 1; type <= 12; ++type) {
+				for (var n = 1; n <= 11; ++n) {
 					var id = type * 1000 + n;
 					if (!all.Exists(o => (int)o["id"] == id)) {
-						all.Add(weapon(id, "助っ人の武器" + n, n / 4 + 2, type, 0, 0));
+						all.Add(weapon(id, "助っ人の武器" + n, n / 4 + 2, (type - 1) % 3 + 1, -1, 0));
 					}
 				}
 			}

@@ -15,16 +15,18 @@ namespace Game.Tests
 		private const string kPin = "ui_map_area/pinParent_/PinListMain/pinPrefab_(Clone)/map_point_on";
 
 		// The quest's start as a user goes (map, pin, the list's row, helper, party, start), up to its
-		// battle: quest 1 is the third row, quest 5 the second.
-		private static host.Host toBattle(int row)
+		// battle: quest 1 is the third row, quest 5 the second. With a helper row, the other players
+		// count as just used (QuestUserCache), so the list holds the game's own helpers: doll 181 + row - 1.
+		private static host.Host toBattle(int row, int helper = 0)
 		{
 			var h = GameRun.partyUser();
+			foreach (var o in helper == 0 ? new string[0] : GameRun.server.state.users.Keys.ToArray()) {
+				ISingleton<QuestUserCache>.instance().addUser(o, game.net.ServerTime.current + 3600000L);
+			}
 			Assert.True(GameRun.tap(h, "press onQuestPushed", "ui_map_area"));
 			Assert.True(GameRun.tap(h, "click " + kPin, "ui_quest_list"));
 			Assert.True(GameRun.tap(h, "click ui_quest_list/scrollViewParent_/itemBase_(Clone)[" + row + "]/button_", "ui_quest_friend"));
-			Assert.True(GameRun.until(() => GameObject.Find("ui_quest_friend/scrollViewParent_/itemBase_(Clone)/button_") != null));
-			h.command("click ui_quest_friend/scrollViewParent_/itemBase_(Clone)/button_");
-			Assert.True(GameRun.reach("ui_quest_party"));
+			Assert.True(GameRun.tap(h, "click ui_quest_friend/scrollViewParent_/itemBase_(Clone)" + (helper == 0 ? "" : "[" + helper + "]") + "/button_", "ui_quest_party"));
 			Assert.True(GameRun.until(() => h.command("show").Contains("ui_quest_party/partyNameParent_: パーティー No.1")));
 			h.command("press onStartButtonPressed");
 			Assert.True(GameRun.until(() => SceneLoader.names().Contains("adventure") || SceneLoader.names().Contains("battle2main")));
@@ -101,18 +103,23 @@ namespace Game.Tests
 			}, seconds);
 		}
 
+		// The game's own helper with the hit doll 187.
 		[Fact]
 		public void WonBattleClearsTheQuestAndTheDollsKeepTheirExperience()
 		{
-			var h = toBattle(3);
+			var h = toBattle(3, 7);
 			var battle = game.scene.battle2.Battle.instance();
 			var u = user();
 			var deck = u.decks[u.selectedDeck].Where(id => id != 0).ToArray();
 			var exp = deck.Select(id => u.unit(id).exp).ToArray();
 			var money = u.money;
-			// The game's own speed button.
+			// The game's own speed button; the skill of the doll in front, and the battle goes on.
 			Assert.True(GameRun.until(() => stateOf(battle) == "BattleMain"));
 			h.command("press isSpeedupPressed");
+			h.command("press onNoticeIconPressed");
+			Assert.True(GameRun.until(() => stateOf(battle) == "SlillSelect"));
+			h.command("press onSkillUsePressed battle2main/inspector_/activeSkillBtns_/0");
+			Assert.True(GameRun.until(() => stateOf(battle) == "BattleMain"), stateOf(battle));
 			// Wave 1, then the boss, down by the panels; Quest.clear on the result.
 			Assert.True(fight(h, battle, () => u.clearedNonce != null));
 			Assert.True(u.money > money);
@@ -162,14 +169,15 @@ namespace Game.Tests
 		}
 
 		// J19: quest 5's boss beats the party; a continue with too few crystals offers the shop,
-		// and retire sends Quest.retire and ends on the map.
+		// with ten it takes the ten the window shows and the battle goes on; retire sends
+		// Quest.retire and ends on the map.
 		[Fact]
 		public void LostBattleOffersTheShopThenRetires()
 		{
 			var h = toBattle(2);
 			var battle = game.scene.battle2.Battle.instance();
 			var u = user();
-			Assert.True(u.crystal + u.freeCrystal < 5);
+			Assert.True(u.crystal + u.freeCrystal < 10);
 			Assert.True(GameRun.until(() => stateOf(battle) == "BattleMain"));
 			h.command("press isSpeedupPressed");
 			Assert.True(fight(h, battle, () => stateOf(battle) == "PlayerDie", 60));
@@ -178,6 +186,11 @@ namespace Game.Tests
 			Assert.True(GameRun.reach("dialog_two_button"));
 			h.command("press onNGPressed");
 			Assert.True(GameRun.until(() => !SceneLoader.names().Contains("dialog_two_button")));
+			u.crystal = ISingleton<SaveData>.instance().crystal = 10 - u.freeCrystal;
+			h.command("press onContinueOkPressed");
+			Assert.True(GameRun.until(() => stateOf(battle) == "BattleMain"));
+			Assert.Equal(0, u.crystal + u.freeCrystal);
+			Assert.True(fight(h, battle, () => stateOf(battle) == "PlayerDie", 60));
 			h.command("press onContinueCancelPressed");
 			Assert.True(GameRun.until(() => stateOf(battle) == "QuestLoseEnd"));
 			Assert.True(GameRun.until(() => u.questNonce == null));

@@ -177,12 +177,12 @@ namespace Game.Tests
 		}
 
 		// J25: the party's recommended equipment by attack puts each free weapon on the doll of
-		// its category, and the dolls' attack rises.
+		// its category, and the dolls' attack rises; remove all takes them off again.
 		[Fact]
 		public void RecommendedEquipmentPutsTheBestFreeWeaponsOnTheParty()
 		{
 			var h = coach();
-			addWeapons(h, 111, 121);
+			addWeapons(h, 111, 121, 4);
 			long sword = weaponOf(111), spear = weaponOf(121), d1 = unitOf(1), d3 = unitOf(3);
 			var attack = doll(d1).attack;
 			Assert.True(press(h, "onEditDollPressed"));
@@ -197,6 +197,12 @@ namespace Game.Tests
 			Assert.True(GameRun.until(() => !SceneLoader.names().Contains("ui_doll_recoequip_win")));
 			Assert.Equal(sword, doll(d1).weapon.id);
 			Assert.True(doll(d1).attack > attack);
+			Assert.True(press(h, "onRecommendedEquipButtonPressed"));
+			Assert.True(GameRun.reach("ui_doll_recoequip_win"));
+			Assert.True(press(h, "onAllTakeOffButtonPressed"));
+			Assert.True(GameRun.reach("dialog_two_button"));
+			h.command("press onOKPressed");
+			Assert.True(GameRun.until(() => user.unit(d1).weapon1 == 0 && user.unit(d3).weapon1 == 0));
 		}
 
 		// J27: a weapon of another category can't be picked for the main slot (no request); the
