@@ -30,6 +30,12 @@ namespace Game.Tests
 			var h = GameRun.partyUser();
 			Assert.True(GameRun.tap(h, "press onQuestPushed", "ui_map_area"));
 			Assert.True(GameRun.until(() => h.command("show").Contains("ui_map_area/areaNameParent_: 始まりの森")));
+			// J12: the boss map's [Story] button brings back the story world's map and its pins.
+			game.scene.raid.RaidCheck.isRaidCheck = true;
+			Assert.True(GameRun.tap(h, "press onRaidBossButtonPressed", "ui_raid_check"));
+			Assert.True(GameRun.until(() => h.command("show").Contains("ui_map_area/worldNameParent_: レイド")));
+			Assert.True(GameRun.press(h, "onScenarioButtonPressed", () => !h.command("show").Contains("ui_map_area/worldNameParent_: レイド")));
+			Assert.True(GameRun.until(() => h.command("show").Contains("ui_map_area/areaNameParent_: 始まりの森")));
 			Assert.True(GameRun.tap(h, "click " + kPin, "ui_quest_list"));
 			pick(h, questId);
 			return h;

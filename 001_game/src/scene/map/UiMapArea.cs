@@ -85,8 +85,8 @@ namespace game.scene.map
         {
             areaTextAreaParent_.SetActive(false);
             areaStatus_ = AreaStatus.kScenario;
-            // This fills selectWorldID_ and selectAreaID_ from quest progress first, so a parcel
-            // worldID of 0 replaces only the world and not the area.
+            // This fills selectWorldID_ and selectAreaID_ from quest progress first; a parcel
+            // worldID of 0 keeps both.
             newestWorldID();
             raidList_ = new List<RaidBoss>();
             eventList_ = new List<long>();
@@ -110,6 +110,7 @@ namespace game.scene.map
                         int worldID;
                         Parcel worldIDP = parcels.get("worldID");
                         worldID = worldIDP.obtain(0);
+                        if (worldID == 0) worldID = selectWorldID_;
                         raidList_ = parcels.get("raidList").obtain(
                             (List<RaidBoss>)null);
 
