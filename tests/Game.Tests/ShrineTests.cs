@@ -128,6 +128,7 @@ namespace Game.Tests
 			Assert.Equal(100, user.amity[1]);
 			Assert.Equal(0, user.presentItems[1]);
 			Assert.Equal(20, user.materials[1]);
+			Assert.Equal(20, game.data.PlayerParam.instance().GetMaterialAmount(1));
 			Assert.True(press(h, "onBackButtonPressed"));
 			Assert.True(GameRun.until(() => !SceneLoader.names().Contains("ui_miko_getitem_win")));
 

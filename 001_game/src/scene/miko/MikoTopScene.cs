@@ -954,9 +954,9 @@ namespace game.scene.miko {
 					int itemId = itemIds[i];
 					int type = types[i];
 					int amount = amounts[i];
-					// A true result here leads to granting the item. When it is false, nothing is
+					// The item is granted when it does not go past the cap. Otherwise nothing is
 					// granted and a placeholder amount is still shown, so the dialog can open.
-					bool enable = PlayerParam.instance().getIsItemAmountOver(itemId, type, 1);
+					bool enable = !PlayerParam.instance().getIsItemAmountOver(itemId, type, 1);
 					if (enable) {
 						// プレゼントBOXがいっぱいなのでマネーで受け取る
 						if (type == 2) {
