@@ -70,7 +70,7 @@ namespace Game.Tests
 		}
 
 		// The welcome crystals out of the mailbox, through ui_message.
-		static void receiveCrystals(host.Host h)
+		internal static void receiveCrystals(host.Host h)
 		{
 			Assert.True(press(h, "onMessageButtonPushed"));
 			Assert.True(GameRun.reach("ui_message"));

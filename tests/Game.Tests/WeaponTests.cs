@@ -13,9 +13,9 @@ namespace Game.Tests
 		/// The Coach hub for a user with a party, its first-visit hint closed. ui_main is left
 		/// through its footer once it starts; until then the hub is started by name.
 		/// </summary>
-		static host.Host coach()
+		static host.Host coach(host.Host h = null)
 		{
-			var h = GameRun.partyUser();
+			h = h ?? GameRun.partyUser();
 			// A static of the game that an earlier run in this process may have left set (a new
 			// game process starts with no detail window open).
 			game.scene.studio.UiWeaponDetailWindow.isOpen = false;
@@ -214,11 +214,14 @@ namespace Game.Tests
 		}
 
 		// J32: a cancelled bench is free again; a finished one gives its weapon, shown in the
-		// detail window and then in the weapon list.
+		// detail window and then in the weapon list; a rush and a bought bench (crystals) lead
+		// back to the list.
 		[Fact]
 		public void FinishedBenchGivesTheWeaponAndCancelFreesTheBench()
 		{
-			var h = coach();
+			var h = GameRun.partyUser();
+			ShrineTests.receiveCrystals(h);
+			coach(h);
 			Assert.True(press(h, "onCreateWeaponPressed"));
 			closeHint(h, "ui_weapon_work_list");
 			Assert.True(GameRun.until(() => all("startButton_").Length == 2));
@@ -256,6 +259,32 @@ namespace Game.Tests
 			weaponList(h);
 			Assert.True(GameRun.until(() => grid("ui_studio_weapon_list").SequenceEqual(new[] { weapon.id })));
 			Assert.Equal("1", text("ui_studio_weapon_list/weaponHaveNumParent_"));
+
+			// the rush finishes a bench at once: its weapon's details, then back at the list
+			Assert.True(press(h, "onBackButtonPressed"));
+			Assert.True(press(h, "onCreateWeaponPressed"));
+			Assert.True(GameRun.until(() => all("startButton_").Length == 2));
+			craft(h, 0);
+			open(() => all("boostButton_").FirstOrDefault(), "ui_shop_dollframecharge");
+			buy(h);
+			Assert.True(GameRun.reach("ui_weapon_detail_win"));
+			Assert.Equal(2, user.weapons.Count);
+			Assert.True(press(h, "onBackButtonPressed"));
+			Assert.True(GameRun.until(() => !SceneLoader.names().Contains("ui_shop_dollframecharge") && all("startButton_").Length == 2));
+			// a bought bench is the list's third
+			open(() => all("extendButton_").FirstOrDefault(), "ui_shop_dollframecharge");
+			buy(h);
+			Assert.True(GameRun.until(() => !SceneLoader.names().Contains("ui_shop_dollframecharge") && all("startButton_").Length == 3));
+			Assert.Equal("3", text("ui_weapon_work_list/workMax_"));
+			Assert.Equal(15, user.freeCrystal);
+		}
+
+		// The crystal purchase's window: OK, then OK on its result.
+		static void buy(host.Host h)
+		{
+			Assert.True(press(h, "onOKButtonPressed"));
+			Assert.True(GameRun.reach("dialog_one_button"));
+			h.command("click dialog_one_button/okButton_");
 		}
 
 		// J33: the list shows every weapon, sorts by rarity, saves a favourite on the server and

@@ -170,9 +170,6 @@ namespace game.scene.shop
                 scene.loading.Loading.destroy();
                 isConnecting_ = false;
                 int weaponId = 1;
-                // Kept so the weapon detail back callback can close this scene after the current
-                // scope changes.
-                var father = this;
                 openDialog(dialog.OneButtonDialog.moniker, () =>
                 {
                     var dialog = common.SceneBase<dialog.OneButtonDialog>.instance();
@@ -302,10 +299,8 @@ namespace game.scene.shop
                                 scene.studio.UiWeaponDetailWindow cont = target.GetComponent<scene.studio.UiWeaponDetailWindow>();
                                 cont.setCallbackBack(()=>
                                 {
-                                        // Going back from the weapon details closes this dialog
-                                        // and returns to the workshop list.
-                                        father.removeDestroySceneObject();
-                                        father.destroySceneObject();
+                                        // Going back from the weapon details returns to the
+                                        // workshop list; the scene change closes this dialog.
                                         changeScene(scene.studio.UiWeaponWorkListScene.moniker, true);
                                 });
                             });
@@ -313,8 +308,6 @@ namespace game.scene.shop
                         //作業台追加購入の場合
                         else if (type_==106 || type_==107)
                         {
-                            removeDestroySceneObject();
-                            destroySceneObject();
                             //作業所リストに戻る
                             changeScene(scene.studio.UiWeaponWorkListScene.moniker, true);
                         }
