@@ -27,6 +27,8 @@ namespace UnityEngine
 		// missing. Depth: its level below the scene root or asset it belongs to.
 		internal bool placeholder_;
 		internal int placeholderDepth_;
+		// A placeholder that the code named (transform.Find) rather than a scene file's field.
+		internal bool named_;
 
 		public GameObject() : this( "New Game Object", false )
 		{
@@ -121,7 +123,7 @@ namespace UnityEngine
 		{
 			var c = findComponent( type );
 			if( (object)c == null && placeholder_ && (object)type != null ) {
-				c = SceneLoader.addTo( this, type, true );
+				c = SceneLoader.twin( this, type ) ?? SceneLoader.addTo( this, type, true );
 			}
 			return c;
 		}

@@ -12,7 +12,8 @@
 // vectors, strings) or nothing (other assets and classes). Art (sprites, textures, materials,
 // shaders) gets blank placeholders as Resources.Load answers them. A placeholder also stands in for
 // prefab content: GetComponent / GetComponentInChildren on it add the component when missing,
-// and transform.Find makes the child it names.
+// and transform.Find makes the child it names (asked there for a button, it is the button of the
+// parent's one button field: twin()).
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -503,6 +504,27 @@ namespace UnityEngine
 			go.placeholderDepth_ = depth;
 			go.transform_.setParent( parent.transform_ );
 			return go;
+		}
+
+		/// <summary>What takes taps (a component with OnClick: a button) asked of a child that the
+		/// code names: the one that a field of the parent's scene file holds, when just one does
+		/// (the field points at that child; the placeholder made for it bears the field's name).</summary>
+		internal static Component twin( GameObject go, Type type )
+		{
+			var parent = go.transform_.parent_;
+			const BindingFlags flags = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic;
+			if( !go.named_ || (object)parent == null || type.GetMethod( "OnClick", flags, null, Type.EmptyTypes, null ) == null ) {
+				return null;
+			}
+			Component found = null;
+			foreach( var t in parent.children_ ) {
+				var c = t.gameObject_.named_ ? null : t.gameObject_.findComponent( type );
+				if( (object)c != null && (object)found != null ) {
+					return null;
+				}
+				found = (object)c != null ? c : found;
+			}
+			return found;
 		}
 
 		/// <summary>Adds a component to a placeholder and fills it before it wakes. One the code

@@ -156,6 +156,7 @@ namespace UnityEngine
 						return null;
 					}
 					next = SceneLoader.blank( part, t.gameObject_, t.gameObject_.placeholderDepth_ + 1 ).transform_;
+					next.gameObject_.named_ = true;
 				}
 				t = next;
 			}

@@ -96,14 +96,17 @@ namespace Game.Tests
 			Assert.True(GameRun.until(() => h.command("show").Contains("battle2main/inspector_/roundText_: round1")));
 		}
 
+		// A quest costing more than the most AP is greyed: its row takes no tap.
 		[Fact]
-		public void QuestOverMaxAPOpensTheAPDialog()
+		public void QuestOverMaxAPTakesNoTap()
 		{
-			var h = toParty(1);
-			h.command("press onStartButtonPressed");
-			Assert.True(GameRun.reach("dialog_one_button"));
-			Assert.True(GameRun.until(() => h.command("show").Contains("dialog_one_button/textArea_: " + game.common.language.Language.text(10))));
-			Assert.Equal(0, user().activeQuest);
+			var h = GameRun.partyUser();
+			Assert.True(GameRun.tap(h, "press onQuestPushed", "ui_map_area"));
+			Assert.True(GameRun.tap(h, "click " + kPin, "ui_quest_list"));
+			const string kRow = "ui_quest_list/scrollViewParent_/itemBase_(Clone)[1]/button_";
+			Assert.True(GameRun.until(() => h.command("show").Contains(kRow + " [button off]")));
+			Assert.Contains("does nothing", h.command("click " + kRow));
+			Assert.False(GameRun.reach("ui_quest_friend", 3));
 		}
 
 		// J14: the main menu's Event lists the open event with its end; its quest starts as J13.
