@@ -121,7 +121,7 @@ namespace Game.Tests
 			h.command("press onSkillUsePressed battle2main/inspector_/activeSkillBtns_/0");
 			Assert.True(GameRun.until(() => stateOf(battle) == "BattleMain"), stateOf(battle));
 			// Wave 1, then the boss, down by the panels; Quest.clear on the result.
-			Assert.True(fight(h, battle, () => u.clearedNonce != null));
+			Assert.True(fight(h, battle, () => u.clearedNonce != null, 150), stateOf(battle) + " " + h.command("show").Split((char)10).FirstOrDefault(l => l.Contains("roundText_")));
 			Assert.True(u.money > money);
 			Assert.True(deck.Select(id => u.unit(id).exp).Zip(exp, (a, b) => a > b).All(x => x));
 			// The result: a tap skips its counting, OK (and the rank-up's OK) leads on to the map.
