@@ -323,6 +323,7 @@ namespace host
 			const BindingFlags flags = BindingFlags.Instance | BindingFlags.NonPublic;
 			var convert = typeof( lib.input.TouchGesture ).GetMethod( "convertPoint", flags, null, new[] { typeof( float ), typeof( float ) }, null );
 			Func<Vector2, Vector2> report = v => (Vector2)convert.Invoke( gesture, new object[] { v.x, v.y } );
+			// Its first conversion picks the camera (camera_).
 			report( Vector2.zero );
 			camera = (Camera)typeof( lib.input.TouchGesture ).GetField( "camera_", flags ).GetValue( gesture );
 			return report;

@@ -225,11 +225,7 @@ namespace Game.Tests
 			Assert.Contains("adventureDebug/storyLabelObj_: 第1話", show(h));
 			Assert.Contains("adventureDebug/partLabelObj_: Aパート", show(h));
 
-			press(h, "onGoScriptButtonPressed");
-			Assert.True(GameRun.reach("adventure"));
-			Assert.True(tapUntil(h, "（外伝 1）"));
-			press(h, "onSkipButtonPressed");
-			Assert.True(GameRun.until(() => SceneLoader.names().Contains("adventureDebug"), 10));
+			playThenSkip(h, "（外伝 1）");
 			Assert.DoesNotContain("（外伝 2）", show(h));
 
 			// Back on main part A: four back is Tuto1.
@@ -237,9 +233,15 @@ namespace Game.Tests
 				press(h, "onPartSubButtonPressed");
 			}
 			Assert.Contains("adventureDebug/partLabelObj_: Tuto1", show(h));
+			playThenSkip(h, "（プロローグ 1）");
+		}
+
+		// The chosen part plays from its first line; a skip ends it, back at the debug screen.
+		static void playThenSkip(host.Host h, string first)
+		{
 			press(h, "onGoScriptButtonPressed");
 			Assert.True(GameRun.reach("adventure"));
-			Assert.True(tapUntil(h, "（プロローグ 1）"));
+			Assert.True(tapUntil(h, first));
 			press(h, "onSkipButtonPressed");
 			Assert.True(GameRun.until(() => SceneLoader.names().Contains("adventureDebug"), 10));
 		}
