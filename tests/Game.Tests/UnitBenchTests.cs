@@ -37,6 +37,16 @@ namespace Game.Tests
 			Assert.Equal("b73_w02_wait_ssa", motion(scene.getPlayerCharactersAll[0]));
 			Assert.Equal(1, scene.enemyCharacters[0].character.toEnemy().data.id_);
 
+			// The background: the boss strip and back (the label names the next state), then the
+			// fever's fade to the fever art.
+			Assert.True(GameRun.press(h, "bgChangeBtnPressed"));
+			Assert.Contains("uis_/bg/text: bg:loop", h.command("show"));
+			Assert.True(GameRun.press(h, "bgChangeBtnPressed"));
+			Assert.Contains("uis_/bg/text: bg:boss", h.command("show"));
+			Assert.True(GameRun.press(h, "feverBtnPressed"));
+			Assert.True(GameRun.until(() => !h.command("show").Contains("battle_bg_loop [sprite mainTexture]")));
+			Assert.Contains("battle_bg_loop/fever [sprite feverTexture]", h.command("show"));
+
 			// Another unit and weapon (text that is no number is ignored), on the enemy side
 			// another enemy.
 			const string ui = "unitCheck/debugParam_/uis_/";

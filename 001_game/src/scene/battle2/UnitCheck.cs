@@ -338,6 +338,7 @@ namespace game.scene.battle2
 			// The cost is created with 99 and then set to 80.
 			cost_ = new ParameterValue<int, IntBasicArithmetic>(99);
 			cost_.set(80);
+			setBackground(MasterParam.instance().GetMasterQuestList()[debugParam_.questId].background);
 			reset();
 		}
 
@@ -497,6 +498,7 @@ namespace game.scene.battle2
 					}
 				}
 			}
+			targets.Add(new AsyncLoader.Information(CustomSsAssetDataBase.getPath("fever_txt_ssa"), typeof(SsAnimation), true));
 
 			loadAsync(targets, packs, this.enemyloadEnd);
 		}
