@@ -229,12 +229,19 @@ namespace game {
 				private List<Mapping> mappings_;
 
 
+				/// <summary>
+				/// Start が実行済みである.
+				/// </summary>
+				private bool started_;
+
+
 				//========================================================
 				// monobehaviour:
 				/// <summary>
 				/// Start this instance.
 				/// </summary>
 				private void Start() {
+					started_ = true;
 					foreach(var mapping in mappings_) {
 						// Null entries, and entries without a button, are skipped and keep their
 						// current valid flag.
@@ -261,8 +268,10 @@ namespace game {
 					if(mapping != null) {
 						// Unlike Start, this does not check for a button, and it assumes mappings_
 						// is not null.
-						var callback = new EventDelegate(curry(mapping));
-						mapping.button.onClick.Add(callback);
+						if(started_) {
+							var callback = new EventDelegate(curry(mapping));
+							mapping.button.onClick.Add(callback);
+						}
 						mappings_.Add(mapping);
 					}
 				}
