@@ -41,9 +41,6 @@ public class HoldPressButton : MonoBehaviour
             //引数で指定したイベントを発動
             if(actionHoldPress_ != null) {
                 actionHoldPress_( parent_ );
-                // Clearing pressed after a call means a hold fires the action at most once per
-                // press, not repeatedly.
-                pressed_ = false;
             }
         }
     }
