@@ -847,7 +847,7 @@ namespace game
 											isConnecting_ = false;
 											openConnectErrorDialogReconnect(error, 
 												delegate(){
-													setupConnectMessageGetList();
+													setupConnectMessageGetList(connectDeck);
 												}
 											);
 										}
@@ -1460,7 +1460,9 @@ namespace game
 					
 					// At tilt 0 the background sits 15 to the left. The full tilt range of plus or
 					// minus 1 moves it by 20 either way.
-					background_.localPosition = new Vector3(nowSlope_.x * 20 - 15.0f, 40.0f, 0.0f);
+					if (background_ != null) {
+						background_.localPosition = new Vector3(nowSlope_.x * 20 - 15.0f, 40.0f, 0.0f);
+					}
 					
 					/* 遠近法 */
 					for (int i = 0; i < 5; i++) {
@@ -1884,7 +1886,7 @@ namespace game
 						// the list position into a 0-based banner index. For example, the first
 						// real banner is the third object added, giving Count 3 and id 0. This id
 						// is compared with selectBannerIndex_ when the banner is tapped.
-						param.id_ = bannerObjList_.Count-3;
+						param.id_ = bannerSpriteList_.Count > 1 ? bannerObjList_.Count-3 : 0;
 						param.nextScene_ = bannerDataList_[index].nextSceneId_;
 						
 						UIButton button = bunnerPrefab.GetComponent<UIButton>();

@@ -348,7 +348,7 @@ namespace server
 
 		public static readonly Dictionary<string, object>[] banners = {
 			row("id", 1, "sceneid", 1, "nextsceneid", 3, "texturename", "banner_001", "time", 0, "startdate", 0L, "enddate", 0),
-			// ui_main gives a lone banner no tap (its id comes out -2), so a second one: the notice.
+			// A second banner, the notice (ui_main turns its banners, with copies at both ends).
 			row("id", 2, "sceneid", 1, "nextsceneid", 5, "texturename", "banner_002", "time", 0, "startdate", 0L, "enddate", 0),
 		};
 
