@@ -118,9 +118,8 @@ namespace game
                         isSummon_ = true;
 
                         game.data.SummonBeastData summoBeastdData = game.data.PlayerParam.instance().getSummonBeast(summonId);
-                        // This re-tests summonId, which the enclosing branch already proved
-                        // positive, so a missing summon beast record is not caught here.
-                        if(summonId > 0)
+                        // Skips the master lookup when the summon beast record is missing.
+                        if(summoBeastdData != null)
                         {
                             game.data.SummonData summonData = game.data.MasterParam.instance().GetMasterSummonData()[summoBeastdData.beastId];
                             summmonId_ = summonData.id;
@@ -665,8 +664,15 @@ namespace game
                         else
                         {
                             // Here elerebelValue indexes the motion table, which is sized by
-                            // motionMax. A -1 ("all") value would go out of range.
-                            motionDamageResists_[elerebelValue] *= resistValue;
+                            // motionMax. A -1 ("all") value applies to every motion.
+                            if (elerebelValue < 0)
+                            {
+                                for (int i = 0; i < motionMax; i++) { motionDamageResists_[i] *= resistValue; }
+                            }
+                            else
+                            {
+                                motionDamageResists_[elerebelValue] *= resistValue;
+                            }
                         }
                     }
                     //드롭 보너스

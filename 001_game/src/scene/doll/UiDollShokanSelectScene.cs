@@ -108,7 +108,7 @@ namespace game.scene.doll
 				// When the party already holds a creature, the swap goes through the change
 				// window, and the save starts only from its change callback. An empty slot saves
 				// at once.
-				if( beforePartyData.summonBeast_ > 0 )
+				if( beforePartyData.summonBeast_ > 0 && PlayerParam.instance().getSummonBeast( beforePartyData.summonBeast_ ) != null )
 				{
 					SummonBeastData beforeSummonBeast = PlayerParam.instance().getSummonBeast( beforePartyData.summonBeast_ );
 					Parcels parcels = new Parcels();
