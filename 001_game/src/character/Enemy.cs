@@ -78,8 +78,9 @@ namespace game.character
 				Dictionary<int, game.data.AngerData> dictionary = game.data.MasterParam.instance().GetMasterAngerData();
 				// Rage entries are picked by the angerSet keyed on motionType_. Their order here
 				// is the order isChangeAnger tests them in.
+				game.data.AngerSetData angerSetData = this.angerSet;
 				IEnumerable<game.data.AngerData> angerList = from o in dictionary
-										   where o.Value.angerSetId == angerSet.id
+										   where angerSetData != null && o.Value.angerSetId == angerSetData.id
 										   select o.Value;
 				foreach (game.data.AngerData current in angerList)
 				{
