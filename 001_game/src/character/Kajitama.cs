@@ -575,7 +575,7 @@ namespace game.character
 		{
 			get
 			{						
-				float extend_fire = extendMaxFire - ( ( ( (float)extend_ ) * 1.010101f * 0.01f - 1 ) * ( ( (float)extend_ ) * 1.010101f * 0.01f - 1 ) ) ;
+				float extend_fire = extendMaxFire - ( extendMaxFire * ( ( (float)extend_ ) * 1.010101f * 0.01f - 1 ) * ( ( (float)extend_ ) * 1.010101f * 0.01f - 1 ) ) ;
 				return Mathf.CeilToInt( extend_fire );
 			}
 		}
@@ -607,7 +607,7 @@ namespace game.character
 		{
 			get
 			{				
-				float extend_water = extendMaxWater - ( ( ( (float)extend_ ) * 1.010101f * 0.01f - 1 ) * ( ( (float)extend_ ) * 1.010101f * 0.01f - 1 ) );
+				float extend_water = extendMaxWater - ( extendMaxWater * ( ( (float)extend_ ) * 1.010101f * 0.01f - 1 ) * ( ( (float)extend_ ) * 1.010101f * 0.01f - 1 ) );
 				return Mathf.CeilToInt( extend_water );
 			}
 		}
@@ -638,7 +638,7 @@ namespace game.character
 		{
 			get
 			{				
-				float extend_wind = extendMaxWind - ( ( ( (float)extend_ ) * 1.010101f * 0.01f - 1 ) * ( ( (float)extend_ ) * 1.010101f * 0.01f - 1 ) );
+				float extend_wind = extendMaxWind - ( extendMaxWind * ( ( (float)extend_ ) * 1.010101f * 0.01f - 1 ) * ( ( (float)extend_ ) * 1.010101f * 0.01f - 1 ) );
 				return Mathf.CeilToInt( extend_wind );
 			}
 		}
@@ -670,7 +670,7 @@ namespace game.character
 		{
 			get
 			{				
-				float extend_light = extendMaxLight - ( ( ( (float)extend_ ) * 1.010101f * 0.01f - 1 ) * ( ( (float)extend_ ) * 1.010101f * 0.01f - 1 ) );
+				float extend_light = extendMaxLight - ( extendMaxLight * ( ( (float)extend_ ) * 1.010101f * 0.01f - 1 ) * ( ( (float)extend_ ) * 1.010101f * 0.01f - 1 ) );
 				return Mathf.CeilToInt( extend_light );
 			}
 		}
@@ -701,7 +701,7 @@ namespace game.character
 		{
 			get
 			{
-				float extend_dark = extendMaxDark - ( ( ( (float)extend_ ) * 1.010101f * 0.01f - 1 ) * ( ( (float)extend_ ) * 1.010101f * 0.01f - 1 ) );
+				float extend_dark = extendMaxDark - ( extendMaxDark * ( ( (float)extend_ ) * 1.010101f * 0.01f - 1 ) * ( ( (float)extend_ ) * 1.010101f * 0.01f - 1 ) );
 				return Mathf.CeilToInt( extend_dark );
 			}
 		}
@@ -732,7 +732,7 @@ namespace game.character
 		{
 			get
 			{
-				float extend_none = extendMaxNone - ( ( ( (float)extend_ ) * 1.010101f * 0.01f - 1 ) * ( ( (float)extend_ ) * 1.010101f * 0.01f - 1 ) );
+				float extend_none = extendMaxNone - ( extendMaxNone * ( ( (float)extend_ ) * 1.010101f * 0.01f - 1 ) * ( ( (float)extend_ ) * 1.010101f * 0.01f - 1 ) );
 				return Mathf.CeilToInt( extend_none );
 			}
 		}
