@@ -928,7 +928,7 @@ namespace game.common
 			{
 				// All objects are hidden first, so none is seen before its turn. Each later object
 				// starts listWaitTime after the previous one.
-				obj.SetActive( false );
+				if( obj != null ) obj.SetActive( false );
 			}
 
 			yield return new WaitForSeconds( startWaitTime );
@@ -1942,7 +1942,7 @@ namespace game.common
 					}
 				}
 
-				if( ngui_ != null && parent != ngui_.gameObject )
+				if( ngui_ == null || parent != ngui_.gameObject )
 				{
 					UnityEngine.Object.Destroy( parent );
 				}
