@@ -40,16 +40,20 @@ namespace game.common.ngui
         private float baseTop_;
         private float baseRight_;
         private float baseBottom_;
+        private bool baseCaptured_;
 
         /// <summary>
         /// Update is called once per frame
         /// </summary>
         void Update()
         {
-            // Bases are captured once, on the first frame the target is found, so later offsets
+            // Bases are captured once, on the first frame, so later offsets
             // are always relative to the starting layout.
-            if(target_ == null) {
-                target_ = GetComponent< UIRect >();
+            if(!baseCaptured_) {
+                baseCaptured_ = true;
+                if(target_ == null) {
+                    target_ = GetComponent< UIRect >();
+                }
                 if(target_ != null && target_.isAnchored) {
                     baseLeft_ = target_.leftAnchor.absolute;
                     baseTop_ = target_.topAnchor.absolute;
@@ -58,8 +62,8 @@ namespace game.common.ngui
                 }else{
                     // The non-anchored path keeps only the left and top bases, used as the local x
                     // and y.
-                    baseLeft_ = target_.transform.localPosition.x;
-                    baseTop_ = target_.transform.localPosition.y;
+                    baseLeft_ = (target_ != null ? target_.transform : transform).localPosition.x;
+                    baseTop_ = (target_ != null ? target_.transform : transform).localPosition.y;
                 }
             }
 
