@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using UnityEngine;
 using game.util;
 
@@ -21,7 +22,7 @@ namespace game.common.ngui {
                 char number = valueString[reverse];
                 // The comma uses the sprite at commaIndex_ (default 10), so numberBases_ needs
                 // digits 0 to 9 first.
-                if(number == ',') {
+                if(number == ',' || NumberFormatInfo.CurrentInfo.NumberGroupSeparator.IndexOf(number) >= 0) {
                     numbers_[position].sprite2D = numberBases_[commaIndex_];
                 } else {
                     // A minus sign is not handled here and would index out of range.
