@@ -710,9 +710,13 @@ namespace daltalor
 			int curPriority = priority + 1;
 			// curPriority starts at priority+1, so only playing ports with priority equal to or
 			// below the request can be taken. A request at 2 can take a port at 2 but never one at
-			// 1000. Reserved BGM ports are searched too.
+			// 1000. Reserved BGM ports are skipped.
 			foreach( var p in ports_ )
 			{
+				if( this.ports_.IndexOf( p ) < this.bgmReserved_ )
+				{
+					continue;
+				}
 				//空きポートなら見つかったのでループの必要はない
 				if( !p.isPlaying )
 				{
@@ -917,11 +921,12 @@ namespace daltalor
 
 
 				//メモリを解放
-				if( this.isRental && this.raw != IntPtr.Zero )
+				if( !this.isRental && this.raw != IntPtr.Zero )
 				{
 					Marshal.FreeHGlobal(this.raw);
 				}
 				this.raw = IntPtr.Zero;
+				this.isRental = false;
 			}
 			
 			
