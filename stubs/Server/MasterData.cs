@@ -133,7 +133,7 @@ namespace server
 			{ "EnemysParts", new[] {
 				// The tutorial boss's horn, broken by the pierce break attack (master category 3) of
 				// tutorial step 18; its stats are percentages of the boss's own (100: as they are).
-				row("id", 1, "defaultname", "角", "partshitpoint", 1, "enemyid", 45, "hitpoint", 100, "attack", 100, "speed", 100,
+				row("id", 1, "defaultname", "角", "breakname", "折れた角", "partshitpoint", 1, "enemyid", 45, "hitpoint", 100, "attack", 100, "speed", 100,
 					"fire", 100, "water", 100, "wind", 100, "light", 100, "dark", 100, "none", 100,
 					"resistfire", 100, "resistwater", 100, "resistwind", 100, "resistlight", 100, "resistdark", 100, "resistnone", 100,
 					"resistslash", 100, "resisthit", 100, "resistpierce", 100,

@@ -57,6 +57,7 @@ public class EnemysPartsData {
 	public EnemysPartsData(Dictionary<string, object> data) {
 		id = (int)data["id"];
 		defaultName = (string)data["defaultname"];
+		breakName = (string)data["breakname"];
 		partsHitPoint = (int)data["partshitpoint"];
 		enemyId = (int)data["enemyid"];
 		hitPoint = (int)data["hitpoint"];
