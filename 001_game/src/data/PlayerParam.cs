@@ -691,8 +691,8 @@ namespace game.data
 		//局面によってHPや攻撃力が変わる
 		public int getPartyHP(int partyId, bool passive = false){
 			Kajitama member = getPartyMember(partyId, 0);
-			// With no lead doll, every parameter falls back to 1.
-			int targetpara = (member == null ) ? 1 : member.passiveSkill.targetParameter[0];
+			// With no lead doll, the passive is disabled and the other parameters fall back to 1.
+			int targetpara = (member == null ) ? 0 : member.passiveSkill.targetParameter[0];
 			int weaponType = (member == null ) ? 1 : member.passiveSkill.targetElementType[0]-1;
 			int elementType = (member == null ) ? 1 : member.passiveSkill.originElementType[0];
 			int value = (member == null ) ? 1 : member.passiveSkill.addValue[0];
@@ -727,8 +727,8 @@ namespace game.data
 		public int getPartyAttack(int partyId, bool passive = false){
 
 			Kajitama member = getPartyMember(partyId, 0);
-			int targetpara = member.passiveSkill.targetParameter[0];
-			int weaponType =  member.passiveSkill.targetElementType[0]-1;
+			int targetpara = (member == null ) ? 0 : member.passiveSkill.targetParameter[0];
+			int weaponType = (member == null ) ? 1 : member.passiveSkill.targetElementType[0]-1;
 			int elementType = (member == null ) ? 1 : member.passiveSkill.originElementType[0];
 			int value = (member == null ) ? 1 : member.passiveSkill.addValue[0];
 			float mul = 0.01f * value;
