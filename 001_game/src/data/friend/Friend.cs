@@ -188,6 +188,7 @@ namespace game.data.friend
 		/// </summary>
 		public Friend(string unique, string name, int rank, Kajitama leader)
 		{
+			isGuest_ = true;
 			isNpc_ = false;
 			uniqueId_ = unique;
 			name_ = name;
