@@ -296,7 +296,7 @@ public class ExternalResources : ISingleton<ExternalResources>
 			// two agree only when convert keeps the length unchanged.
 			indices_.add(name, location, position);
 
-			var data = converter.convert(slice(big, i, position));
+			var data = converter.convert(slice(big, i, position)); i += position;
 			try {
 				resources_.Write(data, 0, data.Length);
 			}
