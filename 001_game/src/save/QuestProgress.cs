@@ -83,7 +83,7 @@ public sealed class QuestProgress : Data<QuestProgress>
 			}
 			else {
 				foreach (var pair in qd) {
-					if (pair.Value.id > top && pair.Value.id < last.id) {
+					if (pair.Value.isStory && pair.Value.id > top && pair.Value.id < last.id) {
 						last = pair.Value;
 					}
 				}
