@@ -224,6 +224,7 @@ namespace game.save {
             {
                 isError = true;
                 UnityEngine.Debug.LogError(e.ToString());
+                return;
             }
 
             // The main file is deleted before the copy, so if the copy fails only the backup holds
