@@ -167,10 +167,9 @@ namespace game.scene.battle2 {
 				int index = enemies_.IndexOf(enemy);
 				SsSprite itemEffect = null;
 				if(r.type == (int)ItemType.kMoney) {
-					// money adds up over the loop and is boosted again on every coin reward, so
-					// dropMoney_ gets the running total each time rather than just this reward's
-					// amount.
-					money = money + r.amount;
+					// money holds only this reward's amount, boosted once, and is then added to
+					// dropMoney_.
+					money = r.amount;
 					if(money > 0) {
 						if(player.moneyBoostScale > 1.0f) {
 							// CeilToInt rounds the boosted amount up, e.g. 15 coins at 1.1x
@@ -260,7 +259,7 @@ namespace game.scene.battle2 {
 				endList.Add(true);
 				SsSprite itemEffect = null;
 				if(r.type == ItemType.kMoney) {
-					money = money + r.amount;
+					money = r.amount;
 					if(money > 0) {
 						if(player.moneyBoostScale > 1.0f) {
 							money = Mathf.CeilToInt(money * player.moneyBoostScale);
