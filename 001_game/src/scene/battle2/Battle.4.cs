@@ -1208,6 +1208,10 @@ namespace game.scene.battle2
 					else
 					{
 						string motion = enemy.getDamageMotion();
+						if(isDead && damageWaitList != null)
+						{
+							damageWaitList.RemoveAt(0);
+						}
 						switchAnimation(enemyCharacter, motion);
 						enemyCharacter.sprite.PlayCount = 1;
 					}
