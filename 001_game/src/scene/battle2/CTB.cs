@@ -214,7 +214,7 @@ namespace game.scene.battle2 {
 
 		private class CTBComparer {
 			public static int compare(CTBItem l, CTBItem r) {
-				return(Mathf.FloorToInt(l.weight - r.weight));
+				return(l.weight.CompareTo(r.weight));
 			}
 		}
 
