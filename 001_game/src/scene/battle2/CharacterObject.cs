@@ -121,12 +121,10 @@ namespace game.scene.battle2
 			// Resets per-round effects; the round-blow flag, hit damage, stop turns and target
 			// lists are left as they are.
 			setisRoundSkillUsed(false);
-			// Multiplying by 1 does not return the scale to 1; whatever product built up this
-			// round is kept.
-			setSpecialBlowAttackScale(1f);
-			// Multiplying by 0 sets the critical scale to 0, and it stays 0 afterwards because
-			// every later setCriticalScale call also multiplies.
-			setCriticalScale(0f);
+			// Returns the scale to 1, dropping whatever product built up this round.
+			specialBlowAttackScale_ = 1f;
+			// Returns the critical scale to 1 so later setCriticalScale calls multiply from 1.
+			criticalScale_ = 1f;
 			subAttackDamage_ = 0;
 			counterAttackDamage_ = 0;
 			damageCutScale_ = 1f;
