@@ -514,17 +514,30 @@ public class NoticeIcons {
 			float t = Easing.ease(Easing.time(time, 0.3f));
 			float scale = 1f - t * 0.6f;
 			activeAffine.scale = new Vector2(scale, scale);
+			active.setScale(scale, scale);
 			
-			// Grows from 0.4 to 1; only this value is applied, to the active icon.
+			// Grows from 0.4 to 1 and is applied to the reserve icon.
 			scale = 0.4f + t * 0.6f;
 			reserveAffine.scale = new Vector2 (scale, scale);
 
-			active.setScale(scale, scale);
+			reserve.setScale(scale, scale);
 			yield return new WaitForEndOfFrame ();
 			time -= Time.deltaTime;
 		}
 		
 		activeAffine.scale = new Vector2 (0.4f, 0.4f);
+		active.setScale(0.4f, 0.4f);
+		reserve.setScale(1f, 1f);
+	}
+
+	private int findFreeSprite(GameObject[] sprites, System.Collections.Generic.List<Icon> used, int fallback) {
+		for (int k = 0; k < sprites.Length; k++) {
+			UI2DSprite s = sprites[k].transform.FindChild("doll_icon2").GetComponent<UI2DSprite>();
+			if (!used.Exists(u => u != null && u.sprites == s)) {
+				return k;
+			}
+		}
+		return fallback;
 	}
 
     private void updateOffset(lib.sprite.Sprite[] sprites) {
@@ -596,15 +609,16 @@ public class NoticeIcons {
 		}
 		foreach (int addition in add) {
 			GameObject[] sprites = system.inspector.noticeIconSprites;
-			// Always uses the last slot in the list, whatever position is being added.
+			// Uses a sprite slot that no kept or newly added icon holds.
 			int noticeIconCount = list.Count -1;
-			sprites[noticeIconCount].SetActive(true);
-			UI2DSprite charaSprite = sprites[noticeIconCount].transform
+			int slot = findFreeSprite(sprites, moves, noticeIconCount);
+			sprites[slot].SetActive(true);
+			UI2DSprite charaSprite = sprites[slot].transform
 													 .FindChild("doll_icon2")
 													 .GetComponent<UI2DSprite>();
-			Icon icon = new Icon(charaSprite, list[noticeIconCount]);
+			Icon icon = new Icon(charaSprite, list[addition]);
 			icons_.Add(icon);
-			list[noticeIconCount].character.setNoticeIcon(charaSprite,
+			list[addition].character.setNoticeIcon(charaSprite,
 				   system.inspector.rareritySprites);
 			// The entry just appended is nulled again here, and icons_ is replaced by moves below
 			// anyway.
