@@ -134,8 +134,11 @@ namespace game.scene.battle2
 
 
 			sprite_ = parameter.obj;
-			sprite_.sprite2D = (Sprite) system.inspector.panelSpriteParts[WeaponCategoryOperator.toInt(weaponCategory_)];
-			sprite_.SetDimensions((int) sprite_.sprite2D.rect.width, (int)sprite_.sprite2D.rect.height);
+			if (system != null)
+			{
+				sprite_.sprite2D = (Sprite) system.inspector.panelSpriteParts[WeaponCategoryOperator.toInt(weaponCategory_)];
+				sprite_.SetDimensions((int) sprite_.sprite2D.rect.width, (int)sprite_.sprite2D.rect.height);
+			}
 
 			lineSpritesIndex_ = 0;
 
@@ -182,8 +185,8 @@ namespace game.scene.battle2
 		}
 		
 		/// <summary>
-		/// Passes a null system, which the main constructor then dereferences through
-		/// system.inspector.
+		/// Passes a null system, so the main constructor skips loading the category sprite
+		/// from system.inspector.
 		/// </summary>
 		public Panel(Parameter parameter)
 		:this(parameter, WeaponCategory.kSlash, new Condition[Panel.kDirectionCount], new Condition[Panel.kDirectionCount], null)
@@ -259,7 +262,7 @@ namespace game.scene.battle2
 		{
 			int intCategory = (int)weaponCategory_;
 
-			if (intCategory < 3)
+			if (intCategory < 3 && system_ != null)
 			{
 				parameter_.attackScale += system_.getPanelAttackScaleOffsets(intCategory);
 			}
