@@ -197,24 +197,26 @@ namespace game.scene.battle2
 		}
 
 		/// <summary>
-		/// Colours use the same index*2 layout as points although colors_ holds four per line.
+		/// Colours are stored four per line: color1 on vertices index*4 and +1, color2 on +2 and +3.
 		/// </summary>
 		private Color32 color1( int index )
 		{
-			return colors_[index << 1];
+			return colors_[index << 2];
 		}
 		private void color1( int index, Color32 v )
 		{
-			colors_[index << 1] = v;
+			colors_[index << 2] = v;
+			colors_[( index << 2 ) + 1] = v;
 		}
 
 		private Color32 color2( int index )
 		{
-			return colors_[( index << 1 ) + 1];
+			return colors_[( index << 2 ) + 2];
 		}
 		private void color2( int index, Color32 v )
 		{
-			colors_[( index << 1 ) + 1] = v;
+			colors_[( index << 2 ) + 2] = v;
+			colors_[( index << 2 ) + 3] = v;
 		}
 
 		/// <summary>
