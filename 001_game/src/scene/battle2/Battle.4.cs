@@ -1175,7 +1175,7 @@ namespace game.scene.battle2
 						enemyCharacter.sprite.PlayCount = 1;
 					}
 
-					targetEnemy.checkBrokenParts(enemyCharacter.sprite, this);
+					enemy.checkBrokenParts(enemyCharacter.sprite, this);
 
 					while(enemyCharacter.sprite.IsPlaying())
 					{
@@ -1256,7 +1256,7 @@ namespace game.scene.battle2
 				switchAnimation(enemyCharacter, motion);
 				enemyCharacter.sprite.PlayCount = 1;
 
-				targetEnemy.checkBrokenParts(enemyCharacter.sprite, this);
+				enemy.checkBrokenParts(enemyCharacter.sprite, this);
 				// Frame to freeze on: defaults to the last frame, but the last user key whose
 				// string is "pause" overrides it (later keys win).
 				int end = Mathf.FloorToInt(enemyCharacter.sprite.EndFrame);

@@ -1861,7 +1861,7 @@ namespace game.scene.battle2
 		/// <summary>
 		/// Plays only when the enemy is in its wait motion; otherwise it exits. After starting the
 		/// damage or dead motion, it waits for the first user-data key in the animation and pauses
-		/// there. The motion is read from targetEnemy, not from the enemy argument.
+		/// there.
 		/// </summary>
 		public IEnumerator damageBoss(game.character.Enemy enemy, CharacterObject enemyCharacter, bool isDead) {
 			if(!enemy.isDead) {
@@ -1869,13 +1869,13 @@ namespace game.scene.battle2
 					yield break;
 				}
 				bool isPause = false;
-				string motion = targetEnemy.getDamageMotion();
+				string motion = enemy.getDamageMotion();
 				if(isDead && enemy.isLearge) {
-					motion = targetEnemy.getDeadMotion();
+					motion = enemy.getDeadMotion();
 				}
 				switchAnimation(enemyCharacter, motion);
 				enemyCharacter.sprite.PlayCount = 1;
-				targetEnemy.checkBrokenParts(enemyCharacter.sprite, null);
+				enemy.checkBrokenParts(enemyCharacter.sprite, null);
 				SsPart.KeyframeCallback callback = (SsPart part, SsAttrValueInterface value) => {
 					isPause = true;
 				};
@@ -1885,7 +1885,7 @@ namespace game.scene.battle2
 					yield return new WaitForEndOfFrame();
 				}
 				enemyCharacter.sprite.Pause();
-				setupMaterial(enemyCharacter.sprite, targetEnemy.textureName);
+				setupMaterial(enemyCharacter.sprite, enemy.textureName);
 			}
 		}
 

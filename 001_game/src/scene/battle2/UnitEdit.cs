@@ -476,8 +476,8 @@ namespace game.scene.battle2
 		List<int> unitNumList = new List<int> ();
 		/// <summary>
 		/// Fills row i (1 to 5) from playerCharacters_[i-1] and rebuilds both lists in row order.
-		/// This keeps list index = row - 1 = party slot for sendBtnPressed and submitButton. It
-		/// needs five loaded characters.
+		/// This keeps list index = row - 1 = party slot for sendBtnPressed and submitButton. Rows
+		/// past the loaded characters are left unfilled.
 		/// </summary>
 		void initializeInputForm()
 		{
@@ -491,6 +491,9 @@ namespace game.scene.battle2
 				UILabel unitID = status.FindChild ("unit").FindChild ("text").GetComponent<UILabel> ();
 				UILabel weaponID = status.FindChild ("weapon").FindChild ("text").GetComponent<UILabel> ();
 				
+				if (i > playerCharacters_.Count) {
+					break;
+				}
 				Kajitama drop = playerCharacters_[i-1].character.toKajitama();
 				unitID.text = drop.data.id_.ToString ();
 				weaponID.text = drop.weapon.data.id_.ToString ();
@@ -1997,14 +2000,14 @@ namespace game.scene.battle2
 
 				bool isPause = false;
 
-				string motion = targetEnemy.getDamageMotion();
+				string motion = enemy.getDamageMotion();
 				if (isDead && enemy.isLearge) {
-					motion = targetEnemy.getDeadMotion();
+					motion = enemy.getDeadMotion();
 				}
 				switchAnimation(enemyCharacter, motion);
 				enemyCharacter.sprite.PlayCount = 1;
 				
-				targetEnemy.checkBrokenParts(enemyCharacter.sprite);
+				enemy.checkBrokenParts(enemyCharacter.sprite);
 				
 				SsPart.KeyframeCallback callback = null;
 				callback = (part, value) => {
@@ -2017,7 +2020,7 @@ namespace game.scene.battle2
 					yield return new WaitForEndOfFrame();
 				}
 				enemyCharacter.sprite.Pause();
-				setupMaterial(enemyCharacter.sprite, targetEnemy.textureName);
+				setupMaterial(enemyCharacter.sprite, enemy.textureName);
 			}
 		}
 		
@@ -2205,7 +2208,7 @@ namespace game.scene.battle2
 
 		/// <summary>
 		/// Sends one add-then-equip request chain per party slot, 0 to 4, using the weapon numbers
-		/// typed into the form. It needs five loaded characters and five entries in weaponNumList.
+		/// typed into the form. It covers only the loaded characters.
 		/// The reload in connectWaitEnd starts on a fixed timer and does not wait for these
 		/// responses.
 		/// </summary>
@@ -2214,7 +2217,7 @@ namespace game.scene.battle2
 			debugParam_.uis.SetActive (false);
 
 			//通信処理
-			for (int i=0; i<5; ++i) {
+			for (int i=0; i<5 && i<playerCharacters_.Count && i<weaponNumList.Count; ++i) {
 				Kajitama kajitama = playerCharacters_[i].character.toKajitama();
 				connectAddWeapon(kajitama, weaponNumList[i], new callBack_ (connectEnd));
 
@@ -2245,6 +2248,9 @@ namespace game.scene.battle2
 			
 				// int.Parse throws if the parent row is not named with a number.
 				int index = int.Parse(unitOrWeapon) - 1;
+				if (index >= weaponNumList.Count || index >= unitNumList.Count) {
+					return;
+				}
 
 				if(UIInput.current.name == "weapon")
 				{
