@@ -892,6 +892,7 @@ namespace game.scene.battle2.state
 								this.touchedHistory_.Clear();
 								this.system.updatePanelLine();
 								this.system.reserveCost(0);
+								activeFinger_ = null;
 								return;
 							}
 						}
