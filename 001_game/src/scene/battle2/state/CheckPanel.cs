@@ -173,9 +173,9 @@ namespace game.scene.battle2.state
 						}else {
 							float totalRaito = game.scene.battle2.expression.Expression.calculateChainSpecialAttackRatio(
 								character.character.toKajitama().weapon.specialBlowPercentage , chainCount) + character.character.toKajitama().specialRaito;
-							// The current ratio is added inside totalRaito and then again by +=,
-							// so the existing value counts twice.
-							character.character.toKajitama().specialRaito += totalRaito;
+							// The current ratio is already included in totalRaito,
+							// so totalRaito replaces the stored value.
+							character.character.toKajitama().specialRaito = totalRaito;
 						}
 					}
 				}
