@@ -57,9 +57,9 @@ namespace game.scene.battle2.state {
 			foreach (var e in system.enemies) {
 				if (e.hp.current > 0) {
 					if (e.isBreakEnemy == false) {
-						// The loop stops at the first live enemy that cannot break, so later
-						// enemies in the list are not checked.
-						break;
+						// A live enemy that cannot break is skipped, and later enemies in the
+						// list are still checked.
+						continue;
 					}
 					// The index counts every part, broken or not, so it stays the part's position
 					// in getParts for the raid call.
