@@ -347,9 +347,9 @@ namespace game.scene.battle2.state{
             BoxCollider boxCollider2 = parameter.seBarArrow_[seNum_].GetComponent<BoxCollider>();
             boxCollider2.enabled = false;
 
-            // y and z are copied from the BGM handle, not the SE handle, before being written to
+            // y and z are kept from the SE handle's own position before being written to
             // seBarParent_.
-            Vector3 pos = parameter.bgmBarParent_.transform.localPosition;
+            Vector3 pos = parameter.seBarParent_.transform.localPosition;
             pos.x = 50 + seNum_ * 84;
             parameter.seBarParent_.transform.localPosition = pos;
 
@@ -418,8 +418,8 @@ namespace game.scene.battle2.state{
 
             seModifier_ = parameter.seGaugeSpriteParent_.GetComponent<UI2DSpriteModifier>();
 
-            // The SE handle takes y and z from the BGM handle's position.
-            Vector3 pos2 = parameter.bgmBarParent_.transform.localPosition;
+            // The SE handle keeps y and z from its own position.
+            Vector3 pos2 = parameter.seBarParent_.transform.localPosition;
             pos2.x = minX + serate * 420;
             parameter.seBarParent_.transform.localPosition = pos2;
 
