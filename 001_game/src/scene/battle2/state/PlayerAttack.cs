@@ -850,7 +850,6 @@ namespace game.scene.battle2.state
                         if(specialElementTypes == motionType)
                         {
                             int addValue = player.character.toKajitama().specialBlow.addValue[0];
-                                          addValue = 1000;
                             attributeScale = (float) addValue / 100;
                         }
                     }
