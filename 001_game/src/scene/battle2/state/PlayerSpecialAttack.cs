@@ -471,6 +471,7 @@ namespace game.scene.battle2.state
 			{
 				yield return new WaitForEndOfFrame();
 			}
+			player.sprite._rootPart.OnUserDataKey -= c;
 			system.clearSpecialBolowText();
 
 			system.switchAnimation(player, player.character.toKajitama().getWaitMotion());

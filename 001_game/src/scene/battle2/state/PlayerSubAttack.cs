@@ -167,10 +167,10 @@ namespace game.scene.battle2.state
 							isCounter = true;
 						}
 					}
-					// If this player's counter targets do not include the active enemy, the whole
-					// counter phase ends here and later players get no counter either.
+					// If this player's counter targets do not include the active enemy, this
+					// player gets no counter and the next player is checked.
 					if (!isCounter) {
-						yield break;
+						continue;
 					}
 
 					isAttack = true;
@@ -275,7 +275,7 @@ namespace game.scene.battle2.state
 				}
 			}
 			// Runs on every user data key of the attack animation, hit or not; damage and effect
-			// are applied only up to the first pass that reaches the last target, while shaking
+			// are applied only on the first pass over the targets, while shaking
 			// repeats on each key.
 			c = (part, value) => {
 				system.playPlayerAttackSe(player, 0, false);
@@ -316,6 +316,8 @@ namespace game.scene.battle2.state
 					system.StartCoroutine(system.shakeEnemy(enemy, enemyCharacters[j], player.character.toKajitama().weapon.weaponCategory, false, false));
 				}
 
+				isDamaged = true;
+
 				if (value.ToString().Contains("hit")) {
 					damageCount++;
 				}
@@ -327,6 +329,7 @@ namespace game.scene.battle2.state
 				yield return new WaitForEndOfFrame();
 			}
 
+			player.sprite._rootPart.OnUserDataKey -= c;
 			system.switchAnimation(player, player.character.toKajitama().getWaitMotion());
 			player.sprite.PlayCount = 0;
 
