@@ -337,10 +337,9 @@ namespace game.scene.battle2.state
                             effect.transform.localPosition = new Vector3(0, 0, 1.0f);
                             effect.transform.localScale = new Vector3(1.0f, 1.0f, 1.0f);
                             effect.Speed = system.inspector.battleSpeed;
-                            // The multiplication runs once per forward character, so the gauge
-                            // heal value is compounded: with value 120 and three forward
-                            // characters it becomes 1.2³ ≈ 1.73 times its previous value.
-                            kajitama.speedBlowHealValue *= healScale;
+                            // Each forward character's own gauge heal value is multiplied once:
+                            // with value 120 each becomes 1.2 times its previous value.
+                            f.character.toKajitama().speedBlowHealValue *= healScale;
                         }
                         yield return system.StartCoroutine(system.waitTime(1.0f));
                     }
