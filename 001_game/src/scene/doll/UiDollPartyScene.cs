@@ -99,9 +99,9 @@ namespace game.scene.doll {
 						game.scene.loading.Loading.destroy();
 						this.isConnecting_ = false;
 						this.openConnectErrorDialog(error, () => {
-							// The retry always passes true, so a successful retry also navigates
-							// back.
-							this.setupConnectUpdateCache(true);
+							// The retry keeps the original flag, so a successful retry navigates
+							// back only if the first attempt would have.
+							this.setupConnectUpdateCache(isChangeScene);
 						});
 					}));
 				});
