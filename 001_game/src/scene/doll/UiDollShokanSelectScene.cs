@@ -113,9 +113,8 @@ namespace game.scene.doll
 					SummonBeastData beforeSummonBeast = PlayerParam.instance().getSummonBeast( beforePartyData.summonBeast_ );
 					Parcels parcels = new Parcels();
 					parcels.add(Parcel.create("selectSummonBefore", beforeSummonBeast.id));
-					// changeSummonBeastIconParam_ cannot be null here, because the null case
-					// returns early unless the party holds a creature, and that case only reaches
-					// this line when a selection exists.
+					// changeSummonBeastIconParam_ cannot be null here, because the OK button is
+					// disabled whenever no creature is chosen.
 					parcels.add(Parcel.create("selectSummonAfter", changeSummonBeastIconParam_.summonBeast_.id));
 					delivery( UiDollShokanChangeWindow.moniker, parcels );
 					openDialog
@@ -144,6 +143,7 @@ namespace game.scene.doll
 			if (!this.isConnecting_)
 			{
 				changeSummonBeastIconParam_ = null;
+				setupOKButton();
 				setupConnectSetDeck();
 			}
 		}
