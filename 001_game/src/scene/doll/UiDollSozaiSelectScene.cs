@@ -159,8 +159,8 @@ namespace game.scene.doll
                     this.checkDollIdListBefore_.Add(idBefore);
                 }
             } else {
-                // Without parcels the selection starts empty. selectDoll_ stays unset, and later
-                // code reads its id.
+                // Without parcels the selection starts empty. selectDoll_ stays unset, and the
+                // code that reads its id skips it.
                 this.checkDollIdList_ = new List<long>();
                 this.checkDollIdListBefore_ = new List<long>();
             }
@@ -338,7 +338,7 @@ namespace game.scene.doll
                         if (!p.isCheck_) {
                             if (!p.isEquip_) {
                                 if (!p.doll_.isFavorite) {
-                                    if (p.doll_.id != this.selectDoll_.id) {
+                                    if (this.selectDoll_ == null || p.doll_.id != this.selectDoll_.id) {
                                         this.dollIconSetter_.setupColor(o, new Color(1f, 1f, 1f));
                                     }
                                 }
@@ -506,7 +506,7 @@ namespace game.scene.doll
                     isGlayOut = true;
                 }
 
-                if (this.selectDoll_.id == iconParam.doll_.id) {
+                if (this.selectDoll_ != null && this.selectDoll_.id == iconParam.doll_.id) {
                     isDisable = true;
                     isGlayOut = true;
                 }
@@ -613,7 +613,9 @@ namespace game.scene.doll
         private void setupNeedCoin()
         {
             int costCoin = 0;
-            costCoin = Calculation.getUpgradDollCoin(this.selectDoll_, this.checkDollIdList_);
+            if (this.selectDoll_ != null) {
+                costCoin = Calculation.getUpgradDollCoin(this.selectDoll_, this.checkDollIdList_);
+            }
             UILabel costLabel = this.needCoinNumParent_.GetComponent<UILabel>();
             costLabel.text = Number.makeCommaValue(costCoin);
             // The cost turns red when the player's money is below the cost. An equal amount shows
