@@ -406,9 +406,13 @@ namespace game.scene.doll {
 				// Slots are always 0 to 4. dollsData keeps null entries, so every list built below
 				// stays aligned by slot index.
 				System.Collections.Generic.List<game.character.Kajitama> dollsData = new System.Collections.Generic.List<game.character.Kajitama>();
+				System.Collections.Generic.List<game.character.Weapon> prevWeaponsMain = new System.Collections.Generic.List<game.character.Weapon>();
+				System.Collections.Generic.List<game.character.Weapon> prevWeaponsSub = new System.Collections.Generic.List<game.character.Weapon>();
 				for (int i = 0; i < 5; ++i) {
 					game.character.Kajitama d = game.data.PlayerParam.instance().getPartyMember(this.selectPartyIndex_, i);
 					dollsData.Add(d);
+					prevWeaponsMain.Add(d != null ? d.weapon : null);
+					prevWeaponsSub.Add(d != null ? d.weaponSub : null);
 					if (d != null) {
 						// Party members are reset to the default weapon locally before pooling.
 						// Their current weapons then count as unequipped in getEquipped and can be
@@ -501,6 +505,13 @@ namespace game.scene.doll {
 						}));
 					});
 				}, (string error) => {
+					// On failure the members get back the weapons they had before the reset.
+					for (int i = 0; i < dollsData.Count; ++i) {
+						if (dollsData[i] != null) {
+							dollsData[i].equipWeapon(prevWeaponsMain[i]);
+							dollsData[i].equipWeaponSub(prevWeaponsSub[i]);
+						}
+					}
 					this.StartCoroutine(this.waitSignal(new game.common.signal.FrameSignal(1), () => {
 						game.scene.loading.Loading.destroy();
 						this.isConnecting_ = false;

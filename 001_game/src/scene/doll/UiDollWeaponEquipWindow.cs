@@ -346,6 +346,9 @@ namespace game.scene.doll {
 				Loading.showConnecting();
 				this.isConnecting_ = true;
 
+				Weapon prevWeaponMain = selectDoll_.weapon;
+				Weapon prevWeaponSub = selectDoll_.weaponSub;
+
 				//武器をリセット.
 				selectDoll_.equipWeapon(new DefaultWeapon(selectDoll_));
 				selectDoll_.equipWeaponSub(null);
@@ -407,8 +410,10 @@ namespace game.scene.doll {
 						});
 					},
 					(string error) => {
-						// On failure the local character keeps the reset weapons from the start of
-						// this method, because nothing restores the earlier pair.
+						// On failure the local character gets back the weapons it had before the
+						// reset at the start of this method.
+						selectDoll_.equipWeapon(prevWeaponMain);
+						selectDoll_.equipWeaponSub(prevWeaponSub);
 						StartCoroutine(waitSignal(new WaitLoadLevelSignal(), () => {
 							Loading.destroy();
 							this.isConnecting_ = false;
