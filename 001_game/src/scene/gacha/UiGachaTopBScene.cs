@@ -473,8 +473,7 @@ public class UiGachaTopBScene : SceneBase<UiGachaTopBScene> {
 			GachaSetData gachaSet = null;
 			foreach(System.Collections.Generic.KeyValuePair<int, GachaSetData> gachaSetKVP in gachaSetData) {
 				if(gachaSetKVP.Value.gatyaBaseId == gachaKVP.Value.id) {
-					// When several sets share a base id, the last one iterated is kept, and its id
-					// is the one used for the play-count lookup below.
+					// When several sets share a base id, the last one iterated is kept.
 					gachaSet = gachaSetKVP.Value;
 					if(gachaSetKVP.Value.costId == 1) {
 						isNormalGacha = false;
@@ -501,11 +500,14 @@ public class UiGachaTopBScene : SceneBase<UiGachaTopBScene> {
 			// never played and stays listed.
 			if(playCountLimit != 0) {
 				Dictionary<int, int>playCountList = PlayerParam.instance().GetGachaItemData().playCountList_;
-				if(playCountList.ContainsKey(gachaSet.id)) {
-					int playCount = playCountList[gachaSet.id];
-					if(playCountLimit <= playCount) {
-						continue;
+				int playCount = 0;
+				foreach(System.Collections.Generic.KeyValuePair<int, GachaSetData> countKVP in gachaSetData) {
+					if(countKVP.Value.gatyaBaseId == gachaKVP.Value.id && playCountList.ContainsKey(countKVP.Value.id)) {
+						playCount += playCountList[countKVP.Value.id];
 					}
+				}
+				if(playCountLimit <= playCount) {
+					continue;
 				}
 			}
 			
@@ -530,7 +532,7 @@ public class UiGachaTopBScene : SceneBase<UiGachaTopBScene> {
 			string textureKey = "banner_gacha_" + string.Format("{0:0000}", gachaKVP.Value.texture);
 			int gachaBaseId = gachaKVP.Value.id;
 			// Incremented before the load starts so onUpdate cannot see zero while any banner
-			// texture is still pending; each success callback decrements it.
+			// texture is still pending; each success or error callback decrements it.
 			bannerLoadCount_++;
 			loadTextureURL(Constant.Net.kResourceURL + "banner/" + textureKey + ".png", textureKey, delegate() {
 				--bannerLoadCount_;
@@ -552,6 +554,7 @@ public class UiGachaTopBScene : SceneBase<UiGachaTopBScene> {
 				}//repeatPlayButtonCallback
 				          );
 			}, delegate(string error) {
+				--bannerLoadCount_;
 				string errorMessage = Language.text(8);
 				openConnectErrorDialog(errorMessage, null);
 			});

@@ -494,7 +494,7 @@ namespace game.scene.gacha
 				bool isCrystalCost = true;
 				GachaSetData gachaSet = null;
 				// A banner is shown only if every set of this draw costs crystal; gachaSet ends up
-				// as the last matching set, used below for the play count lookup.
+				// as the last matching set.
 				foreach (KeyValuePair<int, GachaSetData> pair in gachaSets) {
 					if (pair.Value.gatyaBaseId == gacha.Value.id) {
 						gachaSet = pair.Value;
@@ -520,13 +520,16 @@ namespace game.scene.gacha
 				int time = gacha.Value.time;
 				if (time != 0) {
 					Dictionary<int, int> playCountList = PlayerParam.instance().GetGachaItemData().playCountList_;
-					if (playCountList.ContainsKey(gachaSet.id)) {
-						int playCount = playCountList[gachaSet.id];
-						// A limited draw is hidden once its play count reaches time, e.g. time 1
-						// hides it after one play.
-						if (time <= playCount) {
-							continue;
+					int playCount = 0;
+					foreach (KeyValuePair<int, GachaSetData> pair in gachaSets) {
+						if (pair.Value.gatyaBaseId == gacha.Value.id && playCountList.ContainsKey(pair.Value.id)) {
+							playCount += playCountList[pair.Value.id];
 						}
+					}
+					// A limited draw is hidden once its play count reaches time, e.g. time 1
+					// hides it after one play.
+					if (time <= playCount) {
+						continue;
 					}
 				}
 				GameObject bannerObj = UnityEngine.Object.Instantiate(bannerPrefab_, Vector3.zero, Quaternion.identity) as GameObject;
@@ -550,8 +553,7 @@ namespace game.scene.gacha
 				int gachaBaseId = gacha.Value.id;
 				Debug.Log("gachaBaseId:" + gachaBaseId);
 				// The counter is raised before the load starts so onUpdate cannot see zero while a
-				// load is still pending. A failed load never lowers it, so the banners stay hidden
-				// and loading_ stays visible.
+				// load is still pending. A failed load lowers it too.
 				bannerLoadCount_++;
 				loadTextureURL(
 					Constant.Net.kResourceURL + "banner/" + textureName + ".png", // url
@@ -580,6 +582,7 @@ namespace game.scene.gacha
 						loading_.SetActive( false );
 					},
 					(error) => { // failed
+						bannerLoadCount_--;
 						string reason = Language.text(8);
 						openConnectErrorDialog(reason, null);
 					}
