@@ -1056,13 +1056,14 @@ namespace game
 					string texture = "doll_" + string.Format("{0:0000}", kajitama.data.id_) + "_real";
 					
 					Texture2D tex;
-					// The leader art is kept under a single "menuReal" key, so after the first
-					// load the cached texture is reused even if the leader changes.
-					if(!TextureHolder.instance().isContain("menuReal")){
+					// The leader art is cached under a "menuReal" key that includes the image
+					// name, and is reused on later calls for the same leader.
+					string cacheKey = "menuReal_" + texture;
+					if(!TextureHolder.instance().isContain(cacheKey)){
 						tex = createSceneTexture2d(1024, texture, "menuReal");
-						TextureHolder.instance().add("menuReal", tex);
+						TextureHolder.instance().add(cacheKey, tex);
 					} else {
-						tex = TextureHolder.instance().find("menuReal");
+						tex = TextureHolder.instance().find(cacheKey);
 					}
 					
 					// Only this part of the 1024 texture is used for the standing image.

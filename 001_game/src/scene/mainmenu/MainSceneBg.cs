@@ -61,13 +61,14 @@ namespace game.scene.mainmenu
             string imageName = "doll_" + string.Format("{0:0000}", leaderDoll.data.id_) + "_real";
 				
             Texture2D texture;
-            // The texture is cached under "menuReal" and reused on later calls. The cache key does
-            // not include the doll id, so a leader change still shows the first texture loaded.
-            if (game.common.TextureHolder.instance().isContain("menuReal") == false) {
+            // The texture is cached under a "menuReal" key that includes the image name, and is
+            // reused on later calls for the same leader.
+            string cacheKey = "menuReal_" + imageName;
+            if (game.common.TextureHolder.instance().isContain(cacheKey) == false) {
                 texture = createSceneTexture2d(1024, imageName, "menuReal");
-                game.common.TextureHolder.instance().add("menuReal", texture);
+                game.common.TextureHolder.instance().add(cacheKey, texture);
             } else {
-                texture = game.common.TextureHolder.instance().find("menuReal");
+                texture = game.common.TextureHolder.instance().find(cacheKey);
             }
 
             // Fixed crop in texture pixels. It assumes every leader image uses the same layout
