@@ -106,9 +106,8 @@ namespace game.scene.menu
                     {
                         var item = messageItemList_[i].GetComponent<MessageListItem>();
                         ids.Add(item.Message_.Id_);
-                        // Marking an item read here decrements unreadNum_ before the server
-                        // replies. If the request fails, the items stay shown as read.
-                        setupAlreadyRead(item);
+                        // Items are marked read, and unreadNum_ decremented, only once the server
+                        // reply has been handled.
                     }
                 }
                 // With no unread messages, no request is sent.
@@ -184,6 +183,7 @@ namespace game.scene.menu
                             Loading.destroy();
                             isConnecting_ = false;
 
+                            markReceivedRead(ids);
                             setupReceivePresent();
                         }));
                     });
@@ -392,11 +392,22 @@ namespace game.scene.menu
 			setupMessageNum();
         }
 
+        private void markReceivedRead(List<long> ids)
+        {
+            foreach (var obj in messageItemList_)
+            {
+                var item = obj.GetComponent<MessageListItem>();
+                if (item.Message_.IsAlreadyRead_ == false && ids.Contains(item.Message_.Id_))
+                {
+                    setupAlreadyRead(item);
+                }
+            }
+        }
+
         private void messageOpen(MessageListItem messageItem)
         {
-            // The message is marked read before the window opens. The claim is sent only when the
+            // The message is marked read once the claim succeeds. The claim is sent only when the
             // window is closed.
-            setupAlreadyRead(messageItem);
 
             var parcels = new	game.common.delivery.Parcels();
             parcels.add(game.common.delivery.Parcel.create<PresentMessageData>("selectMessage", messageItem.Message_));
