@@ -373,7 +373,7 @@ namespace game.scene.menu {
 				collider.enabled=false;
 			}
 
-			Vector3 pos = bgmBarParent_.transform.localPosition;
+			Vector3 pos = seBarParent_.transform.localPosition;
 			pos.x = 50 + seNum_ * 84;
 			seBarParent_.transform.localPosition = pos;
 
@@ -656,7 +656,7 @@ namespace game.scene.menu {
 				seGauge_.setRateInstantly(rate);
 				seModifier_ = seGaugeSpriteParent_.GetComponent<UI2DSpriteModifier>();
 
-				Vector3 pos = bgmBarParent_.transform.localPosition;
+				Vector3 pos = seBarParent_.transform.localPosition;
 				pos.x = 50f + rate * 420f;
 				seBarParent_.transform.localPosition = pos;
 
