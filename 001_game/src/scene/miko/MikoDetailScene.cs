@@ -171,9 +171,10 @@ namespace game.scene.miko
             // The scene changes only on a successful reply; the failure callback in
             // connectSetPartner does nothing, so a failed request leaves the player on this
             // screen.
-            this.connectSetPartner( this.selectMikoID_, () => {
+            int mikoID = this.selectMikoID_;
+            this.connectSetPartner( mikoID, () => {
                 game.common.delivery.Parcels parcels = new game.common.delivery.Parcels();
-                parcels.add( game.common.delivery.Parcel.create<int>( "partnerMikoID", this.partnerMikoID_ ) );
+                parcels.add( game.common.delivery.Parcel.create<int>( "partnerMikoID", mikoID ) );
                 parcels.add( game.common.delivery.Parcel.create<Dictionary<int,game.common.Level>>( "mikoLoveList", this.mikoLoveList_ ) );
                 this.delivery( game.scene.miko.MikoListScene.moniker, parcels );
                 this.changeScene( game.scene.miko.MikoListScene.moniker, false );
