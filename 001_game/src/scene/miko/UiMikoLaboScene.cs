@@ -354,7 +354,7 @@ namespace game.scene.miko
             {
                 types.Add(8);
                 ids.Add(0);
-                var datNum = (long)result["fc"] - ISingleton<SaveData>.instance().freeCrystal;
+                var datNum = Convert.ToInt64(result["fc"]) - ISingleton<SaveData>.instance().freeCrystal;
                 datas.Add(datNum);
             }
 
@@ -476,9 +476,9 @@ namespace game.scene.miko
 
             if (result.ContainsKey("fc"))
             {
-                // The crystal count is cast to int here but read as long when computing the gain
-                // above. Both casts must match the boxed type the server returns.
-                int freeCrystal = (int)result["fc"];
+                // The crystal count is converted to int here and to long when computing the gain
+                // above. Both conversions accept whichever numeric type the server returns.
+                int freeCrystal = Convert.ToInt32(result["fc"]);
 
                 ISingleton<SaveData>.instance().freeCrystal = freeCrystal;
                 ISingleton<SaveData>.instance().save();
