@@ -590,9 +590,7 @@ namespace game.data
 						}
 					}
 				}
-				// Hours is the hour component of the TimeSpan, at most 23, so this test is never
-				// true.
-				if( friend.passingLoginTsTime().Hours > 24 ) {
+				if( friend.passingLoginTsTime().TotalHours > 24 ) {
 					isAdd = true;
 				}
 				if( friend.name.Equals("名も無き冒険者")) {

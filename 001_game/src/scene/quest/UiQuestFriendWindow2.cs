@@ -134,7 +134,7 @@ namespace game.scene.quest
                         }
                     }
                     //最終ログインから時間が経過したフレンド
-                    if (friend.passingLoginTsTime().Hours > 24) {
+                    if (friend.passingLoginTsTime().TotalHours > 24) {
                         isExit = true;
                     } 
                     if (isExit == false ) {
