@@ -74,8 +74,8 @@ namespace game.scene.raid
         }
 
         /// <summary>
-        /// The flag is cleared before the request is sent, so a retry from the error dialog skips
-        /// the event fetch and only reloads the boss list.
+        /// The flag is cleared before the request is sent and set again on a retry from the error
+        /// dialog or when no event runs, so the next try repeats the event fetch.
         /// </summary>
         private void connectGetRaid()
         {
@@ -123,6 +123,7 @@ namespace game.scene.raid
                     if (PlayerParam.instance().GetRaidAreas().Count <= 0)
                     {
                         //リストが空だったらダイアログで通知.
+                        isRaidCheck = true;
                         openDialog(OneButtonDialogS.moniker, () => {
                             OneButtonDialogS dialog = OneButtonDialogS.instance();
                             dialog.setDepth(1);
@@ -144,7 +145,7 @@ namespace game.scene.raid
                         OneButtonDialog dialog = OneButtonDialog.instance();
                         dialog.setTitle(Language.text(7));
                         dialog.setText(Language.text(8));
-                        dialog.onOK += w => { connectGetRaid();};
+                        dialog.onOK += w => { isRaidCheck = true; connectGetRaid();};
                     });
                 });
 
