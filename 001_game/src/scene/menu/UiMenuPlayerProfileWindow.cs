@@ -158,9 +158,11 @@ namespace game.scene.menu
 			var userID = userIDParent_.GetComponent<UILabel>();
 			userID.text = selectFriend_.uniqueId;
 
-			// Slot 0 is read as the leader and dereferenced without a null check, so this slot
-			// needs a doll.
-			setupLeaderDollImage(selectFriend_.party[0]);
+			// Slot 0 is read as the leader; an empty slot shows no leader image.
+			if(selectFriend_.party[0] != null)
+			{
+				setupLeaderDollImage(selectFriend_.party[0]);
+			}
 		}
 
 		/// <summary>

@@ -225,7 +225,10 @@ namespace game.scene.raid
 
 
             //リーダードールの立ち絵を作成する
-            setupLeaderDollImage(selectFriend_.party[0]);
+            if( selectFriend_.party[0] != null )
+            {
+                setupLeaderDollImage(selectFriend_.party[0]);
+            }
 
         }
     
