@@ -398,9 +398,10 @@ namespace game.scene.raid {
 		private void startBattle() {
 			var api = new game.net.WebAPI();
 			var raid = new game.net.api.Raid(api);
-			// Queues the begin request for the quest; no connecting overlay is shown here, yet
-			// every path destroys it.
+			// Queues the begin request for the quest; the connecting overlay shown here is
+			// destroyed on every path.
 			raid.begin(selectedQuestId_);
+			Loading.showConnecting();
 			api.connect(
 				Constant.Net.kAPIURL,
 				null,
