@@ -89,9 +89,8 @@ namespace game.scene.raid
 				GameObject gameObject = UnityEngine.Object.Instantiate(this.itemBase_) as GameObject;
 				Utility.setLayer(gameObject, this.scrollView_.transform.gameObject.layer);
 				list3.Add(gameObject);
-				// The index count - 1 is the last history entry, or the area quest when history is
-				// empty; only that row gets the type1 look.
-				if (i == count - 1)
+				// Index 0 is the area quest; only that row gets the type1 look.
+				if (i == 0)
 				{
 					gameObject.transform.FindChild("ui_raid_quest_type1").gameObject.SetActive(true);
 					gameObject.transform.FindChild("ui_raid_quest_type2").gameObject.SetActive(false);
@@ -119,7 +118,7 @@ namespace game.scene.raid
 					{
 						text2 = Utility.createRemainTimeText((long)obj2);
 					}
-					if (i == count - 1)
+					if (i == 0)
 					{
 						component.setBossInfo();
 						component.setRaidInfo(ap);
