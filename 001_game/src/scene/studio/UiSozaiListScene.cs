@@ -72,7 +72,7 @@ namespace game.scene.studio
     protected override void onStart(Parcels parcels)
     {
       // 引数をローカルに退避
-      parcels_ = parcels;
+      parcels_ = parcels ?? new Parcels();
 
       // 引数が無ければ0
       index_ = 0;
