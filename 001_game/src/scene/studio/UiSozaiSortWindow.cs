@@ -229,9 +229,12 @@ namespace game.scene.studio
           break;
         // 入手順
         case 1:
-        // IDs 1 and 2 change nothing. The list keeps the order built from PlayerParam's material
-        // list, so both labels show the same arrangement.
+          // ID 1 changes nothing. The list keeps the order built from PlayerParam's material
+          // list.
+          break;
+        // ID 2 reverses that order.
         case 2:
+          list.Reverse();
           break;
 
         // 斬属性優先
