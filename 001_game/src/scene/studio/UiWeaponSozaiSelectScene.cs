@@ -59,8 +59,8 @@ namespace game.scene.studio
 
 
 		/// <summary>
-		/// With no parcels the screen starts with no picks; selectWeapon_ then stays null, while
-		/// the icon setup reads its id.
+		/// With no parcels the screen starts with no picks; selectWeapon_ then stays null, and
+		/// the code that reads its id skips it.
 		/// </summary>
 		protected override void onStart(Parcels parcels)
 		{
@@ -265,7 +265,7 @@ namespace game.scene.studio
 							{
 								// The upgrade target stays grey even when the other conditions
 								// hold.
-								if ( param.weapon_.id != this.selectWeapon_.id )
+								if ( this.selectWeapon_ == null || param.weapon_.id != this.selectWeapon_.id )
 								{
 									this.weaponIconSetter_.setupColor( icon, new UnityEngine.Color(1f,1f,1f) );
 								}
@@ -444,7 +444,7 @@ namespace game.scene.studio
 
 				// The weapon being upgraded can never be used up on itself, so its icon is always
 				// disabled and greyed.
-				if ( this.selectWeapon_.id == iconParam.weapon_.id )
+				if ( this.selectWeapon_ != null && this.selectWeapon_.id == iconParam.weapon_.id )
 				{
 					isDisable = true;
 					isGlayOut = true;
@@ -532,7 +532,10 @@ namespace game.scene.studio
 		private void setupNeedCoin()
 		{
 			int needCoin = 0;
-			needCoin = Calculation.getUpgradWeaponCoin( this.selectWeapon_, this.checkWeaponIdList_ );
+			if ( this.selectWeapon_ != null )
+			{
+				needCoin = Calculation.getUpgradWeaponCoin( this.selectWeapon_, this.checkWeaponIdList_ );
+			}
 
 			UILabel label = this.needCoinNumParent_.GetComponent<UILabel>();
 			label.text = game.common.ngui.Number.makeCommaValue( needCoin );
