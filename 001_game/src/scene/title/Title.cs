@@ -826,7 +826,7 @@ namespace game.scene.title
                                     UnityEngine.Debug.LogWarning(ex.ToString());
                                     UnityEngine.Debug.LogError(ex.StackTrace);
                                     isError_ = true;
-                                    throw ex;
+                                    return;
                                 }
                             }
                         );
