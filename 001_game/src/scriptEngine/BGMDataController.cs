@@ -57,8 +57,8 @@ namespace game.scriptEngine
 
 		/// <summary>
 		/// Fades over four seconds. A FadeIn starts at volume 0 and ends at full volume; any other
-		/// switch fades out and then stops. An unknown name yields nothing and onDone is never
-		/// called.
+		/// switch fades out and then stops. An unknown name plays nothing and onDone is called
+		/// at once.
 		/// </summary>
 		public IEnumerator updateCoroutine(BGMData data, Action onDone){
 			if (defineBGM_.ContainsKey(data.Name_)){
@@ -97,6 +97,8 @@ namespace game.scriptEngine
 				if ( onDone != null ){
 					onDone();
 				}	
+			}else if ( onDone != null ){
+				onDone();
 			}
 		}
 
