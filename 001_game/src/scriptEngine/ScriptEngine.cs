@@ -171,10 +171,11 @@ namespace game.scriptEngine
 		{
 			resetController();
 			
-			// Cleared after the call so the finish callback fires only once per start.
+			// Cleared before the call so the finish callback fires only once per start.
 			if(scriptEndAction_ != null) {
-				scriptEndAction_();
+				System.Action endAction = scriptEndAction_;
 				scriptEndAction_ = null;
+				endAction();
 			}
 		}
 
