@@ -49,7 +49,7 @@ namespace game.scriptEngine
 				int pos_x = 330;
 				// selectButtonList_.Count is the index of this button, since earlier buttons in
 				// the loop have already been added.
-				int pos_y = -540 - buttonDistance[data.ButtonText_.Count - 1] * selectButtonList_.Count;
+				int pos_y = -540 - buttonDistance[Math.Min(data.ButtonText_.Count, buttonDistance.Length) - 1] * selectButtonList_.Count;
 				
 				// 座標設定
 				selectButtonObj.transform.parent = selectButtonParent_.transform;
