@@ -173,7 +173,7 @@ namespace game.util
         internal static void setupCache(Cache cache, bool requireUpdateCacheLeader, bool requireUpdateCacheUnit, bool requireUpdateCacheSummon)
         {
             int selectPartyIndex = PlayerParam.instance().GetUsePartyID();
-            setupCache(cache, selectPartyIndex, requireUpdateCacheUnit, requireUpdateCacheLeader, requireUpdateCacheSummon);
+            setupCache(cache, selectPartyIndex, requireUpdateCacheLeader, requireUpdateCacheUnit, requireUpdateCacheSummon);
         }
 
         internal static void setupCache(Cache cache, int selectPartyIndex, bool requireUpdateCacheLeader, bool requireUpdateCacheUnit, bool requireUpdateCacheSummon)
