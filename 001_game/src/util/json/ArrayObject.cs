@@ -152,7 +152,7 @@ namespace game.util.json
             var o = new System.Collections.Generic.List<object>();
             foreach (var json_object_s in value_)
             {
-                o.Add(json_object_s.toObject() as string);
+                o.Add(json_object_s.toObject());
             }
             return o.ToArray();
         }
