@@ -112,18 +112,18 @@ namespace lib.net {
         }
         public void Awake() {
             instance_ = this;
-        }
-        /// <summary>
-        /// Queues are built here, so require() before Start has run fails on a null queue_.
-        /// </summary>
-        void Start(){
-            instance_ = this;
 
             queue_ = new List<LinkedList<ConnectionRequireData>>(2);
             for(int i = 0; i < queue_.Capacity; ++i){
                 queue_.Add(new LinkedList<ConnectionRequireData>());
             }
             www_ = new List<WWWBehaviour>(new WWWBehaviour[2]);
+        }
+        /// <summary>
+        /// Queues are built in Awake, so require() works before Start has run.
+        /// </summary>
+        void Start(){
+            instance_ = this;
 
         }
         void OnDestroy() {
@@ -224,29 +224,33 @@ namespace lib.net {
         }
 
         /// <summary>
-        /// The head is removed after the user callback even if it throws, since WWWBehaviour
-        /// catches and logs exceptions.
+        /// The head is removed after the user callback even if it throws, since removal runs in a
+        /// finally block.
         /// </summary>
         void onComplete(ConnectionRequireData data, WWW www) {
             
-            if (data.onComplete != null) {
-                data.onComplete(www);
+            try {
+                if (data.onComplete != null) {
+                    data.onComplete(www);
+                }
+            } finally {
+                int no = data.useStream.no;
+                queue_[no].RemoveFirst();
+                next(no);
             }
-
-            int no = data.useStream.no;
-            queue_[no].RemoveFirst();
-            next(no);
 
         }
         void onError(ConnectionRequireData data, WWW www) {
             
-            if (data.onError != null) {
-                data.onError(www);
+            try {
+                if (data.onError != null) {
+                    data.onError(www);
+                }
+            } finally {
+                int no = data.useStream.no;
+                queue_[no].RemoveFirst();
+                next(no);
             }
-
-            int no = data.useStream.no;
-            queue_[no].RemoveFirst();
-            next(no);
 
         }
 
