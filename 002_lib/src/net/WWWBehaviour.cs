@@ -83,14 +83,14 @@ namespace lib.net {
             WWW w;
 
             // With a body, content-type defaults to octet-stream; a caller header with the same
-            // key makes Hashtable.Add throw.
+            // key replaces it.
             if (postBody_ != null) {
                 var headers = new Hashtable();
                 headers.Add("content-type", "application/octet-stream");
                 
                 if (headers_ != null) {
                     foreach (var param in headers_) {
-                        headers.Add(param.Key, param.Value);
+                        headers[param.Key] = param.Value;
                     }
                 }
 
