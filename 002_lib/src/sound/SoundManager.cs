@@ -112,12 +112,11 @@ public class SoundManager : MonoBehaviour {
 		foreach (Looper looper in looper_) {
 			if (looper.source.timeSamples >= looper.loopEndPoint  ||
 				(!looper.source.isPlaying && looper.source.timeSamples == 0)) {
-				int surplus = looper.source.timeSamples - looper.loopEndPoint;
+				int surplus = Mathf.Max(0, looper.source.timeSamples - looper.loopEndPoint);
 				if (!looper.source.isPlaying) looper.source.Play();
-				// Example: end 1000, start 200, now 1030, prev 1000: 200 + 30 + 30 = 260.
-				looper.source.timeSamples = looper.loopStartPoint + surplus + (looper.source.timeSamples - looper.prevSample);
+				// Example: end 1000, start 200, now 1030: 200 + 30 = 230.
+				looper.source.timeSamples = looper.loopStartPoint + surplus;
 			}
-			// Remembered so the next frame can measure how far the playhead moved.
 			looper.prevSample = looper.source.timeSamples;
 		}
 	} 
