@@ -30,11 +30,11 @@ public class DotByDot
         x_ = x_ * v.x;
         y_ = y_ * v.y;
 
-        // A zero half-size (width or height below 2) divides by zero; NaN falls back to unit
-        // scale.
-        if(float.IsNaN(x_))
+        // A zero half-size (width or height below 2) divides by zero; a NaN or infinite result
+        // falls back to unit scale.
+        if(float.IsNaN(x_) || float.IsInfinity(x_))
             x_ = 1;
-        if(float.IsNaN(y_))
+        if(float.IsNaN(y_) || float.IsInfinity(y_))
             y_ = 1;
     }
 
