@@ -135,7 +135,8 @@ public class Sprite : ScriptableObject {
   public T getExtra<T>() {
     // Returns default when nothing was set or when the target has been collected. The cast throws
     // if the stored object is not a T.
-    return extra_ == null ? default(T) : (T)extra_.Target;
+    System.Object target = extra_ == null ? null : extra_.Target;
+    return target == null ? default(T) : (T)target;
   }
 
   /*-----
@@ -480,8 +481,8 @@ public class Sprite : ScriptableObject {
       // Moves coordinates from this sprite's pivot space into the parent's pivot space so the
       // parent's affine rotates about its own centre. The same offset is subtracted after the
       // recursive call, so the array ends in this sprite's pivot space again.
-      float offsetX = this.left + this.centerX - (parent_.left + parent_.centerX);
-      float offsetY = this.top + this.centerY - (parent_.top + parent_.centerY);
+      float offsetX = this.left + this.centerX - parent_.centerX;
+      float offsetY = this.top + this.centerY - parent_.centerY;
       //親の中心を原点とした座標を自分の中心を原点とした座標系の位置づけにする
       //ただ原点移動させているだけ。移動したらゼロから計算しなおすのが面倒なだけ
       for (int i = 0; i < coords.Length; ++i) {
