@@ -633,7 +633,7 @@ namespace lib.sprite
 							// 同じ TextureIndex でなかったなら、...
 							if( sprites_[ j ].texture != last ) {
 								for( int k = j + 1 ; k < sprites_.Count ; k++ ) {
-									if( sprites_[ k ].texture == last ) {
+									if( sprites_[ k ] != null && sprites_[ k ].texture == last ) {
 										var	temp	= sprites_[ k ];
 										sprites_[ k ]	= sprites_[ j ];
 										sprites_[ j ]	= temp;
@@ -688,6 +688,7 @@ namespace lib.sprite
 				// indices の場合、SetTriangls を複数回するときは、
 				// 後から呼んだ方が先に実行されるようだ...
 				if( subset_.Count == 0 || subset_[ subset_.Count - 1 ] != indices_.count( ) ) {
+					if( materials_.Count <= subset_.Count ) {
 					if( cache_ != null ) {
 						Material	material	= cache_.find( texture_, shader_ );
 						materials_.Add( material );
@@ -709,6 +710,7 @@ namespace lib.sprite
 						if( stencil_ != null ) {
 							material.SetTexture( "_Stencil", stencil_ );
 						}
+					}
 					}
 
 					subset_.Add( indices_.count( ) );
