@@ -72,7 +72,7 @@ namespace lib.ui
 				// Width fits exactly, so height is letterboxed. The design height is converted to
 				// device pixels and the top is shifted up by half the excess.
 				height	= Mathf.FloorToInt(setting.screenHeight * env.width * setting.inverseScreenWidth);
-				top		= top_ + -((height - env.height) >> 1);
+				top		= Mathf.FloorToInt(top_ * env.width * setting.inverseScreenWidth) + -((height - env.height) >> 1);
 				height	= Mathf.FloorToInt(height_ * env.width * setting.inverseScreenWidth);
 
 			}else{
@@ -80,7 +80,7 @@ namespace lib.ui
 				height	= height_;
 				// Height fits exactly, so the same correction is applied horizontally.
 				width	= Mathf.FloorToInt(setting.screenWidth * env.height * setting.inverseScreenHeight);
-				left	= left_ + -((width - env.width) >> 1);
+				left	= Mathf.FloorToInt(left_ * env.height * setting.inverseScreenHeight) + -((width - env.width) >> 1);
 				width	= Mathf.FloorToInt(width_ * env.height * setting.inverseScreenHeight);
 			}
 
