@@ -59,6 +59,12 @@ namespace Game.Tests
 			// A blow doubling the damage that slash weapons do to this enemy.
 			tough.setZokuseiDamageScale((int)WeaponCategory.kSlash, 2f);
 			Assert.Equal(240, Expression.calculatePlayerAttack(doll, tough));
+
+			// Not extended: fire 200 alone, with no bonus in any element.
+			var plain = new Kajitama(new Dictionary<string, object> {
+				{ "id", 8L }, { "sid", 1 }, { "e", 0 }, { "fav", false }, { "ew1", 0L }, { "ew2", 0L }, { "exp", 100L },
+			});
+			Assert.Equal(200, Expression.calculatePlayerAttack(plain, new Enemy(1)));
 		}
 
 		[Fact]

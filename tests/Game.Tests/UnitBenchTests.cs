@@ -101,6 +101,8 @@ namespace Game.Tests
 			// Weapon.add, then Unit.equipWeapon of the new weapon on the row's doll.
 			Assert.True(GameRun.press(h, "sendBtnPressed"));
 			Assert.True(GameRun.until(() => user.weapons.Any(w => w.wid == 111 && doll.weapon1 == w.id)));
+			// The party reloaded, the form shows again.
+			Assert.True(GameRun.until(() => h.command("show").Contains("uis_/editInput/1/unit/text: 1")));
 		}
 	}
 }
