@@ -155,6 +155,32 @@ namespace Game.Tests
 			Assert.Equal(2, MessageSaveData.instance().getAlreadyReadMessage().Length);
 		}
 
+		// A doll present claimed with the doll box full is refused; the row stays unread, with its
+		// claim button and the unread count.
+		[Fact]
+		public void RefusedPresentStaysUnread()
+		{
+			newUser(false);
+			var u = user();
+			while (u.units.Count < server.MasterData.kDollBox) {
+				u.units.Add(new server.UnitData { id = GameRun.server.state.newId(), sid = 1 });
+			}
+			u.presents.Clear();
+			u.presents.Add(new server.PresentData { id = GameRun.server.state.newId(), type = server.Handlers.kUnit, itemId = 1, amount = 1,
+				title = "ドール", message = "ドールを贈ります。", limit = DateTimeOffset.UtcNow.AddDays(1).ToUnixTimeMilliseconds() });
+			var h = start(true);
+			Assert.True(GameRun.until(() => ready(h)));
+			go(h, "onMessageButtonPushed", "ui_message");
+			var row = "ui_message/scrollViewParent_/messageItemPrefab_(Clone)/receptionButtonParent_";
+			Assert.True(GameRun.until(() => shows(h, "ui_message/messageNumParent_: 1") && shows(h, row + " [button]")));
+			h.command("click " + row);
+			Assert.True(GameRun.reach("ui_message_win"));
+			press(h, "onBackButtonPressed");
+			Assert.True(GameRun.until(() => shows(h, "dialog_one_button_s/textArea_: 所持数が上限に達しているため\\n受け取ることができませんでした。")));
+			Assert.True(shows(h, "ui_message/messageNumParent_: 1"));
+			Assert.True(shows(h, row + " [button]"));
+		}
+
 		// J47's mistake: an empty mailbox lists nothing and counts 0 of 0.
 		[Fact]
 		public void EmptyMailboxListsNothing()

@@ -117,8 +117,14 @@ namespace Game.Tests
 				}
 				return SceneLoader.names().Contains("ui_raid_check");
 			}, 30));
-			// J22: the boss beaten is in the history; its row opens the detail window.
 			Assert.True(GameRun.until(() => !SceneLoader.names().Contains("ui_raid_check") && SceneLoader.names().Contains("ui_map_area")));
+			// The pin lists the boss won, then the area's quest, the only row with an AP cost.
+			Assert.True(GameRun.tap(h, "click " + kPin, "ui_raid_quest_list"));
+			Assert.True(shows(h, "ui_raid_quest_list/scrollView_/itemBase_(Clone)[2]/apNeed_: 5"));
+			Assert.True(shows(h, "ui_raid_quest_list/scrollView_/itemBase_(Clone)[1]/bossName_: ドラゴン"));
+			Assert.DoesNotContain("itemBase_(Clone)[1]/apNeed_", h.command("show"));
+			Assert.True(GameRun.press(h, "onBackButtonPressed", () => !SceneLoader.names().Contains("ui_raid_quest_list")));
+			// J22: the boss beaten is in the history; its row opens the detail window.
 			Assert.True(GameRun.press(h, "onRaidBossButtonPressed"));
 			Assert.True(GameRun.press(h, "onReliefButtonPressed", () => SceneLoader.names().Contains("ui_raid_appear_list")));
 			Assert.True(GameRun.tap(h, "press onHistoryButtonPressed", "ui_raid_history_list"));
