@@ -847,7 +847,7 @@ namespace game
 											isConnecting_ = false;
 											openConnectErrorDialogReconnect(error, 
 												delegate(){
-													setupConnectMessageGetList();
+													setupConnectMessageGetList(connectDeck);
 												}
 											);
 										}
@@ -1056,13 +1056,14 @@ namespace game
 					string texture = "doll_" + string.Format("{0:0000}", kajitama.data.id_) + "_real";
 					
 					Texture2D tex;
-					// The leader art is kept under a single "menuReal" key, so after the first
-					// load the cached texture is reused even if the leader changes.
-					if(!TextureHolder.instance().isContain("menuReal")){
+					// The leader art is cached under a "menuReal" key that includes the image
+					// name, and is reused on later calls for the same leader.
+					string cacheKey = "menuReal_" + texture;
+					if(!TextureHolder.instance().isContain(cacheKey)){
 						tex = createSceneTexture2d(1024, texture, "menuReal");
-						TextureHolder.instance().add("menuReal", tex);
+						TextureHolder.instance().add(cacheKey, tex);
 					} else {
-						tex = TextureHolder.instance().find("menuReal");
+						tex = TextureHolder.instance().find(cacheKey);
 					}
 					
 					// Only this part of the 1024 texture is used for the standing image.
@@ -1460,7 +1461,9 @@ namespace game
 					
 					// At tilt 0 the background sits 15 to the left. The full tilt range of plus or
 					// minus 1 moves it by 20 either way.
-					background_.localPosition = new Vector3(nowSlope_.x * 20 - 15.0f, 40.0f, 0.0f);
+					if (background_ != null) {
+						background_.localPosition = new Vector3(nowSlope_.x * 20 - 15.0f, 40.0f, 0.0f);
+					}
 					
 					/* 遠近法 */
 					for (int i = 0; i < 5; i++) {
@@ -1884,7 +1887,7 @@ namespace game
 						// the list position into a 0-based banner index. For example, the first
 						// real banner is the third object added, giving Count 3 and id 0. This id
 						// is compared with selectBannerIndex_ when the banner is tapped.
-						param.id_ = bannerObjList_.Count-3;
+						param.id_ = bannerSpriteList_.Count > 1 ? bannerObjList_.Count-3 : 0;
 						param.nextScene_ = bannerDataList_[index].nextSceneId_;
 						
 						UIButton button = bunnerPrefab.GetComponent<UIButton>();

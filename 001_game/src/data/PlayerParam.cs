@@ -590,9 +590,7 @@ namespace game.data
 						}
 					}
 				}
-				// Hours is the hour component of the TimeSpan, at most 23, so this test is never
-				// true.
-				if( friend.passingLoginTsTime().Hours > 24 ) {
+				if( friend.passingLoginTsTime().TotalHours > 24 ) {
 					isAdd = true;
 				}
 				if( friend.name.Equals("名も無き冒険者")) {
@@ -691,8 +689,8 @@ namespace game.data
 		//局面によってHPや攻撃力が変わる
 		public int getPartyHP(int partyId, bool passive = false){
 			Kajitama member = getPartyMember(partyId, 0);
-			// With no lead doll, every parameter falls back to 1.
-			int targetpara = (member == null ) ? 1 : member.passiveSkill.targetParameter[0];
+			// With no lead doll, the passive is disabled and the other parameters fall back to 1.
+			int targetpara = (member == null ) ? 0 : member.passiveSkill.targetParameter[0];
 			int weaponType = (member == null ) ? 1 : member.passiveSkill.targetElementType[0]-1;
 			int elementType = (member == null ) ? 1 : member.passiveSkill.originElementType[0];
 			int value = (member == null ) ? 1 : member.passiveSkill.addValue[0];
@@ -727,8 +725,8 @@ namespace game.data
 		public int getPartyAttack(int partyId, bool passive = false){
 
 			Kajitama member = getPartyMember(partyId, 0);
-			int targetpara = member.passiveSkill.targetParameter[0];
-			int weaponType =  member.passiveSkill.targetElementType[0]-1;
+			int targetpara = (member == null ) ? 0 : member.passiveSkill.targetParameter[0];
+			int weaponType = (member == null ) ? 1 : member.passiveSkill.targetElementType[0]-1;
 			int elementType = (member == null ) ? 1 : member.passiveSkill.originElementType[0];
 			int value = (member == null ) ? 1 : member.passiveSkill.addValue[0];
 			float mul = 0.01f * value;
