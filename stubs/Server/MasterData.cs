@@ -88,7 +88,7 @@ namespace server
 				enemy(46, "ゴーレム", 2),
 				// The raid boss: few HP, so that a raid battle is won in a turn or two.
 				character(47, "ドラゴン", 4, 6, 1, 1, 1, 200, 60),
-				// Quest 5's boss: strong enough to beat a new party (J19 lose and continue).
+				// Quest 5's boss: strong enough to beat a new party (a lost battle and its continue).
 				with(character(48, "森の魔王", 5, 6, 1, 1, 1, 99999, 9999), "aitype", 2, "speed", 100, "maxspeed", 100),
 			} },
 			// 1: a doll's attack on an enemy (target 2, parameter 46: ActiveSkillResult's direct attack).

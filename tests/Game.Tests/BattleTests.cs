@@ -9,7 +9,7 @@ using Xunit;
 
 namespace Game.Tests
 {
-	// J17 a battle and J18 its win, J19 the pause menu's retire, J05 the resume of a battle cut off.
+	// A battle and its win, the pause menu's retire, the resume of a battle cut off.
 	public class BattleTests
 	{
 		private const string kPin = "ui_map_area/pinParent_/PinListMain/pinPrefab_(Clone)/map_point_on";
@@ -144,7 +144,7 @@ namespace Game.Tests
 			Assert.Null(ISingleton<QuestBattleCache>.instance().datas);
 		}
 
-		// J19: the pause menu's retire ends the quest and leads to the main menu, its cache gone.
+		// The pause menu's retire ends the quest and leads to the main menu, its cache gone.
 		[Fact]
 		public void PauseRetireLeavesTheQuestForTheMainMenu()
 		{
@@ -168,7 +168,7 @@ namespace Game.Tests
 			Assert.Null(ISingleton<QuestBattleCache>.instance().datas);
 		}
 
-		// J19: quest 5's boss beats the party; a continue with too few crystals offers the shop,
+		// Quest 5's boss beats the party; a continue with too few crystals offers the shop,
 		// with ten it takes the ten the window shows and the battle goes on; retire sends
 		// Quest.retire and ends on the map.
 		[Fact]
@@ -211,7 +211,7 @@ namespace Game.Tests
 			return h;
 		}
 
-		// J05: yes returns to the battle (the offer comes once: the cache is spent).
+		// Yes returns to the battle (the offer comes once: the cache is spent).
 		[Fact]
 		public void CutOffBattleResumes()
 		{
@@ -224,7 +224,7 @@ namespace Game.Tests
 			Assert.Null(ISingleton<QuestBattleCache>.instance().datas);
 		}
 
-		// J05: no drops the cache and goes to the main menu.
+		// No drops the cache and goes to the main menu.
 		[Fact]
 		public void CutOffBattleDropped()
 		{

@@ -6,7 +6,7 @@ using static Game.Tests.GameRun;
 
 namespace Game.Tests
 {
-	// J23-J30: parties and dolls, from the Coach hub (ui_basha).
+	// Parties and dolls, from the Coach hub (ui_basha).
 	public class DollTests
 	{
 		/// <summary>
@@ -125,7 +125,7 @@ namespace Game.Tests
 				.OrderBy(o => o.id_).Select(o => o.doll_.id).ToArray();
 		}
 
-		// J24: a beast set on the party's empty slot is saved at once; another one swaps through
+		// A beast set on the party's empty slot is saved at once; another one swaps through
 		// the change window, which shows both; the party page shows the new one.
 		[Fact]
 		public void SummonBeastIsSetAndSwappedOnTheParty()
@@ -176,7 +176,7 @@ namespace Game.Tests
 			tapIcon<WeaponIconParam>(o => o.weapon_ != null && o.weapon_.id == id);
 		}
 
-		// J25: the party's recommended equipment by attack puts each free weapon on the doll of
+		// The party's recommended equipment by attack puts each free weapon on the doll of
 		// its category, and the dolls' attack rises; remove all takes them off again.
 		[Fact]
 		public void RecommendedEquipmentPutsTheBestFreeWeaponsOnTheParty()
@@ -205,7 +205,7 @@ namespace Game.Tests
 			Assert.True(GameRun.until(() => user.unit(d1).weapon1 == 0 && user.unit(d3).weapon1 == 0));
 		}
 
-		// J27: a weapon of another category can't be picked for the main slot (no request); the
+		// A weapon of another category can't be picked for the main slot (no request); the
 		// sword shows its gain and is equipped; the spear goes on as the sub weapon.
 		[Fact]
 		public void MainAndSubWeaponsAreEquippedWithAPreview()
@@ -240,7 +240,7 @@ namespace Game.Tests
 			Assert.True(GameRun.until(() => doll(d1).weaponSub != null && doll(d1).weaponSub.id == spear));
 		}
 
-		// J29: the doll taken to its highest level with a reinforcement doll evolves with its
+		// The doll taken to its highest level with a reinforcement doll evolves with its
 		// material (taken off the party first) into its evolved form, for the coins shown.
 		[Fact]
 		public void EvolveTurnsTheMaxLevelDollIntoItsEvolvedForm()
@@ -295,7 +295,7 @@ namespace Game.Tests
 			Assert.Equal("アマネ・改", icon(baseDoll).doll_.getName());
 		}
 
-		// J23: a member replaced from the list (sorted by HP), one taken off, and the party
+		// A member replaced from the list (sorted by HP), one taken off, and the party
 		// switched to is the one selected on leaving.
 		[Fact]
 		public void EditPartyReplacesAndTakesOffMembersAndSelectsTheParty()
@@ -339,7 +339,7 @@ namespace Game.Tests
 			Assert.Equal(1, user.selectedDeck);
 		}
 
-		// J26: the sort reorders the list, the favourite is saved on the server, and a long press
+		// The sort reorders the list, the favourite is saved on the server, and a long press
 		// opens the doll's details.
 		[Fact]
 		public void BrowseDollsSortsMarksFavouriteAndShowsDetails()
@@ -377,7 +377,7 @@ namespace Game.Tests
 			Assert.Equal("2/3", text("ui_doll_detail_win/pageNumParent_"));
 		}
 
-		// J28: two material dolls raise the base doll's experience and level by what the server
+		// Two material dolls raise the base doll's experience and level by what the server
 		// computes, leave the list and cost the coins shown; with none chosen the button is off.
 		[Fact]
 		public void ReinforceConsumesMaterialsForExperienceAndCoins()
@@ -424,7 +424,7 @@ namespace Game.Tests
 			Assert.Equal(user.money.ToString(), text("ui_resident/moneyNumber_/label_"));
 		}
 
-		// J30: party members and favourites can't be checked; an R doll's sale warns, and the
+		// Party members and favourites can't be checked; an R doll's sale warns, and the
 		// coins shown are what the sale brings.
 		[Fact]
 		public void SaleWarnsForRareDollsAndPaysTheShownCoins()

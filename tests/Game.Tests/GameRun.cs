@@ -95,7 +95,7 @@ namespace Game.Tests
 		/// <summary>
 		/// A user with a party, logged in again and at ui_main: the tutorial's end
 		/// (User.initializeUser, through the game's own API client), then a second start, which
-		/// downloads the resources first (J04).
+		/// downloads the resources first.
 		/// </summary>
 		public static host.Host partyUser()
 		{

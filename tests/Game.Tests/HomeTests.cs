@@ -7,9 +7,9 @@ using Xunit;
 
 namespace Game.Tests
 {
-	// J10 login bonus, J11 panel missions, J47 mail and presents, J52 profile and items, J56 info pages. A user gets
+	// The login bonus, panel missions, mail and presents, profile and items, info pages. A user gets
 	// its party from User.initializeUser, the call that ends the tutorial; the next start
-	// downloads the resources (J04) and reaches ui_main.
+	// downloads the resources and reaches ui_main.
 	public class HomeTests
 	{
 		private static bool shows(host.Host h, string line)
@@ -83,7 +83,7 @@ namespace Game.Tests
 			return h.command("show").Contains("ui_main/leaderName_: ");
 		}
 
-		// J10: the first login of a day opens the bonus over ui_main; the pick is shown and the
+		// The first login of a day opens the bonus over ui_main; the pick is shown and the
 		// bonus is in the mailbox. A second login the same day shows no bonus.
 		[Fact]
 		public void FirstLoginOfTheDayShowsTheBonusOnce()
@@ -112,7 +112,7 @@ namespace Game.Tests
 			Assert.Equal(presents, user().presents.Count);
 		}
 
-		// J47: the mailbox lists the server's presents; receiving one adds it to the player and
+		// The mailbox lists the server's presents; receiving one adds it to the player and
 		// takes it off the server; the read state survives a restart.
 		[Fact]
 		public void ReceivedPresentsReachThePlayerAndStayRead()
@@ -181,7 +181,7 @@ namespace Game.Tests
 			Assert.True(shows(h, row + " [button]"));
 		}
 
-		// J47's mistake: an empty mailbox lists nothing and counts 0 of 0.
+		// The mailbox's mistake: an empty mailbox lists nothing and counts 0 of 0.
 		[Fact]
 		public void EmptyMailboxListsNothing()
 		{
@@ -199,7 +199,7 @@ namespace Game.Tests
 			Assert.False(GameRun.until(() => SceneLoader.names().Count() != scenes, 0.5));
 		}
 
-		// J52: the menu's profile and items.
+		// The menu's profile and items.
 		[Fact]
 		public void MenuShowsProfileAndItems()
 		{
@@ -230,7 +230,7 @@ namespace Game.Tests
 			go(h, "onBackButtonPressed", "ui_menu_top");
 		}
 
-		// J56: each info entry of the menu opens its page in the web-view dialog, or outside the
+		// Each info entry of the menu opens its page in the web-view dialog, or outside the
 		// game (Application.OpenURL, logged by the device stand-in).
 		[Fact]
 		public void MenuEntriesOpenTheirPages()
@@ -275,7 +275,7 @@ namespace Game.Tests
 				&& GameRun.until(() => SceneLoader.names().Contains("ui_mission"), 0.2)));
 		}
 
-		// J11: ui_mission shows the first set's nine panels from the mission master data; the
+		// ui_mission shows the first set's nine panels from the mission master data; the
 		// invite code panel leads to the code input, and the code entered there clears that
 		// mission at the next home visit: the game's dialog, then the stamp on the panel.
 		[Fact]
@@ -315,7 +315,7 @@ namespace Game.Tests
 			Assert.False(GameObject.Find("ui_mission/panelButtonParentList_/2").GetComponent<UIButton>().enabled);
 		}
 
-		// J11's sets: the whole first set met at once is one dialog for the nine panels, then the
+		// The mission sets: the whole first set met at once is one dialog for the nine panels, then the
 		// set's own; the next home visit moves the board on to the second set.
 		[Fact]
 		public void CompletedMissionSetGivesWayToTheNext()

@@ -8,7 +8,7 @@ using Xunit;
 
 namespace Game.Tests
 {
-	// J12 the quest map, J13 a story quest's start and the battle it loads (J17).
+	// The quest map, a story quest's start and the battle it loads.
 	public class QuestTests
 	{
 		private const string kPin = "ui_map_area/pinParent_/PinListMain/pinPrefab_(Clone)/map_point_on";
@@ -31,7 +31,7 @@ namespace Game.Tests
 			var h = GameRun.partyUser();
 			Assert.True(GameRun.tap(h, "press onQuestPushed", "ui_map_area"));
 			Assert.True(GameRun.until(() => h.command("show").Contains("ui_map_area/areaNameParent_: 始まりの森")));
-			// J12: the boss map's [Story] button brings back the story world's map and its pins.
+			// The boss map's [Story] button brings back the story world's map and its pins.
 			game.scene.raid.RaidCheck.isRaidCheck = true;
 			Assert.True(GameRun.tap(h, "press onRaidBossButtonPressed", "ui_raid_check"));
 			Assert.True(GameRun.until(() => h.command("show").Contains("ui_map_area/worldNameParent_: レイド")));
@@ -43,7 +43,7 @@ namespace Game.Tests
 			return h;
 		}
 
-		// A quest list's row (J14, J15).
+		// A quest list's row.
 		private static void pick(host.Host h, int questId)
 		{
 			game.scene.quest.QuestListItem row = null;
@@ -52,7 +52,7 @@ namespace Game.Tests
 			helper(h);
 		}
 
-		// A helper, the party pages (J13, J14, J15 alike).
+		// A helper, the party pages (alike for every quest).
 		private static void helper(host.Host h)
 		{
 			Assert.True(GameRun.reach("ui_quest_friend"));
@@ -109,7 +109,7 @@ namespace Game.Tests
 			Assert.False(GameRun.reach("ui_quest_friend", 3));
 		}
 
-		// J14: the main menu's Event lists the open event with its end; its quest starts as J13.
+		// The main menu's Event lists the open event with its end; its quest starts as a story quest does.
 		[Fact]
 		public void EventQuestStartsFromTheEventList()
 		{
@@ -124,7 +124,7 @@ namespace Game.Tests
 			Assert.True(GameRun.until(() => user().activeQuest == 2001));
 		}
 
-		// J15: the map's side-story list, its quest, and the side story before the fight.
+		// The map's side-story list, its quest, and the side story before the fight.
 		[Fact]
 		public void SideStoryQuestPlaysItsStoryFirst()
 		{

@@ -7,8 +7,8 @@ using Xunit;
 
 namespace Game.Tests
 {
-	// J20 raid bosses on the map, J21 a raid begun or joined (BP spent and restored, the battle it
-	// loads, back to the raid check), J22 the rescue list, history (and its detail) and ranking.
+	// Raid bosses on the map, a raid begun or joined (BP spent and restored, the battle it
+	// loads, back to the raid check), the rescue list, history (and its detail) and ranking.
 	public class RaidTests
 	{
 		private const string kPin = "ui_map_area/pinParent_/PinListMain/pinPrefab_(Clone)/map_point_on";
@@ -124,7 +124,7 @@ namespace Game.Tests
 			Assert.True(shows(h, "ui_raid_quest_list/scrollView_/itemBase_(Clone)[1]/bossName_: ドラゴン"));
 			Assert.DoesNotContain("itemBase_(Clone)[1]/apNeed_", h.command("show"));
 			Assert.True(GameRun.press(h, "onBackButtonPressed", () => !SceneLoader.names().Contains("ui_raid_quest_list")));
-			// J22: the boss beaten is in the history; its row opens the detail window.
+			// The boss beaten is in the history; its row opens the detail window.
 			Assert.True(GameRun.press(h, "onRaidBossButtonPressed"));
 			Assert.True(GameRun.press(h, "onReliefButtonPressed", () => SceneLoader.names().Contains("ui_raid_appear_list")));
 			Assert.True(GameRun.tap(h, "press onHistoryButtonPressed", "ui_raid_history_list"));

@@ -8,7 +8,7 @@ using static Game.Tests.GameRun;
 
 namespace Game.Tests
 {
-	// J57: the saves, their backups and the storage check.
+	// The saves, their backups and the storage check.
 	public class SaveTests
 	{
 		// Flips the bytes in the middle of a file, as a torn write or a bad sector would.
@@ -66,7 +66,7 @@ namespace Game.Tests
 
 namespace Game.Tests
 {
-	// J58, J60, J61: the debug screens, started as their buttons or the editor start them.
+	// The debug screens, started as their buttons or the editor start them.
 	public class DebugTests
 	{
 		static server.UserData user

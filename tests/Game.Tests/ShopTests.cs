@@ -9,7 +9,7 @@ using Xunit;
 
 namespace Game.Tests
 {
-	// J42-J46: gacha, shop and payment; the short checks on a new user (no party yet, so the
+	// Gacha, shop and payment; the short checks on a new user (no party yet, so the
 	// screens are loaded by name after the boot that created the user and loaded the master data),
 	// the jobs on a user with a party from ui_main, with the mailbox's crystals.
 	public class ShopTests
@@ -50,7 +50,7 @@ namespace Game.Tests
 			Assert.True(GameRun.reach(scene));
 		}
 
-		// J42: the banner shows the master data's costs; a draw without the crystals opens the
+		// The banner shows the master data's costs; a draw without the crystals opens the
 		// shop dialog and draws nothing.
 		[Fact]
 		public void GachaWithTooFewCrystalsOpensTheShopDialog()
@@ -124,7 +124,7 @@ namespace Game.Tests
 			Assert.True(GameRun.until(() => !SceneLoader.names().Contains(dialog)));
 		}
 
-		// J42: both tabs list their gachas with the master data's costs (the friend-point one
+		// Both tabs list their gachas with the master data's costs (the friend-point one
 		// refuses without the points); a crystal draw (begin,
 		// doNormal) reveals the doll in gacha_result, back at ui_gacha_top the crystals have
 		// fallen and the doll list holds what the server holds.
@@ -163,7 +163,7 @@ namespace Game.Tests
 			Assert.True(held().units.Count == 4 || held().units.Exists(o => o.extend > 0));
 		}
 
-		// J44: with AP spent the AP charge first refuses for want of crystals (the game's own
+		// With AP spent the AP charge first refuses for want of crystals (the game's own
 		// check), then, with the mailbox's crystals, buys shop item 108 and fills AP.
 		[Fact]
 		public void ApChargeSpendsCrystalsAndFillsAp()
@@ -196,7 +196,7 @@ namespace Game.Tests
 			Assert.Equal(45, SaveData.instance().totalCrystal);
 		}
 
-		// J45 and J42's full doll box: the gacha button opens the over-capacity dialog, whose
+		// A full doll box: the gacha button opens the over-capacity dialog, whose
 		// [拡張] leads to the shop; a larger doll box, weapon box and a BP item are bought with
 		// crystals, and the gacha opens again.
 		[Fact]
@@ -248,7 +248,7 @@ namespace Game.Tests
 			Assert.True(GameRun.reach("ui_gacha_top"));
 		}
 
-		// J43: the age window sets the birthday, the list comes from the shop data, and a purchase
+		// The age window sets the birthday, the list comes from the shop data, and a purchase
 		// ends unpaid through the store stand-in with the crystals as they were.
 		[Fact]
 		public void CrystalPurchaseEndsUnpaid()
@@ -286,7 +286,7 @@ namespace Game.Tests
 				&& GameRun.until(() => !SceneLoader.names().Contains("ui_shop_shinshoseki"), 0.2)));
 		}
 
-		// J44: with AP full the shop refuses the AP charge with the game's own dialog.
+		// With AP full the shop refuses the AP charge with the game's own dialog.
 		[Fact]
 		public void ApChargeWithFullApIsRefused()
 		{
@@ -317,7 +317,7 @@ namespace Game.Tests
 			Assert.True(GameRun.until(() => !SceneLoader.names().Contains("dialog_two_button")));
 		}
 
-		// J46: after login the title has asked for the receipts; the products are the psd rows.
+		// After login the title has asked for the receipts; the products are the psd rows.
 		[Fact]
 		public void PaymentAfterLoginHasTheShopProducts()
 		{

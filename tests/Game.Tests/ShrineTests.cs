@@ -6,7 +6,7 @@ using static Game.Tests.GameRun;
 
 namespace Game.Tests
 {
-	// J37-J41: the shrine room and the maidens, from the Coach hub (ui_basha).
+	// The shrine room and the maidens, from the Coach hub (ui_basha).
 	public class ShrineTests
 	{
 		/// <summary>
@@ -86,7 +86,7 @@ namespace Game.Tests
 			Assert.True(GameRun.reach("ui_main"));
 		}
 
-		// J37: the partner at her affection level greets by the time of day and answers a touch
+		// The partner at her affection level greets by the time of day and answers a touch
 		// with her reaction of that part.
 		[Fact]
 		public void ShrineRoomShowsThePartnerAndHerTouchReactions()
@@ -101,7 +101,7 @@ namespace Game.Tests
 			Assert.Equal("きゃっ、どうしたの？", said());
 		}
 
-		// J38: the list shows the stock (a present with none can be bought, not given); a gift
+		// The list shows the stock (a present with none can be bought, not given); a gift
 		// raises her to level 2 with a return gift; a bought present is given at once.
 		[Fact]
 		public void PresentsRaiseAffectionAndBringAReturnGift()
@@ -146,7 +146,7 @@ namespace Game.Tests
 			Assert.Equal(47, game.save.SaveData.instance().totalCrystal);
 		}
 
-		// J39: the list shows the maidens with their levels; the one chosen in her profile is
+		// The list shows the maidens with their levels; the one chosen in her profile is
 		// the partner on the server and in the shrine room.
 		[Fact]
 		public void PartnerChosenInTheProfileIsShownInTheShrineRoom()
@@ -177,7 +177,7 @@ namespace Game.Tests
 			Assert.Equal(2, game.data.PlayerParam.instance().getPartnerMikoId());
 		}
 
-		// J38's rule: a present with none in stock is refused by the server, the affection
+		// The present's rule: a present with none in stock is refused by the server, the affection
 		// unchanged.
 		[Fact]
 		public void PresentWithNoneInStockIsRefused()
@@ -211,7 +211,7 @@ namespace Game.Tests
 			}, 10);
 		}
 
-		// J40: all four points of a new user are ready; one is harvested into its materials and
+		// All four points of a new user are ready; one is harvested into its materials and
 		// then waits an hour.
 		[Fact]
 		public void ReadyLaboratoryPointIsHarvested()
@@ -226,7 +226,7 @@ namespace Game.Tests
 			Assert.True(active("ui_miko_labo/PointMessageParentList_/1"));
 		}
 
-		// J40's rule: a point not ready yet is not harvested; the alert tells the time left.
+		// The harvest's rule: a point not ready yet is not harvested; the alert tells the time left.
 		[Fact]
 		public void PointNotReadyShowsTheRemainingTime()
 		{
@@ -270,7 +270,7 @@ namespace Game.Tests
 			Assert.True(GameRun.reach("mikoScenarioListScene"));
 		}
 
-		// J41: after the first main quest and Sakuya's side story are cleared, the notebook lists
+		// After the first main quest and Sakuya's side story are cleared, the notebook lists
 		// them as chapter, story and episode, plays each and comes back.
 		[Fact]
 		public void NotebookReplaysTheClearedStories()

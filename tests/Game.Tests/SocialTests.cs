@@ -7,9 +7,9 @@ using Xunit;
 
 namespace Game.Tests
 {
-	// J48-J51, J53-J55, J03, J04: friends, options, gift and invite codes, account transfer and
+	// Friends, options, gift and invite codes, account transfer and
 	// the cache clear. A user gets its party from User.initializeUser, the call that ends the
-	// tutorial; the next start downloads the resources (J04) and reaches ui_main. A second device
+	// tutorial; the next start downloads the resources and reaches ui_main. A second device
 	// is a second save folder.
 	public class SocialTests
 	{
@@ -77,7 +77,7 @@ namespace Game.Tests
 		private static void enter(host.Host h)
 		{
 			press(h, "onBeginButtonPressed");
-			// A new resource version is downloaded first (J04); the in-process engine keeps the
+			// A new resource version is downloaded first; the in-process engine keeps the
 			// define cache of the last device, so a second device may find it current.
 			Assert.True(GameRun.until(() => SceneLoader.names().Contains("dialog_one_button") || SceneLoader.names().Contains("ui_main"), 30));
 			if (!SceneLoader.names().Contains("ui_main")) {
@@ -128,7 +128,7 @@ namespace Game.Tests
 			return GameObject.Find("ui_friend_search_id/searchButtonParent_").GetComponent<BoxCollider>().enabled;
 		}
 
-		// J50, J49, J48: B finds A by ID and asks; A accepts on its own device, sees B in the list
+		// B finds A by ID and asks; A accepts on its own device, sees B in the list
 		// and removes the friend again, from both sides.
 		[Fact]
 		public void FriendRequestByIdIsAcceptedAndRemoved()
@@ -182,7 +182,7 @@ namespace Game.Tests
 			Assert.Empty(user(b).friends);
 		}
 
-		// J53: volume steps (up to the top one), push off and a new name are sent, saved, and still there after a
+		// Volume steps (up to the top one), push off and a new name are sent, saved, and still there after a
 		// restart.
 		[Fact]
 		public void OptionsAreSavedAndKeptAfterARestart()
@@ -207,7 +207,7 @@ namespace Game.Tests
 			Assert.Equal(new object[] { 2, 5, false, "BobTwo" }, new object[] { save.bgm, save.se, save.notice, save.name });
 		}
 
-		// J54: a code the server knows puts its gift in the mailbox; an unknown one gets the
+		// A code the server knows puts its gift in the mailbox; an unknown one gets the
 		// game's error dialog.
 		[Fact]
 		public void GiftCodeFillsTheMailboxAndAnUnknownOneIsRefused()
@@ -236,7 +236,7 @@ namespace Game.Tests
 			return h.command("show").Split('\n').Count(o => o.StartsWith(row) && o.Contains("/nameParent_: "));
 		}
 
-		// J51: the suggested players are the server's neighbours minus friends; a request takes
+		// The suggested players are the server's neighbours minus friends; a request takes
 		// the player off the list, and an update does not bring them back.
 		[Fact]
 		public void SuggestedPlayerIsAskedAndLeavesTheList()
@@ -260,7 +260,7 @@ namespace Game.Tests
 				&& !SceneLoader.names().Contains("loading_connecting")));
 		}
 
-		// J55: the player's own code is shown; a friend's code sends both a gift and is saved;
+		// The player's own code is shown; a friend's code sends both a gift and is saved;
 		// a second entry is refused by the game before it reaches the server.
 		[Fact]
 		public void InviteCodeIsTakenOnce()
@@ -307,7 +307,7 @@ namespace Game.Tests
 			}
 		}
 
-		// J03: the old device shows its transfer code; a new device registers a transfer, links it
+		// The old device shows its transfer code; a new device registers a transfer, links it
 		// with that code on the web page and commits it: its save is the old user's, who logs in.
 		// The old device then gets the game's "already transferred" dialog.
 		[Fact]
@@ -344,7 +344,7 @@ namespace Game.Tests
 			Assert.True(GameRun.until(() => shows(h, "dialog_one_button_s/textArea_: このユーザーデータは既に別の端末で\\n引継ぎ処理が行われています。"), 30));
 		}
 
-		// J04: the cache-clear button empties the define cache and the stored pack, and the start
+		// The cache-clear button empties the define cache and the stored pack, and the start
 		// it begins downloads the pack again.
 		[Fact]
 		public void CacheClearDownloadsAgain()

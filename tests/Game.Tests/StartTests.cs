@@ -12,11 +12,11 @@ using Xunit;
 
 namespace Game.Tests
 {
-	// The start: J02 the first launch, J01 a saved user's login, J09 the main menu, and a start
+	// The start: the first launch, a saved user's login, the main menu, and a start
 	// without the server.
 	public class StartTests
 	{
-		// J02: the first launch creates the user and, with no party yet, goes to the tutorial.
+		// The first launch creates the user and, with no party yet, goes to the tutorial.
 		[Fact]
 		public void FirstLaunchCreatesTheUserAndStartsTheTutorial()
 		{
@@ -30,7 +30,7 @@ namespace Game.Tests
 			Assert.Equal(users + 1, GameRun.server.state.users.Count);
 		}
 
-		// J01: a second start logs the saved user in; with a party it reaches the main menu.
+		// A second start logs the saved user in; with a party it reaches the main menu.
 		[Fact]
 		public void SavedUserLogsInToTheMainMenu()
 		{
@@ -46,7 +46,7 @@ namespace Game.Tests
 			Assert.Contains("ui_main", SceneLoader.names());
 		}
 
-		// J09: the main menu runs without errors, its header shows the user as the server holds
+		// The main menu runs without errors, its header shows the user as the server holds
 		// it, and a footer button changes the scene and MyPage comes back.
 		[Fact]
 		public void MainMenuShowsTheUserAndItsFooterChangesScenes()
@@ -96,8 +96,8 @@ namespace Game.Tests
 		}
 
 		/// <summary>
-		/// A first launch up to the tutorial, then what the tutorial sends on its way (the name of
-		/// J06, the partner's party of J08) through the game's API.
+		/// A first launch up to the tutorial, then what the tutorial sends on its way (the name
+		/// entered, the partner's party) through the game's API.
 		/// </summary>
 		private static void newUserWithParty(string name)
 		{
@@ -120,7 +120,7 @@ namespace Game.Tests
 
 		/// <summary>
 		/// A second start on the saves of the last; without the current resources they are
-		/// downloaded first (J04), as at the tutorial's end. Ends when the main menu is up.
+		/// downloaded first, as at the tutorial's end. Ends when the main menu is up.
 		/// </summary>
 		private static host.Host login()
 		{

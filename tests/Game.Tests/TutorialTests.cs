@@ -9,7 +9,7 @@ using Xunit;
 
 namespace Game.Tests
 {
-	// J06-J08 (the tutorial), J16 (the scenario player) and J59 (its debug screen).
+	// The tutorial, the scenario player and its debug screen.
 	public class TutorialTests
 	{
 		/// <summary>A new user at the name entry (title, terms, no party).</summary>
@@ -87,7 +87,7 @@ namespace Game.Tests
 			}, seconds);
 		}
 
-		// J06, J07: the name is sent and saved, the prologue plays on taps and leads to the
+		// The name is sent and saved, the prologue plays on taps and leads to the
 		// tutorial battle with the guest party, played to its end and the scenario after it.
 		[Fact]
 		public void NameThenPrologueThenTutorialBattle()
@@ -125,7 +125,7 @@ namespace Game.Tests
 			Assert.True(battle.enemies[0].isAnger);
 		}
 
-		// J06 mistake: an empty name is refused by the server and the error window leads back.
+		// The name entry's mistake: an empty name is refused by the server and the error window leads back.
 		[Fact]
 		public void EmptyNameOpensTheNameError()
 		{
@@ -140,7 +140,7 @@ namespace Game.Tests
 			Assert.True(GameRun.reach("ui_tuto_nameentry"));
 		}
 
-		// J08: the twelve partners, the detail window, and choosing one initializes the user.
+		// The twelve partners, the detail window, and choosing one initializes the user.
 		[Fact]
 		public void ChoosingAPartnerInitializesTheUser()
 		{
@@ -170,7 +170,7 @@ namespace Game.Tests
 			Assert.Equal(5, PlayerParam.instance().GetParties().Count);
 		}
 
-		// J16: a scenario pack plays lines and names, characters, background, BGM and SE, balloon,
+		// A scenario pack plays lines and names, characters, background, BGM and SE, balloon,
 		// choice, screen effects and the back log, then returns to the scene it was given.
 		[Fact]
 		public void ScenarioPlaysToItsEndAndReturns()
@@ -205,7 +205,7 @@ namespace Game.Tests
 			Assert.DoesNotContain("Error:", log.ToString().Replace("Error: Fail to load:", ""));
 		}
 
-		// J59: the debug screen steps main/side, chapter, story and part (wrapping), plays the
+		// The debug screen steps main/side, chapter, story and part (wrapping), plays the
 		// chosen side story, which a skip ends at once, and comes back; the part Tuto1 plays the
 		// prologue.
 		[Fact]

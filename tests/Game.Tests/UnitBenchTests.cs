@@ -5,7 +5,7 @@ using Xunit;
 
 namespace Game.Tests
 {
-	// J60 the battle unit viewer and editor, started by name as the editor plays an open scene.
+	// The battle unit viewer and editor, started by name as the editor plays an open scene.
 	public class UnitBenchTests
 	{
 		private const string kPin = "ui_map_area/pinParent_/PinListMain/pinPrefab_(Clone)/map_point_on";

@@ -6,7 +6,7 @@ using static Game.Tests.GameRun;
 
 namespace Game.Tests
 {
-	// J31-J36: the weapon workshop, from the Coach hub (ui_basha).
+	// The weapon workshop, from the Coach hub (ui_basha).
 	public class WeaponTests
 	{
 		/// <summary>
@@ -150,7 +150,7 @@ namespace Game.Tests
 			Assert.True(GameRun.until(() => !SceneLoader.names().Contains("ui_weapon_make")));
 		}
 
-		// J31: the key material comes from the material list (sorted, one sold there), the
+		// The key material comes from the material list (sorted, one sold there), the
 		// make screen shows the key's cost, and Make starts the bench until its finish time with
 		// the materials and coins taken; the busy bench offers no second start.
 		[Fact]
@@ -213,7 +213,7 @@ namespace Game.Tests
 			Assert.Equal("2", all("startButton_")[0].transform.parent.Find("slotLabel_").GetComponent<UILabel>().text);
 		}
 
-		// J32: a cancelled bench is free again; a finished one gives its weapon, shown in the
+		// A cancelled bench is free again; a finished one gives its weapon, shown in the
 		// detail window and then in the weapon list; a rush and a bought bench (crystals) lead
 		// back to the list.
 		[Fact]
@@ -287,7 +287,7 @@ namespace Game.Tests
 			h.command("click dialog_one_button/okButton_");
 		}
 
-		// J33: the list shows every weapon, sorts by rarity, saves a favourite on the server and
+		// The list shows every weapon, sorts by rarity, saves a favourite on the server and
 		// shows a held weapon's two detail pages.
 		[Fact]
 		public void WeaponListSortsMarksFavouriteAndShowsDetails()
@@ -322,7 +322,7 @@ namespace Game.Tests
 			Assert.Equal("2/2", text("ui_weapon_detail_win/pageNumParent_"));
 		}
 
-		// J34: two material weapons raise the weapon's experience and level by what the server
+		// Two material weapons raise the weapon's experience and level by what the server
 		// computes, leave the list and cost the coins shown.
 		[Fact]
 		public void ReinforceUsesMaterialWeaponsForExperienceAndCoins()
@@ -360,7 +360,7 @@ namespace Game.Tests
 			Assert.True(GameRun.until(() => text("ui_weapon_upgrad_detail/weaponLevelNowParent_") == weapon.level.level.ToString()));
 		}
 
-		// J35: the window shows both weapons and the cost; Yes turns the weapon into the next
+		// The window shows both weapons and the cost; Yes turns the weapon into the next
 		// rarity, shown in the detail window. With too few coins Yes takes no tap; a weapon with
 		// no next rarity has its button off.
 		[Fact]
@@ -399,7 +399,7 @@ namespace Game.Tests
 			Assert.Equal(112, game.data.PlayerParam.instance().GetWeapons().Find(o => o.id == ids[0]).data.id_);
 		}
 
-		// J36: a weapon a doll holds can't be chosen; the coins shown are what the sale brings,
+		// A weapon a doll holds can't be chosen; the coins shown are what the sale brings,
 		// and the sold weapons leave the list.
 		[Fact]
 		public void SaleSkipsEquippedWeaponsAndPaysTheShownCoins()
