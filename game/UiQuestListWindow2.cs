@@ -52,7 +52,7 @@ namespace game
 					int		newWorldId;
 					int		newAreaId;
 					int		newQuestId;
-					bool	existNextQuest	= game.save.QuestProgress.instance().getNextQuest(out newWorldId, out newAreaId, out newQuestId);
+					bool	isAllCleared	= game.save.QuestProgress.instance().getNextQuest(out newWorldId, out newAreaId, out newQuestId);
 	
 					game.data.QuestAreaData	questAreaData	= game.data.MasterParam.instance().GetMasterQuestAreaList()[selectedAreaId_];
 	
@@ -81,10 +81,10 @@ namespace game
 						
 						bool	nextVisible		= false;
 						bool	clearVisible	= false;
-						// The cleared marker shows for every listed quest whenever any next quest
-						// exists, whatever this quest's own status. The next marker shows only for
-						// an uncleared quest when no next quest exists.
-						if (status == data.types.QuestStatus.kCleared || existNextQuest)
+						// The cleared marker shows for every listed quest once the last story quest
+						// is cleared, whatever this quest's own status. The next marker shows only
+						// for an uncleared quest while the last story quest is not yet cleared.
+						if (status == data.types.QuestStatus.kCleared || isAllCleared)
 						{
 							clearVisible	= true;
 						}

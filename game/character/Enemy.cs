@@ -463,23 +463,23 @@ namespace game.character
 		/// </summary>
 		public void addReward(game.data.QuestEnemyRewardSetData rewardSet)
 		{
-			int num = 0;
+			int rateTotal = 0;
 			foreach (game.data.QuestEnemyRewardData current in rewardSet.rewards)
 			{
-				num += current.rate;
+				rateTotal += current.rate;
 			}
-			int num2 = 0;
-			int num3 = UnityEngine.Random.Range(0, num);
-			foreach (game.data.QuestEnemyRewardData current2 in rewardSet.rewards)
+			int start = 0;
+			int roll = UnityEngine.Random.Range(0, rateTotal);
+			foreach (game.data.QuestEnemyRewardData reward in rewardSet.rewards)
 			{
-				int num4 = num2;
-				int num5 = num2 + current2.rate;
-				if (num4 <= num3 && num3 < num5)
+				int from = start;
+				int to = start + reward.rate;
+				if (from <= roll && roll < to)
 				{
-					this.rewards_.Add(current2);
+					this.rewards_.Add(reward);
 					break;
 				}
-				num2 += current2.rate;
+				start += reward.rate;
 			}
 		}
 		public void setExp(int exp)
@@ -804,26 +804,26 @@ namespace game.character
 		/// </summary>
 		public void checkOverKill(int damage)
 		{
-			int num = oldHp_;
-			if (num <= damage)
+			int previousHp = oldHp_;
+			if (previousHp <= damage)
 			{
-				float num2 = (float)hp.max * 0.5f;
-				int num3 = damage - num;
-				if ((float)num3 > num2)
+				float halfMax = (float)hp.max * 0.5f;
+				int excess = damage - previousHp;
+				if ((float)excess > halfMax)
 				{
-					if ((float)hp.max * 3f < (float)num3)
+					if ((float)hp.max * 3f < (float)excess)
 					{
 						overKillPoint_ = 5;
 					}
-					else if ((float)hp.max * 2f < (float)num3 && (float)num3 < (float)hp.max * 3f)
+					else if ((float)hp.max * 2f < (float)excess && (float)excess < (float)hp.max * 3f)
 					{
 						overKillPoint_ = 3;
 					}
-					else if ((float)hp.max * 1.5f < (float)num3 && (float)num3 < (float)hp.max * 2f)
+					else if ((float)hp.max * 1.5f < (float)excess && (float)excess < (float)hp.max * 2f)
 					{
 						overKillPoint_ = 2;
 					}
-					if ((float)hp.max * 0.5f <= (float)num3 && (float)num3 < (float)hp.max * 1.5f)
+					if ((float)hp.max * 0.5f <= (float)excess && (float)excess < (float)hp.max * 1.5f)
 					{
 						overKillPoint_ = 1;
 					}

@@ -161,13 +161,13 @@ namespace game.util
 
             long temp = rem_m / 1000L;
             temp /= 60L;
-            long c = temp % 60L;
+            long minutes = temp % 60L;
             temp /= 60L;
-            long b = temp % 24L;
+            long hours = temp % 24L;
             temp /= 24;
-            long a = temp;
+            long days = temp;
 
-            return string.Format("{0}日{1}時間{2}分", a, b, c);
+            return string.Format("{0}日{1}時間{2}分", days, hours, minutes);
         }
 
         internal static void setupCache(Cache cache, bool requireUpdateCacheLeader, bool requireUpdateCacheUnit, bool requireUpdateCacheSummon)

@@ -206,16 +206,14 @@ namespace game.scene.battle2
 				//	ダメージ予測
 				public void prospectEnemyHP( Enemy enemy, int damage )
 				{
-						// Despite the name this holds absolute HP; it is divided by max when
-						// passed on.
-						float currentRate = enemy.hp.current;
-						float afterDamageRate = Mathf.Max( 0, ( enemy.hp.current - damage ) );
+						float currentHP = enemy.hp.current;
+						float afterDamageHP = Mathf.Max( 0, ( enemy.hp.current - damage ) );
 			
 						if( system_.isBossBattle ) {
 								GameObject obj = inspector.bossHpObject;
 								UI2DSprite sprite = obj.transform.FindChild( "nokori" ).GetComponent<UI2DSprite>( );
 								sprite.GetComponent<UI2DSprite>( ).enabled = true;
-								bossHPProspectGauges_.setRate( afterDamageRate / enemy.hp.max, currentRate / enemy.hp.max, ( float )enemy.hp.current / ( float )enemy.hp.max );
+								bossHPProspectGauges_.setRate( afterDamageHP / enemy.hp.max, currentHP / enemy.hp.max, ( float )enemy.hp.current / ( float )enemy.hp.max );
 						} else {
 								// Enemies not found in the list (-1) or beyond the gauge count get
 								// no preview.
@@ -224,13 +222,13 @@ namespace game.scene.battle2
 										Transform transform = inspector.enemyHpObjects[no].transform;
 										UI2DSprite sprite = transform.FindChild( "nokori" ).GetComponent<UI2DSprite>( );
 										sprite.GetComponent<UI2DSprite>( ).enabled = true;
-										enemyHPProspectGauges_[no].setRate( afterDamageRate / enemy.hp.max, currentRate / enemy.hp.max, ( float )enemy.hp.current / ( float )enemy.hp.max );
+										enemyHPProspectGauges_[no].setRate( afterDamageHP / enemy.hp.max, currentHP / enemy.hp.max, ( float )enemy.hp.current / ( float )enemy.hp.max );
 								}
 								if( no >= 0 && no < enemyHPGauges_.Count ) {
 
 										// Also moves the main bar to the post-damage rate so the
 										// band spans only the predicted loss.
-										this.enemyHPGauges_[no].setProgress( afterDamageRate / enemy.hp.max );
+										this.enemyHPGauges_[no].setProgress( afterDamageHP / enemy.hp.max );
 								}
 						}
 						// Runs a full update at once so the preview appears without waiting for

@@ -635,52 +635,52 @@ namespace game.scene.battle2
 			Rect rclipObj = new Rect(325, 60, 320, 480);
 			
 			//通常背景 上中下分け
-			Sprite hoge = Sprite.Create(texture, rclip, Vector2.zero, 100, 0, SpriteMeshType.FullRect);
-			Sprite hogeFever = Sprite.Create(textureFever, rclip, Vector2.zero, 100, 0, SpriteMeshType.FullRect);
+			Sprite loopArt = Sprite.Create(texture, rclip, Vector2.zero, 100, 0, SpriteMeshType.FullRect);
+			Sprite loopFeverArt = Sprite.Create(textureFever, rclip, Vector2.zero, 100, 0, SpriteMeshType.FullRect);
 			
 			UI2DSprite fixedSprite = backgroundMain_.transform.FindChild("battle_bg_loop").GetComponent<UI2DSprite>();
 			UI2DSprite leftSprite = fixedSprite.transform.FindChild("battle_bg_loop_left").GetComponent<UI2DSprite>();
 			UI2DSprite rightSprite = fixedSprite.transform.FindChild("battle_bg_loop_right").GetComponent<UI2DSprite>();
 			UI2DSprite bossSprite = fixedSprite.transform.FindChild("battle_bg_boss").GetComponent<UI2DSprite>();
 			
-			fixedSprite.sprite2D = hoge;
-			leftSprite.sprite2D = hoge;
-			rightSprite.sprite2D = hoge;
+			fixedSprite.sprite2D = loopArt;
+			leftSprite.sprite2D = loopArt;
+			rightSprite.sprite2D = loopArt;
 			
 			UI2DSprite fixedSpriteFever = fixedSprite.transform.FindChild("fever").GetComponent<UI2DSprite>();
 			UI2DSprite leftSpriteFever = leftSprite.transform.FindChild("fever").GetComponent<UI2DSprite>();
 			UI2DSprite rightSpriteFever = rightSprite.transform.FindChild("fever").GetComponent<UI2DSprite>();
 			
-			fixedSpriteFever.sprite2D = hogeFever;
-			leftSpriteFever.sprite2D = hogeFever;
-			rightSpriteFever.sprite2D = hogeFever;
+			fixedSpriteFever.sprite2D = loopFeverArt;
+			leftSpriteFever.sprite2D = loopFeverArt;
+			rightSpriteFever.sprite2D = loopFeverArt;
 			
 			//大ボス背景
-			Sprite hogeBoss = Sprite.Create(texture, rclipBoss, Vector2.zero, 100, 0, SpriteMeshType.FullRect);
-			Sprite hogeBossFever = Sprite.Create(textureFever, rclipBoss, Vector2.zero, 100, 0, SpriteMeshType.FullRect);
-			bossSprite.sprite2D = hogeBoss;
+			Sprite bossArt = Sprite.Create(texture, rclipBoss, Vector2.zero, 100, 0, SpriteMeshType.FullRect);
+			Sprite bossFeverArt = Sprite.Create(textureFever, rclipBoss, Vector2.zero, 100, 0, SpriteMeshType.FullRect);
+			bossSprite.sprite2D = bossArt;
 			bossSprite.enabled = true;
 			UI2DSprite bossSpriteFever = bossSprite.transform.FindChild("fever").GetComponent<UI2DSprite>();
-			bossSpriteFever.sprite2D = hogeBossFever;
+			bossSpriteFever.sprite2D = bossFeverArt;
 			// The fever layers start hidden. ferver() enables them and fades them in.
 			bossSpriteFever.enabled = false;
 			
 			//背景（バトル発生座標）
-			Sprite hogeDistance = Sprite.Create(texture, rclipDistance, Vector2.zero, 100, 0, SpriteMeshType.FullRect);
-			Sprite hogeDistanceFever = Sprite.Create(textureFever, rclipDistance, Vector2.zero, 100, 0, SpriteMeshType.FullRect);
+			Sprite distanceArt = Sprite.Create(texture, rclipDistance, Vector2.zero, 100, 0, SpriteMeshType.FullRect);
+			Sprite distanceFeverArt = Sprite.Create(textureFever, rclipDistance, Vector2.zero, 100, 0, SpriteMeshType.FullRect);
 			
 			UI2DSprite distanceSprite = backgroundDistance_.transform.FindChild("distance").GetComponent<UI2DSprite>();
-			distanceSprite.sprite2D = hogeDistance;
+			distanceSprite.sprite2D = distanceArt;
 			UI2DSprite distanceFeverSprite = distanceSprite.transform.FindChild("fever").GetComponent<UI2DSprite>();
-			distanceFeverSprite.sprite2D = hogeDistanceFever;
+			distanceFeverSprite.sprite2D = distanceFeverArt;
 			distanceFeverSprite.enabled = false;
 			
 			//オブジェ
 			Transform obj = backgroundObj_.transform.FindChild("obj");
 			// Only some background sets have an "obj" child, so a missing one is skipped.
 			if (obj != null) {
-				Sprite hogeObj = Sprite.Create(texture, rclipObj, Vector2.zero, 100, 0, SpriteMeshType.FullRect);
-				obj.GetComponent<UI2DSprite>().sprite2D = hogeObj;
+				Sprite objArt = Sprite.Create(texture, rclipObj, Vector2.zero, 100, 0, SpriteMeshType.FullRect);
+				obj.GetComponent<UI2DSprite>().sprite2D = objArt;
 			}
 		}
 

@@ -580,9 +580,9 @@ namespace game.scene.map
 
         private void newestWorldID()
         {
-            int recentWorldID_;
-            // recentWorldID_ is unused; the call runs only for its selected world and area.
-            ISingleton<QuestProgress>.instance().getNextQuest(out selectWorldID_, out selectAreaID_, out recentWorldID_);
+            int nextQuestID;
+            // nextQuestID is unused; the call runs only for its selected world and area.
+            ISingleton<QuestProgress>.instance().getNextQuest(out selectWorldID_, out selectAreaID_, out nextQuestID);
         }
 
         private void initNaviButton()
@@ -661,8 +661,8 @@ namespace game.scene.map
         private void initPinScenario()
         {
             QuestProgress progress = ISingleton<QuestProgress>.instance();
-            int curWorldID, curAreaID, recentWorldID;
-            bool worldIDEnd = progress.getNextQuest(out curWorldID, out curAreaID, out recentWorldID);
+            int curWorldID, curAreaID, nextQuestID;
+            bool worldIDEnd = progress.getNextQuest(out curWorldID, out curAreaID, out nextQuestID);
             var progresses = ISingleton<QuestProgress>.instance().getProgresses() ?? new Dictionary<string, object>();
             if (worldIDEnd)
             {
@@ -830,8 +830,8 @@ namespace game.scene.map
                 QuestAreaData masterArea;
                 MasterParam.instance().GetMasterQuestAreaList().TryGetValue(selectAreaID_, out masterArea);
                 QuestProgress progress = ISingleton<QuestProgress>.instance();
-                int cur_world, cur_area, rec_world;
-                bool end_world = progress.getNextQuest(out cur_world, out cur_area, out rec_world);
+                int cur_world, cur_area, nextQuestID;
+                bool end_world = progress.getNextQuest(out cur_world, out cur_area, out nextQuestID);
 
                 // The label is shown only when the selected area belongs to the world on screen;
                 // otherwise the earlier label stays.

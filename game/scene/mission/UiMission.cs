@@ -317,17 +317,16 @@ public class UiMission:SceneBase<UiMission> {
             missionProgress=PlayerParam.instance().GetMissionProgress().missionProgressList_;
         }
         for(int i=0; i<9; i++) {
-            // The name is misleading: this is the mid-grey used to dim completed missions. Open
-            // missions use full white.
-            Color white=new Color(0.5f,0.5f,0.5f);
+            // This is the mid-grey used to dim completed missions. Open missions use full white.
+            Color grey=new Color(0.5f,0.5f,0.5f);
             bool isSuccess=(missionProgress!=null) ? missionProgress[i] : true;
             panelStampParentList_[i].SetActive(isSuccess);
             UILabel labelPanel=panelTextParentList_[i].GetComponent<UILabel>();
             labelPanel.text=itemList[i].text_;
-            labelPanel.color=(!isSuccess) ? Color.white : white;
+            labelPanel.color=(!isSuccess) ? Color.white : grey;
             UILabel jewelPanel=panelJewelNumParentList_[i].GetComponent<UILabel>();
             jewelPanel.text=" x"+itemList[i].amount_;
-            jewelPanel.color=(!isSuccess) ? Color.white : white;
+            jewelPanel.color=(!isSuccess) ? Color.white : grey;
             var button=panelButtonParentList_[i].GetComponent<UIButton>();
             // Completed panels get their button disabled and keep no new callback. Open panels
             // have their click list cleared first so repeated refreshes never stack handlers.
@@ -343,19 +342,19 @@ public class UiMission:SceneBase<UiMission> {
                 setButtonCallback(button,"onPanelButtonPressed",iconParam);
             }
             UI2DSprite panel=panelParentList_[i].GetComponent<UI2DSprite>();
-            panel.color=(!isSuccess) ? Color.white : white;
+            panel.color=(!isSuccess) ? Color.white : grey;
             GameObject line01=panelParentList_[i].transform.FindChild("ui_header_barline_sl").gameObject;
             UI2DSprite ui01=line01.GetComponent<UI2DSprite>();
-            ui01.color=(!isSuccess) ? Color.white : white;
+            ui01.color=(!isSuccess) ? Color.white : grey;
             GameObject line02=line01.transform.FindChild("ui_header_barline_sm").gameObject;
             UI2DSprite ui02=line02.GetComponent<UI2DSprite>();
-            ui02.color=(!isSuccess) ? Color.white : white;
+            ui02.color=(!isSuccess) ? Color.white : grey;
             GameObject line03=line01.transform.FindChild("ui_header_barline_sr").gameObject;
             UI2DSprite ui03=line03.GetComponent<UI2DSprite>();
-            ui03.color=(!isSuccess) ? Color.white : white;
+            ui03.color=(!isSuccess) ? Color.white : grey;
             GameObject pearl=panelParentList_[i].transform.FindChild("icon_charge").gameObject;
             UI2DSprite ui04=pearl.GetComponent<UI2DSprite>();
-            ui04.color=(!isSuccess) ? Color.white : white;
+            ui04.color=(!isSuccess) ? Color.white : grey;
         }
     }
 

@@ -80,7 +80,7 @@ namespace game.scene.raid
 			{
 				list.AddRange(history);
 			}
-			List<GameObject> list3 = new List<GameObject>();
+			List<GameObject> rows = new List<GameObject>();
 			int count = list.Count;
 			// Iterates backwards so the area quest, at index 0 of the list, gets the largest
 			// offset and is laid out last; history is placed above it in reverse order.
@@ -88,7 +88,7 @@ namespace game.scene.raid
 			{
 				GameObject gameObject = UnityEngine.Object.Instantiate(this.itemBase_) as GameObject;
 				Utility.setLayer(gameObject, this.scrollView_.transform.gameObject.layer);
-				list3.Add(gameObject);
+				rows.Add(gameObject);
 				// Index 0 is the area quest; only that row gets the type1 look.
 				if (i == 0)
 				{
@@ -105,12 +105,12 @@ namespace game.scene.raid
 				if (component != null && component2 != null)
 				{
 					component.setCallback(this, "onItemPressed");
-					int num = (int)list[i]["i"];
+					int enemyId = (int)list[i]["i"];
 					bool flag = (bool)list[i]["c"];
 					int level = (int)list[i]["L"];
 					// An enemy id of zero or below shows "？？？" instead of indexing the enemy
 					// master table.
-					string text = (num <= 0) ? "？？？" : MasterParam.instance().GetMasterEnemyData()[num].name_;
+					string text = (enemyId <= 0) ? "？？？" : MasterParam.instance().GetMasterEnemyData()[enemyId].name_;
 					string text2 = "-";
 					object obj2;
 					// Rows without a "limit" entry keep "-" as their remaining-time text.
@@ -125,7 +125,7 @@ namespace game.scene.raid
 					}
 					else
 					{
-						Enemy enemy = new Enemy(num);
+						Enemy enemy = new Enemy(enemyId);
 						component.setBossInfo(enemy, level);
 						component.setRaidInfo();
 						gameObject.transform.FindChild("leader_w").gameObject.SetActive(false);
@@ -138,7 +138,7 @@ namespace game.scene.raid
 				}
 			}
 			// All rows are faded in together only after every one has been created and parented.
-			base.StartCoroutine(this.fadeInObjects(list3, new Vector2(200f, 0f), 0.2f, 0.5f, 0.05f));
+			base.StartCoroutine(this.fadeInObjects(rows, new Vector2(200f, 0f), 0.2f, 0.5f, 0.05f));
 			NGUITools.UpdateWidgetCollider(this.scrollView_.gameObject);
 			this.createButtonGuarderToBack();
 			this.createBlackFade();

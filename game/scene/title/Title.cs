@@ -832,8 +832,8 @@ namespace game.scene.title
                         );
 
                         // The energy result is applied here, before the worker thread starts.
-                        var btest = user.result("getEnergy");
-                        game.data.PlayerParam.instance().setAP(btest);
+                        var energy = user.result("getEnergy");
+                        game.data.PlayerParam.instance().setAP(energy);
 
                         // The lowest priority keeps the parse from competing with the main thread
                         // that draws the progress.

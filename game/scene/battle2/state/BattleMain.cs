@@ -747,17 +747,16 @@ namespace game.scene.battle2.state
 					return;
 				}
 
-				// Despite its name, this counter counts enemies that are still alive.
-				int deadEnemyCount = 0;
+				int aliveEnemyCount = 0;
 				foreach(game.character.Enemy enemy in system.enemies){
 					if(!enemy.isDead){
-						deadEnemyCount++;
+						aliveEnemyCount++;
 					}
 				}
 
 				// With one living enemy or none there is nothing to choose between, so target
 				// selection is skipped.
-				if(deadEnemyCount <= 1){
+				if(aliveEnemyCount <= 1){
 					return;
 				}
 

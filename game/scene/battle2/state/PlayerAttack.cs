@@ -261,15 +261,15 @@ namespace game.scene.battle2.state
                             base.system.inspector.criticalFlushRoot.GetComponent<Animator>().Play(0);
                             base.system.StartCoroutine(this.criticalFlashAnimate());
                         }
-                        bool flag5 = false;
+                        bool isDead = false;
                         // This flag is true when the enemy's current HP is at or below the whole
                         // attack's total and the player is not in light-damage mode. It is passed
                         // to damageBoss.
                         if ((targetEnemy.hp.current <= damage) && !base.system.player.isLightDamage)
                         {
-                            flag5 = true;
+                            isDead = true;
                         }
-                        base.system.StartCoroutine(base.system.damageBoss(targetEnemy, targetEnemyCharacter, flag5));
+                        base.system.StartCoroutine(base.system.damageBoss(targetEnemy, targetEnemyCharacter, isDead));
                         if (mainDamage > 0)
                         {
                             base.system.damageEnemy(targetEnemy, mainDamage);
@@ -370,12 +370,12 @@ namespace game.scene.battle2.state
                             base.system.inspector.criticalFlushRoot.GetComponent<Animator>().Play(0);
                             base.system.StartCoroutine(this.criticalFlashAnimate());
                         }
-                        bool flag5 = false;
+                        bool isDead = false;
                         if ((targetEnemy.hp.current <= damage) && !base.system.player.isLightDamage)
                         {
-                            flag5 = true;
+                            isDead = true;
                         }
-                        base.system.StartCoroutine(base.system.damageBoss(targetEnemy, targetEnemyCharacter, flag5));
+                        base.system.StartCoroutine(base.system.damageBoss(targetEnemy, targetEnemyCharacter, isDead));
                         if (mainDamage > 0)
                         {
                             base.system.damageEnemy(targetEnemy, mainDamage);
@@ -453,12 +453,12 @@ namespace game.scene.battle2.state
                             base.system.inspector.criticalFlushRoot.GetComponent<Animator>().Play(0);
                             base.system.StartCoroutine(this.criticalFlashAnimate());
                         }
-                        bool flag5 = false;
+                        bool isDead = false;
                         if ((targetEnemy.hp.current <= damage) && !base.system.player.isLightDamage)
                         {
-                            flag5 = true;
+                            isDead = true;
                         }
-                        base.system.StartCoroutine(base.system.damageBoss(targetEnemy, targetEnemyCharacter, flag5));
+                        base.system.StartCoroutine(base.system.damageBoss(targetEnemy, targetEnemyCharacter, isDead));
                         if (mainDamage > 0)
                         {
                             base.system.damageEnemy(targetEnemy, mainDamage);

@@ -40,16 +40,16 @@ namespace game.scene.battle2.state
 		{
 			system.inspector.bgDarkFilter.enabled = true;
 			system.inspector.nextBG.gameObject.SetActive (true);
-			// Builds a flat list of every panel in unit-then-tile order; resetup then staggers
+			// Builds a flat list of every panel in x-then-y order; resetup then staggers
 			// them in that order.
 			List<Panel> panels_ = new List<Panel> (24);
 			Panel[,] panels = system.panels;
-			int unitCount = panels.GetLength (0);
-			int tileCount = panels.GetLength (1);
-			for (int unit = 0; unit < unitCount; ++unit) {
-				for (int tile = 0; tile < tileCount; ++tile) {
-					Panel who = panels [unit, tile];
-					panels_.Add (who);
+			int lengthX = panels.GetLength (0);
+			int lengthY = panels.GetLength (1);
+			for (int x = 0; x < lengthX; ++x) {
+				for (int y = 0; y < lengthY; ++y) {
+					Panel panel = panels [x, y];
+					panels_.Add (panel);
 				}
 			}
 			return resetup (panels_, new List<Panel> ());
