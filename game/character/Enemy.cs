@@ -1027,7 +1027,7 @@ namespace game.character
 			get
 			{
 				// Floors the weighted value, so 10 x 1.25 gives 12.
-				int num = (int)Mathf.FloorToInt((float)base.weight * speedMultiplicationValue);
+				int num = Mathf.FloorToInt((float)base.weight * speedMultiplicationValue);
 				return num;
 			}
 		}
@@ -1072,7 +1072,7 @@ namespace game.character
 					num2 *= num3;
 				}
 				num2 *= this.attackScale_;
-				return (int)Mathf.CeilToInt(num2);
+				return Mathf.CeilToInt(num2);
 			}
 		}
 
@@ -1098,7 +1098,7 @@ namespace game.character
 					num *= num2;
 				}
 				num *= this.speedScale_;
-				return (int)Mathf.CeilToInt(num);
+				return Mathf.CeilToInt(num);
 			}
 		}
 
@@ -1112,7 +1112,7 @@ namespace game.character
 					float num2 = (float)this.angerSet.heal * 0.01f;
 					num *= num2;
 				}
-				return (int)Mathf.CeilToInt(num);
+				return Mathf.CeilToInt(num);
 			}
 		}
 
@@ -1183,7 +1183,7 @@ namespace game.character
 					float num2 = (float)this.angerSet.resistFire * 0.01f;
 					num *= num2;
 				}
-				return (int)Mathf.CeilToInt(num);
+				return Mathf.CeilToInt(num);
 			}
 		}
 
@@ -1197,7 +1197,7 @@ namespace game.character
 					float num2 = (float)this.angerSet.resistWater * 0.01f;
 					num *= num2;
 				}
-				return (int)Mathf.CeilToInt(num);
+				return Mathf.CeilToInt(num);
 			}
 		}
 
@@ -1211,7 +1211,7 @@ namespace game.character
 					float num2 = (float)this.angerSet.resistWind * 0.01f;
 					num *= num2;
 				}
-				return (int)Mathf.CeilToInt(num);
+				return Mathf.CeilToInt(num);
 			}
 		}
 
@@ -1225,7 +1225,7 @@ namespace game.character
 					float num2 = (float)this.angerSet.resistLight * 0.01f;
 					num *= num2;
 				}
-				return (int)Mathf.CeilToInt(num);
+				return Mathf.CeilToInt(num);
 			}
 		}
 
@@ -1239,7 +1239,7 @@ namespace game.character
 					float num2 = (float)this.angerSet.resistDark * 0.01f;
 					num *= num2;
 				}
-				return (int)Mathf.CeilToInt(num);
+				return Mathf.CeilToInt(num);
 			}
 		}
 
@@ -1253,7 +1253,7 @@ namespace game.character
 					float num2 = (float)this.angerSet.resistNone * 0.01f;
 					num *= num2;
 				}
-				return (int)Mathf.CeilToInt(num);
+				return Mathf.CeilToInt(num);
 			}
 		}
 
@@ -1267,7 +1267,7 @@ namespace game.character
 					float num2 = (float)this.angerSet.resistSlash * 0.01f;
 					num *= num2;
 				}
-				return (int)Mathf.CeilToInt(num);
+				return Mathf.CeilToInt(num);
 			}
 		}
 
@@ -1281,7 +1281,7 @@ namespace game.character
 					float num2 = (float)this.angerSet.resistHit * 0.01f;
 					num *= num2;
 				}
-				return (int)Mathf.CeilToInt(num);
+				return Mathf.CeilToInt(num);
 			}
 		}
 
@@ -1295,7 +1295,7 @@ namespace game.character
 					float num2 = (float)this.angerSet.resistPierce * 0.01f;
 					num *= num2;
 				}
-				return (int)Mathf.CeilToInt(num);
+				return Mathf.CeilToInt(num);
 			}
 		}
 	}

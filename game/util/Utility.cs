@@ -157,7 +157,7 @@ namespace game.util
 
             long nowTime = ServerTime.current;
 
-            long rem_m = (long)(time - nowTime);
+            long rem_m = time - nowTime;
 
             long temp = rem_m / 1000L;
             temp /= 60L;

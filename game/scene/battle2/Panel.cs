@@ -136,7 +136,7 @@ namespace game.scene.battle2
 			sprite_ = parameter.obj;
 			if (system != null)
 			{
-				sprite_.sprite2D = (Sprite) system.inspector.panelSpriteParts[WeaponCategoryOperator.toInt(weaponCategory_)];
+				sprite_.sprite2D = system.inspector.panelSpriteParts[WeaponCategoryOperator.toInt(weaponCategory_)];
 				sprite_.SetDimensions((int) sprite_.sprite2D.rect.width, (int)sprite_.sprite2D.rect.height);
 			}
 
@@ -481,12 +481,12 @@ namespace game.scene.battle2
 		/// </summary>
 		public void setSpecial()
 		{
-			sprite_.sprite2D = (Sprite) system_.inspector.panelSpriteParts[4];
+			sprite_.sprite2D = system_.inspector.panelSpriteParts[4];
 			sprite_.SetDimensions((int) sprite_.sprite2D.rect.width, (int)sprite_.sprite2D.rect.height);
 
 			UI2DSprite specilaPanelEffectSprite = sprite_.transform.FindChild("back_effect_special").GetComponent<UI2DSprite>();
 
-			specilaPanelEffectSprite.sprite2D = (Sprite) system_.inspector.panelEffectSpriteParts[1];
+			specilaPanelEffectSprite.sprite2D = system_.inspector.panelEffectSpriteParts[1];
 			specilaPanelEffectSprite.enabled = true;
 
 			sprite_.enabled = true;
@@ -495,12 +495,12 @@ namespace game.scene.battle2
 
 		public void setDefault()
 		{
-			sprite_.sprite2D = (Sprite) system_.inspector.panelSpriteParts[WeaponCategoryOperator.toInt(weaponCategory_)];
+			sprite_.sprite2D = system_.inspector.panelSpriteParts[WeaponCategoryOperator.toInt(weaponCategory_)];
 			sprite_.SetDimensions((int) sprite_.sprite2D.rect.width, (int)sprite_.sprite2D.rect.height);
 			sprite_.enabled = true;
 			isBreak_ = false;
 			UI2DSprite specilaPanelEffectSprite = sprite_.transform.FindChild("back_effect_special").GetComponent<UI2DSprite>();
-			specilaPanelEffectSprite.sprite2D = (Sprite) system_.inspector.panelEffectSpriteParts[1];
+			specilaPanelEffectSprite.sprite2D = system_.inspector.panelEffectSpriteParts[1];
 			specilaPanelEffectSprite.enabled = false;
 		}
 
@@ -532,7 +532,7 @@ namespace game.scene.battle2
 			changeToSpecial_ = false;
 			this.weaponCategory_ = otherWeaponCategory_;
 			
-			sprite_.sprite2D = (Sprite) system_.inspector.panelSpriteParts[(WeaponCategoryOperator.toInt(otherWeaponCategory_))];
+			sprite_.sprite2D = system_.inspector.panelSpriteParts[(WeaponCategoryOperator.toInt(otherWeaponCategory_))];
 			sprite_.SetDimensions((int) sprite_.sprite2D.rect.width, (int)sprite_.sprite2D.rect.height);
 			changeToOherWeaponCategory_ = false;
 
@@ -681,7 +681,7 @@ namespace game.scene.battle2
 					lineSpritesIndex_ = 0;
 				}
 
-				line.sprite2D = (Sprite) system_.inspector.sparkConnectionSprites[lineSpritesIndex_];
+				line.sprite2D = system_.inspector.sparkConnectionSprites[lineSpritesIndex_];
 			}
 		}
 

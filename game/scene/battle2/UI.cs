@@ -163,7 +163,7 @@ namespace game.scene.battle2
 						float rate = this.playerHPGauge.rate;
 						// Example: max 250 at rate 0.5 shows "125/250"; flooring means a partly
 						// drained bar never rounds up.
-						int current = ( int )Mathf.FloorToInt( this.system_.player.hp.max * rate );
+						int current = Mathf.FloorToInt( this.system_.player.hp.max * rate );
 						system_.inspector.playerHPCurrentFont.text = current.ToString() + "/" + system_.player.hp.max.ToString();
 				}
 
