@@ -315,10 +315,8 @@ namespace lib
 				
 					Setting setting = Setting.instance();
 					
-					Camera camera = null;
-					GameObject go = null;
-					go = this.gameObject.transform.parent.gameObject;
-					camera = go.GetComponent<Camera>();
+					GameObject go = this.gameObject.transform.parent.gameObject;
+					Camera camera = go.GetComponent<Camera>();
 					
 					Vector2 scale = DotByDot.scale( environmentWidth, environmentHeight, attachType_ );
 					Camera originCamera = this.gameObject.transform.parent.gameObject.GetComponent<Camera>();

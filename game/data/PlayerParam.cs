@@ -934,8 +934,7 @@ namespace game.data
 		/// </summary>
 		public Kajitama getEquipped(game.character.Weapon weapon) {
 			if(weapon == null || weapon.isDefaultWeapon) return null;
-			Kajitama ret = null;
-			ret = dolls_.Find(o => o.weapon.isDefaultWeapon == false && o.weapon.id == weapon.id);
+			Kajitama ret = dolls_.Find(o => o.weapon.isDefaultWeapon == false && o.weapon.id == weapon.id);
 			if(ret == null) {
 				ret = dolls_.Find(o => o.weaponSub != null && o.weaponSub.isDefaultWeapon == false && o.weaponSub.id == weapon.id);
 			}

@@ -330,8 +330,7 @@ namespace game.scene.doll
 
 			// The price is worked out again from the current selection, using the same calculation
 			// as the label and the confirmation window.
-			int price = 0;
-			price = Calculation.getSaleDollCoin( uidList );
+			int price = Calculation.getSaleDollCoin( uidList );
 			
 			unit.buy(
 				uidList,

@@ -601,8 +601,7 @@ namespace game.scene.doll
         /// </summary>
         private void setupGetExpNum()
         {
-            long addExp = 0;
-            addExp = Calculation.getUpgradDollExp(this.selectDoll_, this.checkDollIdList_);
+            long addExp = Calculation.getUpgradDollExp(this.selectDoll_, this.checkDollIdList_);
             UILabel addExpLabel = this.expNumParent_.GetComponent<UILabel>();
             addExpLabel.text = addExp.ToString();
         }

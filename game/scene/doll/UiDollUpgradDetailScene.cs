@@ -504,8 +504,7 @@ namespace game.scene.doll
 			Level level = selectDoll_.level;
 			long expBefore = level.calculateLevelToExperience(level.level);
 			long expAfter = level.calculateLevelToExperience(level.level + 1);
-			long expGet = 0L;
-			expGet = Calculation.getUpgradDollExp(selectDoll_, checkDollIdList_);
+			long expGet = Calculation.getUpgradDollExp(selectDoll_, checkDollIdList_);
 			UILabel expGetLabel = dollExpGetParent_.GetComponent<UILabel>();
 			expGetLabel.text = expGet.ToString();
 

@@ -53,7 +53,6 @@ namespace game.scene.raid
 			Dictionary<string, object>[] history = ISingleton<RaidCacheSaveData>.instance().history;
 			List<Dictionary<string, object>> list = new List<Dictionary<string, object>>();
 			this.raidList_ = parcels.get("list").obtain<List<RaidBoss>>(null);
-			List<RaidBoss> list2 = this.raidList_;
 			QuestEnemyData questEnemyData = questData.enemySets[0].enemies[0];
 			this.selectedQuestId_ = questData.id;
 			// Row entries use the same short keys as the history dictionaries ("i" enemy id, "c",

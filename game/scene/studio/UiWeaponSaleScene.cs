@@ -328,10 +328,9 @@ namespace game.scene.studio {
 			foreach(WeaponIconParam iconParam in checkWeaponIconList_) {
 				weaponIdList.Add(iconParam.weapon_.id);
 			}
-			int saleNum = 0;
 			// The coin total is computed on the client and sent along with the ids. It uses the
 			// same calculation as the displayed amount.
-			saleNum = Calculation.getSaleWeaponCoin(weaponIdList);
+			int saleNum = Calculation.getSaleWeaponCoin(weaponIdList);
 			webWeapon.buy(weaponIdList, saleNum);
 			webAPI.connect(Constant.Net.kAPIURL, null, (int code, Dictionary<string, object> result, byte[] raw) => {
 				if(resutlFunc != null) { resutlFunc(webWeapon.result("buy")); }

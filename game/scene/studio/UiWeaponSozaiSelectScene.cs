@@ -521,8 +521,7 @@ namespace game.scene.studio
 
 		private void setupGetExpNum()
 		{
-			long getExp = 0;
-			getExp = Calculation.getUpgradWeaponExp( this.selectWeapon_, this.checkWeaponIdList_ );
+			long getExp = Calculation.getUpgradWeaponExp( this.selectWeapon_, this.checkWeaponIdList_ );
 
 			UILabel label = this.expNumParent_.GetComponent<UILabel>();
 			label.text = getExp.ToString();

@@ -662,8 +662,7 @@ namespace game.scene.studio {
             var nextExp = level.calculateLevelToExperience(level.level + 1);
             var all2exp = nextExp - level2exp;
 
-            var expGet = 0L;
-            expGet = Calculation.getUpgradWeaponExp(selectWeapon_, checkWeaponIdList_);
+            var expGet = Calculation.getUpgradWeaponExp(selectWeapon_, checkWeaponIdList_);
 
             var getLabel = weaponExpGetParent_.GetComponent<UILabel>();
             getLabel.text = expGet.ToString();

@@ -667,8 +667,7 @@ namespace game.scene.battle2.state
 				// Each cycle lasts 0.7 s per half. The first loop fades the tint in toward (0.3,
 				// 0.5, 0.3). At the midpoint, t is 0.5, which gives (0.15, 0.25, 0.15). The second
 				// loop fades it back out.
-				float kTime = 0.0f;
-				kTime = 0.7f;
+				float kTime = 0.7f;
 
 				float time = kTime;
 				ColorOffset color = null;
