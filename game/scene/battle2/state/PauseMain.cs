@@ -318,7 +318,7 @@ namespace game.scene.battle2.state{
             Vector3 pos = parameter.bgmBarParent_.transform.localPosition;
             // The handle snaps to the exact step position: minX plus 84 per step, which puts step
             // 5 at 470 = maxX.
-            pos.x = 50 + bgmNum_ * 84;
+            pos.x = minX + bgmNum_ * 84;
             parameter.bgmBarParent_.transform.localPosition = pos;
 
             UIPanel panel = parameter.bgmBarParent_.GetComponent<UIPanel>();
@@ -350,7 +350,7 @@ namespace game.scene.battle2.state{
             // y and z are kept from the SE handle's own position before being written to
             // seBarParent_.
             Vector3 pos = parameter.seBarParent_.transform.localPosition;
-            pos.x = 50 + seNum_ * 84;
+            pos.x = minX + seNum_ * 84;
             parameter.seBarParent_.transform.localPosition = pos;
 
             UIPanel panel = parameter.seBarParent_.GetComponent<UIPanel>();
@@ -378,7 +378,7 @@ namespace game.scene.battle2.state{
             boxCollider2.enabled = false;
 
             Vector3 pos = parameter.voiceBarParent_.transform.localPosition;
-            pos.x = 50 + voiceNum_ * 84;
+            pos.x = minX + voiceNum_ * 84;
             parameter.voiceBarParent_.transform.localPosition = pos;
 
             UIPanel panel = parameter.voiceBarParent_.GetComponent<UIPanel>();
