@@ -8,7 +8,7 @@ using Xunit;
 namespace Game.Tests
 {
 	/// <summary>
-	/// A job's run: the server stand-in in-process and the game booted from "splash" in the host,
+	/// A test's run: the server stand-in in-process and the game booted from "splash" in the host,
 	/// frames driven in real time until the game reaches what the test waits for.
 	/// </summary>
 	static class GameRun

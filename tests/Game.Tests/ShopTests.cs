@@ -11,7 +11,7 @@ namespace Game.Tests
 {
 	// Gacha, shop and payment; the short checks on a new user (no party yet, so the
 	// screens are loaded by name after the boot that created the user and loaded the master data),
-	// the jobs on a user with a party from ui_main, with the mailbox's crystals.
+	// the longer checks on a user with a party from ui_main, with the mailbox's crystals.
 	public class ShopTests
 	{
 		private const string kBanner = "ui_gacha_top/scrollViewParent_/bannerPrefab_(Clone)";
