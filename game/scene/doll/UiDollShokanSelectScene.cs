@@ -108,9 +108,9 @@ namespace game.scene.doll
 				// When the party already holds a creature, the swap goes through the change
 				// window, and the save starts only from its change callback. An empty slot saves
 				// at once.
-				if( beforePartyData.summonBeast_ > 0 && PlayerParam.instance().getSummonBeast( beforePartyData.summonBeast_ ) != null )
+				SummonBeastData beforeSummonBeast = PlayerParam.instance().getSummonBeast( beforePartyData.summonBeast_ );
+				if( beforeSummonBeast != null )
 				{
-					SummonBeastData beforeSummonBeast = PlayerParam.instance().getSummonBeast( beforePartyData.summonBeast_ );
 					Parcels parcels = new Parcels();
 					parcels.add(Parcel.create("selectSummonBefore", beforeSummonBeast.id));
 					// changeSummonBeastIconParam_ cannot be null here, because the OK button is
