@@ -1061,11 +1061,10 @@ namespace game.character
 			get
 			{
 				int num = base.attack;
-				// Parts add their attack percent minus 100. This factor uses integer division:
-				// parts of 150 and 120 give 170/100 = 1. Rage and attackScale_ then multiply and
-				// the result is rounded up.
-				int b = (100 + CommonParameter.sum<EnemyPart>(this.parts_, (EnemyPart o) => o.data.attack - 100)) / 100;
-				float num2 = (float)num * (float)b * this.playerSpAttackScale_;
+				// Parts add their attack percent minus 100: parts of 150 and 120 give 170/100 = 1.7.
+				// Rage and attackScale_ then multiply and the result is rounded up.
+				float b = (float)(100 + CommonParameter.sum<EnemyPart>(this.parts_, (EnemyPart o) => o.data.attack - 100)) / 100.0f;
+				float num2 = (float)num * b * this.playerSpAttackScale_;
 				if (this.isAnger_)
 				{
 					float num3 = (float)this.angerSet.attack * 0.01f;

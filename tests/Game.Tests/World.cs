@@ -81,12 +81,13 @@ namespace Game.Tests
 		/// with the Define.get reply. Every rarity levels up on the table unitLevels.
 		/// </summary>
 		public static void master(Dictionary<string, object>[] units, Dictionary<string, object>[] weapons,
-			Dictionary<string, object>[] enemies, Dictionary<string, object>[] enemyAIs, long[] unitLevels)
+			Dictionary<string, object>[] enemies, Dictionary<string, object>[] enemyAIs, long[] unitLevels,
+			Dictionary<string, object>[] enemyParts = null)
 		{
 			var none = new Dictionary<string, object>[0];
 			var define = new Dictionary<string, object> {
 				{ "Units", units }, { "Weapons", weapons }, { "Enemies", enemies }, { "EnemyAIs", enemyAIs },
-				{ "EnemysParts", none }, { "EnemysPartsDrop", none }, { "EnemyAnger", none }, { "EnemyAngerSet", none },
+				{ "EnemysParts", enemyParts ?? none }, { "EnemysPartsDrop", none }, { "EnemyAnger", none }, { "EnemyAngerSet", none },
 			};
 			// A new version for every set, so the rows replace the cached ones.
 			++version_;
