@@ -78,9 +78,8 @@ namespace daltalor
 		/// </summary>
 		public void addBytes( string name, byte[] bytes )
 		{
-			// The duplicate check goes through find(), which searches the TextAsset lists, not
-			// bytes_.
-			if( this.find( name ) != null )
+			// A name already in bytes_ is ignored, so the first entry wins.
+			if( this.bytes_ != null && this.bytes_.ContainsKey( name ) )
 			{
 				return;
 			}
