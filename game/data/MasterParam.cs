@@ -821,9 +821,9 @@ namespace game.data{
 			game.save.DefineCache cache = game.common.ISingleton< game.save.DefineCache >.instance();
 
 			int version = (int)data[ "v" ];
-			bool dirty = ( cache.versions.raids == version ) == false;
+			bool dirty = ( cache.versions.events == version ) == false;
 
-			cache.versions.raids = version;
+			cache.versions.events = version;
 			Dictionary<string, object>[] define = null;
 
 			if( dirty && data.ContainsKey( "qd" ) )
@@ -831,7 +831,7 @@ namespace game.data{
 				define = data[ "qd" ] as Dictionary<string, object>[];
 			}
 
-			define = ( define != null ) ? cache.defines.raids = define : cache.defines.raids;
+			define = ( define != null ) ? cache.defines.events = define : cache.defines.events;
 
 			masterEventQuestData_ = new Dictionary< int, QuestWorldData >();
 			masterEventQuestAreaDataList_ = new Dictionary< int, QuestAreaData >();

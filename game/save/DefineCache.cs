@@ -100,6 +100,7 @@ namespace game.save
 			public int gachas          { get { return parameter.gachasVersion; }        set { parameter.gachasVersion = value; } }
 			public int quests          { get { return quest.questsVersion; }            set { quest.questsVersion = value; } }
 			public int raids           { get { return quest.raidsVersion; }             set { quest.raidsVersion = value; } }
+			public int events          { get { return quest.eventsVersion; }            set { quest.eventsVersion = value; } }
 			public int background      { get { return quest.backgroundsVersion; }       set { quest.backgroundsVersion = value; } }
 		}
 
@@ -135,6 +136,7 @@ namespace game.save
 			public Dictionary<string, object>[] gachaSets       { get { return parameter.gachaSets; }     set { parameter.gachaSets = value; } }
 			public Dictionary<string, object>[] quests          { get { return quest.quests; }            set { quest.quests = value; } }
 			public Dictionary<string, object>[] raids           { get { return quest.raids; }             set { quest.raids = value; } }
+			public Dictionary<string, object>[] events          { get { return quest.events; }            set { quest.events = value; } }
 			public Dictionary<string, object>[] backgrounds     { get { return quest.backgrounds; }       set { quest.backgrounds = value; } }
 		}
 
