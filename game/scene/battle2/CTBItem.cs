@@ -8,11 +8,13 @@ namespace game.scene.battle2 {
 	/// </summary>
 	public class CTBItem {
 		/// <summary>
-		/// Only plusWeight is stored, as the current weight. baseScale stays 0 here.
+		/// Only plusWeight is stored, as the current weight and as the plus weight that update()
+		/// keeps. baseScale stays 0 here.
 		/// </summary>
 		public CTBItem(Character character, float weight, float plusWeight) {
 			character_ = character;
 			weight_ = plusWeight;
+			plusWeight_ = plusWeight;
 		}
 
 		public CTBItem(Character character) {
