@@ -154,9 +154,10 @@ namespace lib.ui
 			if(!isSetup_)
 			{
 				isSetup_ = true;
-				// The current local position is the origin that every offset is added to, so
-				// reflesh re-captures it.
-				startPosition_ = gameObject.transform.localPosition;
+				// The current local position less the offset already applied is the origin that
+				// every offset is added to, so reflesh re-captures it.
+				startPosition_ = gameObject.transform.localPosition
+					- new Vector3(offsetPosition_.x * gameObject.transform.localScale.x, offsetPosition_.y * gameObject.transform.localScale.y, 0);
 
 				if(touch_ == null)
 				{
