@@ -114,12 +114,12 @@ namespace game.scene.map
                         raidList_ = parcels.get("raidList").obtain(
                             (List<RaidBoss>)null);
 
+                        int lastWorldID = selectWorldID_;
                         selectWorldID_ = worldID;
 
-                        // selectWorldID_ was set to worldID just above, so this condition is
-                        // always false and the area loop never runs; the area kept is the one from
-                        // newestWorldID or an earlier visit.
-                        if (worldID < 1000 && worldID != selectWorldID_)
+                        // For another world than the one newestWorldID or an earlier visit
+                        // chose, the area is taken from that world's areas.
+                        if (worldID < 1000 && worldID != lastWorldID)
                         {
                             foreach (QuestAreaData areaData in MasterParam.instance().GetMasterQuestData()[selectWorldID_].areas)
                             {
@@ -1120,8 +1120,7 @@ namespace game.scene.map
                 }
             }
 
-            // With no banners the list is set up directly and fails in setupBunnerObjAll on the
-            // empty sprite list, unless something else fills it first.
+            // With no banners the list is set up directly, and setupBunnerObjAll builds nothing.
             if (0 < fileNameList.Count)
             {
                 setupBunnerSpriteLoadURL(fileNameList, 0);
@@ -1193,9 +1192,9 @@ namespace game.scene.map
             resetAutoScroll_ = false;
 
             bannerObjList_ = new List<GameObject>();
-            // With zero or one sprite no copies are made and scrolling is turned off. When the
-            // sprite list is empty, bannerSpriteList_[0] in setupBunnerObj throws, so the carousel
-            // relies on at least one sprite reaching this point.
+            // With no event open there is no banner to lay out or scroll.
+            if (0 == bannerSpriteList_.Count) return;
+            // With one sprite no copies are made and scrolling is turned off.
             if (1 >= bannerSpriteList_.Count)
             {
                 float posX = 0;
