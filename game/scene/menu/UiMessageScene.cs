@@ -260,9 +260,9 @@ namespace game.scene.menu
                         PlayerParam.instance().updateItemAmountTotal(iid, type, amount);
                         break;
                     case ItemType.kMoney:
-                        // For money the total is taken from the top-level "my" field, not the
-                        // entry's "_am".
-                        amount = (long)result["my"];
+                        // Each entry's "_am" is the total after that gift; the top-level "my" is
+                        // the total after all of them, so it would give the first money entry
+                        // every money gift.
                         addAmount = amount - PlayerParam.instance().GetMoney();
                         PlayerParam.instance().updateItemAmountTotal(0, type, amount);
                         SceneBase<UiResidentScene>.instance().updateMoneyNum();
@@ -351,9 +351,7 @@ namespace game.scene.menu
                         PlayerParam.instance().updateItemAmountTotal(0, type, amount);
                         break;
                     case ItemType.kRaidPoint:
-                        // For raid points the total is taken from the top-level "rr" field, not
-                        // "_am".
-                        amount = (long)result["rr"];
+                        // As for money, the entry's own total, not the top-level "rr".
                         addAmount = amount - PlayerParam.instance().GetRaidPoint();
                         PlayerParam.instance().updateItemAmountTotal(0, type, amount);
                         break;
