@@ -31,9 +31,9 @@ namespace game.scene.tuto
 		        str = parcels.get("name").obtain<string>(str);
 		    }
 
-			inputField_.value = str;
-
 			this.init();
+
+			inputField_.value = str;
 		}
 
 		protected override void onUpdate( )
@@ -101,8 +101,8 @@ namespace game.scene.tuto
 			// Eight characters at most, counted after the stripping above.
 			inputField_.characterLimit = 8;
 
-			// This runs after onStart assigned the incoming name, so that name is cleared again;
-			// savedAs is emptied too, so nothing is restored from saved input.
+			// onStart assigns the incoming name after this; savedAs is emptied, so nothing is
+			// restored from saved input.
 			inputField_.value = string.Empty;
 			inputField_.savedAs = string.Empty;
 
