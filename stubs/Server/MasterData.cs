@@ -154,10 +154,9 @@ namespace server
 		};
 
 		/// <summary>
-		/// Gacha draws: master unit id and weight. Rare 1 to 3 only: the reveal has no opening
-		/// for higher ones (GachaResultScene.startSs).
+		/// Gacha draws: master unit id and weight; the last row is the rare 5 doll.
 		/// </summary>
-		public static readonly int[,] kGachaPool = { { 1, 30 }, { 2, 25 }, { 3, 25 }, { 4, 15 }, { 53, 5 } };
+		public static readonly int[,] kGachaPool = { { 1, 30 }, { 2, 25 }, { 3, 25 }, { 4, 15 }, { 53, 5 }, { 180, 2 } };
 
 		/// <summary>
 		/// Workbench: the weapon each key material makes (0: no key material).

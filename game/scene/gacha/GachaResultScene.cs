@@ -197,9 +197,9 @@ public class GachaResultScene : game.common.SceneBase<GachaResultScene> {
 
 		foreach (game.character.Kajitama doll in kajitamas_)
 		{
-			// The doll's rare value indexes startSs directly, so it must stay in 0..2 or this
-			// throws; endSs accepts 0..4.
-			ssNameList_.Add(startSs[(int)doll.rare]);
+			// rare counts from 0 (n), as endSs's entries do. startSs begins at r (2), so n and
+			// hn take the r opening.
+			ssNameList_.Add(startSs[Mathf.Max(0, (int)doll.rare - 2)]);
 			ssNameList_.Add(endSs[(int)doll.rare]);
 		}
 		
