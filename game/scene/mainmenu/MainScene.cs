@@ -71,7 +71,7 @@ public class MainScene:SceneBase<MainScene> {
 
     /// <summary>
     /// GameObject.Find guards against opening a second detail window. Buttons stay off until the
-    /// dialog's open callback turns them back on.
+    /// dialog's open callback shows the doll of the pressed slot and turns them back on.
     /// </summary>
     public void onDollButtonPressed(DollIconParam param) {
         if(enableButton_) {
@@ -82,6 +82,7 @@ public class MainScene:SceneBase<MainScene> {
                 parcel.add(Parcel.create("fromScene",moniker));
                 delivery(UiDollDetailWindow.moniker,parcel);//画面遷移
                 openDialog(UiDollDetailWindow.moniker,delegate() {
+                        SceneBase<UiDollDetailWindow>.instance().play(PlayerParam.instance().getPartyMember(param.id_));
                         enableButton_=true;
                     });
             }
