@@ -622,7 +622,7 @@ public class NoticeIcons {
 				   system.inspector.rareritySprites);
 			// The entry just appended is nulled again here, and icons_ is replaced by moves below
 			// anyway.
-			icons_[noticeIconCount] = null;
+			icons_[icons_.Count - 1] = null;
 			icon.reset(list[addition], system_.inspector.rareritySprites);
 			// Positions 5 and beyond slide in from one slot to the right; positions before that
 			// rise from below.
