@@ -310,7 +310,7 @@ public class SoundManager : MonoBehaviour {
 	}
 
 	/// <summary>
-	/// When a persistent manager exists, its count replaces the local one instead of adding to it.
+	/// When a persistent manager exists, its count is added to the local one.
 	/// </summary>
 	public bool isPlaying(string tag, out int count) {
 		count = 0;
@@ -323,7 +323,9 @@ public class SoundManager : MonoBehaviour {
 		}
 
 		if (persistent_ != null && persistent_ != this) {
-			return persistent_.isPlaying(tag, out count);
+			int persistentCount;
+			persistent_.isPlaying(tag, out persistentCount);
+			count += persistentCount;
 		}
 
 		return count > 0;
