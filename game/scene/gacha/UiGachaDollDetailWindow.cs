@@ -190,9 +190,9 @@ public class UiGachaDollDetailWindow : game.common.SceneBase<UiGachaDollDetailWi
 	
 	private void updateLevel()
 	{
-		// labelObj1_[5] is written here and also by updateAttackLabel, which runs later and
-		// overwrites it.
-		labelObj1_[5].text = selectDoll_.level.level.ToString();
+		// The level goes to its number, as MainScene shows a party's levels; labelObj1_[5] is
+		// the attack bonus.
+		number1_[0].setValueImmidiate(selectDoll_.level.level);
 	}
 
   private void updateElementIcon()
