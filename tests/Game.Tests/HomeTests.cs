@@ -181,6 +181,26 @@ namespace Game.Tests
 			Assert.True(shows(h, row + " [button]"));
 		}
 
+		// Claim all: each coin present's popup tells its own coins, and the money holds them all.
+		[Fact]
+		public void ClaimAllShowsEachPresentsOwnAmount()
+		{
+			newUser(false);
+			var u = user();
+			u.presents.RemoveAll(o => o.type != server.Handlers.kMoney);
+			u.presents.Add(new server.PresentData { id = GameRun.server.state.newId(), type = server.Handlers.kMoney, amount = 1000,
+				title = "コイン", message = "コインを贈ります。", limit = DateTimeOffset.UtcNow.AddDays(1).ToUnixTimeMilliseconds() });
+			var h = start(true);
+			Assert.True(GameRun.until(() => ready(h)));
+			go(h, "onMessageButtonPushed", "ui_message");
+			Assert.True(GameRun.until(() => shows(h, "ui_message/messageNumParent_: 2")));
+			press(h, "onAllKaifengButtonPressed");
+			Assert.True(GameRun.until(() => shows(h, "ui_miko_getitem_win/messageParent_: コインx5000を受け取りました")));
+			press(h, "onBackButtonPressed");
+			Assert.True(GameRun.until(() => shows(h, "ui_miko_getitem_win/messageParent_: コインx1000を受け取りました")));
+			Assert.True(shows(h, "ui_resident/moneyNumber_/label_: 9000"));
+		}
+
 		// The mailbox's mistake: an empty mailbox lists nothing and counts 0 of 0.
 		[Fact]
 		public void EmptyMailboxListsNothing()

@@ -23,9 +23,17 @@ namespace Game.Tests
 			World.master(
 				new[] { World.unit("id", 1, "weapontypeid", 101, "fire", 100, "maxfire", 200, "hitpoint", 500, "maxhitpoint", 500) },
 				new[] { World.unit("id", 101, "weapontypeid", 101) },
-				new[] { enemy(1), enemy(2, "resistfire", 50, "resistslash", 80) },
+				new[] { enemy(1), enemy(2, "resistfire", 50, "resistslash", 80), enemy(3, "attack", 100, "maxattack", 100) },
 				new[] { new Dictionary<string, object> { { "id", 1 }, { "routine", kRoutine } } },
-				new long[] { 0, 100 });
+				new long[] { 0, 100 },
+				new[] { part(1, 150), part(2, 120) });
+		}
+
+		// A part of enemy 3 with its attack percent.
+		private static Dictionary<string, object> part(int id, int attack)
+		{
+			return World.unit("id", id, "enemyid", 3, "attack", attack, "partshitpoint", 1, "defaultname", "角", "breakname", "折れた角",
+				"partsnames", new[] { "角" }, "breakableweaponcategory", new int[0], "hpbwc", new int[0], "breakableweapontype", new int[0], "hpbwt", new int[0]);
 		}
 
 		private static Dictionary<string, object> enemy(int id, params object[] resistances)
@@ -65,6 +73,43 @@ namespace Game.Tests
 				{ "id", 8L }, { "sid", 1 }, { "e", 0 }, { "fav", false }, { "ew1", 0L }, { "ew2", 0L }, { "exp", 100L },
 			});
 			Assert.Equal(200, Expression.calculatePlayerAttack(plain, new Enemy(1)));
+		}
+
+		// Parts add their attack percent over 100: 150 and 120 make 170 %.
+		[Fact]
+		public void PartsRaiseTheAttackOfAnEnemy()
+		{
+			loadMaster();
+			Assert.Equal(170, new Enemy(3).attack);
+		}
+
+		// A turn that CTB.build lays ahead keeps its weight when the turn list is refreshed.
+		[Fact]
+		public void ATurnLaidAheadKeepsItsWeight()
+		{
+			var turn = new game.scene.battle2.CTBItem(null, 40f, 120f);
+			turn.update();
+			Assert.Equal(120f, turn.weight);
+		}
+
+		// Raid and event worlds come in replies of their own: with the same version, the event
+		// quests are still the event's rows, and the raids keep theirs.
+		[Fact]
+		public void RaidAndEventQuestsKeepTheirOwnRows()
+		{
+			World.fresh();
+			var master = game.data.MasterParam.instance();
+			master.setRaidQuestData(worlds(987654, "レイド"));
+			master.setEventQuestData(worlds(987654, "イベント"));
+			Assert.Equal("イベント", master.GetMasterEventQuestData()[1].name);
+			master.setRaidQuestData(new Dictionary<string, object> { { "v", 987654 } });
+			Assert.Equal("レイド", master.GetMasterRaidQuestData()[1].name);
+		}
+
+		private static Dictionary<string, object> worlds(int version, string name)
+		{
+			var world = new Dictionary<string, object> { { "id", 1 }, { "name", name }, { "x", 0 }, { "y", 0 }, { "areas", new Dictionary<string, object>[0] } };
+			return new Dictionary<string, object> { { "v", version }, { "qd", new[] { world } } };
 		}
 
 		[Fact]

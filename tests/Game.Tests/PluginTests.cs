@@ -75,6 +75,36 @@ namespace Game.Tests
 			Assert.Equal("1,234,567", label.text);
 		}
 
+		// A clip added at run time keeps its bytes, also beside the clips of the asset.
+		[Fact]
+		public void AudioClipListKeepsTheBytesOfAnAddedClip()
+		{
+			World.fresh();
+			var list = ScriptableObject.CreateInstance<AudioClipList>();
+			World.field(list, "clips_", new System.Collections.Generic.List<TextAsset>());
+			var clip = (TextAsset)Resources.Load("sound/se_0011.akb");
+			list.add(clip);
+			Assert.Same(clip, list.find("se_0011.akb"));
+			Assert.Same(clip.bytes, list.findBytes("se_0011.akb"));
+		}
+
+		// A scrolled panel stays where it is when its origin is taken again.
+		[Fact]
+		public void ScrolledPanelStaysInPlaceWhenRefreshed()
+		{
+			World.fresh();
+			var go = new GameObject("list");
+			var scroll = go.AddComponent<lib.ui.Scrollable>();
+			scroll.setAreaSize(100, 100);
+			scroll.setContentSize(100, 500);
+			Engine.frame(0f);
+			scroll.setOffset(0, 200);
+			var scrolled = go.transform.localPosition;
+			scroll.reflesh();
+			scroll.setOffset(0, 200);
+			Assert.Equal(scrolled, go.transform.localPosition);
+		}
+
 		[DllImport("sdlib_android")]
 		private static extern void SdSoundSystem_Release();
 

@@ -96,6 +96,29 @@ namespace Game.Tests
 			Assert.True(GameRun.until(() => h.command("show").Contains("battle2main/inspector_/roundText_: round1")));
 		}
 
+		// With no event open the map shows no banner, and its banner setup ends without a fault.
+		[Fact]
+		public void MapWithNoEventOpenShowsNoBanner()
+		{
+			var area = server.MasterData.eventQuestAreas[0];
+			var end = area["enddate"];
+			area["enddate"] = 0L;
+			var log = new System.IO.StringWriter();
+			var output = Console.Out;
+			try {
+				var h = GameRun.partyUser();
+				Console.SetOut(log);
+				Assert.True(GameRun.tap(h, "press onQuestPushed", "ui_map_area"));
+				Assert.True(GameRun.until(() => h.command("show").Contains("ui_map_area/areaNameParent_: 始まりの森")));
+				GameRun.until(() => false, 2);
+				Assert.DoesNotContain("bannerPrefab_(Clone)", h.command("show"));
+			} finally {
+				Console.SetOut(output);
+				area["enddate"] = end;
+			}
+			Assert.DoesNotContain("Error:", log.ToString());
+		}
+
 		// A quest costing more than the most AP is greyed: its row takes no tap.
 		[Fact]
 		public void QuestOverMaxAPTakesNoTap()

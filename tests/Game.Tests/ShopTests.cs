@@ -150,8 +150,19 @@ namespace Game.Tests
 			h.command("click " + kBanner + "/oneGachaButtonParent_");
 			Assert.True(GameRun.reach("dialog_two_button"));
 			Assert.True(GameRun.until(() => shows(h, "dialog_two_button/textArea_: 神晶石を5消費して\\nガチャをまわします\\n\\n50神晶石　→　45神晶石")));
-			h.command("click dialog_two_button/okButton_");
-			Assert.True(GameRun.reach("gacha_result"));
+			// The draw is the pool's last row, the rare 5 doll, whose reveal opens with the ssr blink.
+			var pool = server.MasterData.kGachaPool;
+			var weights = (int[,])pool.Clone();
+			try {
+				for (int i = 0; i < pool.GetLength(0) - 1; ++i) {
+					pool[i, 1] = 0;
+				}
+				h.command("click dialog_two_button/okButton_");
+				Assert.True(GameRun.reach("gacha_result"));
+			} finally {
+				Array.Copy(weights, pool, weights.Length);
+			}
+			Assert.Contains(held().units, o => o.sid == 180);
 			Assert.Equal(45, SaveData.instance().totalCrystal);
 			Assert.Equal(45, held().totalCrystal);
 			// Taps skip the reveal's steps; it ends back at the gacha.

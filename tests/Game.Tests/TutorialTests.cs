@@ -98,6 +98,12 @@ namespace Game.Tests
 			press(h, "onOKButtonPressed");
 			Assert.True(GameRun.reach("ui_tuto_nameconfirm"));
 			Assert.Contains("ui_tuto_nameconfirm/inputEnter_: Alice", show(h));
+			// [No] goes back to the entry with the name kept.
+			press(h, "onNOButtonPressed");
+			Assert.True(GameRun.until(() => !SceneLoader.names().Contains("ui_tuto_nameconfirm")));
+			Assert.True(GameRun.until(() => show(h).Contains("ui_tuto_nameentry/inputField_ [input]: Alice")));
+			press(h, "onOKButtonPressed");
+			Assert.True(GameRun.reach("ui_tuto_nameconfirm"));
 			press(h, "onYESButtonPressed");
 			Assert.True(GameRun.reach("adventure"));
 			Assert.Equal("Alice", serverUser().name);
