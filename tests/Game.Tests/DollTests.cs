@@ -377,6 +377,25 @@ namespace Game.Tests
 			Assert.Equal("2/3", text("ui_doll_detail_win/pageNumParent_"));
 		}
 
+		// The debug jumper's older main menu, with a party of five: a tap on the leader shows
+		// the leader's details.
+		[Fact]
+		public void OlderMainMenuShowsTheTappedDoll()
+		{
+			var h = ShopTests.partyUser(calls => { }, u => {
+				for (int i = 1; i < 5; ++i) {
+					if (u.decks[0][i] == 0) {
+						var unit = new server.UnitData { id = GameRun.server.state.newId(), sid = 4 };
+						u.units.Add(unit);
+						u.decks[0][i] = unit.id;
+					}
+				}
+			});
+			h.load("main");
+			Assert.True(GameRun.until(() => h.command("click main/leaderObj_") == string.Empty && GameRun.reach("ui_doll_detail_win", 1)));
+			Assert.True(GameRun.until(() => text("ui_doll_detail_win/dollNameParent_") == "アマネ"));
+		}
+
 		// Two material dolls raise the base doll's experience and level by what the server
 		// computes, leave the list and cost the coins shown; with none chosen the button is off.
 		[Fact]

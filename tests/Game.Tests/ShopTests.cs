@@ -72,7 +72,7 @@ namespace Game.Tests
 
 		// A user with a party at ui_main, logged in after the calls and the server state the
 		// earlier play left (User.initializeUser ends the tutorial, as in GameRun.partyUser).
-		private static host.Host partyUser(Action<game.net.api.User> calls, Action<server.UserData> held)
+		internal static host.Host partyUser(Action<game.net.api.User> calls, Action<server.UserData> held)
 		{
 			GameRun.newUser();
 			var api = new game.net.WebAPI();
