@@ -187,7 +187,8 @@ namespace Game.Tests
 		{
 			newUser(false);
 			var u = user();
-			u.presents.RemoveAll(o => o.type != server.Handlers.kMoney);
+			// The welcome coins (the login bonus may be coins too, of another amount).
+			u.presents.RemoveAll(o => o.type != server.Handlers.kMoney || o.title != "ようこそ");
 			u.presents.Add(new server.PresentData { id = GameRun.server.state.newId(), type = server.Handlers.kMoney, amount = 1000,
 				title = "コイン", message = "コインを贈ります。", limit = DateTimeOffset.UtcNow.AddDays(1).ToUnixTimeMilliseconds() });
 			var h = start(true);

@@ -35,6 +35,8 @@ namespace Game.Tests
 			}
 			Environment.SetEnvironmentVariable("UNITY_PERSISTENT_DATA_PATH", dir);
 			SaveSystem.setup();
+			// Nor do the master-data caches hold rows that an earlier test left.
+			game.common.ISingleton<DefineCache>.instance().clearAll();
 			return dir;
 		}
 
