@@ -260,9 +260,8 @@ namespace game.scene.menu
                         PlayerParam.instance().updateItemAmountTotal(iid, type, amount);
                         break;
                     case ItemType.kMoney:
-                        // Each entry's "_am" is the total after that gift; the top-level "my" is
-                        // the total after all of them, so it would give the first money entry
-                        // every money gift.
+                        // As for the other counted types, the entry's "_am" is the total after
+                        // that gift; the top-level "my" is the total after all of them.
                         addAmount = amount - PlayerParam.instance().GetMoney();
                         PlayerParam.instance().updateItemAmountTotal(0, type, amount);
                         SceneBase<UiResidentScene>.instance().updateMoneyNum();
@@ -351,7 +350,7 @@ namespace game.scene.menu
                         PlayerParam.instance().updateItemAmountTotal(0, type, amount);
                         break;
                     case ItemType.kRaidPoint:
-                        // As for money, the entry's own total, not the top-level "rr".
+                        // As for money, the entry's own total; "rr" is the total after all.
                         addAmount = amount - PlayerParam.instance().GetRaidPoint();
                         PlayerParam.instance().updateItemAmountTotal(0, type, amount);
                         break;
